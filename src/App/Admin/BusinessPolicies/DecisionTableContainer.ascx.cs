@@ -1,0 +1,41 @@
+using System;
+using System.Web;
+using System.Web.UI.WebControls;
+using System.Web.UI.HtmlControls;
+
+using PrireNor.UI.WFBase;
+
+namespace PrivaTo.App.Admin.BusinessPolicies
+{
+	/// <summary>
+	///		Summary description for DecisionTableContainer.
+	/// </summary>
+	public class DecisionTableContainer : System.Web.UI.UserControl
+	{
+		/// <summary>
+		/// Nothing runs on load. The control only exposes markup for the decision table.
+		/// </summary>
+		protected void Page_Load(object sender, System.EventArgs e)
+		{
+		}
+
+
+		protected override void OnInit(EventArgs e)
+		{
+			//
+			// CODEGEN: This call is required by the ASP.NET Web Form Designer.
+			//
+			InitializeComponent();
+			// The designer setup runs before base initialization.
+			base.OnInit(e);
+		}
+		
+		/// <summary>
+		/// Required method for Designer support - do not modify
+		/// the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{
+		}
+	}
+}

@@ -1,0 +1,45 @@
+using System;
+using System.Web;
+using System.Web.UI.WebControls;
+using System.Web.UI.HtmlControls;
+
+using PrireNor.UI.WFBase;
+
+namespace PrivaTo.App.Admin.BusinessPolicies
+{
+	/// <summary>
+	///		Summary description for RuleTableElements.
+	/// </summary>
+	public class RuleTableElements : System.Web.UI.UserControl
+	{
+		/// <summary>
+		/// Bound by name to the add-rule label in the control's markup.
+		/// </summary>
+		protected PrireNor.UI.WFBase.CLabel lblAddRuleCode;
+
+		/// <summary>
+		/// Nothing runs on load. The control only carries a label.
+		/// </summary>
+		protected void Page_Load(object sender, System.EventArgs e)
+		{
+		}
+
+
+		protected override void OnInit(EventArgs e)
+		{
+			//
+			// CODEGEN: This call is required by the ASP.NET Web Form Designer.
+			//
+			InitializeComponent();
+			base.OnInit(e);
+		}
+		
+		/// <summary>
+		/// Required method for Designer support - do not modify
+		/// the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{
+		}
+	}
+}

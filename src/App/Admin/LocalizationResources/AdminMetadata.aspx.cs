@@ -1,0 +1,20 @@
+namespace PrivaTo.App.Admin.LocalizationResources
+{
+    using PrireNor.UI.WFBase;
+    using PrireNor.UI.WFBiz;
+    using PrireNor.VisualDev;
+    using PrireNor.Widgets.System.Xml;
+
+    /// <summary>
+    /// Summary description for AdminMetadata.
+    /// </summary>
+    public class AdminMetadata : CAdminMetadata
+    {
+        /// <summary>
+        /// Empty, and never called.
+        /// </summary>
+        private void InitializeComponent()
+        {
+        }
+    }
+}

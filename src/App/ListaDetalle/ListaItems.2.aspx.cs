@@ -1,0 +1,11 @@
+using PrivaTo.TP.UI;
+
+namespace PrivaTo.App.ListaDetalle
+{
+    /// <summary>
+    /// Empty subclass so the page binds to the list-detail base class; all behaviour is inherited.
+    /// </summary>
+    public class ListaItems : CListaDetalle
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using PrireNor.WFES.Query.Facade;
+
+namespace PrivaTo.Rest.oData.Utils
+{
+    /// <summary>
+    /// Turns a filter string into a query definition.
+    /// </summary>
+    public interface IFilterToQueryDefinition
+    {
+        QueryDefinition ProcessFilter(string filter);
+    }
+}

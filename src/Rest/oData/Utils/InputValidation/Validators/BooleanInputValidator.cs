@@ -1,0 +1,39 @@
+using PrireNor.EntityManager;
+
+namespace PrivaTo.Rest.oData.Utils.InputValidation.Validators
+{
+    /// <summary>
+    /// Boolean validator implementation.
+    /// Makes basic validation for boolean attributes
+    /// </summary>
+    public class BooleanInputValidator : InputValidatorBase, ISecurityInputValidator
+    {
+        public bool IsValidateValue<T>(T t)
+        {
+            // If the type is bool, we can return early
+            if (IsSameType<T, bool>())
+            {
+                return true;
+            }
+
+            // If the value was called as an object, we can resolve with the same logic as before
+            if (IsObjectWrapped<T, bool>(t))
+            {
+                return true;
+            }
+
+            // We try to convert the value to the desired type. If the conversion fails we do not allow it to be processed
+            return CanBeParsed(t);
+        }
+
+        public bool IsValidateAttribute<T>(CAttribute attribute, T valueToValidate)
+        {
+            return attribute != null && IsValidateValue(valueToValidate);
+        }
+
+        protected override bool CanBeParsed<T>(T t)
+        {
+            return (bool.TryParse($"{t}", out var _));
+        }
+    }
+}

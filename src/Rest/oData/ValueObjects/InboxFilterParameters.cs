@@ -1,0 +1,7 @@
+namespace PrivaTo.Rest.oData.ValueObjects
+{
+    public class InboxFilterParameters
+    {
+        public string StateColor { get; set; }
+    }
+}
