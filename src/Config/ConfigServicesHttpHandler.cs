@@ -20,7 +20,6 @@ using PrireNor.UI;
 using PrireNor.Defs;
 using PrireNor.Configuration;
 using PrireNor.Metadata;
-using PrivaTo.Rules;
 using PrireNor.Web;
 using PrireNor.Web.PrireNorApplication;
 using PrireNor.UI.WFBiz;

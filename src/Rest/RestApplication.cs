@@ -6,7 +6,7 @@ using System.Web.Http.Dependencies;
 namespace PrivaTo.Rest
 {
 	[ExcludeFromCodeCoverage]
-	internal class RestApplication : IRestApplication
+	public class RestApplication : IRestApplication
 	{
 		/// <summary>
 		/// The resolver is given in the constructor; RestApplication owns it and disposes it along

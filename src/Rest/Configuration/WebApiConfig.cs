@@ -11,7 +11,7 @@ using PrivaTo.Rest;
 using Prirenor.DA;
 using Prirenor.DependencyInjector;
 using PrireNor.Authentication.Service;
-using Prirenor.Injection.ServiceLocator;
+using static Prirenor.Injection.ServiceLocator;
 using Prirenor.oData.Core.Routing;
 using PrivaTo.Rest.Configuration.Error;
 using PrivaTo.Rest.Configuration.Security;

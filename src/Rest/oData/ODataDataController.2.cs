@@ -56,7 +56,7 @@ namespace PrivaTo.Rest.oData
             IScopeManager scopeManager,
             IStakeHolderFacade stakeholderFacade,
             ISearchesManager searchesManager,
-            IFilterTransformerToJson filterTransformer,
+            Utils.Filters.IFilterTransformerToJson filterTransformer,
             IInboxServices inboxService,
             IInboxFilterService inboxFilterService,
             IEntityHelper entityHelper,

@@ -13,8 +13,6 @@ using Newtonsoft.Json.Linq;
 
 namespace PrivaTo.Rest.oData
 {
-    [AllowOAuth2]
-    [RoutePrefix("odata/data")]
     public partial class ODataDataController : oDataController
     {
         [oDataRoute("stuff")]

@@ -39,7 +39,7 @@ namespace PrivaTo.Rest.oData
         private readonly IScopeManager _scopeManager;
         private readonly IStakeHolderFacade _stakeholderFacade;
         private readonly ISearchesManager _searchesManager;
-        private readonly IFilterTransformerToJson _filterTransformer;
+        private readonly Utils.Filters.IFilterTransformerToJson _filterTransformer;
         private readonly IInboxServices _inboxService;
         private readonly IInboxFilterService _inboxFilterService;
         private readonly IEntityHelper _entityHelper;

@@ -57,7 +57,7 @@ namespace PrivaTo.Rest.oData
             TraceStrategyBuilder.GetStrategy<ODataCloudTraceStrategy,ODataOnPremiseTraceStrategy, ODataTraceProperties>();
 
         private readonly IQueryFacade _queryFacade;
-        private readonly IFilterTransformerToJson _filterTransformer;
+        private readonly Utils.Filters.IFilterTransformerToJson _filterTransformer;
         private readonly IFilterTransformerToSQL _filterSQL;
         private readonly IWorkflowServices _workflow;
         private readonly IEntityHelper _entityHelper;
@@ -93,7 +93,7 @@ namespace PrivaTo.Rest.oData
         private readonly string[] xpathsProcessEntity = new[] {"@ProcessId","@CaseRadNumber", "@CaseNumber", "@CreationDate",
                 "@EstimatedSolutionDate", "@SolutionDate", "@ProcessName","@Closed","@WorkItems" };
 
-        public ODataQueryController(IQueryFacade queryFacade, IFilterTransformerToJson filterTransformer,
+        public ODataQueryController(IQueryFacade queryFacade, Utils.Filters.IFilterTransformerToJson filterTransformer,
             IFilterTransformerToSQL filterSQL, IWorkflowServices workflow,
             IEntitiesService entitiesService, IInboxServices inboxService, IEntityHelper entityHelper,
             IAuthenticationService auth, IMetadataManager metadataManager, IJsonServices jsons,

@@ -14,12 +14,12 @@ namespace PrivaTo.Rest.oData.Utils
     [DefaultInterfaceImplementation(LifetimeScope = LifetimeScopeType.Singleton)]
     public class QueryDefinitionBuilder : IQueryDefinitionBuilder
     {
-        private readonly IFilterToQueryDefinition _filterToQueryDefinition;
+        private readonly Filters.IFilterToQueryDefinition _filterToQueryDefinition;
         private readonly IFilterInboxToQueryDefinition _filterInboxToQueryDefinition;
         private readonly IOrderToQueryDefinition _orderToQueryDefinition;
         private QueryParameter parameter;
 
-        public QueryDefinitionBuilder(IFilterToQueryDefinition filterToQueryDefinition, IOrderToQueryDefinition orderToQueryDefinition, IFilterInboxToQueryDefinition filterInboxToQueryDefinition)
+        public QueryDefinitionBuilder(Filters.IFilterToQueryDefinition filterToQueryDefinition, IOrderToQueryDefinition orderToQueryDefinition, IFilterInboxToQueryDefinition filterInboxToQueryDefinition)
         {
             this._filterToQueryDefinition = filterToQueryDefinition;
             this._orderToQueryDefinition = orderToQueryDefinition;

@@ -3,7 +3,7 @@ using Prirenor.DA.Defs;
 using Prirenor.Injection;
 using Prirenor.Injection.Attributes;
 using Prirenor.Injection.Factories;
-using Prirenor.Injection.Factories.Bind;
+using static Prirenor.Injection.Factories.Bind;
 using PrivaTo.Rest.oData.Utils.InputValidation.Validators;
 
 namespace PrivaTo.Rest.oData.Utils.InputValidation

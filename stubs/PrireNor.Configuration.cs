@@ -1,0 +1,44 @@
+// Stand-in for the missing product library PrireNor.Configuration: the project's configuration
+// (its name, kept in memory, first read from the "Project" appSetting).
+using Prirenor.Injection.Attributes;
+using Prirenor.Settings;
+
+namespace PrireNor.Configuration
+{
+    public partial interface IConfigurationManager
+    {
+        string GetProjectName();
+
+        /// <summary>Renames the project; refuses an empty name or one with characters other than letters, digits, '_' and '-'.</summary>
+        bool SetProjectName(string projectName);
+    }
+
+    [DefaultInterfaceImplementation(LifetimeScope = LifetimeScopeType.Singleton)]
+    public partial class ConfigurationManager : IConfigurationManager
+    {
+        private readonly object _lock = new object();
+        private string _projectName;
+
+        public string GetProjectName()
+        {
+            lock (_lock)
+            {
+                return _projectName ?? (_projectName = CSettingsFactory.GetValue("Project", string.Empty));
+            }
+        }
+
+        public bool SetProjectName(string projectName)
+        {
+            if (string.IsNullOrWhiteSpace(projectName) || projectName.Length > 100) return false;
+            foreach (var ch in projectName)
+            {
+                if (!char.IsLetterOrDigit(ch) && ch != '_' && ch != '-') return false;
+            }
+            lock (_lock)
+            {
+                _projectName = projectName;
+            }
+            return true;
+        }
+    }
+}

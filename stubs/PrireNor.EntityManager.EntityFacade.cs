@@ -1,0 +1,45 @@
+// Stand-in for the missing product library PrireNor.EntityManager.EntityFacade: the stakeholder
+// manager (which stakeholders of which entities a user is associated with), from the seed data's
+// "stakeholders".
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using Prirenor.Injection.Attributes;
+
+namespace PrireNor.EntityManager.EntityFacade
+{
+    /// <summary>A user's association with a stakeholder.</summary>
+    public partial class StakeHolderAssociation
+    {
+        public int IdUser { get; set; }
+        public int IdStakeHolder { get; set; }
+        public string Name { get; set; }
+        public Guid GuidEntity { get; set; }
+        public bool Disabled { get; set; }
+    }
+
+    public partial interface IStakeHoldeManager
+    {
+        IEnumerable<StakeHolderAssociation> GetStakeHolderAssociatedUser(int idUser);
+    }
+
+    [DefaultInterfaceImplementation(LifetimeScope = LifetimeScopeType.Singleton)]
+    public partial class StakeHoldeManager : IStakeHoldeManager
+    {
+        public IEnumerable<StakeHolderAssociation> GetStakeHolderAssociatedUser(int idUser)
+        {
+            return Stubs.SeedData.Array("stakeholders").OfType<JObject>()
+                .Where(s => (s["users"] as JArray ?? new JArray()).Any(u => (int)u == idUser))
+                .Select(s => new StakeHolderAssociation
+                {
+                    IdUser = idUser,
+                    IdStakeHolder = (int)s["id"],
+                    Name = (string)s["name"],
+                    GuidEntity = Guid.Parse((string)s["entity"]),
+                    Disabled = (s["disabledUsers"] as JArray ?? new JArray()).Any(u => (int)u == idUser)
+                })
+                .ToList();
+        }
+    }
+}

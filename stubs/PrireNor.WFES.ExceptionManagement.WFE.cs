@@ -1,0 +1,15 @@
+// Stand-in for the missing product library PrireNor.WFES.ExceptionManagement.WFE: the process
+// engine's exceptions.
+using System;
+
+namespace PrireNor.WFES.ExceptionManagement.WFE
+{
+    [Serializable]
+    public partial class CaseNumberTooLongException : Exception
+    {
+        public CaseNumberTooLongException(string message)
+            : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,163 @@
+// Stand-in for the missing product library PrireNor.WFES: the process engine's health-check collector
+// (the seed data's processes and open cases).
+using System.Collections.Generic;
+using System.Linq;
+using PrireNor.Defs.HealthCheck.Definitions;
+using PrireNor.Defs.HealthCheck.Elements;
+using PrireNor.Defs.HealthCheck.Interfaces;
+
+namespace PrireNor.WFES
+{
+    public partial class BizagWFESHealthCheckCollector : IHealthCheckCollector
+    {
+        public IEnumerable<IHealthCheckBaseModule> RegisterModules()
+        {
+            return new List<IHealthCheckBaseModule> { new WFESHealthCheckModule() };
+        }
+    }
+
+    /// <summary>Reports the processes and the open cases.</summary>
+    public partial class WFESHealthCheckModule : IHealthCheckBaseModule
+    {
+        public string Id => "WFES";
+
+        public string Name => "WFES";
+
+        public string Description => "Process engine";
+
+        public bool Prepared { get; set; }
+
+        public void PrepareModule()
+        {
+            Prepared = true;
+        }
+
+        public void RegisterParameters(HealthCheckParamsDescriptorCollector paramsDescriptorCollector)
+        {
+        }
+
+        [HealthCheckTestMethod("3f0c2d4e-5a61-4b7c-8d9e-0a1b2c3d4e03", "Processes", Description = "Processes and open cases", Architecture = HealthCheckArchitecture.Engine, Scope = HealthCheckScope.Node)]
+        public HealthCheckResult Processes(HealthCheckParams hcParams)
+        {
+            var result = new HealthCheckResult();
+            result.AddData("processes", Stubs.SeedData.Array("processes").Count);
+            result.AddData("openCases", Stubs.SeedData.Array("cases").Count(c => (string)c["status"] == "Open"));
+            return result;
+        }
+    }
+}
+
+namespace PrireNor.WFES
+{
+    using System;
+
+    public enum ETaskType
+    {
+        TASK = 0,
+        Task = TASK,
+        ACTIVITY = 1,
+        MILESTONE = 2,
+        IntermediateEvent = 3,
+        StartEvent = 4,
+        EndEvent = 5,
+        SubProcess = 6
+    }
+
+    public partial class CTransition
+    {
+        public int Id { get; set; }
+        public Guid TransGuid { get; set; }
+        public string DisplayName { get; set; } = "";
+        public int TaskIdTo { get; set; }
+        public bool IsDefaultOption { get; set; }
+    }
+
+    /// <summary>A task of a process (Stubs.ProcessEngine's task as the workitems show it).</summary>
+    public partial class CTask
+    {
+        public CTask() { }
+
+        public CTask(Stubs.TaskRecord task)
+        {
+            Id = task.Id;
+            Guid = task.Guid;
+            Name = task.Name;
+            DisplayName = task.DisplayName;
+            Description = task.Description;
+            Duration = task.Duration;
+            var next = task.Next.HasValue ? Stubs.ProcessEngine.FindTask(task.Next.Value) : null;
+            if (next != null)
+            {
+                Transitions.Add(new CTransition { Id = task.Id * 100 + next.Id, TransGuid = Stubs.ProcessEngine.StableGuid("transition", task.Id * 100 + next.Id), DisplayName = next.DisplayName, TaskIdTo = next.Id, IsDefaultOption = true });
+            }
+        }
+
+        public int Id { get; set; }
+        public Guid Guid { get; set; }
+        public string Name { get; set; }
+        public string DisplayName { get; set; }
+        public string Description { get; set; }
+        public int Duration { get; set; }
+        public ETaskType TaskType { get; set; } = ETaskType.TASK;
+        public Guid IdActivity { get; set; }
+        public Guid? IdAdhocTask { get; set; }
+        public bool MobileAccess { get; set; } = true;
+        public bool IsAsynchTask { get; set; }
+        public bool ShowFeedback { get; set; }
+        public System.Collections.Generic.List<CTransition> Transitions { get; set; } = new System.Collections.Generic.List<CTransition>();
+    }
+
+    /// <summary>A workitem of a case with its task.</summary>
+    public partial class CWorkItem
+    {
+        public CWorkItem() { }
+
+        public CWorkItem(Stubs.WorkItemRecord workItem)
+        {
+            var task = Stubs.ProcessEngine.FindTask(workItem.TaskId);
+            Id = workItem.Id;
+            IdCase = workItem.CaseId;
+            IdWorkflow = workItem.CaseId;
+            Task = task != null ? new CTask(task) : new CTask { Id = workItem.TaskId };
+            EntryDate = workItem.EntryDate;
+            EstimatedSolutionDate = workItem.EntryDate.AddMinutes(task?.Duration ?? 0);
+        }
+
+        public long Id { get; set; }
+        public int IdCase { get; set; }
+        public int IdWorkflow { get; set; }
+        public CTask Task { get; set; }
+        public DateTime EntryDate { get; set; }
+        public DateTime EstimatedSolutionDate { get; set; }
+    }
+
+    /// <summary>A workitem as the case's current workitems list it.</summary>
+    public partial class CWorkItemFlat
+    {
+        public CWorkItemFlat() { }
+
+        public CWorkItemFlat(Stubs.WorkItemRecord workItem)
+        {
+            var full = new CWorkItem(workItem);
+            Id = full.Id;
+            IdCase = full.IdCase;
+            IdWorkflow = full.IdWorkflow;
+            Task = full.Task;
+            EntryDate = full.EntryDate;
+            EstimatedSolutionDate = full.EstimatedSolutionDate;
+            IdAssignee = workItem.AssigneeId;
+        }
+
+        public long Id { get; set; }
+        public int IdCase { get; set; }
+        public int IdWorkflow { get; set; }
+        public Guid IdAdHocProcess { get; set; }
+        public CTask Task { get; set; }
+        public int IdAssignee { get; set; }
+        public DateTime EntryDate { get; set; }
+        public DateTime EstimatedSolutionDate { get; set; }
+        public bool isOfflineForm { get; set; }
+        public bool forceOffline { get; set; }
+        public int? dataChangeset { get; set; }
+    }
+}

@@ -1,0 +1,166 @@
+// Stand-in for the missing product library PrireNor.Web.Interfaces.BL: the case state manager (a
+// case's events and people, the user's case lists, the offline tasks) over the in-memory process
+// engine (Stubs.ProcessEngine).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json;
+using PrireNor.Defs;
+using PrireNor.Web.Interfaces.Entities.Model;
+using PrireNor.Web.Interfaces.Process.Models;
+using Prirenor.Injection.Attributes;
+
+namespace PrireNor.Web.Interfaces.BL
+{
+    /// <summary>What a case list asks for: page, order, filters, the kind of list and the task state.</summary>
+    public partial class CaseStateParamsVO
+    {
+        public CaseStateParamsVO(PaginationInf pagination, string orderField, string filters, string orderType, bool calculateFilters,
+            int idWorkflow, int idCase, EnumCaseStateType caseStateType, string taskState, bool mobileDevice, bool onlyFavorites)
+        {
+            Pagination = pagination ?? new PaginationInf();
+            OrderField = orderField;
+            Filters = filters;
+            OrderType = orderType;
+            CalculateFilters = calculateFilters;
+            IdWorkflow = idWorkflow;
+            IdCase = idCase;
+            CaseStateType = caseStateType;
+            TaskState = taskState;
+            MobileDevice = mobileDevice;
+            OnlyFavorites = onlyFavorites;
+        }
+
+        public PaginationInf Pagination { get; set; }
+        public string OrderField { get; set; }
+        public string Filters { get; set; }
+        public string OrderType { get; set; }
+        public bool CalculateFilters { get; set; }
+        public int IdWorkflow { get; set; }
+        public int IdCase { get; set; }
+        public EnumCaseStateType CaseStateType { get; set; }
+        public string TaskState { get; set; }
+        public bool MobileDevice { get; set; }
+        public bool OnlyFavorites { get; set; }
+    }
+
+    public partial interface ICaseStateManager
+    {
+        /// <summary>The events the user can trigger in the case (the process's events while it is open).</summary>
+        List<CaseEventVO> GetEvents(ICredential credential, int caseId);
+
+        /// <summary>The creator and the assignees of the case's workitems.</summary>
+        AssigneesAndEventsVO GetUsers(ICredential credential, int caseId);
+
+        /// <summary>The user's pending workitems of processes that can be worked offline, as JSON.</summary>
+        string GetOfflineCasesAsJson(ICredential credential);
+
+        /// <summary>A page of the user's case list (My activities / My pendings).</summary>
+        CollectionsDataFiltered GetMyCaseData(ICredential credential, CaseStateParamsVO parameters);
+    }
+
+    /// <summary>The workflow engine's business facade.</summary>
+    public partial interface IBLWFES
+    {
+    }
+
+    [DefaultInterfaceImplementation(LifetimeScope = LifetimeScopeType.Singleton)]
+    public partial class BLWFES : IBLWFES
+    {
+    }
+
+    [DefaultInterfaceImplementation(LifetimeScope = LifetimeScopeType.Singleton)]
+    public partial class CaseStateManager : ICaseStateManager
+    {
+        /// <summary>The process's events (seed "events" of the process) while the case is open.</summary>
+        public List<CaseEventVO> GetEvents(ICredential credential, int caseId)
+        {
+            var rec = Stubs.ProcessEngine.GetCase(caseId);
+            if (!rec.IsOpen) return new List<CaseEventVO>();
+            return Stubs.CaseViews.ProcessEvents(rec.ProcessId)
+                .Select(e => new CaseEventVO { IdEvent = e.Item1, Name = e.Item2, DisplayName = e.Item3, IdCase = rec.Id })
+                .ToList();
+        }
+
+        public AssigneesAndEventsVO GetUsers(ICredential credential, int caseId)
+        {
+            var rec = Stubs.ProcessEngine.GetCase(caseId);
+            var creator = Stubs.Users.FindById(rec.CreatorId);
+            var result = new AssigneesAndEventsVO
+            {
+                IdCase = rec.Id,
+                CreatedBy = new CaseUserVO { IdUser = rec.CreatorId, UserName = creator?.Login, FullName = creator?.FullName },
+                Events = GetEvents(credential, caseId)
+            };
+            foreach (var wi in rec.Pending.Where(w => w.AssigneeId > 0))
+            {
+                var user = Stubs.Users.FindById(wi.AssigneeId);
+                var task = Stubs.ProcessEngine.FindTask(wi.TaskId);
+                result.Assignees.Add(new CaseAssigneeVO
+                {
+                    IdUser = wi.AssigneeId,
+                    UserName = user?.Login,
+                    FullName = user?.FullName,
+                    IdTask = wi.TaskId,
+                    TaskDisplayName = task?.DisplayName,
+                    IdWorkitem = wi.Id
+                });
+            }
+            return result;
+        }
+
+        public string GetOfflineCasesAsJson(ICredential credential)
+        {
+            var items = Stubs.ProcessEngine.Cases().Where(c => c.IsOpen)
+                .SelectMany(c => c.Pending.Where(w => w.AssigneeId == credential.UserId).Select(w => new { c, w }))
+                .Select(x =>
+                {
+                    var process = Stubs.ProcessEngine.FindProcess(x.c.ProcessId);
+                    var task = Stubs.ProcessEngine.FindTask(x.w.TaskId);
+                    return new
+                    {
+                        idCase = x.c.Id,
+                        radNumber = x.c.RadNumber,
+                        idWorkItem = x.w.Id,
+                        idTask = x.w.TaskId,
+                        taskName = task?.DisplayName,
+                        idWfClass = x.c.ProcessId,
+                        processName = process?.DisplayName,
+                        entryDate = x.w.EntryDate
+                    };
+                }).ToList();
+            return JsonConvert.SerializeObject(new { cases = items });
+        }
+
+        public CollectionsDataFiltered GetMyCaseData(ICredential credential, CaseStateParamsVO parameters)
+        {
+            var userId = credential.UserId;
+            var cases = Stubs.ProcessEngine.Cases().Where(c => c.IsOpen);
+            if (parameters.CaseStateType == EnumCaseStateType.MyPendings)
+            {
+                cases = cases.Where(c => c.CreatorId == userId && c.Pending.All(w => w.AssigneeId != userId));
+            }
+            else if (parameters.CaseStateType == EnumCaseStateType.MyActivities)
+            {
+                cases = cases.Where(c => c.Pending.Any(w => w.AssigneeId == userId));
+            }
+            if (parameters.IdCase > 0) cases = cases.Where(c => c.Id == parameters.IdCase);
+            if (parameters.IdWorkflow > 0) cases = cases.Where(c => c.WorkflowId == parameters.IdWorkflow);
+
+            var rows = cases.OrderBy(c => c.Id).Select(c => Stubs.CaseViews.CaseRow(c, userId)).ToList();
+            if (!string.IsNullOrEmpty(parameters.OrderField) && rows.Count > 0 && rows[0].ContainsKey(parameters.OrderField))
+            {
+                var desc = string.Equals(parameters.OrderType, "desc", StringComparison.OrdinalIgnoreCase);
+                rows = (desc ? rows.OrderByDescending(r => Convert.ToString(r[parameters.OrderField])) : rows.OrderBy(r => Convert.ToString(r[parameters.OrderField]))).ToList();
+            }
+            var page = parameters.Pagination;
+            return new CollectionsDataFiltered
+            {
+                Page = page.Page,
+                PageSize = page.PageSize,
+                TotalRecords = rows.Count,
+                Rows = rows.Skip((page.Page - 1) * page.PageSize).Take(page.PageSize).ToList()
+            };
+        }
+    }
+}

@@ -1,0 +1,56 @@
+// Stand-in for the missing product library PrireNor.Web.Interfaces.Entities.Model: value objects of
+// the entity and case-list services (a page request, the kind of case list, a filtered page of rows).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace PrireNor.Web.Interfaces.Entities.Model
+{
+    /// <summary>The case lists of the inbox.</summary>
+    public enum EnumCaseStateType
+    {
+        MyActivities = 0,
+        MyPendings = 1,
+        MyCases = 2,
+        AllCases = 3
+    }
+
+    /// <summary>A page request: page number (from 1), page size and the total (-1 or -100: not known).</summary>
+    public partial class PaginationInf
+    {
+        public PaginationInf() : this(1, 10, -1) { }
+
+        public PaginationInf(int page, int pageSize, int totalRecords)
+        {
+            Page = page < 1 ? 1 : page;
+            PageSize = pageSize < 1 ? 10 : pageSize;
+            TotalRecords = totalRecords;
+        }
+
+        public int Page { get; set; }
+        public int PageSize { get; set; }
+        public int TotalRecords { get; set; }
+    }
+
+    /// <summary>A filtered page of rows (column name -> value) and the size of the whole result.</summary>
+    public partial class CollectionsDataFiltered
+    {
+        public List<Dictionary<string, object>> Rows { get; set; } = new List<Dictionary<string, object>>();
+        public int Page { get; set; } = 1;
+        public int PageSize { get; set; } = 10;
+        public int TotalRecords { get; set; }
+        public int TotalPages => PageSize <= 0 ? 0 : (TotalRecords + PageSize - 1) / PageSize;
+
+        /// <summary>The page as a row set: {page, totalPages, records, rows}.</summary>
+        public object ConvertToRowSet()
+        {
+            return new Dictionary<string, object>
+            {
+                ["page"] = Page,
+                ["totalPages"] = TotalPages,
+                ["records"] = TotalRecords,
+                ["rows"] = Rows.Select(r => new Dictionary<string, object>(r)).ToList()
+            };
+        }
+    }
+}

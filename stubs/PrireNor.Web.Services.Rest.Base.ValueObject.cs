@@ -1,0 +1,46 @@
+// Stand-in for the missing product library PrireNor.Web.Services.Rest.Base.ValueObject: value
+// objects shared by the REST handlers (paging).
+using System;
+
+namespace PrireNor.Web.Services.Rest.Base.ValueObject
+{
+    /// <summary>A page request (page number from 1, page size) and, once known, the totals.</summary>
+    public partial class PaginationInfo
+    {
+        public PaginationInfo()
+        {
+            ActualPage = 1;
+            PageSize = 10;
+        }
+
+        public PaginationInfo(int actualPage, int pageSize)
+            : this(actualPage, pageSize, 0)
+        {
+        }
+
+        public PaginationInfo(int actualPage, int pageSize, int totalRecords)
+        {
+            ActualPage = actualPage < 1 ? 1 : actualPage;
+            PageSize = pageSize < 1 ? 10 : pageSize;
+            TotalRecords = totalRecords;
+        }
+
+        public int ActualPage { get; set; }
+
+        public int PageSize { get; set; }
+
+        /// <summary>The number of records of the whole result (-1 or 0 while unknown).</summary>
+        public int TotalRecords { get; set; }
+
+        public int TotalPages => TotalRecords <= 0 ? 0 : (int)Math.Ceiling(TotalRecords / (double)PageSize);
+
+        /// <summary>The number of records before the page.</summary>
+        public int Skip => (ActualPage - 1) * PageSize;
+
+        /// <summary>The index in the whole result of the i-th record of the page.</summary>
+        public int currentIndex(int i) => Skip + i;
+
+        /// <summary>True while the i-th record of the page exists in the whole result.</summary>
+        public bool hasRecords(int i) => i >= 0 && i < PageSize && currentIndex(i) < TotalRecords;
+    }
+}

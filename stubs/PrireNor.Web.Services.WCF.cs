@@ -1,0 +1,112 @@
+// Stand-in for the missing product library PrireNor.Web.Services.WCF: maps a route to a web service
+// file (.asmx), so that the service answers at an extensionless URL too.
+using System.Web;
+using System.Web.Routing;
+using System.Web.Services.Protocols;
+
+namespace PrireNor.Web.Services.WCF
+{
+    public static partial class RouteCollectionExtensions
+    {
+        public static Route MapServiceRoute(this RouteCollection routes, string name, string url, string virtualPath)
+        {
+            var route = new Route(url, new WebServiceRouteHandler(virtualPath));
+            routes.Add(name, route);
+            return route;
+        }
+    }
+
+    public partial class WebServiceRouteHandler : IRouteHandler
+    {
+        private readonly string _virtualPath;
+
+        public WebServiceRouteHandler(string virtualPath)
+        {
+            _virtualPath = virtualPath;
+        }
+
+        public IHttpHandler GetHttpHandler(RequestContext requestContext)
+        {
+            var context = HttpContext.Current;
+            return new WebServiceHandlerFactory().GetHandler(context, context.Request.HttpMethod, _virtualPath,
+                context.Server.MapPath(_virtualPath));
+        }
+    }
+}
+
+namespace PrireNor.Web.Services.WCF
+{
+    using System;
+    using System.ServiceModel;
+    using System.ServiceModel.Activation;
+    using System.ServiceModel.Description;
+
+    /// <summary>
+    /// Builds the host of a WCF service (.svc Factory=) with one basic-HTTP endpoint for the contract
+    /// T at the .svc address, and its WSDL (?wsdl).
+    /// </summary>
+    public partial class PrirenorServiceHostFactoryBase<T> : ServiceHostFactory
+    {
+        protected override ServiceHost CreateServiceHost(Type serviceType, Uri[] baseAddresses)
+        {
+            var host = new ServiceHost(serviceType, baseAddresses);
+            host.AddServiceEndpoint(typeof(T), new BasicHttpBinding(), string.Empty);
+            var metadata = host.Description.Behaviors.Find<ServiceMetadataBehavior>();
+            if (metadata == null)
+            {
+                metadata = new ServiceMetadataBehavior();
+                host.Description.Behaviors.Add(metadata);
+            }
+            metadata.HttpGetEnabled = true;
+            var debug = host.Description.Behaviors.Find<ServiceDebugBehavior>();
+            if (debug != null)
+            {
+                debug.IncludeExceptionDetailInFaults = true;
+            }
+            return host;
+        }
+    }
+
+    /// <summary>The cache service: removes cached values, lists a region's keys.</summary>
+    [ServiceContract(Namespace = "http://tempuri.org/")]
+    public partial interface ISecureCacheSOA
+    {
+        /// <summary>Removes region/key from the global cache ("*" for all); the number removed.</summary>
+        [OperationContract]
+        int CleanUpCache(string region, string key);
+
+        /// <summary>The keys cached in a region ("*" for every region, as region/key).</summary>
+        [OperationContract]
+        string[] GetCacheEntries(string region);
+    }
+
+    /// <summary>The entity manager: reads and saves the rows of an entity (as JSON).</summary>
+    [ServiceContract(Namespace = "http://tempuri.org/")]
+    public partial interface ISecureEntityManagerSOA
+    {
+        [OperationContract]
+        string GetEntityInstances(string entityName);
+
+        [OperationContract]
+        int SaveEntityInstance(string entityName, string instanceJson);
+    }
+
+    /// <summary>The query service: the cases of a process, by status (as JSON).</summary>
+    [ServiceContract(Namespace = "http://tempuri.org/")]
+    public partial interface ISecureQuerySOA
+    {
+        [OperationContract]
+        string QueryCases(string processName, string status);
+    }
+
+    /// <summary>The workflow engine: creates a case, reads a case (as JSON).</summary>
+    [ServiceContract(Namespace = "http://tempuri.org/")]
+    public partial interface ISecureWorkflowEngineSOA
+    {
+        [OperationContract]
+        string CreateCase(string processName, string userLogin);
+
+        [OperationContract]
+        string GetCaseInfo(int caseId);
+    }
+}

@@ -1,0 +1,132 @@
+// Stand-in for the missing product library Prirenor.Metadata.Interfaces: the metadata manager, which
+// reads and writes metadata objects in the in-memory repository (Stubs.MetadataStore).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
+using Prirenor.Injection.Attributes;
+
+namespace Prirenor.Metadata.Interfaces
+{
+    public partial interface IMetadataManager
+    {
+        T GetById<T>(Guid id);
+
+        T GetById<T>(Guid id, LoadType loadType);
+
+        List<T> GetByParentId<T>(Guid parentId);
+
+        List<T> GetByParentId<T>(Guid parentId, LoadType loadType);
+
+        List<T> GetAll<T>();
+
+        List<T> GetAll<T>(LoadType loadType);
+
+        /// <summary>The objects of type T matching a tag filter such as "published = 'true'".</summary>
+        List<T> GetByTag<T>(string tag, LoadType loadType);
+
+        /// <summary>Runs the given steps in order as one change set.</summary>
+        void ExecuteChangeSet(params Action[] steps);
+
+        void SaveWithOperationalChangeSet<T>(T item);
+    }
+
+    [DefaultInterfaceImplementation(LifetimeScope = LifetimeScopeType.Singleton)]
+    public partial class MetadataManager : IMetadataManager
+    {
+        public T GetById<T>(Guid id) => Stubs.MetadataStore.Get<T>(id);
+
+        public T GetById<T>(Guid id, LoadType loadType) => Stubs.MetadataStore.Get<T>(id);
+
+        public List<T> GetByParentId<T>(Guid parentId) => Stubs.MetadataStore.Children<T>(parentId);
+
+        public List<T> GetByParentId<T>(Guid parentId, LoadType loadType) => Stubs.MetadataStore.Children<T>(parentId);
+
+        public List<T> GetAll<T>() => Stubs.MetadataStore.All<T>();
+
+        public List<T> GetAll<T>(LoadType loadType)
+        {
+            Stubs.OpsSeed.Ensure();
+            return Stubs.MetadataStore.All<T>();
+        }
+
+        public List<T> GetByTag<T>(string tag, LoadType loadType)
+        {
+            var conditions = ParseTag(tag);
+            return Stubs.MetadataStore.All<T>().Where(item => Matches(item, conditions)).ToList();
+        }
+
+        public void ExecuteChangeSet(params Action[] steps)
+        {
+            foreach (var step in steps ?? new Action[0])
+            {
+                step?.Invoke();
+            }
+        }
+
+        public void SaveWithOperationalChangeSet<T>(T item)
+        {
+            Stubs.MetadataStore.Put(item);
+        }
+
+        /// <summary>Reads "name = 'value'" conditions joined by "and".</summary>
+        private static List<KeyValuePair<string, string>> ParseTag(string tag)
+        {
+            var result = new List<KeyValuePair<string, string>>();
+            if (string.IsNullOrWhiteSpace(tag)) return result;
+            foreach (Match match in Regex.Matches(tag, @"(\w+)\s*=\s*'([^']*)'"))
+            {
+                result.Add(new KeyValuePair<string, string>(match.Groups[1].Value, match.Groups[2].Value));
+            }
+            return result;
+        }
+
+        private static bool Matches(object item, List<KeyValuePair<string, string>> conditions)
+        {
+            if (conditions.Count == 0) return true;
+            var json = JObject.FromObject(item);
+            foreach (var condition in conditions)
+            {
+                var property = json.Properties().FirstOrDefault(p => string.Equals(p.Name, condition.Key, StringComparison.OrdinalIgnoreCase));
+                if (property == null) return false;
+                var value = property.Value.Type == JTokenType.Boolean
+                    ? property.Value.Value<bool>().ToString()
+                    : property.Value.ToString();
+                if (!string.Equals(value, condition.Value, StringComparison.OrdinalIgnoreCase)) return false;
+            }
+            return true;
+        }
+    }
+}
+
+namespace Prirenor.Metadata.Interfaces
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using Prirenor.Metadata.Cache;
+    using Prirenor.Metadata.ProcessEngine.CaseNumbering;
+
+    public partial interface IMetadataManager
+    {
+        /// <summary>The children of a parent that may be missing (none for a null parent).</summary>
+        List<T> GetByParentId<T>(Guid? parentId, LoadType loadType);
+
+        /// <summary>The customized case number of a live process, or null when it has none.</summary>
+        CaseNumber GetAdhocCaseNumber(ICacheManager cacheManager, Guid processId);
+    }
+
+    public partial class MetadataManager
+    {
+        public List<T> GetByParentId<T>(Guid? parentId, LoadType loadType)
+        {
+            return parentId.HasValue ? Stubs.MetadataStore.Children<T>(parentId.Value) : new List<T>();
+        }
+
+        public CaseNumber GetAdhocCaseNumber(ICacheManager cacheManager, Guid processId)
+        {
+            return Stubs.MetadataStore.Children<CaseNumber>(processId).FirstOrDefault();
+        }
+    }
+}

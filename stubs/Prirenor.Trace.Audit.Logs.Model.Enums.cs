@@ -1,0 +1,13 @@
+// Stand-in for the missing product library Prirenor.Trace.Audit.Logs.Model.Enums: the kinds of audit
+// events.
+namespace Prirenor.Trace.Audit.Logs.Model.Enums
+{
+    public partial class EventSubType
+    {
+        public enum SystemChanges
+        {
+            SystemStarted,
+            SystemStopped
+        }
+    }
+}

@@ -1,0 +1,148 @@
+// Stand-in for the missing product library Prirenor.Web.RestServices.Framework.GenericRestHandler: the
+// generic REST handler. It keeps a table of REST resources (verb + path template such as
+// "Authentication/PrirenorConfig" or "Multilanguage/{culture}"), finds the one a request names,
+// checks that the caller is signed in unless the resource is open, runs it and answers JSON.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Web;
+using Newtonsoft.Json;
+using PrireNor.Authentication.ExceptionManagement;
+using PrireNor.Defs;
+using PrireNor.Web.Services.Rest.Base;
+using Prirenor.Injection.Attributes;
+using Prirenor.Web.RestServices.Framework.GenericRestHandler.Interfaces;
+using Prirenor.Web.RestServices.Framework.GenericRestHandler.Models;
+using Prirenor.Web.RestServices.Framework.Security;
+
+namespace Prirenor.Web.RestServices.Framework.GenericRestHandler
+{
+    /// <summary>One call of a REST resource: the request, the values of the template's {names}, the caller.</summary>
+    public partial class RestResourceCall
+    {
+        public HttpRequestModel Request { get; set; }
+
+        public Dictionary<string, string> Values { get; set; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
+        public ICredential Credential { get; set; }
+
+        public HttpContext Context => (Request?.CustomRequestModel as BasicRequestInfo)?.FullHttpContext ?? HttpContext.Current;
+
+        /// <summary>A template value, else a query-string or form value of that name.</summary>
+        public string this[string name]
+        {
+            get
+            {
+                string value;
+                if (Values.TryGetValue(name, out value)) return value;
+                return Request?.QueryString?.Value?[name] ?? (Request?.HttpMethod == "GET" ? null : Request?.Form?.Value?[name]);
+            }
+        }
+    }
+
+    /// <summary>A REST resource: verb, path template, whether anonymous callers may run it, and what it does.</summary>
+    public partial class RestResource
+    {
+        public string HttpMethod { get; set; }
+
+        public string Template { get; set; }
+
+        public bool AllowAnonymous { get; set; }
+
+        public Func<RestResourceCall, object> Execute { get; set; }
+
+        internal bool Matches(string method, string[] segments, Dictionary<string, string> values)
+        {
+            if (!string.Equals(HttpMethod, method, StringComparison.OrdinalIgnoreCase)) return false;
+            var parts = Template.Trim('/').Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length != segments.Length) return false;
+            for (var i = 0; i < parts.Length; i++)
+            {
+                if (parts[i].StartsWith("{") && parts[i].EndsWith("}"))
+                {
+                    values[parts[i].Substring(1, parts[i].Length - 2)] = segments[i];
+                }
+                else if (!string.Equals(parts[i], segments[i], StringComparison.OrdinalIgnoreCase))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+    }
+
+    [DefaultInterfaceImplementation(LifetimeScope = LifetimeScopeType.Singleton)]
+    public partial class RestServicesHandler : IRestServicesHandler
+    {
+        private static readonly List<RestResource> _resources = new List<RestResource>();
+
+        static RestServicesHandler()
+        {
+            RegisterBuiltInResources();
+        }
+
+        /// <summary>The resources that the handler serves.</summary>
+        public static IReadOnlyList<RestResource> Resources
+        {
+            get { lock (_resources) { return _resources.ToList(); } }
+        }
+
+        public static void Register(string httpMethod, string template, bool allowAnonymous, Func<RestResourceCall, object> execute)
+        {
+            lock (_resources)
+            {
+                _resources.Add(new RestResource { HttpMethod = httpMethod, Template = template, AllowAnonymous = allowAnonymous, Execute = execute });
+            }
+        }
+
+        static partial void RegisterBuiltInResources();
+
+        public HttpResponseModel ProcessRequest(HttpRequestModel request, IRestAuthorizationFilter authorizationFilter, IBaseHandlerController handler)
+        {
+            var method = string.IsNullOrEmpty(request.HttpMethod) ? "GET" : request.HttpMethod.ToUpperInvariant();
+            var segments = (request.UrlPath ?? string.Empty).Trim('/').Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+
+            var call = new RestResourceCall { Request = request };
+            var resource = Resources.FirstOrDefault(r =>
+            {
+                call.Values.Clear();
+                return r.Matches(method, segments, call.Values);
+            });
+
+            if (resource == null)
+            {
+                return Json(404, new
+                {
+                    status = "error",
+                    code = "RESOURCE_NOT_FOUND",
+                    message = "No REST resource answers " + method + " " + request.UrlPath
+                });
+            }
+
+            call.Credential = authorizationFilter?.GetCredential(request);
+            if (!resource.AllowAnonymous && (authorizationFilter == null || !authorizationFilter.IsAuthorized(request)))
+            {
+                throw new UIAuthenticationException("the user is not authenticated");
+            }
+
+            return Json(200, resource.Execute(call));
+        }
+
+        /// <summary>A JSON answer; a status other than 200 is set on the HTTP response directly.</summary>
+        private static HttpResponseModel Json(int statusCode, object value)
+        {
+            if (statusCode != 200 && HttpContext.Current != null)
+            {
+                HttpContext.Current.Response.StatusCode = statusCode;
+            }
+            var text = value as string ?? JsonConvert.SerializeObject(value);
+            return new HttpResponseModel
+            {
+                StatusCode = statusCode,
+                ContentType = "application/json",
+                Content = Encoding.UTF8.GetBytes(text)
+            };
+        }
+    }
+}
