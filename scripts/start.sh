@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Starts the program: installs what the host needs (Debian packages), builds, starts MariaDB with the
 # schema, then serves src/ through fastcgi-mono-server4 behind nginx on 127.0.0.1:$PORT.
-# Settings (environment): PORT (8090), FCGIPORT (9090), DBPORT (3307, as in src/Web.config's DSNDB).
+# Settings (environment): PORT (8090), FCGIPORT (9090); MariaDB listens at the port of src/Web.config's DSNDB.
 # Everything runs in the background; scripts/stop.sh stops it. Logs and state: .run/
 set -euo pipefail
 cd "$(dirname "$0")/.."
@@ -9,7 +9,7 @@ ROOT=$PWD
 RUN=$ROOT/.run
 PORT=${PORT:-8090}
 FCGIPORT=${FCGIPORT:-9090}
-DBPORT=${DBPORT:-3307}
+DBPORT=$(sed -n 's/.*key="DSNDB".*Port=\([0-9]*\);.*/\1/p' src/Web.config)
 mkdir -p "$RUN"
 
 need=()
@@ -35,7 +35,8 @@ mariadbd --no-defaults --user=root --datadir="$RUN/db" --socket="$RUN/db.sock" -
   --bind-address=127.0.0.1 --pid-file="$RUN/db.pid" >"$RUN/db.log" 2>&1 &
 for _ in $(seq 60); do [ -S "$RUN/db.sock" ] && break; sleep 0.5; done
 mariadb --no-defaults -S "$RUN/db.sock" -u root <<SQL
-CREATE DATABASE IF NOT EXISTS privato;
+DROP DATABASE IF EXISTS privato;
+CREATE DATABASE privato;
 CREATE USER IF NOT EXISTS 'privato'@'localhost' IDENTIFIED BY 'privato';
 CREATE USER IF NOT EXISTS 'privato'@'127.0.0.1' IDENTIFIED BY 'privato';
 GRANT ALL ON privato.* TO 'privato'@'localhost';
@@ -76,5 +77,5 @@ MONO_IOMAP=all fastcgi-mono-server4 /applications=/:"$ROOT/src" /socket=tcp:127.
   >"$RUN/fastcgi.log" 2>&1 &
 echo $! > "$RUN/fastcgi.pid"
 nginx -c "$RUN/nginx.conf" >"$RUN/nginx.log" 2>&1 &
-for _ in $(seq 60); do curl -s -o /dev/null "http://127.0.0.1:$PORT/" && break; sleep 0.5; done
+for _ in $(seq 120); do (exec 3<>/dev/tcp/127.0.0.1/"$FCGIPORT") 2>/dev/null && break; sleep 0.5; done
 echo "Serving src/ at http://127.0.0.1:$PORT/ (logs in .run/)"

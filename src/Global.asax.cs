@@ -91,7 +91,9 @@ namespace PrivaTo
                 // Registering the load-time event handler
                 AppDomain.CurrentDomain.AssemblyResolve += CurrentDomain_AssemblyResolve;
 
-                AppDomain.MonitoringIsEnabled = true;
+                // Mono, the host here, has no AppDomain resource monitoring (its setter throws).
+                if (Type.GetType("Mono.Runtime") == null)
+                    AppDomain.MonitoringIsEnabled = true;
 
                 // Async application_start
                 var applicationAsyncTasks = ApplicationStartAsync();

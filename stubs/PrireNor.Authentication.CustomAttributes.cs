@@ -9,3 +9,22 @@ namespace PrireNor.Authentication.CustomAttributes
     {
     }
 }
+
+namespace PrireNor.Authentication.CustomAttributes
+{
+    using System;
+    using System.Linq;
+    using Prirenor.Metadata;
+
+    /// <summary>The administration pages whose permission an action needs (checked by IAuthorizationHandlerFacade.ValidatePageAuthorization).</summary>
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Method, AllowMultiple = true)]
+    public partial class AuthorizedPagesAttribute : Attribute
+    {
+        public AuthorizedPagesAttribute(params AuthorizationPages[] pages)
+        {
+            Pages = pages ?? new AuthorizationPages[0];
+        }
+
+        public AuthorizationPages[] Pages { get; }
+    }
+}

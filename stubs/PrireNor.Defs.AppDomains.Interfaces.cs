@@ -20,3 +20,27 @@ namespace PrireNor.Defs.AppDomains.Interfaces
         }
     }
 }
+
+namespace PrireNor.Defs.AppDomains.Interfaces
+{
+    using System.Globalization;
+    using System.Linq;
+    using Newtonsoft.Json.Linq;
+
+    public partial interface IResourceCatalog
+    {
+        string GetResourceOrDefault(string key, string defaultValue);
+    }
+
+    public partial class ResourceCatalog
+    {
+        /// <summary>The text of a resource key in the UI culture's language (seed "resources"), else the default.</summary>
+        public string GetResourceOrDefault(string key, string defaultValue)
+        {
+            var language = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
+            var groups = (Stubs.SeedData.Root["resources"] as JObject)?.Properties().Select(p => p.Value as JObject) ?? Enumerable.Empty<JObject>();
+            var text = groups.Select(g => (string)g?[language]?[key]).FirstOrDefault(t => t != null);
+            return text ?? defaultValue;
+        }
+    }
+}

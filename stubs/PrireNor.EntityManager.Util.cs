@@ -13,3 +13,17 @@ namespace PrireNor.EntityManager.Util
         }
     }
 }
+
+namespace PrireNor.EntityManager.Util
+{
+    using System;
+
+    public static partial class PrirenorIdUtil
+    {
+        /// <summary>The id of the user with that guid; null when there is none.</summary>
+        public static int? GetUser(Guid guidUser)
+        {
+            return Stubs.Users.FindByGuid(guidUser)?.Id;
+        }
+    }
+}

@@ -68,3 +68,153 @@ namespace PrireNor.EntityManager
         }
     }
 }
+
+namespace PrireNor.EntityManager
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using Newtonsoft.Json.Linq;
+    using Prirenor.DA.Defs;
+
+    /// <summary>An attribute of an entity (seed "attributes": name, type, businessKey, relatedEntity, maxLength).</summary>
+    public partial class CAttribute
+    {
+        public int Id { get; set; }
+
+        public Guid GuidAttrib { get; set; }
+
+        public string Name { get; set; }
+
+        public string DisplayName { get; set; }
+
+        public EDataType Type { get; set; }
+
+        public int AttributeType { get; set; }
+
+        public int DisplayType { get; set; }
+
+        public int MaxLength { get; set; }
+
+        public bool BusinessKey { get; set; }
+
+        public CEntity RelatedEntity { get; set; }
+
+        public object Value { get; set; }
+
+        public CEntity Entity { get; set; }
+    }
+
+    /// <summary>An entity's definition, built from the seed entity (Stubs.EntityData).</summary>
+    public partial class CEntity
+    {
+        public int Id { get; set; }
+
+        public Guid GuidEnt { get; set; }
+
+        public Guid Guid => GuidEnt;
+
+        public string Name { get; set; }
+
+        public string DisplayName { get; set; }
+
+        public string CatalogName => Name;
+
+        public string Kind { get; set; }
+
+        public int IdAddForm { get; set; }
+
+        public int IdEditForm { get; set; }
+
+        public List<CAttribute> Attributes { get; set; } = new List<CAttribute>();
+
+        public CAttribute DisplayAttrib => Attributes.FirstOrDefault(a => a.BusinessKey) ?? Attributes.FirstOrDefault();
+
+        /// <summary>The attribute an xpath ("Entity.Attribute", "Attribute" or a/b/c) ends on; false when it has none.</summary>
+        public bool TryGetEMAttXPath(string xpath, out CAttribute attribute)
+        {
+            var entity = this;
+            attribute = null;
+            foreach (var part in (xpath ?? string.Empty).Split(new[] { '.', '/' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                if (entity == null)
+                {
+                    attribute = null;
+                    return false;
+                }
+
+                if (string.Equals(part, entity.Name, StringComparison.OrdinalIgnoreCase) && attribute == null)
+                {
+                    continue;
+                }
+
+                attribute = entity.Attributes.FirstOrDefault(a => string.Equals(a.Name, part, StringComparison.OrdinalIgnoreCase));
+                if (attribute == null)
+                {
+                    return false;
+                }
+
+                entity = attribute.RelatedEntity;
+            }
+
+            return attribute != null;
+        }
+
+        public CAttribute GetEMAttXPath(string xpath)
+        {
+            return TryGetEMAttXPath(xpath, out var attribute) ? attribute : throw new KeyNotFoundException("The entity " + Name + " has no attribute " + xpath);
+        }
+
+        internal static CEntity FromSeed(JObject definition, int depth = 0)
+        {
+            var entity = new CEntity
+            {
+                Id = (int?)definition["id"] ?? 0,
+                GuidEnt = Guid.Parse((string)definition["guid"]),
+                Name = (string)definition["name"],
+                DisplayName = (string)definition["displayName"] ?? (string)definition["name"],
+                Kind = (string)definition["kind"]
+            };
+            var index = 0;
+            foreach (var a in ((JArray)definition["attributes"] ?? new JArray()).OfType<JObject>())
+            {
+                index++;
+                var related = (string)a["relatedEntity"];
+                entity.Attributes.Add(new CAttribute
+                {
+                    Id = entity.Id * 1000 + index,
+                    GuidAttrib = Stubs.ProcessEngineGuid.For("attribute", entity.Name + "." + (string)a["name"]),
+                    Name = (string)a["name"],
+                    DisplayName = (string)a["displayName"] ?? (string)a["name"],
+                    Type = Enum.TryParse((string)a["type"] ?? "String", true, out EDataType type) ? type : EDataType.String,
+                    MaxLength = (int?)a["maxLength"] ?? 0,
+                    BusinessKey = (bool?)a["businessKey"] ?? false,
+                    RelatedEntity = related != null && depth < 3 && Stubs.EntityData.Definition(related) is JObject r ? FromSeed(r, depth + 1) : null,
+                    Entity = entity
+                });
+            }
+
+            return entity;
+        }
+    }
+
+    /// <summary>Reads entity definitions (by guid, id or name) from the seed entities.</summary>
+    public static partial class CEntityManager
+    {
+        public static CEntity GetEntity(Guid entity) => GetEntity(entity.ToString());
+
+        public static CEntity GetEntity(string nameOrGuid)
+        {
+            var definition = Stubs.EntityData.Definition(nameOrGuid) ?? throw new KeyNotFoundException("The entity " + nameOrGuid + " does not exist");
+            return CEntity.FromSeed(definition);
+        }
+
+        public static CEntity GetEntity(int idEntity)
+        {
+            var definition = Stubs.EntityData.Definitions().FirstOrDefault(d => (int?)d["id"] == idEntity) ?? throw new KeyNotFoundException("The entity " + idEntity + " does not exist");
+            return CEntity.FromSeed(definition);
+        }
+
+        public static int GetEntityIdFromGuid(Guid entity) => GetEntity(entity).Id;
+    }
+}

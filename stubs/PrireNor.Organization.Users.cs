@@ -41,6 +41,9 @@ namespace PrireNor.Organization.Users
         public DateTime CreatedOn { get; set; } = new DateTime(2026, 1, 1);
 
         public string DomainAndLogin => Domain + "\\" + Login;
+
+        /// <summary>Same as DomainAndLogin.</summary>
+        public string DomainAndUsername => DomainAndLogin;
     }
 
     /// <summary>A named organizational object (role, group, position, location, skill, area, organization).</summary>

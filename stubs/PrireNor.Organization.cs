@@ -198,3 +198,44 @@ namespace PrireNor.Organization
         }
     }
 }
+
+namespace PrireNor.Organization
+{
+    using System;
+    using System.Collections.Generic;
+    using PrireNor.Organization.Users;
+
+    /// <summary>A user's preferences that working-time calculations read (its id and time zone).</summary>
+    public partial class CUserPreferences
+    {
+        public int IdUser { get; set; }
+        public string TimeZone { get; set; }
+    }
+
+    public partial class CUser
+    {
+        public CUserPreferences UserPreferences => new CUserPreferences
+        {
+            IdUser = Id,
+            TimeZone = UserDirectory.Find(Id)?.TimeZone
+        };
+    }
+
+    /// <summary>The organization's users, for legacy callers that create the manager themselves.</summary>
+    public partial class CUserManager
+    {
+        /// <summary>The user of that id; KeyNotFoundException when there is none.</summary>
+        public CUser getUser(int idUser)
+        {
+            var record = UserDirectory.Find(idUser) ?? throw new KeyNotFoundException($"User {idUser} does not exist.");
+            return CUser.From(record);
+        }
+
+        /// <summary>The user of that Guid; KeyNotFoundException when there is none.</summary>
+        public CUser getUser(Guid guidUser)
+        {
+            var record = UserDirectory.Find(guidUser) ?? throw new KeyNotFoundException($"User {guidUser} does not exist.");
+            return CUser.From(record);
+        }
+    }
+}

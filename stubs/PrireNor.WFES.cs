@@ -161,3 +161,39 @@ namespace PrireNor.WFES
         public int? dataChangeset { get; set; }
     }
 }
+
+namespace PrireNor.WFES
+{
+    using System;
+    using System.Linq;
+    using PrireNor.Defs;
+    using Prirenor.Injection.Attributes;
+
+    /// <summary>Whether a user may open a case.</summary>
+    public partial interface ICaseAccessServices
+    {
+        bool IsAccessGranted(int idCase, ICredential credential);
+    }
+
+    /// <summary>A user may open a case he created or has (had) a workitem of; Admin users may open every case.</summary>
+    [DefaultInterfaceImplementation(LifetimeScope = LifetimeScopeType.Singleton)]
+    public partial class CaseAccessServices : ICaseAccessServices
+    {
+        public bool IsAccessGranted(int idCase, ICredential credential)
+        {
+            var record = Stubs.ProcessEngine.FindCase(idCase);
+            if (record == null || credential == null || credential.UserId <= 0)
+            {
+                return false;
+            }
+            var user = Stubs.Users.FindById(credential.UserId);
+            if (user == null || !user.Enabled)
+            {
+                return false;
+            }
+            return record.CreatorId == user.Id
+                   || record.WorkItems.Any(w => w.AssigneeId == user.Id)
+                   || user.Roles.Any(r => string.Equals(r, "Admin", StringComparison.OrdinalIgnoreCase));
+        }
+    }
+}

@@ -240,6 +240,13 @@ namespace PrireNor.Web.Interfaces.Authentication.OAuth2
             return user;
         }
 
+        /// <summary>Whether a client application has these keys.</summary>
+        public bool HasClient(string clientId, string clientSecret)
+        {
+            var app = FindByClientId(clientId);
+            return app != null && app.ClientSecret == clientSecret;
+        }
+
         private OAuth2ServerApp FindByClientId(string clientId)
         {
             return string.IsNullOrEmpty(clientId) ? null : Applications.Values.FirstOrDefault(a => a.ClientId == clientId);

@@ -164,3 +164,42 @@ namespace PrireNor.Web.Interfaces.BL
         }
     }
 }
+
+namespace PrireNor.Web.Interfaces.BL
+{
+    using System;
+    using Prirenor.Injection.Attributes;
+
+    /// <summary>Server/client date conversion by the user's time zone.</summary>
+    public partial interface IGlobalization
+    {
+        /// <summary>The server's local date expressed in the time zone (TimeZoneInfo id); unchanged when the zone is empty or unknown.</summary>
+        DateTime ServerDateToClientDateWithCulture(DateTime serverDate, string timeZone);
+    }
+
+    [DefaultInterfaceImplementation(LifetimeScope = LifetimeScopeType.Singleton)]
+    public partial class Globalization : IGlobalization
+    {
+        public DateTime ServerDateToClientDateWithCulture(DateTime serverDate, string timeZone)
+        {
+            if (string.IsNullOrEmpty(timeZone))
+            {
+                return serverDate;
+            }
+            try
+            {
+                var zone = TimeZoneInfo.FindSystemTimeZoneById(timeZone);
+                var local = serverDate.Kind == DateTimeKind.Unspecified ? DateTime.SpecifyKind(serverDate, DateTimeKind.Local) : serverDate;
+                return TimeZoneInfo.ConvertTime(local, zone);
+            }
+            catch (TimeZoneNotFoundException)
+            {
+                return serverDate;
+            }
+            catch (InvalidTimeZoneException)
+            {
+                return serverDate;
+            }
+        }
+    }
+}

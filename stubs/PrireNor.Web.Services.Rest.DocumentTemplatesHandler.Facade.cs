@@ -1,7 +1,7 @@
 // Stand-in for the missing product library PrireNor.Web.Services.Rest.DocumentTemplatesHandler.Facade:
 // the document templates (seed.json "documentTemplates", kept in memory): list, override by upload,
 // restore the original, and fill a template with a case's data ({caseId}, {process}, {created},
-// {creator}, {status} and the attributes of the case's entity row) into a PDF document.
+// {creator}, {status} and the attributes of the case's entity row, from the process engine) into a PDF document.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -130,10 +130,10 @@ namespace PrireNor.Web.Services.Rest.DocumentTemplatesHandler.Facade
             return text.Replace("\r\n", "\n").Split('\n').ToList();
         }
 
-        /// <summary>The values of a seed case: its own, its process's, its creator's and its entity row's.</summary>
+        /// <summary>The values of a case of the process engine: its own, its process's, its creator's and its entity row's.</summary>
         private static Dictionary<string, string> CaseValues(int caseId)
         {
-            var @case = Stubs.SeedData.Array("cases").FirstOrDefault(c => (int?)c["id"] == caseId);
+            var @case = Stubs.ProcessEngine.FindCase(caseId);
             if (@case == null)
             {
                 return null;
@@ -141,25 +141,25 @@ namespace PrireNor.Web.Services.Rest.DocumentTemplatesHandler.Facade
             var values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
             {
                 ["caseId"] = caseId.ToString(CultureInfo.InvariantCulture),
-                ["status"] = (string)@case["status"],
-                ["created"] = (string)@case["created"] ?? ((DateTime?)@case["created"])?.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture)
+                ["status"] = @case.Status,
+                ["created"] = @case.Created.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture)
             };
-            if (@case["created"]?.Type == JTokenType.Date)
-            {
-                values["created"] = ((DateTime)@case["created"]).ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture);
-            }
-            var process = Stubs.SeedData.Array("processes").FirstOrDefault(p => (int?)p["id"] == (int?)@case["process"]);
-            values["process"] = (string)process?["displayName"] ?? (string)process?["name"];
-            var creator = Stubs.SeedData.Array("users").FirstOrDefault(u => (int?)u["id"] == (int?)@case["creator"]);
+            var process = Stubs.ProcessEngine.FindProcess(@case.ProcessId);
+            values["process"] = process?.DisplayName ?? process?.Name;
+            var creator = Stubs.SeedData.Array("users").FirstOrDefault(u => (int?)u["id"] == @case.CreatorId);
             values["creator"] = (string)creator?["fullName"];
-            var entity = Stubs.SeedData.Array("entities").FirstOrDefault(e => (string)e["guid"] == (string)process?["entity"]);
-            var row = (entity?["rows"] as JArray)?.FirstOrDefault(r => (int?)r["surrogateKey"] == (int?)@case["surrogateKey"]) as JObject;
+            var rows = process == null ? null : Stubs.EntityData.Rows(process.EntityGuid.ToString());
+            var row = rows?.FirstOrDefault(r => (int?)r["surrogateKey"] == @case.SurrogateKey);
             if (row != null)
             {
                 foreach (var property in row.Properties())
                 {
-                    values[property.Name] = Convert.ToString(((JValue)property.Value).Value, CultureInfo.InvariantCulture);
+                    values[property.Name] = Convert.ToString((property.Value as JValue)?.Value, CultureInfo.InvariantCulture);
                 }
+            }
+            foreach (var pair in @case.Mapping)
+            {
+                if (!values.ContainsKey(pair.Key)) values[pair.Key] = Convert.ToString(pair.Value, CultureInfo.InvariantCulture);
             }
             return values;
         }

@@ -47,6 +47,13 @@ namespace PrireNor.Web.Services.WCF
     /// </summary>
     public partial class PrirenorServiceHostFactoryBase<T> : ServiceHostFactory
     {
+        /// <summary>The service named by the .svc (Service=), hosted as below.</summary>
+        public override ServiceHostBase CreateServiceHost(string constructorString, Uri[] baseAddresses)
+        {
+            var serviceType = System.Web.Compilation.BuildManager.GetType(constructorString, true, false);
+            return CreateServiceHost(serviceType, baseAddresses);
+        }
+
         protected override ServiceHost CreateServiceHost(Type serviceType, Uri[] baseAddresses)
         {
             var host = new ServiceHost(serviceType, baseAddresses);

@@ -336,3 +336,15 @@ namespace Prirenor.DA
         }
     }
 }
+
+namespace Prirenor.DA.Defs
+{
+    /// <summary>The data types of entity attributes.</summary>
+    public enum EDataType
+    {
+        Unknown, String, Text, ShortText, MediumText, LiteText, Alfanumeric, Char, Memo, Multilingual, vbText,
+        Int, Integer, SmallInt, SmallInteger, BigInt, BigInteger, Numeric, Decimal, Real, Float, Currency, Money, OracleNumber,
+        Bool, Boolean, TypeBool, Date, ADate, DateTime, Datetime, SmallDateTime, Guid,
+        Blob, Image, File, Files, Multioption, OptionMultiple
+    }
+}

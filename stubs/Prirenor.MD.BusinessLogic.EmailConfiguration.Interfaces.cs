@@ -8,6 +8,9 @@ namespace Prirenor.MD.BusinessLogic.EmailConfiguration.Interfaces
     public partial interface IEmailConfigurationFacade
     {
         EmailConfiguration GetEmailConfiguration();
+
+        /// <summary>Checks the configuration: a server name and a port in range.</summary>
+        Prirenor.MD.Metadata.Implementation.EmailConfiguration.Validators.Elements.EmailConfigurationValidationResult ValidateEmailConfiguration();
     }
 
     [DefaultInterfaceImplementation(LifetimeScope = LifetimeScopeType.Singleton)]
@@ -22,6 +25,21 @@ namespace Prirenor.MD.BusinessLogic.EmailConfiguration.Interfaces
                 Sender = CSettingsFactory.GetValue("SmtpSender", string.Empty),
                 EnableSsl = CSettingsFactory.GetValue("SmtpEnableSSL", false)
             };
+        }
+
+        public Prirenor.MD.Metadata.Implementation.EmailConfiguration.Validators.Elements.EmailConfigurationValidationResult ValidateEmailConfiguration()
+        {
+            var configuration = GetEmailConfiguration();
+            var result = new Prirenor.MD.Metadata.Implementation.EmailConfiguration.Validators.Elements.EmailConfigurationValidationResult();
+            if (System.Uri.CheckHostName(configuration.SmtpServer ?? string.Empty) == System.UriHostNameType.Unknown)
+            {
+                result.Errors.Add("SmtpServer is not a valid host name.");
+            }
+            if (configuration.SmtpPort <= 0 || configuration.SmtpPort > 65535)
+            {
+                result.Errors.Add("SmtpPort is not a valid port.");
+            }
+            return result;
         }
     }
 }

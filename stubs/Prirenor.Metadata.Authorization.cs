@@ -29,3 +29,20 @@ namespace Prirenor.Metadata.Authorization
         Execute
     }
 }
+
+namespace Prirenor.Metadata.Authorization
+{
+    /// <summary>Marks an action with the kind of object it reads or changes and the permission it needs on it.</summary>
+    [System.AttributeUsage(System.AttributeTargets.Class | System.AttributeTargets.Method, AllowMultiple = true)]
+    public partial class AuthorizationObjectAttribute : System.Attribute
+    {
+        public AuthorizationObjectAttribute(AuthorizationObjectType objectType, AuthorizationPermissionType permissionType)
+        {
+            ObjectType = objectType;
+            PermissionType = permissionType;
+        }
+
+        public AuthorizationObjectType ObjectType { get; }
+        public AuthorizationPermissionType PermissionType { get; }
+    }
+}

@@ -130,3 +130,56 @@ namespace Prirenor.Metadata.Interfaces
         }
     }
 }
+
+namespace Prirenor.Metadata.Interfaces
+{
+    using System.Collections.Generic;
+    using System.Linq;
+    using Newtonsoft.Json.Linq;
+
+    public partial interface IMetadataManager
+    {
+        /// <summary>The objects of the types that a JSON query selects: {"select":[{"type":"Name","data":"*"}]}.</summary>
+        List<T> GetByQuery<T>(string query);
+    }
+
+    public partial class MetadataManager
+    {
+        public List<T> GetByQuery<T>(string query)
+        {
+            var selects = JObject.Parse(query)["select"] as JArray ?? new JArray();
+            return selects.Any(s => (string)s["type"] == typeof(T).Name) ? Stubs.MetadataStore.All<T>() : new List<T>();
+        }
+    }
+}
+
+namespace Prirenor.Metadata.Interfaces
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using Prirenor.Metadata.BusinessRules;
+    using Prirenor.Metadata.Cache;
+
+    public partial interface IMetadataManager
+    {
+        /// <summary>The rules of a kind (the library rules of the seed data).</summary>
+        List<Rule> GetRuleByType(RuleType ruleType);
+
+        /// <summary>A rule by id; throws KeyNotFoundException when there is none.</summary>
+        Rule GetRuleById(Guid ruleId, ICacheManager cacheManager);
+    }
+
+    public partial class MetadataManager
+    {
+        public List<Rule> GetRuleByType(RuleType ruleType)
+        {
+            return Stubs.MetadataStore.All<Rule>().Where(r => r.RuleType == ruleType).OrderBy(r => r.CatalogName).ToList();
+        }
+
+        public Rule GetRuleById(Guid ruleId, ICacheManager cacheManager)
+        {
+            return Stubs.MetadataStore.Get<Rule>(ruleId) ?? throw new KeyNotFoundException("The rule " + ruleId + " does not exist");
+        }
+    }
+}

@@ -112,3 +112,97 @@ namespace Prirenor.Metadata
         }
     }
 }
+
+namespace Prirenor.Metadata
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using Prirenor.Metadata.BusinessRules;
+
+    /// <summary>A metadata object as the catalog names it.</summary>
+    public partial class MetadataObjectAdapter
+    {
+        public Guid Id { get; set; }
+
+        public string CatalogName { get; set; }
+
+        public string DisplayName { get; set; }
+
+        public string Description { get; set; }
+    }
+
+    /// <summary>The family (library) a rule belongs to.</summary>
+    public partial class RuleFamily : MetadataObjectAdapter
+    {
+    }
+
+    /// <summary>A rule parameter: its name, description and data type.</summary>
+    public partial class Param
+    {
+        public string Name { get; set; }
+
+        public string Description { get; set; }
+
+        public RuleDataType Type { get; set; }
+    }
+
+    /// <summary>A business rule of the rule library (seed data key "libraryRules").</summary>
+    public partial class Rule : MetadataObjectAdapter
+    {
+        public RuleType RuleType { get; set; } = RuleType.Library;
+
+        public RuleFamily Family { get; set; }
+
+        public List<Param> Params { get; set; } = new List<Param>();
+
+        public RuleDataType ReturnType { get; set; }
+
+        /// <summary>What the stand-in rule engine computes: sum, concat or json.</summary>
+        public string Operation { get; set; }
+
+        internal static void SeedMetadataStore()
+        {
+            foreach (var seed in Stubs.SeedData.Array("libraryRules"))
+            {
+                var rule = new Rule
+                {
+                    Id = Guid.Parse((string)seed["guid"]),
+                    CatalogName = (string)seed["name"],
+                    DisplayName = (string)seed["displayName"],
+                    Description = (string)seed["description"],
+                    Family = new RuleFamily { Id = Stubs.ProcessEngineGuid.For("ruleFamily", (string)seed["family"]), CatalogName = (string)seed["family"], DisplayName = (string)seed["family"] },
+                    ReturnType = ParseType((string)seed["returnType"]),
+                    Operation = (string)seed["operation"],
+                    Params = (seed["params"] ?? new Newtonsoft.Json.Linq.JArray()).Select(p => new Param
+                    {
+                        Name = (string)p["name"],
+                        Description = (string)p["description"] ?? string.Empty,
+                        Type = ParseType((string)p["type"])
+                    }).ToList()
+                };
+                Stubs.MetadataStore.Put(rule, rule.Id);
+            }
+        }
+
+        private static RuleDataType ParseType(string text)
+        {
+            return Enum.TryParse(text ?? "String", true, out RuleDataType type) ? type : RuleDataType.String;
+        }
+    }
+}
+
+namespace Stubs
+{
+    /// <summary>Stable guids for seed objects named by text.</summary>
+    public static partial class ProcessEngineGuid
+    {
+        public static System.Guid For(string kind, string name)
+        {
+            using (var md5 = System.Security.Cryptography.MD5.Create())
+            {
+                return new System.Guid(md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(kind + ":" + name)));
+            }
+        }
+    }
+}

@@ -34,3 +34,15 @@ namespace Prirenor.Trace.Audit.Logs.Model.Business
         }
     }
 }
+
+namespace Prirenor.Trace.Audit.Logs.Model.Business
+{
+    /// <summary>An administrator's activity: what was done (detail, JSON), by whom.</summary>
+    public partial class AdministratorActivityEvent : AuditEvent
+    {
+        public AdministratorActivityEvent(string subType, string detail, string userName, string domain)
+            : base(subType, detail, userName, domain)
+        {
+        }
+    }
+}

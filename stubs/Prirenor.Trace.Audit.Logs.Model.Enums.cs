@@ -11,3 +11,12 @@ namespace Prirenor.Trace.Audit.Logs.Model.Enums
         }
     }
 }
+
+namespace Prirenor.Trace.Audit.Logs.Model.Enums
+{
+    public partial class EventSubType
+    {
+        /// <summary>The sub-type of an administrator's activity (e.g. running health checks).</summary>
+        public const string AdministratorActivity = "AdministratorActivity";
+    }
+}

@@ -96,7 +96,10 @@ namespace Prirenor.Web.RestServices.Framework.GenericRestHandler
             }
         }
 
-        static partial void RegisterBuiltInResources();
+        private static void RegisterBuiltInResources()
+        {
+            PrireNor.Web.Services.Rest.RestResources.Base.RestResources.RegisterDefaults();
+        }
 
         public HttpResponseModel ProcessRequest(HttpRequestModel request, IRestAuthorizationFilter authorizationFilter, IBaseHandlerController handler)
         {
@@ -112,11 +115,21 @@ namespace Prirenor.Web.RestServices.Framework.GenericRestHandler
 
             if (resource == null)
             {
-                return Json(404, new
+                // Answered here rather than thrown: the host's JSON error page needs
+                // HttpResponse.HeadersWritten, which Mono's System.Web lacks.
+                var notFound = new Prirenor.Web.RestServices.Framework.RestException.RestResourceNotFoundException(
+                    "No REST resource answers " + method + " " + request.UrlPath);
+                var httpContext = call.Context;
+                if (httpContext != null)
                 {
-                    status = "error",
-                    code = "RESOURCE_NOT_FOUND",
-                    message = "No REST resource answers " + method + " " + request.UrlPath
+                    httpContext.Response.StatusCode = notFound.StatusCode;
+                }
+                return Json(new Dictionary<string, object>
+                {
+                    ["status"] = "error",
+                    ["code"] = notFound.JsonCode,
+                    ["type"] = notFound.GetType().Name,
+                    ["message"] = notFound.Message
                 });
             }
 
@@ -126,20 +139,14 @@ namespace Prirenor.Web.RestServices.Framework.GenericRestHandler
                 throw new UIAuthenticationException("the user is not authenticated");
             }
 
-            return Json(200, resource.Execute(call));
+            return Json(resource.Execute(call));
         }
 
-        /// <summary>A JSON answer; a status other than 200 is set on the HTTP response directly.</summary>
-        private static HttpResponseModel Json(int statusCode, object value)
+        private static HttpResponseModel Json(object value)
         {
-            if (statusCode != 200 && HttpContext.Current != null)
-            {
-                HttpContext.Current.Response.StatusCode = statusCode;
-            }
             var text = value as string ?? JsonConvert.SerializeObject(value);
             return new HttpResponseModel
             {
-                StatusCode = statusCode,
                 ContentType = "application/json",
                 Content = Encoding.UTF8.GetBytes(text)
             };

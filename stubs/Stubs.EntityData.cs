@@ -72,3 +72,55 @@ namespace Stubs
         }
     }
 }
+
+namespace Stubs
+{
+    public static partial class EntityData
+    {
+        /// <summary>The entity's definition (name, guid, kind, attributes, actions) without its rows; null when unknown.</summary>
+        public static JObject Definition(string nameOrGuid)
+        {
+            lock (_lock)
+            {
+                var entity = Find(nameOrGuid);
+                if (entity == null)
+                {
+                    return null;
+                }
+                var copy = (JObject)entity.DeepClone();
+                copy.Remove("rows");
+                return copy;
+            }
+        }
+
+        /// <summary>The definitions of every entity (without rows).</summary>
+        public static List<JObject> Definitions()
+        {
+            lock (_lock)
+            {
+                return Entities.Select(e => (string)e["guid"]).ToList().Select(Definition).ToList();
+            }
+        }
+
+        /// <summary>One row by surrogate key (a copy), or null.</summary>
+        public static JObject Row(string nameOrGuid, long surrogateKey)
+        {
+            return Rows(nameOrGuid)?.FirstOrDefault(r => (long?)r["surrogateKey"] == surrogateKey);
+        }
+
+        /// <summary>The entity that has an action of that guid, with the action; null when none has it.</summary>
+        public static Tuple<JObject, JObject> FindAction(Guid actionGuid)
+        {
+            foreach (var entity in Definitions())
+            {
+                var action = (entity["actions"] as JArray ?? new JArray()).OfType<JObject>()
+                    .FirstOrDefault(a => Guid.TryParse((string)a["guid"], out var g) && g == actionGuid);
+                if (action != null)
+                {
+                    return Tuple.Create(entity, action);
+                }
+            }
+            return null;
+        }
+    }
+}

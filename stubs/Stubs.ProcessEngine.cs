@@ -90,8 +90,8 @@ namespace Stubs
         public bool IsOpen => Status == "Open";
         public bool IsAborted => Status == "Aborted";
         public IEnumerable<WorkItemRecord> Pending => WorkItems.Where(w => w.IsPending);
-        /// <summary>The workflow instance id of the case (one workflow per case here).</summary>
-        public int WorkflowId => Id;
+        /// <summary>The workflow (definition) of the case: its process has one workflow, of the same id.</summary>
+        public int WorkflowId => ProcessId;
     }
 
     /// <summary>The process engine's processes, tasks, cases and workitems, in memory.</summary>
@@ -271,6 +271,20 @@ namespace Stubs
             return user?.Id ?? preferredUserId;
         }
 
+        private static int _reservedCaseId;
+
+        /// <summary>The next free case id (also for cases kept outside this engine, such as live
+        /// process cases, so that case ids never collide).</summary>
+        public static int NextCaseId()
+        {
+            lock (_lock)
+            {
+                EnsureLoaded();
+                _reservedCaseId = Math.Max(_reservedCaseId, _cases.Select(c => c.Id).DefaultIfEmpty(100).Max()) + 1;
+                return _reservedCaseId;
+            }
+        }
+
         private static long NextWorkItemId()
         {
             var max = _cases.SelectMany(c => c.WorkItems).Select(w => w.Id).DefaultIfEmpty(1000).Max();
@@ -305,7 +319,7 @@ namespace Stubs
                 }
                 var rec = new CaseRecord
                 {
-                    Id = _cases.Select(c => c.Id).DefaultIfEmpty(100).Max() + 1,
+                    Id = NextCaseId(),
                     ProcessId = process.Id,
                     CreatorId = creatorId,
                     Created = DateTime.Now,

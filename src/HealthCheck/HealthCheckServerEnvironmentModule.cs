@@ -9,6 +9,7 @@ using Prirenor.Settings;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Environment = System.Environment;
 
 namespace PrivaTo.HealthCheck
 {

@@ -20,7 +20,6 @@ using PrireNor.Web.Interfaces.AdhocProcesses;
 using PrireNor.Web.Interfaces.AdhocProcesses.Model;
 using Prirenor.Metadata.ProcessEngine.Assignations;
 using Prirenor.Metadata.Process.AdHoc;
-using Prirenor.Metadata.Cases;
 using LanguageExt;
 using Newtonsoft.Json.Linq;
 using PrireNor.Organization;
@@ -87,7 +86,7 @@ namespace PrivaTo.Rest.Controllers.AdhocProcesses {
             var credential = this.authenticationService.LoadCredential(HttpContext.Current);
             this.authorizationFacade.ValidatePageAuthorization(credential, MethodBase.GetCurrentMethod());
             var createdProcess = this.adhocProcessRestManager.Create(credential, process);
-            return Created(string.Format("{0}/{1}", Request.RequestUri, createdProcess.Id), createdProcess);
+            return Created(string.Format("{0}/{1}", Request.RequestUri, ((dynamic)createdProcess).Value), createdProcess);
         }
 
         /// <summary>
@@ -703,7 +702,7 @@ namespace PrivaTo.Rest.Controllers.AdhocProcesses {
             return this.ValidateModelAndExecute(() =>
             {
                 var createdGroup = this.adhocProcessRestManager.CreateAdhocGroup(userGroup);
-                return Created(string.Format("{0}/{1}", Request.RequestUri, createdGroup.Id), createdGroup);
+                return Created(string.Format("{0}/{1}", Request.RequestUri, ((dynamic)createdGroup).Id), createdGroup);
             });
         }
 
@@ -893,8 +892,8 @@ namespace PrivaTo.Rest.Controllers.AdhocProcesses {
         {
             var credential = this.authenticationService.LoadCredential(HttpContext.Current);
             this.authorizationFacade.ValidatePageAuthorization(credential, MethodBase.GetCurrentMethod());
-            var result = this.adhocProcessRestManager.DeleteAttributeFromProcess(credential, processId, attribute);
-            return Content(result.code, result.detail);
+            dynamic result = this.adhocProcessRestManager.DeleteAttributeFromProcess(credential, processId, attribute);
+            return Content((HttpStatusCode)result.Code, (object)result.Data);
         }
         /// <summary>
         /// Saves the collaborators.

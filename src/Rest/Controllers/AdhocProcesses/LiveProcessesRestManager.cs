@@ -1,7 +1,6 @@
 using Prirenor.Injection;
 using Prirenor.Metadata;
 using Prirenor.Metadata.Cache;
-using Prirenor.Metadata.Forms;
 using Prirenor.Metadata.Interfaces;
 using Prirenor.Metadata.Organization;
 using Prirenor.Metadata.ProcessEngine.Applications;

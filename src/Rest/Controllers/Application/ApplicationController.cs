@@ -9,8 +9,6 @@ using PrireNor.Defs.WFES;
 using Prirenor.Metadata;
 using Prirenor.Metadata.Authorization;
 using PrireNor.Web.Services.Rest.ApplicationHandler.Facade;
-using PrireNor.Web.Services.Rest.ApplicationHandler.Model;
-using PrireNor.Web.Services.Rest.ApplicationHandler.Model.ValueObject;
 using PrireNor.OAuth2.CustomAttributes;
 using PrivaTo.Rest.Controllers.ControllerUtil.Content;
 using PrireNor.Web.Services.Rest.AuthorizationHandler.Facade;

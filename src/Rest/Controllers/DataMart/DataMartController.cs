@@ -4,7 +4,6 @@ using PrireNor.Authentication.CustomAttributes;
 using PrireNor.OAuth2.CustomAttributes;
 using PrireNor.Web.Services.Rest.DataMartHandler;
 using PrivaTo.Rest.Controllers.ControllerUtil.Content;
-using PrivaTo.Rest.Controllers.ControllerUtil.RestContract;
 using PrivaTo.Rest.Controllers.ControllerUtil;
 
 namespace PrivaTo.Rest.Controllers.DataMart

@@ -95,7 +95,7 @@ namespace PrivaTo.Rest.Controllers.Diagnostics
         /// <returns>
         /// A object with the avilability tests configured
         /// </returns>
-        private HealthAnalyzer CreateAnalyzerFromDatabase()
+        internal HealthAnalyzer CreateAnalyzerFromDatabase()
         {
             //configuring alayzer with basic tests
             var analyzer = new HealthAnalyzer();

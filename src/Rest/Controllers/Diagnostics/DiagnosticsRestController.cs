@@ -56,7 +56,7 @@ namespace PrivaTo.Rest.Controllers.Diagnostics
         [Route("ServiceHealth")]
         public JsonContent ServiceHealth()
         {
-            List<HealthAnalyerItem> analyzerresult = CreateAnalyzerFromDatabase().Analyze();
+            List<HealthAnalyerItem> analyzerresult = Prirenor.Injection.ServiceLocator.GlobalLazyComponentForLegacyCode<DiagnosticsController>.Service.CreateAnalyzerFromDatabase().Analyze();
 
             return new JsonContent( Serialize(analyzerresult), null, "application/json");
         }

@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Web;
 using System.Web.Http;
 using PrivaTo.Rest.Controllers.DTO;
-using PrivaTo.Rest.Controllers.Security;
 using PrireNor.Configuration;
 using Prirenor.Metadata;
 using PrireNor.Authentication.CustomAttributes;

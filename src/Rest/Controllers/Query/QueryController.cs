@@ -7,7 +7,7 @@ using System.Web;
 using System.Web.Http;
 using PrireNor.Authentication;
 using PrireNor.Authentication.CustomAttributes;
-using PrireNor.Commons.Json;
+using PrireNor.OAuth2.CustomAttributes;
 using PrireNor.Defs;
 using PrireNor.Defs.QueryEngine;
 using PrireNor.UI.WFBase;
@@ -20,19 +20,14 @@ using PrireNor.Web.Services.Rest.QueryHandler.Serializer;
 using PrireNor.Web.Services.Rest.QueryHandler.ValueObject;
 using PrivaTo.Rest.Controllers.ControllerUtil;
 using PrivaTo.Rest.Controllers.ControllerUtil.Content;
-using PrivaTo.Rest.Controllers.ControllerUtil.Filters;
 using PrireNor.Web.Services.Rest.Base.ValueObject;
 using Prirenor.Metadata;
 using Prirenor.Metadata.Authorization;
 using Prirenor.Settings;
-using Prirenor.Web.RestServices.Framework.Json.Converters;
-using Prirenor.Web.RestServices.Framework.UnitOfWork;
-using Prirenor.Web.RestServices.Framework.Utils;
 using Prirenor.Web.RestServices.Framework.ValueObjects;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using NodeType = Prirenor.Web.RestServices.Framework.CoreEnums.NodeType;
-using Prirenor.Web.RestServices.Framework.Extensions;
 using PrireNor.Web.Services.Rest.QueryHandler.Model.ValueObject;
 
 

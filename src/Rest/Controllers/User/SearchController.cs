@@ -10,7 +10,6 @@ using PrireNor.OAuth2.Enums;
 using PrireNor.Web.Interfaces.Entities;
 using PrireNor.Web.Interfaces.Forms.Model;
 using PrireNor.Web.Interfaces.User;
-using PrivaTo.Rest.Services;
 using Prirenor.Catalog;
 using Prirenor.Injection;
 using Prirenor.Metadata.Entities.Searches;

@@ -8,7 +8,6 @@ using System.Web;
 using PrireNor.Authentication.Service;
 using PrireNor.OAuth2.Enums;
 using PrireNor.Web.Interfaces.Entities;
-using PrivaTo.Rest.Services;
 using Prirenor.Catalog;
 using Prirenor.Injection;
 using Prirenor.Metadata.Cache;

@@ -6,7 +6,7 @@ namespace PrivaTo.Rest.Controllers.Util
         public T result;
         public string errorReason;
 
-        public static RestResponseVo<T> GetRestResponseVo(T result, StatusEnum status, string errorReason = null)
+        public static RestResponseVo<T> GetRestResponseVo(T result, StatusEnum status = StatusEnum.Successful, string errorReason = null)
         {
             return new RestResponseVo<T>()
             {

@@ -5,6 +5,7 @@ using Prirenor.oData.Core.Query.Actions.Parsers;
 using Prirenor.oData.Core.Query.Actions.Parsers.Elements;
 using PrireNor.Defs.QueryEngine;
 using PrireNor.WFES.Query.Facade;
+using PrireNor.Web.Interfaces.QueryEngine.Model;
 using PrivaTo.Rest.oData.Exceptions;
 using PrireNor.Web.Services.Rest.QueryHandler.Util;
 using PrireNor.UI.WFBase;

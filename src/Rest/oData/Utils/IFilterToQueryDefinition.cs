@@ -1,4 +1,5 @@
 using PrireNor.WFES.Query.Facade;
+using PrireNor.Web.Interfaces.QueryEngine.Model;
 
 namespace PrivaTo.Rest.oData.Utils
 {

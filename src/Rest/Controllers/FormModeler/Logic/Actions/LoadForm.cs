@@ -1,5 +1,4 @@
 using System;
-using PrireNor.Defs.Render;
 using PrireNor.Web.Interfaces.AdhocProcesses;
 using Prirenor.Metadata.Forms;
 using Prirenor.Metadata.Process.AdHoc;

@@ -14,6 +14,7 @@ using Newtonsoft.Json.Linq;
 
 namespace PrivaTo.Rest.Controllers.FormModeler.Logic.Actions
 {
+    using Entity = Prirenor.Metadata.Entities.Entity;
     /// <summary>
     /// Answers a form designer's "expand node" request by returning the node's child fields and
     /// collections as JSON under the "children" parameter. Each child carries a display name, data

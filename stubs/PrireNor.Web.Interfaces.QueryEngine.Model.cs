@@ -1,0 +1,74 @@
+// Stand-in for the missing product library PrireNor.Web.Interfaces.QueryEngine.Model: query
+// definitions (search parameters, output XPaths, paging) that the query facades run over the
+// in-memory state.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using PrireNor.Defs.QueryEngine;
+
+namespace PrireNor.Web.Interfaces.QueryEngine.Model
+{
+    public enum SearchParameterKind
+    {
+        Exact,
+        ExactOrNull,
+        Approx,
+        Between
+    }
+
+    public partial class SearchParameter
+    {
+        public string Name { get; set; }
+        public SearchParameterKind Kind { get; set; }
+        public object Value { get; set; }
+        public object To { get; set; }
+        public bool Contains { get; set; }
+    }
+
+    /// <summary>The open end of a range search.</summary>
+    public static partial class NullRangeSearchParameter
+    {
+        public static readonly object NullValue = null;
+    }
+
+    public partial class QueryConfiguration
+    {
+        public int Page { get; set; } = 1;
+        public int PageSize { get; set; } = 20;
+        public bool AvoidPlans { get; set; }
+    }
+
+    public partial class QueryDefinition
+    {
+        public QueryConfiguration Configuration { get; } = new QueryConfiguration();
+        public List<SearchParameter> Parameters { get; } = new List<SearchParameter>();
+        public List<string> OutputXPaths { get; } = new List<string>();
+
+        public void AddExactSearchParameter(EQueryEngineInternalParam parameter, object value) => AddExactSearchParameter(parameter.ToString(), value);
+
+        public void AddExactSearchParameter(string parameter, object value) =>
+            Parameters.Add(new SearchParameter { Name = parameter, Kind = SearchParameterKind.Exact, Value = value });
+
+        public void AddExactOrNullSearchParameter(EQueryEngineInternalParam parameter, object value) =>
+            Parameters.Add(new SearchParameter { Name = parameter.ToString(), Kind = SearchParameterKind.ExactOrNull, Value = value });
+
+        public void AddApproxSearchParameter(EQueryEngineInternalParam parameter, object value, bool contains) =>
+            Parameters.Add(new SearchParameter { Name = parameter.ToString(), Kind = SearchParameterKind.Approx, Value = value, Contains = contains });
+
+        public void AddBetweenParameter(EQueryEngineInternalParam parameter, object from, object to) =>
+            Parameters.Add(new SearchParameter { Name = parameter.ToString(), Kind = SearchParameterKind.Between, Value = from, To = to });
+
+        public void AddOutputXPaths(EQueryEngineInternalParam xpath) => OutputXPaths.Add(xpath.ToString());
+
+        public void AddOutputXPaths(string xpath) => OutputXPaths.Add(xpath);
+
+        /// <summary>The value of the last parameter of that name (null when absent).</summary>
+        public SearchParameter Find(EQueryEngineInternalParam parameter) =>
+            Parameters.LastOrDefault(p => string.Equals(p.Name, parameter.ToString(), StringComparison.OrdinalIgnoreCase));
+    }
+
+    /// <summary>A query over the cases of the process engine.</summary>
+    public partial class CaseQueryDefinition : QueryDefinition
+    {
+    }
+}
