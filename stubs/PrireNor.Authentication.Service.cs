@@ -1279,3 +1279,88 @@ namespace PrireNor.Authentication.Service
         }
     }
 }
+
+namespace PrireNor.Authentication.Service
+{
+    using System;
+    using System.Web;
+    using PrireNor.Defs;
+    using PrireNor.Organization.Users;
+
+    public partial interface IAuthenticationService
+    {
+        /// <summary>The credential of the current request (HttpContext.Current); null without a session.</summary>
+        ICredential LoadCredential();
+
+        /// <summary>The XSRF token of the request's session; null without a session.</summary>
+        string GetXSRFToken(HttpContext context);
+
+        /// <summary>The credential of the user a user identity names (domain\login, login@domain, login or the user's GUID); null for nobody.</summary>
+        ICredential GetDomainAndUsernameByUserIdentity(string userIdentity);
+    }
+
+    public partial class AuthenticationService
+    {
+        public ICredential LoadCredential()
+        {
+            return ValidateRequest(HttpContext.Current);
+        }
+
+        public string GetXSRFToken(HttpContext context)
+        {
+            var credential = ValidateRequest(context);
+            return credential == null ? null : Stubs.Sessions.Get(credential.SessionId)?.XsrfToken;
+        }
+
+        public ICredential GetDomainAndUsernameByUserIdentity(string userIdentity)
+        {
+            var identity = (userIdentity ?? string.Empty).Trim();
+            if (identity.Length == 0)
+            {
+                return null;
+            }
+            Guid guid;
+            UserRecord user;
+            if (Guid.TryParse(identity, out guid))
+            {
+                user = UserDirectory.Find(guid);
+            }
+            else if (identity.Contains("\\"))
+            {
+                user = UserDirectory.Find(null, identity);
+            }
+            else if (identity.Contains("@"))
+            {
+                var at = identity.IndexOf('@');
+                user = UserDirectory.Find(identity.Substring(at + 1), identity.Substring(0, at))
+                    ?? UserDirectory.Find(null, identity.Substring(0, at));
+            }
+            else
+            {
+                user = UserDirectory.Find(null, identity);
+            }
+            return user == null ? null : new CCredential(user);
+        }
+    }
+}
+
+namespace PrireNor.Authentication.Service
+{
+    using System.Collections.Generic;
+    using PrireNor.Defs;
+
+    public partial interface IAuthenticationService
+    {
+        /// <summary>A credential of the user of that id, even when the user is disabled.</summary>
+        ICredential LoadCredentialNoValidateUserIsDisable(int idUser);
+    }
+
+    public partial class AuthenticationService
+    {
+        public ICredential LoadCredentialNoValidateUserIsDisable(int idUser)
+        {
+            var user = PrireNor.Organization.Users.UserDirectory.Find(idUser) ?? throw new KeyNotFoundException("The user " + idUser + " does not exist.");
+            return new PrireNor.Authentication.CCredential(user);
+        }
+    }
+}

@@ -42,3 +42,29 @@ namespace PrireNor.Configuration
         }
     }
 }
+
+namespace PrireNor.Configuration
+{
+    using Prirenor.Metadata.Configuration.Environment;
+
+    public partial interface IConfigurationManager
+    {
+        /// <summary>The current environment and its parameters (the upload limit from the
+        /// "UploadMaxFileSize" appSetting, 10 MB when unset).</summary>
+        Environment GetEnvironmentParams();
+    }
+
+    public partial class ConfigurationManager
+    {
+        public Environment GetEnvironmentParams()
+        {
+            int max;
+            var environment = new Environment { EnvironmentName = EnvironmentType.Development };
+            if (int.TryParse(Prirenor.Settings.CSettingsFactory.Settings["UploadMaxFileSize"], out max) && max > 0)
+            {
+                environment.Params.UploadMaxFileSize = max;
+            }
+            return environment;
+        }
+    }
+}

@@ -6,18 +6,6 @@ using Prirenor.Injection.Attributes;
 
 namespace PrireNor.Defs.BAEnvironment
 {
-    public enum EnvironmentType
-    {
-        Dev = 0,
-        Development = Dev,
-        Test = 1,
-        PreProduction = 2,
-        SandBox = 3,
-        Production = 4,
-        production = Production,
-        PRODUCTION = Production
-    }
-
     public partial class BusinessEnvironment
     {
         public string Name { get; set; }
@@ -43,5 +31,22 @@ namespace PrireNor.Defs.BAEnvironment
             }
             return new BusinessEnvironment { Name = string.IsNullOrWhiteSpace(name) ? "Dev" : name.Trim(), EnvType = type };
         }
+    }
+}
+
+namespace PrireNor.Defs
+{
+    /// <summary>The kind of environment (the callers compare BusinessEnvironment.EnvType with it under
+    /// "using PrireNor.Defs").</summary>
+    public enum EnvironmentType
+    {
+        Dev = 0,
+        Development = Dev,
+        Test = 1,
+        PreProduction = 2,
+        SandBox = 3,
+        Production = 4,
+        production = Production,
+        PRODUCTION = Production
     }
 }

@@ -243,3 +243,43 @@ namespace PrireNor.Defs
         }
     }
 }
+
+namespace PrireNor.Defs
+{
+    public partial interface ICredential
+    {
+        /// <summary>Whether the user holds the role of that id (the ids of the seed data's "roles").</summary>
+        bool IsInRole(int idRole);
+    }
+}
+
+namespace PrireNor.Defs
+{
+    using System.Reflection;
+    using System.Web;
+
+    /// <summary>
+    /// Host shims: HttpResponse.HeadersWritten and HttpContext.IsWebSocketRequest read through
+    /// reflection, because Mono's System.Web has neither member (a direct call fails to compile
+    /// at run time there). Mono keeps "headers sent" in a private field and has no WebSockets.
+    /// </summary>
+    public static partial class HttpHostExtensions
+    {
+        public static bool HeadersWritten(this HttpResponse response)
+        {
+            var property = typeof(HttpResponse).GetProperty("HeadersWritten", BindingFlags.Instance | BindingFlags.Public);
+            if (property != null)
+            {
+                return (bool)property.GetValue(response);
+            }
+            var field = typeof(HttpResponse).GetField("headers_sent", BindingFlags.Instance | BindingFlags.NonPublic);
+            return field != null && (bool)field.GetValue(response);
+        }
+
+        public static bool IsWebSocketRequest(this HttpContext context)
+        {
+            var property = typeof(HttpContext).GetProperty("IsWebSocketRequest", BindingFlags.Instance | BindingFlags.Public);
+            return property != null && (bool)property.GetValue(context);
+        }
+    }
+}

@@ -43,3 +43,35 @@ namespace PrireNor.EntityManager.EntityFacade
         }
     }
 }
+
+namespace PrireNor.EntityManager.EntityFacade
+{
+    using System.Collections.Generic;
+    using System.Linq;
+    using PrireNor.Defs.EntityManager.Entities;
+    using Prirenor.Injection.Attributes;
+
+    public partial interface IStakeHolderFacade
+    {
+        /// <summary>The user's stakeholders (seed "stakeholders") that are not disabled for him.</summary>
+        IEnumerable<StakeholderAssociatedUser> GetStakeHolderAssociatedUser(int idUser);
+    }
+
+    [DefaultInterfaceImplementation(LifetimeScope = LifetimeScopeType.Singleton)]
+    public partial class StakeHolderFacade : IStakeHolderFacade
+    {
+        public IEnumerable<StakeholderAssociatedUser> GetStakeHolderAssociatedUser(int idUser)
+        {
+            return new StakeHoldeManager().GetStakeHolderAssociatedUser(idUser).Where(s => !s.Disabled)
+                .Select(s => new StakeholderAssociatedUser
+                {
+                    IdUser = s.IdUser,
+                    IdStakeHolder = s.IdStakeHolder,
+                    Name = s.Name,
+                    GuidEntity = s.GuidEntity,
+                    IdEntity = PrireNor.WFES.ProcessEngine.ProcessEngineManager.EntityIdOf(s.GuidEntity),
+                    Disabled = s.Disabled
+                }).ToList();
+        }
+    }
+}

@@ -218,3 +218,27 @@ namespace PrireNor.EntityManager
         public static int GetEntityIdFromGuid(Guid entity) => GetEntity(entity).Id;
     }
 }
+
+namespace PrireNor.EntityManager
+{
+    using System.Collections.Generic;
+    using System.Linq;
+
+    public partial class CEntity
+    {
+        /// <summary>The attributes by id.</summary>
+        public Dictionary<int, CAttribute> AttributesID => Attributes.ToDictionary(a => a.Id);
+    }
+}
+
+namespace PrireNor.EntityManager
+{
+    using System;
+
+    public partial class CEntity
+    {
+        /// <summary>The kind of entity (from the seed entity's "kind"; Master when it has none).</summary>
+        public Prirenor.Interfaces.Entities.EntityType Type =>
+            Enum.TryParse(Kind ?? "Master", true, out Prirenor.Interfaces.Entities.EntityType type) ? type : Prirenor.Interfaces.Entities.EntityType.Master;
+    }
+}

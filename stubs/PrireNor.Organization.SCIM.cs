@@ -407,8 +407,7 @@ namespace PrireNor.Organization.SCIM
                 {
                     var token = path.Equals("emails.value", StringComparison.OrdinalIgnoreCase) || path.Equals("emails", StringComparison.OrdinalIgnoreCase)
                         ? json["emails"]?.FirstOrDefault()?["value"]
-                        : json.SelectToken(string.Join(".", path.Split('.').Select(p => json.Properties().Any() ? p : p)), false)
-                          ?? FindCaseInsensitive(json, path);
+                        : FindCaseInsensitive(json, path);
                     var actual = token == null || token.Type == JTokenType.Null ? null : token.ToString();
                     if (op == "pr")
                     {

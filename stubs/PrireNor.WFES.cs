@@ -197,3 +197,38 @@ namespace PrireNor.WFES
         }
     }
 }
+
+namespace PrireNor.WFES
+{
+    using System;
+    using System.Linq;
+
+    /// <summary>A process's definition as the workflow manager gives it (its case entity and the attribute
+    /// that relates the entity to the application).</summary>
+    public partial class CProcessDefinition
+    {
+        public int IdWfClass { get; set; }
+        public int IdEntity { get; set; }
+        public int IdRelatedAttribute { get; set; }
+
+        /// <summary>The process's case entity id (as a nullable value).</summary>
+        public int? GetProcessPV() => IdEntity;
+
+        public int GetProcessEntity_ApplicationRelatedAttribute() => IdRelatedAttribute;
+    }
+
+    public partial class CWorkflowManager
+    {
+        public static CWorkflowManager WfManager { get; } = new CWorkflowManager();
+
+        /// <summary>The definition of the process: its case entity (seed "entity") and, as related
+        /// attribute, the entity's business-key attribute.</summary>
+        public CProcessDefinition getProcessDefinition(int idWfClass)
+        {
+            var process = Stubs.ProcessEngine.GetProcess(idWfClass);
+            var entity = PrireNor.EntityManager.CEntityManager.GetEntity(process.EntityGuid);
+            var attribute = entity.Attributes.FirstOrDefault(a => a.BusinessKey) ?? entity.Attributes.First();
+            return new CProcessDefinition { IdWfClass = process.Id, IdEntity = entity.Id, IdRelatedAttribute = attribute.Id };
+        }
+    }
+}

@@ -267,3 +267,20 @@ namespace PrireNor.Web.Interfaces.AdhocProcesses.Model
         public string FileName { get; set; }
     }
 }
+
+namespace PrireNor.Web.Interfaces.AdhocProcesses.Model
+{
+    using System;
+
+    /// <summary>A case started from a process or a live process.</summary>
+    public partial class AdhocProcessInfo
+    {
+        public int IdCase { get; set; }
+        public string RadNumber { get; set; }
+        public Guid ProcessId { get; set; }
+        public string ProcessName { get; set; }
+        public long IdWorkItem { get; set; }
+        public string CurrentTask { get; set; }
+        public bool IsLiveProcess { get; set; }
+    }
+}

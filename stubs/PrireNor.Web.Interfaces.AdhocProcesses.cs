@@ -26,7 +26,8 @@ namespace PrireNor.Web.Interfaces.AdhocProcesses
     {
         ModifyLiveProcessDiagram,
         ViewLiveProcess,
-        DeleteLiveProcess
+        DeleteLiveProcess,
+        DataSchema
     }
 
     public partial interface ILiveProcessService
@@ -42,7 +43,8 @@ namespace PrireNor.Web.Interfaces.AdhocProcesses
         void MoveToPublished(ChangeStateVO state);
         void NewVersionOfProcess(ChangeStateVO state);
         List<Tuple<string, bool>> DeleteProcess(ICredential credential, Guid processId);
-        void ValidateAction(ICredential credential, Guid processId, LiveProcessAction action);
+        /// <summary>Checks that the action may be done on the process and returns the process.</summary>
+        AdhocProcess ValidateAction(ICredential credential, Guid processId, LiveProcessAction action);
         AdhocDataSchema GetAdhocDataSchema(Guid processId);
         bool IsWfUserEntity(Guid? entityId);
         AdhocAttibutesDependencesVO GetAttributeDependences(Guid processId, string attribute, AdhocDataSchema schema, AdhocDiagram diagram,
@@ -612,13 +614,14 @@ namespace PrireNor.Web.Interfaces.AdhocProcesses
             return result;
         }
 
-        public void ValidateAction(ICredential credential, Guid processId, LiveProcessAction action)
+        public AdhocProcess ValidateAction(ICredential credential, Guid processId, LiveProcessAction action)
         {
             var process = LiveProcessState.RequireProcess(processId);
-            if (action == LiveProcessAction.ModifyLiveProcessDiagram && process.State == ProcessState.Published)
+            if ((action == LiveProcessAction.ModifyLiveProcessDiagram || action == LiveProcessAction.DataSchema) && process.State == ProcessState.Published)
             {
                 throw new InvalidOperationException("A published live process cannot be modified; create a new version.");
             }
+            return process;
         }
 
         public AdhocDataSchema GetAdhocDataSchema(Guid processId)
@@ -742,6 +745,7 @@ namespace PrireNor.Web.Interfaces.AdhocProcesses
             LiveProcessState.RequireProcess(processId);
             schema.ProcessId = processId;
             LiveProcessState.Schemas[processId] = schema;
+            Stubs.MetadataStore.Put(schema, null, processId);
         }
     }
 
@@ -1236,6 +1240,216 @@ namespace PrireNor.Web.Interfaces.AdhocProcesses
                 });
             }
             return response;
+        }
+    }
+}
+
+namespace PrireNor.Web.Interfaces.AdhocProcesses
+{
+    using System;
+    using System.Linq;
+    using PrireNor.Authentication;
+    using PrireNor.Web.Interfaces.AdhocProcesses.Model;
+    using Prirenor.Injection.Attributes;
+
+    public partial interface IStartLiveProcessService
+    {
+        /// <summary>Starts a case of the process of that guid (a process of the engine, or a published
+        /// live process) for the credential's user.</summary>
+        AdhocProcessInfo Start(Guid processId, CCredential credential);
+    }
+
+    [DefaultInterfaceImplementation(LifetimeScope = LifetimeScopeType.Singleton)]
+    public partial class StartLiveProcessService : IStartLiveProcessService
+    {
+        public AdhocProcessInfo Start(Guid processId, CCredential credential)
+        {
+            if (credential == null) throw new ArgumentNullException(nameof(credential));
+            var process = Stubs.ProcessEngine.FindProcess(processId);
+            if (process != null)
+            {
+                var rec = Stubs.ProcessEngine.StartCase(process.Id, credential.UserId, 0, null, 10, null, credential.idOrganizationForNewCase);
+                var wi = rec.Pending.FirstOrDefault();
+                return new AdhocProcessInfo
+                {
+                    IdCase = rec.Id,
+                    RadNumber = rec.RadNumber,
+                    ProcessId = process.Guid,
+                    ProcessName = process.DisplayName,
+                    IdWorkItem = wi?.Id ?? 0,
+                    CurrentTask = wi != null ? Stubs.ProcessEngine.FindTask(wi.TaskId)?.DisplayName : null
+                };
+            }
+            var live = LiveProcessState.PublishedProcesses().FirstOrDefault(p => p.Id == processId)
+                       ?? throw new System.Collections.Generic.KeyNotFoundException("The process " + processId + " does not exist or is not published.");
+            var liveCase = new LiveProcessCase
+            {
+                IdCase = Stubs.ProcessEngine.NextCaseId(),
+                ProcessId = processId,
+                Creator = credential.UserId,
+                Created = DateTime.Now,
+                Status = "Open",
+                CurrentTask = "Start"
+            };
+            LiveProcessState.AddCase(liveCase);
+            return new AdhocProcessInfo
+            {
+                IdCase = liveCase.IdCase,
+                RadNumber = liveCase.IdCase.ToString(),
+                ProcessId = processId,
+                ProcessName = live.DisplayName,
+                CurrentTask = liveCase.CurrentTask,
+                IsLiveProcess = true
+            };
+        }
+    }
+}
+
+namespace PrireNor.Web.Interfaces.AdhocProcesses
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using Newtonsoft.Json.Linq;
+    using Prirenor.Injection.Attributes;
+    using Prirenor.Metadata.Process.AdHoc;
+
+    // The forms designer's side of the live-process services: summary forms, tasks by id, and the
+    // data model that a saved form defines.
+    public partial interface ILiveProcessService
+    {
+        /// <summary>The summary form of a live process, or null when it has none.</summary>
+        Form GetSummaryForm(Guid processId);
+    }
+
+    public partial class LiveProcessService
+    {
+        public Form GetSummaryForm(Guid processId)
+        {
+            var process = LiveProcessState.RequireProcess(processId);
+            return process.SummaryForm.HasValue ? Stubs.MetadataStore.Get<Form>(process.SummaryForm.Value) : null;
+        }
+    }
+
+    public partial interface ILiveProcessTaskService
+    {
+        /// <summary>A task of any live process, or null.</summary>
+        AdhocTask GetTask(Guid taskId);
+    }
+
+    public partial class LiveProcessTaskService
+    {
+        public AdhocTask GetTask(Guid taskId)
+        {
+            LiveProcessState.EnsureSeeded();
+            return LiveProcessState.Tasks.TryGetValue(taskId, out var task) ? task : null;
+        }
+    }
+
+    public partial interface ILiveProcessDataSchemaService
+    {
+        /// <summary>
+        /// Adds to the process's data schema a property for each data control of the form (a control whose
+        /// "type" is adhoc... and that binds an "xpath"; columns of a grid become "grid.column" properties),
+        /// stores the schema, and returns the form's JSON.
+        /// </summary>
+        string CreateDataModel(Guid processId, string form);
+    }
+
+    public partial class LiveProcessDataSchemaService
+    {
+        private static readonly Dictionary<string, AdhocPropertyType> ControlTypes = new Dictionary<string, AdhocPropertyType>(StringComparer.OrdinalIgnoreCase)
+        {
+            ["text"] = AdhocPropertyType.String,
+            ["textarea"] = AdhocPropertyType.Text,
+            ["number"] = AdhocPropertyType.Number,
+            ["money"] = AdhocPropertyType.Money,
+            ["date"] = AdhocPropertyType.Date,
+            ["boolean"] = AdhocPropertyType.Boolean,
+            ["combo"] = AdhocPropertyType.Entity,
+            ["suggest"] = AdhocPropertyType.Entity,
+            ["color"] = AdhocPropertyType.Color,
+            ["grid"] = AdhocPropertyType.Relation,
+            ["upload"] = AdhocPropertyType.File,
+            ["image"] = AdhocPropertyType.File
+        };
+
+        public string CreateDataModel(Guid processId, string form)
+        {
+            LiveProcessState.RequireProcess(processId);
+            var json = JObject.Parse(form);
+            var schema = FindBy(processId) ?? new AdhocDataSchema { ProcessId = processId };
+            AddProperties(json, null, schema);
+            UpdateSchemaDataModel(processId, schema);
+            Stubs.MetadataStore.Put(schema, null, processId);
+            return json.ToString(Newtonsoft.Json.Formatting.None);
+        }
+
+        private static void AddProperties(JToken token, string gridName, AdhocDataSchema schema)
+        {
+            if (token is JArray array)
+            {
+                foreach (var item in array) AddProperties(item, gridName, schema);
+                return;
+            }
+            if (!(token is JObject control)) return;
+            var type = (string)(control["type"] as JValue);
+            var xpath = (string)(control["xpath"] as JValue);
+            var childGrid = gridName;
+            if (type != null && type.StartsWith("adhoc", StringComparison.OrdinalIgnoreCase) && !string.IsNullOrWhiteSpace(xpath))
+            {
+                var isColumn = type.StartsWith("adhoccolumn", StringComparison.OrdinalIgnoreCase);
+                var kind = type.Substring(isColumn ? "adhoccolumn".Length : "adhoc".Length);
+                if (ControlTypes.TryGetValue(kind, out var propertyType))
+                {
+                    var name = isColumn && gridName != null ? gridName + "." + xpath : xpath;
+                    var property = schema.Properties.FirstOrDefault(p => p.Name == name);
+                    if (property == null)
+                    {
+                        property = new AdhocDataSchemaProperty { Name = name };
+                        schema.Properties.Add(property);
+                    }
+                    property.Type = propertyType;
+                    property.IsColumn = isColumn;
+                    property.DisplayName = (string)(control["displayName"] as JValue) ?? (string)(control["displayname"] as JValue) ?? property.DisplayName ?? xpath;
+                    if (control["relatedEntity"] is JValue related && Guid.TryParse((string)related, out var relatedEntity))
+                    {
+                        property.RelatedEntity = relatedEntity;
+                        property.Source = string.Equals((string)(control["source"] as JValue), "prirenor", StringComparison.OrdinalIgnoreCase)
+                            ? AdhocPropertySourceType.EntityAttribute : AdhocPropertySourceType.Local;
+                    }
+                    if (propertyType == AdhocPropertyType.Relation) childGrid = xpath;
+                }
+            }
+            foreach (var child in control.Properties())
+            {
+                if (child.Value is JObject || child.Value is JArray) AddProperties(child.Value, childGrid, schema);
+            }
+        }
+
+        /// <summary>Puts the live processes' data schemas in the metadata repository (under their process).</summary>
+        internal static void SeedMetadataStore()
+        {
+            LiveProcessState.EnsureSeeded();
+            foreach (var pair in LiveProcessState.Schemas)
+            {
+                Stubs.MetadataStore.Put(pair.Value, null, pair.Key);
+            }
+        }
+    }
+
+    /// <summary>The data sources that the forms designer offers: the ad hoc entities of the metadata.</summary>
+    public partial interface ILiveProcessData
+    {
+        List<AdhocEntity> GetDataSourceByAdhocEntities();
+    }
+
+    [DefaultInterfaceImplementation(LifetimeScope = LifetimeScopeType.Singleton)]
+    public partial class LiveProcessData : ILiveProcessData
+    {
+        public List<AdhocEntity> GetDataSourceByAdhocEntities()
+        {
+            return Stubs.MetadataStore.All<AdhocEntity>().OrderBy(e => e.DisplayName).ToList();
         }
     }
 }

@@ -120,26 +120,8 @@ namespace PrireNor.Web.Interfaces.Authentication.OAuth2
                     if (_applications == null)
                     {
                         _applications = new ConcurrentDictionary<Guid, OAuth2ServerApp>();
-                        foreach (var o in Stubs.SeedData.Array("oauth2Applications").OfType<JObject>())
+                        foreach (var app in PrireNor.OAuth2.Loader.OAuth2ApplicationsLoader.Load())
                         {
-                            var app = new OAuth2ServerApp
-                            {
-                                Id = Guid.TryParse((string)o["id"], out var id) ? id : Guid.NewGuid(),
-                                Name = (string)o["name"],
-                                Description = (string)o["description"],
-                                Website = (string)o["website"],
-                                ClientId = (string)o["clientId"],
-                                ClientSecret = (string)o["clientSecret"],
-                                AuthorizationGrantType = (string)o["grantTypes"],
-                                RedirectUri = (string)o["redirectUri"],
-                                RedirectUriStrategy = (string)o["redirectUriStrategy"] ?? CallbackUriStrategy.Exact,
-                                DefaultUserDomain = (string)o["defaultUserDomain"],
-                                DefaultUserName = (string)o["defaultUserName"],
-                                AllowedScope = new OAuth2Tools().ParseScopes((string)o["scopes"]),
-                                AccessTokenLifetimeInMinutes = (int?)o["accessTokenLifetimeInMinutes"] ?? DefaultLifetimeMinutes,
-                                TokenLifetimeType = TokenLifetimeTypeParser.ToType((string)o["tokenLifetimeType"]),
-                                IsNative = (bool?)o["isNative"] ?? false
-                            };
                             _applications[app.Id.Value] = app;
                         }
                     }

@@ -266,3 +266,31 @@ namespace PrireNor.Web.Interfaces.CaseResources
         }
     }
 }
+
+namespace PrireNor.Web.Interfaces.CaseResources
+{
+    using System;
+    using System.Linq;
+    using PrireNor.Web.Interfaces.CaseResources.Model;
+
+    public partial interface ICaseResourceRepository
+    {
+        /// <summary>Whether the case (or other parent, e.g. a plan) has discussions, comments or files.</summary>
+        bool HasDiscussionsOrComment(string globalParent);
+    }
+
+    public partial class CaseResourceRepository
+    {
+        public bool HasDiscussionsOrComment(string globalParent)
+        {
+            if (string.IsNullOrWhiteSpace(globalParent))
+            {
+                return false;
+            }
+            var parentCase = Stubs.CaseResourceStore.CaseOf(globalParent);
+            return Stubs.CaseResourceStore.All().Any(r => !r.Deleted && !(r is TagLabel) &&
+                (string.Equals(r.GlobalParent, globalParent, StringComparison.OrdinalIgnoreCase) ||
+                 (parentCase != null && Stubs.CaseResourceStore.CaseOf(r.GlobalParent)?.Id == parentCase.Id)));
+        }
+    }
+}

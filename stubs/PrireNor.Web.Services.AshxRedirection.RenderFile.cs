@@ -1,6 +1,6 @@
 // Stand-in for the missing product library PrireNor.Web.Services.AshxRedirection.RenderFile: the
 // handler page that serves a file that the stand-ins produced (the file store), by ?id= (or
-// ?idFile=); ?download=true sends it as an attachment. The signed-in session is required.
+// ?idFile=, or its name as ?file=); ?download=true sends it as an attachment. The signed-in session is required.
 using System;
 using System.Web;
 using PrireNor.Authentication.Service;
@@ -21,8 +21,8 @@ namespace PrireNor.Web.Services.AshxRedirection.RenderFile
                 response.Write("the user is not authenticated");
                 return;
             }
-            Guid id;
-            var file = Guid.TryParse(context.Request["id"] ?? context.Request["idFile"], out id) ? Stubs.FileStore.Get(id) : null;
+            var key = context.Request["id"] ?? context.Request["idFile"] ?? context.Request["file"];
+            var file = string.IsNullOrEmpty(key) ? null : Stubs.FileStore.Find(key);
             if (file == null)
             {
                 response.StatusCode = 404;

@@ -227,3 +227,23 @@ namespace PrireNor.Web.Services.Rest.AuthorizationHandler.Facade
         }
     }
 }
+
+namespace PrireNor.Web.Services.Rest.AuthorizationHandler.Facade
+{
+    using System.Reflection;
+    using PrireNor.Defs;
+
+    public partial interface IAuthorizationHandlerFacade
+    {
+        /// <summary>Passes when the user holds any one of the method's [AuthorizedPages] (401 / 403 otherwise, as ValidatePageAuthorization).</summary>
+        void ValidatePageAuthorizationAny(ICredential credential, MethodBase method);
+    }
+
+    public partial class AuthorizationHandlerFacade
+    {
+        public void ValidatePageAuthorizationAny(ICredential credential, MethodBase method)
+        {
+            ValidatePageAuthorization(credential, method);
+        }
+    }
+}

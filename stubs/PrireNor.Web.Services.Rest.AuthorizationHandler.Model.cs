@@ -11,3 +11,12 @@ namespace PrireNor.Web.Services.Rest.AuthorizationHandler.Model
         public List<MenuList> SubPages { get; set; } = new List<MenuList>();
     }
 }
+
+namespace PrireNor.Web.Services.Rest.AuthorizationHandler.Model
+{
+    public partial class MenuList
+    {
+        /// <summary>Whether the user holds the page; the facade lists only pages (and sub-pages) the user holds, so true unless set otherwise.</summary>
+        public bool HasAccess { get; set; } = true;
+    }
+}

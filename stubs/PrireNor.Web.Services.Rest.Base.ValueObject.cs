@@ -44,3 +44,20 @@ namespace PrireNor.Web.Services.Rest.Base.ValueObject
         public bool hasRecords(int i) => i >= 0 && i < PageSize && currentIndex(i) < TotalRecords;
     }
 }
+
+namespace PrireNor.Web.Services.Rest.Base.ValueObject
+{
+    /// <summary>A page of data (any list) with its paging figures.</summary>
+    public partial class DataPagedInfo
+    {
+        public DataPagedInfo(PaginationInfo pagInfo, object data)
+        {
+            PagInfo = pagInfo;
+            Data = data;
+        }
+
+        public PaginationInfo PagInfo { get; set; }
+
+        public object Data { get; set; }
+    }
+}

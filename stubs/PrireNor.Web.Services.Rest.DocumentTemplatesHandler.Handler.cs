@@ -22,7 +22,7 @@ namespace PrireNor.Web.Services.Rest.DocumentTemplatesHandler.Handler
         /// <summary>Fills the template (idTemplate or templateName) with the case (idCase) into a PDF document.</summary>
         GenerateTemplateResult GenerateCaseDocumentTemplate(HttpContext context);
 
-        /// <summary>Joins the stored files (files = comma-separated ids) into one PDF.</summary>
+        /// <summary>Joins the stored files (files = comma-separated ids or names, e.g. a generated document's name) into one PDF.</summary>
         PdfStream ConcatFilesToPDF(HttpContext context, out string contentDisposition);
 
         /// <summary>Puts every template in the global cache and lists them.</summary>
@@ -85,8 +85,7 @@ namespace PrireNor.Web.Services.Rest.DocumentTemplatesHandler.Handler
             var pages = new List<IEnumerable<string>>();
             foreach (var text in ids)
             {
-                Guid id;
-                var file = Guid.TryParse(text.Trim(), out id) ? Stubs.FileStore.Get(id) : null;
+                var file = Stubs.FileStore.Find(text.Trim());
                 if (file == null)
                 {
                     throw new ServiceArgumentException("The file " + text.Trim() + " does not exist.");

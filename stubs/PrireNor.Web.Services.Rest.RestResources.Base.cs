@@ -1,7 +1,7 @@
 // Stand-in for the missing product library PrireNor.Web.Services.Rest.RestResources.Base: the REST
 // resources that the generic REST handler serves: the login configuration
 // (GET Authentication/PrirenorConfig[?domain=], open) and the interface texts of a category in a
-// culture (GET Multilanguage/{category}/{culture}, open).
+// culture (GET Multilanguage/{category}/{culture}, open) and the signed-in caller (GET Session/User).
 using System.Collections.Generic;
 using System.Web;
 using PrireNor.Authentication.Service;
@@ -16,6 +16,21 @@ namespace PrireNor.Web.Services.Rest.RestResources.Base
         {
             RestServicesHandler.Register("GET", "Authentication/PrirenorConfig", true, PrirenorConfig);
             RestServicesHandler.Register("GET", "Multilanguage/{category}/{culture}", true, Multilanguage);
+            RestServicesHandler.Register("GET", "Session/User", false, SessionUser);
+        }
+
+        /// <summary>The signed-in caller (GET Session/User, for a signed-in session only).</summary>
+        public static object SessionUser(RestResourceCall call)
+        {
+            var credential = call.Credential;
+            return new Dictionary<string, object>
+            {
+                ["userId"] = credential.UserId,
+                ["userName"] = credential.UserName,
+                ["domain"] = credential.Domain,
+                ["fullName"] = credential.FullName,
+                ["culture"] = credential.Culture
+            };
         }
 
         public static object PrirenorConfig(RestResourceCall call)

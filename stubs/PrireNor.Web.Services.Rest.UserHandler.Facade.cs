@@ -254,15 +254,7 @@ namespace PrireNor.Web.Services.Rest.UserHandler.Facade
             {
                 AuthLogService.Write(credential.UserId, credential.Domain, credential.UserName, AuthenticationLogEventType.Logout, AuthenticationLogEventSubType.Success, logoutSource);
             }
-            // The session of the request's cookie ends; the answer carries no redirect (no identity provider to tell).
-            var cookie = context?.Request.Cookies[Stubs.Sessions.CookieName]?.Value;
-            var ended = Stubs.Sessions.End(cookie);
-            return new LogOutResponse
-            {
-                Logout = ended || credential == null || credential.UserId <= 0,
-                UserName = credential == null ? userIdentity : credential.Domain + "\\" + credential.UserName,
-                Message = ended ? "The session ended." : "There was no session to end."
-            };
+            return _authenticationService.LogOut(context, logoutSource, userIdentity);
         }
 
         public ArrayList GetDomains()

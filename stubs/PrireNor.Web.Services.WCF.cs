@@ -58,6 +58,7 @@ namespace PrireNor.Web.Services.WCF
         {
             var host = new ServiceHost(serviceType, baseAddresses);
             host.AddServiceEndpoint(typeof(T), new BasicHttpBinding(), string.Empty);
+            host.Description.Behaviors.Add(new UserCredentialsBehavior());
             var metadata = host.Description.Behaviors.Find<ServiceMetadataBehavior>();
             if (metadata == null)
             {
@@ -115,5 +116,95 @@ namespace PrireNor.Web.Services.WCF
 
         [OperationContract]
         string GetCaseInfo(int caseId);
+    }
+}
+
+namespace PrireNor.Web.Services.WCF
+{
+    using System;
+    using System.Collections.ObjectModel;
+    using System.ServiceModel;
+    using System.ServiceModel.Channels;
+    using System.ServiceModel.Description;
+    using System.ServiceModel.Dispatcher;
+    using System.Text;
+
+    /// <summary>
+    /// Secures a WCF service through user credentials: each call must carry an HTTP Basic
+    /// Authorization header ("domain\user" or "user", and the password) that the sign-in stand-in
+    /// accepts; otherwise the call gets a SOAP fault.
+    /// </summary>
+    public partial class UserCredentialsBehavior : IServiceBehavior, IDispatchMessageInspector
+    {
+        public void AddBindingParameters(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase,
+            Collection<ServiceEndpoint> endpoints, BindingParameterCollection bindingParameters)
+        {
+        }
+
+        public void ApplyDispatchBehavior(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase)
+        {
+            foreach (var dispatcher in serviceHostBase.ChannelDispatchers)
+            {
+                var channel = dispatcher as ChannelDispatcher;
+                if (channel == null) continue;
+                foreach (var endpoint in channel.Endpoints)
+                {
+                    if (endpoint.ContractName != "IMetadataExchange")
+                    {
+                        endpoint.DispatchRuntime.MessageInspectors.Add(this);
+                    }
+                }
+            }
+        }
+
+        public void Validate(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase)
+        {
+        }
+
+        public object AfterReceiveRequest(ref Message request, IClientChannel channel, InstanceContext instanceContext)
+        {
+            object value;
+            var http = request.Properties.TryGetValue(HttpRequestMessageProperty.Name, out value) ? value as HttpRequestMessageProperty : null;
+            var authorization = http?.Headers["Authorization"];
+            if (!IsValid(authorization))
+            {
+                throw new FaultException("the user is not authenticated");
+            }
+            return null;
+        }
+
+        public void BeforeSendReply(ref Message reply, object correlationState)
+        {
+        }
+
+        /// <summary>True for a Basic header whose user and password the sign-in stand-in accepts.</summary>
+        public static bool IsValid(string authorization)
+        {
+            if (string.IsNullOrEmpty(authorization) || !authorization.StartsWith("Basic ", StringComparison.OrdinalIgnoreCase))
+            {
+                return false;
+            }
+            string keys;
+            try
+            {
+                keys = Encoding.UTF8.GetString(Convert.FromBase64String(authorization.Substring(6).Trim()));
+            }
+            catch (FormatException)
+            {
+                return false;
+            }
+            var colon = keys.IndexOf(':');
+            if (colon <= 0)
+            {
+                return false;
+            }
+            var name = keys.Substring(0, colon);
+            var slash = name.IndexOf('\\');
+            var domain = slash > 0 ? name.Substring(0, slash) : null;
+            var login = slash > 0 ? name.Substring(slash + 1) : name;
+            PrireNor.Organization.Users.UserRecord user;
+            var response = PrireNor.Authentication.Service.AuthenticationService.CheckCredentials(domain, login, keys.Substring(colon + 1), out user);
+            return response != null && response.IsAuthenticate;
+        }
     }
 }

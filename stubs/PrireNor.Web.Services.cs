@@ -16,17 +16,19 @@ namespace PrireNor.Web.Services
     {
         public static int UserId(string login)
         {
-            var user = Stubs.SeedData.Array("users").FirstOrDefault(u => string.Equals((string)u["login"], login, StringComparison.OrdinalIgnoreCase));
+            var name = login ?? string.Empty;
+            var slash = name.IndexOf('\\');
+            var user = PrireNor.Organization.Users.UserDirectory.Find(slash > 0 ? name.Substring(0, slash) : null, slash > 0 ? name.Substring(slash + 1) : name);
             if (user == null)
             {
                 throw new ArgumentException("The user " + login + " does not exist.");
             }
-            return (int)user["id"];
+            return user.Id;
         }
 
         public static string UserLogin(int id)
         {
-            return (string)Stubs.SeedData.Array("users").FirstOrDefault(u => (int?)u["id"] == id)?["login"];
+            return PrireNor.Organization.Users.UserDirectory.Find(id)?.Login;
         }
 
         public static JObject Case(Stubs.CaseRecord rec)

@@ -35,3 +35,12 @@ namespace Prirenor.Metadata.Configuration.Environment
         public List<Environment> Environments { get; set; } = new List<Environment>();
     }
 }
+
+namespace Prirenor.Metadata.Configuration.Environment
+{
+    public partial class EnvironmentParams
+    {
+        /// <summary>The largest file that may be uploaded, in bytes.</summary>
+        public int UploadMaxFileSize { get; set; } = 10 * 1024 * 1024;
+    }
+}

@@ -183,3 +183,32 @@ namespace Prirenor.Metadata.Interfaces
         }
     }
 }
+
+namespace Prirenor.Metadata.Interfaces
+{
+    using System;
+    using System.Linq;
+    using Prirenor.Metadata.Cache;
+    using Prirenor.Metadata.Workportal;
+
+    public partial interface IMetadataManager
+    {
+        /// <summary>The icon of the object (process, collection...); null when it has none.</summary>
+        Icon GetIconByParentId(Guid parentId, ICacheManager cacheManager);
+    }
+
+    public partial class MetadataManager
+    {
+        /// <summary>The icon stored under the object; a process of the engine without one gets the
+        /// default process glyph.</summary>
+        public Icon GetIconByParentId(Guid parentId, ICacheManager cacheManager)
+        {
+            var icon = Stubs.MetadataStore.Children<Icon>(parentId).FirstOrDefault();
+            if (icon == null && Stubs.ProcessEngine.FindProcess(parentId) != null)
+            {
+                icon = new Icon { ParentId = parentId, Font = "bz-process" };
+            }
+            return icon;
+        }
+    }
+}

@@ -28,24 +28,28 @@ namespace Prirenor.Metadata.Process.AdHoc
         Gateway
     }
 
+    /// <summary>The kind of a data-schema property; its JSON name is the designer's control type.</summary>
+    [JsonConverter(typeof(Newtonsoft.Json.Converters.StringEnumConverter))]
     public enum AdhocPropertyType
     {
-        String,
-        Text,
-        Number,
-        Money,
-        Date,
-        Boolean,
-        Entity,
-        Color,
-        Relation,
-        File
+        [System.Runtime.Serialization.EnumMember(Value = "adhoctext")] String,
+        [System.Runtime.Serialization.EnumMember(Value = "adhoctextarea")] Text,
+        [System.Runtime.Serialization.EnumMember(Value = "adhocnumber")] Number,
+        [System.Runtime.Serialization.EnumMember(Value = "adhocmoney")] Money,
+        [System.Runtime.Serialization.EnumMember(Value = "adhocdate")] Date,
+        [System.Runtime.Serialization.EnumMember(Value = "adhocboolean")] Boolean,
+        [System.Runtime.Serialization.EnumMember(Value = "adhoccombo")] Entity,
+        [System.Runtime.Serialization.EnumMember(Value = "adhoccolor")] Color,
+        [System.Runtime.Serialization.EnumMember(Value = "adhocgrid")] Relation,
+        [System.Runtime.Serialization.EnumMember(Value = "adhocupload")] File
     }
 
+    /// <summary>Where a property's related entity lives; JSON "adhoc" (an ad hoc entity) or "prirenor" (an entity of the metadata).</summary>
+    [JsonConverter(typeof(Newtonsoft.Json.Converters.StringEnumConverter))]
     public enum AdhocPropertySourceType
     {
-        Local,
-        EntityAttribute
+        [System.Runtime.Serialization.EnumMember(Value = "adhoc")] Local,
+        [System.Runtime.Serialization.EnumMember(Value = "prirenor")] EntityAttribute
     }
 
     public enum RecipientsType
@@ -115,24 +119,25 @@ namespace Prirenor.Metadata.Process.AdHoc
         public JToken Canvas { get; set; }
     }
 
+    /// <summary>A property of a live process's data schema (JSON in the designer's camel case).</summary>
     public partial class AdhocDataSchemaProperty
     {
-        public string Name { get; set; }
-        public string DisplayName { get; set; }
-        public AdhocPropertyType Type { get; set; }
-        public AdhocPropertySourceType Source { get; set; }
-        public Guid? RelatedEntity { get; set; }
-        public Guid? ParentEntity { get; set; }
-        public bool IsColumn { get; set; }
-        public List<string> PredefinedValues { get; set; }
+        [JsonProperty("name")] public string Name { get; set; }
+        [JsonProperty("displayName")] public string DisplayName { get; set; }
+        [JsonProperty("type")] public AdhocPropertyType Type { get; set; }
+        [JsonProperty("source")] public AdhocPropertySourceType Source { get; set; }
+        [JsonProperty("relatedEntity", NullValueHandling = NullValueHandling.Ignore)] public Guid? RelatedEntity { get; set; }
+        [JsonProperty("parentEntity", NullValueHandling = NullValueHandling.Ignore)] public Guid? ParentEntity { get; set; }
+        [JsonProperty("isColumn")] public bool IsColumn { get; set; }
+        [JsonProperty("predefinedValues", NullValueHandling = NullValueHandling.Ignore)] public List<string> PredefinedValues { get; set; }
 
         public AdhocDataSchemaProperty MemberwiseCopy() => (AdhocDataSchemaProperty)MemberwiseClone();
     }
 
     public partial class AdhocDataSchema
     {
-        public Guid ProcessId { get; set; }
-        public List<AdhocDataSchemaProperty> Properties { get; set; } = new List<AdhocDataSchemaProperty>();
+        [JsonProperty("processId")] public Guid ProcessId { get; set; }
+        [JsonProperty("properties")] public List<AdhocDataSchemaProperty> Properties { get; set; } = new List<AdhocDataSchemaProperty>();
     }
 
     public partial class TaskAlarm
@@ -263,5 +268,101 @@ namespace Prirenor.Metadata.Process.AdHoc
         public string Name { get; set; }
         public string DisplayName { get; set; }
         public JObject Content { get; set; }
+    }
+}
+
+namespace Prirenor.Metadata.Process.AdHoc
+{
+    using System;
+    using System.Collections.Generic;
+    using Newtonsoft.Json;
+    using Newtonsoft.Json.Linq;
+    using Prirenor.Metadata.Entities.Enum;
+
+    /// <summary>The forms designer's side of a form: its JSON text and how it is deployed.</summary>
+    public partial class Form
+    {
+        public Form()
+        {
+        }
+
+        public Form(Guid id, string name, string displayName)
+        {
+            Id = id;
+            Name = name;
+            DisplayName = displayName;
+        }
+
+        /// <summary>The form as the designer saved it: the JSON text of Content.</summary>
+        [JsonIgnore]
+        public string Json
+        {
+            get => Content?.ToString(Formatting.None);
+            set => Content = string.IsNullOrWhiteSpace(value) ? null : JObject.Parse(value);
+        }
+
+        /// <summary>Whether the form is deployed together with its parent (task or process).</summary>
+        public bool DeployOnParent { get; set; }
+    }
+
+    /// <summary>The type of an attribute of an ad hoc entity: its data type and, for a relation, the related entity.</summary>
+    public partial class AdhocAttribType
+    {
+        public AttribType Type { get; set; }
+        public Guid? RelatedEntity { get; set; }
+    }
+
+    /// <summary>An attribute of an ad hoc entity.</summary>
+    public partial class AdhocAttribute
+    {
+        public Guid AttribGuid { get; set; }
+        public string Name { get; set; }
+        public string DisplayName { get; set; }
+        public int Size { get; set; }
+        public AdhocAttribType AttribType { get; set; } = new AdhocAttribType();
+    }
+
+    /// <summary>
+    /// An ad hoc entity (a parameter or master list that live processes use), kept in the metadata
+    /// repository; the seed's "adhocEntities" are put there at start.
+    /// </summary>
+    public partial class AdhocEntity
+    {
+        public Guid? Id { get; set; }
+        public string Name { get; set; }
+        public string DisplayName { get; set; }
+        public EntityType EntityType { get; set; }
+        public List<AdhocAttribute> Attributes { get; set; } = new List<AdhocAttribute>();
+
+        /// <summary>Puts the seed's ad hoc entities (seed.json "adhocEntities") in the metadata repository.</summary>
+        internal static void SeedMetadataStore()
+        {
+            foreach (JObject seed in Stubs.SeedData.Array("adhocEntities").OfType<JObject>())
+            {
+                var entity = new AdhocEntity
+                {
+                    Id = Guid.Parse((string)seed["id"]),
+                    Name = (string)seed["name"],
+                    DisplayName = (string)seed["displayName"] ?? (string)seed["name"],
+                    EntityType = (EntityType)System.Enum.Parse(typeof(EntityType), (string)seed["entityType"] ?? "AdHocParameter", true)
+                };
+                foreach (JObject attribute in (seed["attributes"] as JArray ?? new JArray()).OfType<JObject>())
+                {
+                    entity.Attributes.Add(new AdhocAttribute
+                    {
+                        AttribGuid = Guid.Parse((string)attribute["id"]),
+                        Name = (string)attribute["name"],
+                        DisplayName = (string)attribute["displayName"] ?? (string)attribute["name"],
+                        Size = (int?)attribute["size"] ?? 0,
+                        AttribType = new AdhocAttribType
+                        {
+                            Type = (AttribType)System.Enum.Parse(typeof(AttribType), (string)attribute["type"] ?? "Varchar", true),
+                            RelatedEntity = attribute["relatedEntity"] != null ? Guid.Parse((string)attribute["relatedEntity"]) : (Guid?)null
+                        }
+                    });
+                }
+                Stubs.MetadataStore.Put(entity);
+            }
+        }
     }
 }

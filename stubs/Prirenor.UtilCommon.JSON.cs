@@ -132,3 +132,12 @@ namespace Prirenor.UtilCommon.JSON
         }
     }
 }
+
+namespace Prirenor.UtilCommon.JSON
+{
+    public partial class JSONArray
+    {
+        /// <summary>The number of elements (same as length()).</summary>
+        public int Length => Token.Count;
+    }
+}

@@ -32,6 +32,14 @@ namespace Stubs
             lock (_files) { return _files.FirstOrDefault(f => f.Id == id); }
         }
 
+        /// <summary>A file by its id, else the latest file of that name.</summary>
+        public static StoredFile Find(string idOrName)
+        {
+            Guid id;
+            if (Guid.TryParse(idOrName, out id)) return Get(id);
+            lock (_files) { return _files.LastOrDefault(f => string.Equals(f.Name, idOrName, StringComparison.OrdinalIgnoreCase)); }
+        }
+
         public static List<StoredFile> All()
         {
             lock (_files) { return _files.ToList(); }

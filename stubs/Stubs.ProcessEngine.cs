@@ -332,8 +332,8 @@ namespace Stubs
                 if (mapping != null)
                 {
                     foreach (var pair in mapping) rec.Mapping[pair.Key] = pair.Value;
-                    var key = mapping.Values.OfType<int>().FirstOrDefault();
-                    rec.SurrogateKey = key;
+                    int key;
+                    rec.SurrogateKey = mapping.Values.Select(v => v is IConvertible && int.TryParse(Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture), out key) ? key : 0).FirstOrDefault(k => k > 0);
                 }
                 _cases.Add(rec);
                 var first = process.FirstTask;

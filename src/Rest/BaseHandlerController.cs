@@ -304,7 +304,7 @@ namespace PrivaTo.Rest
 
             // Once headers are sent the content type can no longer change, so only the diagnostic
             // event is recorded.
-            if (Context.Response.HeadersWritten) 
+            if (Context.Response.HeadersWritten()) 
             {
                 return;                
             }

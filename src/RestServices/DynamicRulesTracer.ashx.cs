@@ -47,8 +47,14 @@ namespace PrivaTo.RestServices
 
             // Non-WebSocket requests and non-development environments receive an empty reply
             // without an error status.
-            if (context.IsWebSocketRequest && isDev)
-                context.AcceptWebSocketRequest(
+            if (context.IsWebSocketRequest() && isDev)
+                AcceptWebSocketRequest(context);
+        }
+
+        /// Accepts the WebSocket apart from ProcessRequest, which must also compile on hosts without WebSockets (Mono)
+        private void AcceptWebSocketRequest(HttpContext context)
+        {
+            context.AcceptWebSocketRequest(
                     webSocketContext =>
                         this.ProcessWebsocketSession(webSocketContext));
         }

@@ -212,7 +212,7 @@ namespace PrivaTo.Rest.Handlers
             DiagnosticEvent.DiagnoseException(jsonException);
 
             //Determine if the headers are not written (and these are not a stream) and we are not dealing with windows.open when uploading a document
-            if (!context.Response.HeadersWritten)
+            if (!context.Response.HeadersWritten())
             {
                 // Render exception JSON
                 JSONObject response = new JSONObject();

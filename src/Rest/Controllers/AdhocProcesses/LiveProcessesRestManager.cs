@@ -789,10 +789,10 @@ namespace PrivaTo.Rest.Controllers.AdhocProcesses
             // FormatException. No guids means no Guid filter; results are capped at 20.
             var userIds = guids?.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
-            HashSet<Guid> userGuids = null;
+            System.Collections.Generic.HashSet<Guid> userGuids = null;
             if (userIds != null && userIds.Any())
             {
-                userGuids = new HashSet<Guid>(userIds.Map(id => new Guid(id)));
+                userGuids = new System.Collections.Generic.HashSet<Guid>(userIds.Map(id => new Guid(id)));
             }
 
             return adhocUserService.GetUserInformationGuid(new UserFilterVO(userGuids, fullName, includePicture, includeDisabledUsers, 20));

@@ -26,6 +26,7 @@ using PrireNor.Web.Services.Rest.CaseHandler.Constants;
 
 namespace PrivaTo.Rest.Controllers.Cases
 {
+    using Util = PrireNor.Web.Services.Rest.QueryHandler.Util.Util;
     [DefaultInterfaceImplementation(LifetimeScope = LifetimeScopeType.Transient)]
     internal class CasesSerializer : ICasesSerializer
     {

@@ -27,6 +27,7 @@ using System.Globalization;
 
 namespace PrivaTo.Rest.Controllers.Processes
 {
+    using Util = PrireNor.Web.Services.Rest.QueryHandler.Util.Util;
     /// <summary>
     /// Implements IProcessSerializer interface
     /// </summary>
@@ -54,7 +55,7 @@ namespace PrivaTo.Rest.Controllers.Processes
             JSONObject workflow = new JSONObject();
             JSONArray workflowsList = new JSONArray();
 
-            foreach (ProcessInfo processInfo in processes.WorkFlow)
+            foreach (var processInfo in processes.WorkFlow)
             {
                 JSONObject workflowFields = new JSONObject();
                 workflowFields.put("idworkflow", processInfo.IdWorkFlow.ToString());

@@ -22,12 +22,7 @@ using System.Net;
 using Prirenor.Injection.Attributes;
 using PrireNor.Web.Interfaces.Vocabulary.Model;
 using System.Collections.Generic;
-using PrireNor.Interfaces.FinalProcess;
 using System.Net.Http;
-using Prirenor.Metadata.FinalProcess;
-using Prirenor.Services.WebApp.Interfaces.FinalProcess;
-using PrireNor.Services.WebApp.ExternalMetadata;
-using Prirenor.Services.WebApp.Interfaces.ErrorLogMgmnt;
 
 namespace PrivaTo.Rest.Controllers.Vocabulary
 {
