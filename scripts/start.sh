@@ -2,11 +2,13 @@
 # Starts the program: installs what the host needs (Debian packages), builds, starts MariaDB with the
 # schema, then serves src/ through fastcgi-mono-server4 behind nginx on 127.0.0.1:$PORT.
 # Settings (environment): PORT (8090), FCGIPORT (9090); MariaDB listens at the port of src/Web.config's DSNDB.
-# Everything runs in the background; scripts/stop.sh stops it. Logs and state: .run/
+# Everything runs in the background; scripts/stop.sh stops it. Logs and state: .run/ (or $RUNDIR).
+# A MariaDB already listening at that port is used as it is.
 set -euo pipefail
 cd "$(dirname "$0")/.."
 ROOT=$PWD
-RUN=$ROOT/.run
+RUN=${RUNDIR:-$ROOT/.run}
+WEBROOT=${WEBROOT:-$ROOT/src}
 PORT=${PORT:-8090}
 FCGIPORT=${FCGIPORT:-9090}
 DBPORT=$(sed -n 's/.*key="DSNDB".*Port=\([0-9]*\);.*/\1/p' src/Web.config)
@@ -27,14 +29,15 @@ fi
 
 bash scripts/stop.sh >/dev/null 2>&1 || true
 
-# MariaDB, on loopback, with its own data folder; the schema is loaded on each start.
-if [ ! -d "$RUN/db/mysql" ]; then
-  mariadb-install-db --no-defaults --datadir="$RUN/db" --user=root --auth-root-authentication-method=normal >"$RUN/db-install.log" 2>&1
-fi
-mariadbd --no-defaults --user=root --datadir="$RUN/db" --socket="$RUN/db.sock" --port="$DBPORT" \
-  --bind-address=127.0.0.1 --pid-file="$RUN/db.pid" >"$RUN/db.log" 2>&1 &
-for _ in $(seq 60); do [ -S "$RUN/db.sock" ] && break; sleep 0.5; done
-mariadb --no-defaults -S "$RUN/db.sock" -u root <<SQL
+# MariaDB, on loopback, with its own data folder; the schema is loaded anew on each start.
+if ! (exec 3<>/dev/tcp/127.0.0.1/"$DBPORT") 2>/dev/null; then
+  if [ ! -d "$RUN/db/mysql" ]; then
+    mariadb-install-db --no-defaults --datadir="$RUN/db" --user=root --auth-root-authentication-method=normal >"$RUN/db-install.log" 2>&1
+  fi
+  mariadbd --no-defaults --user=root --datadir="$RUN/db" --socket="$RUN/db.sock" --port="$DBPORT" \
+    --bind-address=127.0.0.1 --pid-file="$RUN/db.pid" >"$RUN/db.log" 2>&1 &
+  for _ in $(seq 60); do [ -S "$RUN/db.sock" ] && break; sleep 0.5; done
+  mariadb --no-defaults -S "$RUN/db.sock" -u root <<SQL
 DROP DATABASE IF EXISTS privato;
 CREATE DATABASE privato;
 CREATE USER IF NOT EXISTS 'privato'@'localhost' IDENTIFIED BY 'privato';
@@ -42,7 +45,6 @@ CREATE USER IF NOT EXISTS 'privato'@'127.0.0.1' IDENTIFIED BY 'privato';
 GRANT ALL ON privato.* TO 'privato'@'localhost';
 GRANT ALL ON privato.* TO 'privato'@'127.0.0.1';
 SQL
-if [ -f src/App_Data/schema.sql ]; then
   mariadb --no-defaults -S "$RUN/db.sock" -u root privato < src/App_Data/schema.sql
 fi
 
@@ -63,7 +65,7 @@ http {
   server {
     listen 127.0.0.1:$PORT;
     location / {
-      root $ROOT/src;
+      root $WEBROOT;
       fastcgi_pass 127.0.0.1:$FCGIPORT;
       include /etc/nginx/fastcgi_params;
       fastcgi_param PATH_INFO "";
@@ -73,9 +75,9 @@ http {
   }
 }
 CONF
-MONO_IOMAP=all fastcgi-mono-server4 /applications=/:"$ROOT/src" /socket=tcp:127.0.0.1:"$FCGIPORT" \
+MONO_IOMAP=all fastcgi-mono-server4 /applications=/:"$WEBROOT" /socket=tcp:127.0.0.1:"$FCGIPORT" \
   >"$RUN/fastcgi.log" 2>&1 &
 echo $! > "$RUN/fastcgi.pid"
 nginx -c "$RUN/nginx.conf" >"$RUN/nginx.log" 2>&1 &
 for _ in $(seq 120); do (exec 3<>/dev/tcp/127.0.0.1/"$FCGIPORT") 2>/dev/null && break; sleep 0.5; done
-echo "Serving src/ at http://127.0.0.1:$PORT/ (logs in .run/)"
+echo "Serving $WEBROOT at http://127.0.0.1:$PORT/ (logs in $RUN)"

@@ -159,7 +159,7 @@ namespace PrireNor.Interop
     public partial class ProxyGeneratorModule : Stubs.NamespaceModule
     {
         public ProxyGeneratorModule()
-            : base("PrireNor.Interop")
+            : base("PrireNor.Interop", "Vision.Web")
         {
         }
     }
@@ -240,7 +240,7 @@ namespace PrireNor.UI.Analysis
     public partial class AnalysisModule : Stubs.NamespaceModule
     {
         public AnalysisModule()
-            : base("PrireNor.UI.Analysis")
+            : base("PrireNor.UI.Analysis", "PrireNor.Analysis")
         {
         }
     }
@@ -253,7 +253,7 @@ namespace PrireNor.Resources
     public partial class PrireNorResourcesModule : Stubs.NamespaceModule
     {
         public PrireNorResourcesModule()
-            : base("PrireNor.Resources")
+            : base("PrireNor.Resources", "Prirenor.Interfaces.Multilanguage")
         {
         }
     }
@@ -370,7 +370,7 @@ namespace Prirenor.Scheduler.Framework
     public partial class SchedulerFrameworkModule : Stubs.NamespaceModule
     {
         public SchedulerFrameworkModule()
-            : base("Prirenor.Scheduler.Framework")
+            : base("Prirenor.Scheduler.Framework", "Prirenor.Interfaces.Jobs", "Prirenor.Interfaces.Scheduler")
         {
         }
     }
@@ -470,7 +470,7 @@ namespace PrireNor.OAuth2.Module
     public partial class OAuth2Module : Stubs.NamespaceModule
     {
         public OAuth2Module()
-            : base("PrireNor.OAuth2.Module")
+            : base("PrireNor.OAuth2")
         {
         }
     }
@@ -509,7 +509,7 @@ namespace PrireNor.Saml2.Module
     public partial class Saml2Module : Stubs.NamespaceModule
     {
         public Saml2Module()
-            : base("PrireNor.Saml2.Module")
+            : base("PrireNor.Saml2")
         {
         }
     }
@@ -522,7 +522,7 @@ namespace PrireNor.Log
     public partial class LoggerModule : Stubs.NamespaceModule
     {
         public LoggerModule()
-            : base("PrireNor.Log")
+            : base("PrireNor.Log", "Prirenor.Interfaces.AuthLog")
         {
         }
     }
@@ -574,7 +574,7 @@ namespace Prirenor.Organization
     public partial class OrganizationModule : Stubs.NamespaceModule
     {
         public OrganizationModule()
-            : base("Prirenor.Organization")
+            : base("Prirenor.Organization", "PrireNor.Organization")
         {
         }
     }
@@ -613,7 +613,7 @@ namespace PrireNor.PALII
     public partial class PALIIServicesModule : Stubs.NamespaceModule
     {
         public PALIIServicesModule()
-            : base("PrireNor.PALII")
+            : base("PrireNor.PALII", "PrireNor.PAL")
         {
         }
     }
@@ -691,7 +691,7 @@ namespace PrireNor.Scheduler
     public partial class PrirenorSchedulerModule : Stubs.NamespaceModule
     {
         public PrirenorSchedulerModule()
-            : base("PrireNor.Scheduler")
+            : base("PrireNor.Scheduler", "PrireNor.Interfaces.Scheduler")
         {
         }
     }
@@ -843,7 +843,7 @@ namespace PrireNor.Util
     public partial class UtilModule : Stubs.NamespaceModule
     {
         public UtilModule()
-            : base("PrireNor.Util")
+            : base("PrireNor.Util", "PrireNor.FileValidator")
         {
         }
     }

@@ -74,6 +74,9 @@ namespace PrireNor.Authentication
             var role = UserDirectory.Org("Role").FirstOrDefault(r => r.Id == idRole);
             return user != null && role != null && UserDirectory.HasOrg(user, role);
         }
+
+        /// <summary>The name of the user's time zone (the same value as TimeZone).</summary>
+        public string TimeZoneName => TimeZone;
     }
 }
 

@@ -283,3 +283,13 @@ namespace PrireNor.Defs
         }
     }
 }
+
+namespace PrireNor.Defs
+{
+    /// <summary>The date formats that the REST layer writes and reads.</summary>
+    public static partial class DateTimeDefinitions
+    {
+        /// <summary>The format of dates inside JSON (ISO 8601 without zone).</summary>
+        public const string jsonDateTimeFormat = "yyyy-MM-ddTHH:mm:ss";
+    }
+}

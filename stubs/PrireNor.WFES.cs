@@ -232,3 +232,12 @@ namespace PrireNor.WFES
         }
     }
 }
+
+namespace PrireNor.WFES
+{
+    public partial class CWorkItem
+    {
+        /// <summary>The scope the workitem works in (here the case's id: a case has one scope).</summary>
+        public long? IdScope => IdCase > 0 ? IdCase : (long?)null;
+    }
+}

@@ -203,3 +203,30 @@ namespace PrireNor.Web.Interfaces.BL
         }
     }
 }
+
+namespace PrireNor.Web.Interfaces.BL
+{
+    using System.Collections.Generic;
+    using System.Linq;
+    using PrireNor.Defs;
+    using PrireNor.Web.Interfaces.Entities.Model;
+
+    public partial interface ICaseStateManager
+    {
+        /// <summary>The cases whose process entity instance is one of the given ones: [{idCase, radNumber, guidEntity, surrogateKey, status}].</summary>
+        List<object> GetCasesBySurrogatedKeys(List<EntityIds> ids, ICredential credential);
+    }
+
+    public partial class CaseStateManager
+    {
+        public List<object> GetCasesBySurrogatedKeys(List<EntityIds> ids, ICredential credential)
+        {
+            var wanted = ids ?? new List<EntityIds>();
+            return Stubs.ProcessEngine.Cases()
+                .Select(c => new { c, p = Stubs.ProcessEngine.FindProcess(c.ProcessId) })
+                .Where(x => x.p != null && wanted.Any(i => i.GuidEntity == x.p.EntityGuid && i.SurrogateKey == x.c.SurrogateKey))
+                .Select(x => (object)new { idCase = x.c.Id, radNumber = x.c.RadNumber, guidEntity = x.p.EntityGuid, surrogateKey = x.c.SurrogateKey, status = x.c.Status })
+                .ToList();
+        }
+    }
+}

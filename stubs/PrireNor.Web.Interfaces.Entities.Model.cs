@@ -54,3 +54,48 @@ namespace PrireNor.Web.Interfaces.Entities.Model
         }
     }
 }
+
+namespace PrireNor.Web.Interfaces.Entities.Model
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+
+    /// <summary>What to read of an entity's data (which entity, for whom, whether filters are computed).</summary>
+    public partial class ParameterDataCollectionsVO
+    {
+        public Guid EntityGuid { get; set; }
+        public PrireNor.Defs.ICredential Credential { get; set; }
+        public bool CalculateFilters { get; set; }
+    }
+
+    /// <summary>An entity instance by entity and surrogate key.</summary>
+    public partial class EntityIds
+    {
+        public Guid GuidEntity { get; set; }
+        public long SurrogateKey { get; set; }
+    }
+
+    public partial class CollectionsDataFiltered
+    {
+        /// <summary>The page as an entity row set: {page, totalPages, records, rows}, each row with its "id" (the surrogate key).</summary>
+        public object ConvertToRowSetEntity()
+        {
+            return new Dictionary<string, object>
+            {
+                ["page"] = Page,
+                ["totalPages"] = TotalPages,
+                ["records"] = TotalRecords,
+                ["rows"] = Rows.Select(r =>
+                {
+                    var row = new Dictionary<string, object>(r);
+                    if (!row.ContainsKey("id") && row.TryGetValue("surrogateKey", out var key))
+                    {
+                        row["id"] = key;
+                    }
+                    return row;
+                }).ToList()
+            };
+        }
+    }
+}

@@ -58,7 +58,7 @@ namespace PrireNor.Web.Services.WCF
         {
             var host = new ServiceHost(serviceType, baseAddresses);
             host.AddServiceEndpoint(typeof(T), new BasicHttpBinding(), string.Empty);
-            host.Description.Behaviors.Add(new UserCredentialsBehavior());
+            host.Description.Behaviors.Add(new UserCredentialsBehavior(typeof(T).Name));
             var metadata = host.Description.Behaviors.Find<ServiceMetadataBehavior>();
             if (metadata == null)
             {
@@ -136,6 +136,14 @@ namespace PrireNor.Web.Services.WCF
     /// </summary>
     public partial class UserCredentialsBehavior : IServiceBehavior, IDispatchMessageInspector
     {
+        private readonly string _contractName;
+
+        /// <summary>Secures the endpoints of the named contract (not the WSDL).</summary>
+        public UserCredentialsBehavior(string contractName)
+        {
+            _contractName = contractName;
+        }
+
         public void AddBindingParameters(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase,
             Collection<ServiceEndpoint> endpoints, BindingParameterCollection bindingParameters)
         {
@@ -149,7 +157,7 @@ namespace PrireNor.Web.Services.WCF
                 if (channel == null) continue;
                 foreach (var endpoint in channel.Endpoints)
                 {
-                    if (endpoint.ContractName != "IMetadataExchange")
+                    if (endpoint.ContractName == _contractName)
                     {
                         endpoint.DispatchRuntime.MessageInspectors.Add(this);
                     }

@@ -41,7 +41,7 @@ namespace PrivaTo.App.Cockpit
             get
             {
                 // Convert.ToInt32(null) returns 0, so a missing CaseId yields 0 and not an
-                // exception.
+                // exception; a value that is not numeric throws FormatException.
                 return Convert.ToInt32(HttpContext.Current.Request.QueryString["CaseId"]);
             }
         }
@@ -50,6 +50,8 @@ namespace PrivaTo.App.Cockpit
         {
             get
             {
+                // Always builds an http URL from the request's host and port plus the application
+                // path.
                 return string.Format("http://{0}:{1}{2}/webservices/WFEQuery.asmx", Page.Request.Url.Host, Page.Request.Url.Port, Request.ApplicationPath);
             }
         }

@@ -26,7 +26,6 @@ namespace PrivaTo.Rest.Controllers.Entity
     using PrireNor.WFES.ProcessEngine;
     using Prirenor.Metadata.Entities.Actions;
     using PrireNor.EntityManager;
-    using Common.Extensions.String;
 
     /// <summary>
     ///     Handles incoming Entity handler requests
