@@ -1364,3 +1364,36 @@ namespace PrireNor.Authentication.Service
         }
     }
 }
+
+namespace PrireNor.Authentication.Service
+{
+    using System.Web;
+    using Prirenor.MD.Services.Forms;
+
+    public partial interface IAuthenticationService
+    {
+        /// <summary>True when users sign in with the product's own user names and passwords (not federated, Windows or LDAP).</summary>
+        bool IsPrirenorAuthentication();
+
+        /// <summary>For a request without a valid session: redirects it to the login page (ending it) and answers true.</summary>
+        bool WriteRedirectIfUserSessionIsInvalid(HttpContext context);
+    }
+
+    public partial class AuthenticationService
+    {
+        public bool IsPrirenorAuthentication()
+        {
+            return GetCurrentAuthenticationType() == EAuthenticationType.Prirenor;
+        }
+
+        public bool WriteRedirectIfUserSessionIsInvalid(HttpContext context)
+        {
+            if (ValidateRequest(context) != null)
+            {
+                return false;
+            }
+            context.Response.Redirect(VirtualPathUtility.ToAbsolute("~/App/Inicio/Login.aspx") + "?ReturnUrl=" + HttpUtility.UrlEncode(context.Request.RawUrl), true);
+            return true;
+        }
+    }
+}

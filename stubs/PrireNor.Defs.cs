@@ -116,6 +116,20 @@ namespace PrireNor.Defs
         public int StatusCode { get; set; }
 
         public string StatusDescription { get; set; }
+
+        /// <summary>
+        /// Keeps a failure of this request as the last one of its session (global cache, region
+        /// "WKPL", key "LastException" + session id), for the error handler to report.
+        /// </summary>
+        public static BaseHandlerException KeepAsLast(System.Web.HttpContext context, int statusCode, string statusDescription, Exception innerException = null)
+        {
+            var error = new BaseHandlerException(statusCode, statusDescription, innerException);
+            if (context?.Session != null)
+            {
+                PrireNor.Cache.CCacheManager.GlobalCache.Add("WKPL", "LastException" + context.Session.SessionID, error);
+            }
+            return error;
+        }
     }
 }
 
@@ -291,5 +305,49 @@ namespace PrireNor.Defs
     {
         /// <summary>The format of dates inside JSON (ISO 8601 without zone).</summary>
         public const string jsonDateTimeFormat = "yyyy-MM-ddTHH:mm:ss";
+    }
+}
+
+namespace PrireNor.Defs
+{
+    using System;
+    using Prirenor.Metadata.Configuration;
+    using Prirenor.Settings;
+
+    /// <summary>
+    /// The database versions the program runs on: the version the database states (BIZAGIINFO
+    /// VersionClass) must have the major version of the appSetting SupportedDbVersion (default 11).
+    /// </summary>
+    public static partial class CDatabaseVersions
+    {
+        /// <summary>True when the database's version is supported; version is the version read (or the error met).</summary>
+        public static bool IsDbVersionSupported(out string version)
+        {
+            try
+            {
+                version = new PrirenorInfoManager().GetValue(PrirenorInfoKeys.VersionClass);
+            }
+            catch (Exception ex)
+            {
+                version = ex.Message;
+                return false;
+            }
+            var supported = CSettingsFactory.Settings["SupportedDbVersion"];
+            if (string.IsNullOrEmpty(supported))
+            {
+                supported = "11";
+            }
+            return !string.IsNullOrEmpty(version) && (version == supported || version.StartsWith(supported.TrimEnd('.') + ".", StringComparison.Ordinal));
+        }
+    }
+}
+
+namespace PrireNor.Defs
+{
+    /// <summary>How an entity's rows are keyed for its administration: by an integer surrogate key, or by a text key (a business key).</summary>
+    public enum EntityKeyType
+    {
+        Integer,
+        SurrogateKey
     }
 }

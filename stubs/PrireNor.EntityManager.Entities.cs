@@ -35,3 +35,11 @@ namespace PrireNor.EntityManager.Entities
         }
     }
 }
+
+namespace PrireNor.EntityManager.Entities
+{
+    public partial class FileUploadRecord
+    {
+        public long getId() => Id;
+    }
+}

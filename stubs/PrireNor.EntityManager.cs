@@ -242,3 +242,16 @@ namespace PrireNor.EntityManager
             Enum.TryParse(Kind ?? "Master", true, out Prirenor.Interfaces.Entities.EntityType type) ? type : Prirenor.Interfaces.Entities.EntityType.Master;
     }
 }
+
+namespace PrireNor.EntityManager
+{
+    /// <summary>The metadata of an entity (as the metadata catalog describes it).</summary>
+    public partial class CEntityMD
+    {
+    }
+
+    /// <summary>A process class as the entity manager sees it.</summary>
+    public partial class CProcess
+    {
+    }
+}

@@ -129,7 +129,7 @@ namespace PrireNor.Organization.SCIM
                 Active = user.Enabled,
                 Emails = string.IsNullOrEmpty(user.Email) ? null : new List<MultiValuedAttribute> { new MultiValuedAttribute { Value = user.Email, Type = "work", Primary = true } },
                 Roles = user.Roles.Count == 0 ? null : user.Roles.Select(r => new MultiValuedAttribute { Value = r, Display = r }).ToList(),
-                Metadata = new Metadata
+                Metadata = new Schema.Metadata
                 {
                     ResourceType = "User",
                     Created = extra.Created,
@@ -600,7 +600,7 @@ namespace PrireNor.Organization.SCIM
                 Id = r.Guid.ToString(),
                 Display = r.DisplayName ?? r.Name,
                 Value = r.Name,
-                Metadata = new Metadata { ResourceType = "Role", Location = BaseUrl(context) + "Roles/" + r.Guid }
+                Metadata = new Schema.Metadata { ResourceType = "Role", Location = BaseUrl(context) + "Roles/" + r.Guid }
             }).Where(r => predicate(r.ToJson(true))).ToList();
             Func<RoleResource, string> key = string.Equals(sortBy, "value", StringComparison.OrdinalIgnoreCase) ? (Func<RoleResource, string>)(r => r.Value ?? "") : r => r.Display ?? "";
             roles = string.Equals(sortOrder, "descending", StringComparison.OrdinalIgnoreCase)

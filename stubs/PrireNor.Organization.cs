@@ -239,3 +239,30 @@ namespace PrireNor.Organization
         }
     }
 }
+
+namespace PrireNor.Organization
+{
+    using System.Collections.Generic;
+    using PrireNor.Organization.Users;
+
+    public partial class CUser
+    {
+        /// <summary>The user's id: the directory id, else the id of the session's credential.</summary>
+        public int idUser => Id != 0 ? Id : (Credential?.UserId ?? 0);
+    }
+
+    /// <summary>The organizations of the installation (the directory's "Organization" objects).</summary>
+    public partial class COrganizationManager
+    {
+        /// <summary>True when there is more than one organization.</summary>
+        public bool isMultiOrganization()
+        {
+            return UserDirectory.Org("Organization").Count > 1;
+        }
+
+        public List<OrgItem> getOrganizations()
+        {
+            return UserDirectory.Org("Organization");
+        }
+    }
+}

@@ -129,7 +129,7 @@ namespace PrireNor.PAL
     {
         public object getXPath(string xpath)
         {
-            return EntityFiles.Resolve(_entity.Entity, _entity.SurrogateKey, xpath) ?? _entity.getXPath(xpath);
+            return EntityFiles.Resolve(_entity.Entity, _entity.SurrogateKey, xpath) ?? ReadXPath(xpath);
         }
     }
 
@@ -163,6 +163,224 @@ namespace PrireNor.PAL
 
             var file = files.FirstOrDefault();
             return file == null ? null : new PrireNor.EntityManager.Entities.FileUploadRecord((long)file["id"], (string)file["fileName"], Convert.FromBase64String((string)file["data"] ?? string.Empty));
+        }
+    }
+}
+
+namespace PrireNor.PAL
+{
+    /// <summary>A file uploaded to an entity's file attribute.</summary>
+    public partial class GenericFileUploadRecord
+    {
+    }
+}
+
+namespace PrireNor.PAL
+{
+    using System;
+    using System.Collections;
+    using System.Collections.Generic;
+    using System.Linq;
+    using Newtonsoft.Json.Linq;
+
+    public partial interface IXPathable
+    {
+        /// <summary>Sets the value at an xpath (kept until the scope commits, for scopes).</summary>
+        void setXPath(string xpath, object value);
+    }
+
+    public partial interface IBaseEntity
+    {
+        /// <summary>The row's surrogate key.</summary>
+        long getId();
+
+        /// <summary>True when the row is disabled (its "dsbl" value).</summary>
+        bool Disabled { get; }
+    }
+
+    public partial interface IScopeable : IXPathable
+    {
+        /// <summary>Starts a unit of work: later setXPath calls are kept apart until commitData.</summary>
+        void checkPoint();
+
+        /// <summary>Writes the values set since checkPoint into the entity row (a new row when the scope has none).</summary>
+        void commitData();
+
+        /// <summary>Drops the values set since checkPoint.</summary>
+        void RollBackAll();
+    }
+
+    public partial interface IFileUploadRecord
+    {
+        long getId();
+    }
+
+    public partial interface IScopeManager
+    {
+        /// <summary>The scope a process starts with: a new (unsaved) row of the process entity.</summary>
+        IScopeable createIntitialProcessScope(int idProcess, long surrogateKey, int idCase);
+
+        /// <summary>A scope over a new (unsaved) row of an entity, to evaluate metadata against.</summary>
+        IScopeable createMetadataScope(Guid entityId);
+    }
+
+    public partial class BaseEntity
+    {
+        /// <summary>The row's surrogate key.</summary>
+        public long id => SurrogateKey;
+
+        public long getId() => SurrogateKey;
+
+        public bool Disabled
+        {
+            get
+            {
+                var row = Stubs.EntityData.Row(Entity.ToString(), SurrogateKey);
+                var token = row?["dsbl"];
+                return token != null && token.Type == JTokenType.Boolean && (bool)token;
+            }
+        }
+
+        /// <summary>Writes the value into the row at once.</summary>
+        public void setXPath(string xpath, object value)
+        {
+            var values = new JObject { ["surrogateKey"] = SurrogateKey, [xpath.Split('.').Last()] = value == null ? JValue.CreateNull() : JToken.FromObject(value) };
+            Stubs.EntityData.Save(Entity.ToString(), values);
+        }
+    }
+
+    public partial class Scope
+    {
+        private Dictionary<string, object> _pending;
+        private long _key;
+        private bool _keySet;
+
+        private long Key => _keySet ? _key : _entity.SurrogateKey;
+
+        public void setXPath(string xpath, object value)
+        {
+            var name = (xpath ?? string.Empty).Split('.').Last();
+            if (_pending != null)
+            {
+                _pending[name] = value;
+                return;
+            }
+
+            var values = new JObject { [name] = value == null ? JValue.CreateNull() : JToken.FromObject(value) };
+            if (Key > 0)
+            {
+                values["surrogateKey"] = Key;
+            }
+
+            _key = Stubs.EntityData.Save(_entity.Entity.ToString(), values);
+            _keySet = true;
+        }
+
+        public void checkPoint()
+        {
+            _pending = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+        }
+
+        public void commitData()
+        {
+            var pending = _pending ?? new Dictionary<string, object>();
+            _pending = null;
+            var values = new JObject();
+            foreach (var pair in pending)
+            {
+                values[pair.Key] = pair.Value == null ? JValue.CreateNull() : JToken.FromObject(pair.Value);
+            }
+
+            if (Key > 0)
+            {
+                values["surrogateKey"] = Key;
+            }
+
+            _key = Stubs.EntityData.Save(_entity.Entity.ToString(), values);
+            _keySet = true;
+        }
+
+        public void RollBackAll()
+        {
+            _pending = null;
+        }
+
+        /// <summary>"id" is the row's surrogate key; other xpaths read pending values first, then the row.</summary>
+        private object ReadXPath(string xpath)
+        {
+            if (string.Equals(xpath, "id", StringComparison.OrdinalIgnoreCase) || string.Equals(xpath, "surrogateKey", StringComparison.OrdinalIgnoreCase))
+            {
+                return Key;
+            }
+
+            var name = (xpath ?? string.Empty).Split('.').Last();
+            if (_pending != null && _pending.TryGetValue(name, out var value))
+            {
+                return value;
+            }
+
+            var row = Stubs.EntityData.Row(_entity.Entity.ToString(), Key);
+            var token = row?[name];
+            return token == null || token.Type == JTokenType.Null ? null : (token as JValue)?.Value ?? token;
+        }
+    }
+
+    public partial class ScopeManager
+    {
+        public IScopeable createIntitialProcessScope(int idProcess, long surrogateKey, int idCase)
+        {
+            var process = Stubs.ProcessEngine.FindProcess(idProcess) ?? throw new KeyNotFoundException($"Process {idProcess} does not exist.");
+            return new Scope(process.EntityGuid, surrogateKey, idCase);
+        }
+
+        public IScopeable createMetadataScope(Guid entityId)
+        {
+            if (!Stubs.EntityData.Exists(entityId.ToString()))
+            {
+                throw new KeyNotFoundException($"Entity {entityId} does not exist.");
+            }
+
+            return new Scope(entityId, 0, 0);
+        }
+    }
+
+    /// <summary>A list of base entities (the rows of a collection).</summary>
+    public partial class PrirenorArrayList : ArrayList
+    {
+        public PrirenorArrayList()
+        {
+        }
+
+        public PrirenorArrayList(ICollection items) : base(items)
+        {
+        }
+    }
+
+    public partial class GenericFileUploadRecord : IFileUploadRecord
+    {
+        public long Id { get; set; }
+
+        public string FileName { get; set; }
+
+        /// <summary>The file's bytes as the product keeps them (signed bytes).</summary>
+        public sbyte[] Data { get; set; }
+
+        public long getId() => Id;
+
+        public string getFileName() => FileName;
+
+        public object getData() => Data;
+
+        /// <summary>"data" gives the bytes, "fileName" the name, "id" the id.</summary>
+        public object getXPath(string xpath)
+        {
+            switch ((xpath ?? string.Empty).ToLowerInvariant())
+            {
+                case "data": return Data;
+                case "filename": return FileName;
+                case "id": return Id;
+                default: return null;
+            }
         }
     }
 }

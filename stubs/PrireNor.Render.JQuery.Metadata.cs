@@ -9,3 +9,15 @@ namespace PrireNor.Render.JQuery.Metadata
     {
     }
 }
+
+namespace PrireNor.Render.JQuery.Metadata
+{
+    using System.Collections.Generic;
+
+    public partial class ListItemData
+    {
+        public string Id { get; set; }
+
+        public List<object> Values { get; set; } = new List<object>();
+    }
+}

@@ -14,3 +14,13 @@ namespace PrireNor.Render.JQuery.Model.Data
     {
     }
 }
+
+namespace PrireNor.Render.JQuery.Model.Data
+{
+    public partial class ValueTO
+    {
+        public string Xpath { get; set; }
+
+        public object Value { get; set; }
+    }
+}

@@ -1,5 +1,5 @@
 // Stand-in for the missing product library PrireNor.Util: helpers of the process engine (a user's
-// effective working time between two dates: its working-time schema's hours, less the default
+// effective working time, in minutes, between two dates: its working-time schema's hours, less the default
 // holiday schema's dates and the periods the user marked as not worked).
 using System;
 using System.Collections.Generic;
@@ -13,7 +13,7 @@ namespace PrireNor.Util
 {
     public static partial class CHelper
     {
-        /// <summary>The seconds the user works between the two dates; KeyNotFoundException for an unknown user.</summary>
+        /// <summary>The minutes the user works between the two dates; KeyNotFoundException for an unknown user.</summary>
         public static double getEffectiveDurationForUser(int idUser, DateTime fromDate, DateTime toDate)
         {
             var manager = new OrganizationManager();
@@ -39,7 +39,7 @@ namespace PrireNor.Util
                     }
                 }
             }
-            return Math.Max(0, seconds);
+            return Math.Max(0, seconds) / 60;
         }
 
         /// <summary>As getEffectiveDurationForUser, for the user of that Guid.</summary>

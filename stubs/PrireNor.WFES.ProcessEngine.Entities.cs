@@ -34,6 +34,8 @@ namespace PrireNor.WFES.ProcessEngine.Entities
     {
         None = 0,
         StartForm = 1,
-        GlobalForm = 2
+        GlobalForm = 2,
+        /// <summary>The process's own (default) start form: the same as StartForm.</summary>
+        Default = StartForm
     }
 }

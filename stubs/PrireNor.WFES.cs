@@ -241,3 +241,19 @@ namespace PrireNor.WFES
         public long? IdScope => IdCase > 0 ? IdCase : (long?)null;
     }
 }
+
+namespace PrireNor.WFES
+{
+    /// <summary>The status of a process definition.</summary>
+    public enum EStatus
+    {
+        disabled = 0,
+        enabled = 1,
+        all = 2
+    }
+
+    /// <summary>Filters on the process list.</summary>
+    public partial class CProcessFilters
+    {
+    }
+}

@@ -42,9 +42,9 @@ namespace PrireNor.Web.Interfaces.Entities.Model
         public int TotalPages => PageSize <= 0 ? 0 : (TotalRecords + PageSize - 1) / PageSize;
 
         /// <summary>The page as a row set: {page, totalPages, records, rows}.</summary>
-        public object ConvertToRowSet()
+        public DataRowSet ConvertToRowSet()
         {
-            return new Dictionary<string, object>
+            return new DataRowSet
             {
                 ["page"] = Page,
                 ["totalPages"] = TotalPages,
@@ -61,13 +61,8 @@ namespace PrireNor.Web.Interfaces.Entities.Model
     using System.Collections.Generic;
     using System.Linq;
 
-    /// <summary>What to read of an entity's data (which entity, for whom, whether filters are computed).</summary>
-    public partial class ParameterDataCollectionsVO
-    {
-        public Guid EntityGuid { get; set; }
-        public PrireNor.Defs.ICredential Credential { get; set; }
-        public bool CalculateFilters { get; set; }
-    }
+    // ParameterDataCollectionsVO lives in PrireNor.Web.Interfaces.Facts.Model (EntityNewController names it
+    // there in full; the other callers import both namespaces).
 
     /// <summary>An entity instance by entity and surrogate key.</summary>
     public partial class EntityIds
@@ -97,5 +92,65 @@ namespace PrireNor.Web.Interfaces.Entities.Model
                 }).ToList()
             };
         }
+    }
+}
+
+namespace PrireNor.Web.Interfaces.Entities.Model
+{
+    /// <summary>An action that can run on an entity.</summary>
+    public partial class EntityActionVO
+    {
+    }
+}
+
+namespace PrireNor.Web.Interfaces.Entities.Model
+{
+    /// <summary>A header column of an entity's instance list.</summary>
+    public partial class HeaderAttribute
+    {
+    }
+}
+
+namespace PrireNor.Web.Interfaces.Entities.Model
+{
+    using System.Collections.Generic;
+
+    /// <summary>A page of rows as the REST layer writes it: {page, totalPages, records, rows}.</summary>
+    public partial class DataRowSet : Dictionary<string, object>
+    {
+    }
+
+    /// <summary>The values an attribute takes among a collection's rows (a filter the user may apply).</summary>
+    public partial class CollectionFilterVO
+    {
+        public string Xpath { get; set; }
+        public string DisplayName { get; set; }
+        public string Type { get; set; }
+        public List<CollectionFilterValueVO> Values { get; set; } = new List<CollectionFilterValueVO>();
+    }
+
+    /// <summary>One value of a filter: how many rows have it, and whether the current filters select it.</summary>
+    public partial class CollectionFilterValueVO
+    {
+        public string Value { get; set; }
+        public int Count { get; set; }
+        public bool Selected { get; set; }
+    }
+}
+
+namespace PrireNor.Web.Interfaces.Entities.Model
+{
+    using System;
+    using System.Collections.Generic;
+
+    /// <summary>The values of a row of an entity, by xpath.</summary>
+    public partial class EntityTemplateData
+    {
+        /// <summary>The entity's guid, as text.</summary>
+        public string GuidEntity { get; set; }
+
+        public long SurrogateKey { get; set; }
+
+        public Dictionary<string, object> Data { get; set; } = new Dictionary<string, object>();
     }
 }

@@ -266,3 +266,214 @@ namespace PrireNor.Web.Interfaces.Entities
         }
     }
 }
+
+namespace PrireNor.Web.Interfaces.Entities
+{
+    /// <summary>Entity helpers: entity data read by xpaths.</summary>
+    public partial interface IEntityHelper
+    {
+    }
+
+    [Prirenor.Injection.Attributes.DefaultInterfaceImplementation(LifetimeScope = Prirenor.Injection.Attributes.LifetimeScopeType.Singleton)]
+    public partial class EntityHelper : IEntityHelper
+    {
+    }
+
+    /// <summary>The context (stuff) of a stakeholder.</summary>
+    public partial interface IStakeholderContext
+    {
+    }
+
+    [Prirenor.Injection.Attributes.DefaultInterfaceImplementation(LifetimeScope = Prirenor.Injection.Attributes.LifetimeScopeType.Singleton)]
+    public partial class StakeholderContext : IStakeholderContext
+    {
+    }
+
+    /// <summary>Entity metadata facade.</summary>
+    public partial interface IEntityMDFacade
+    {
+    }
+
+    [Prirenor.Injection.Attributes.DefaultInterfaceImplementation(LifetimeScope = Prirenor.Injection.Attributes.LifetimeScopeType.Singleton)]
+    public partial class EntityMDFacade : IEntityMDFacade
+    {
+    }
+
+    /// <summary>Navigation through entity data (relations between instances).</summary>
+    public partial interface IEntityDataNavigation
+    {
+    }
+
+    [Prirenor.Injection.Attributes.DefaultInterfaceImplementation(LifetimeScope = Prirenor.Injection.Attributes.LifetimeScopeType.Singleton)]
+    public partial class EntityDataNavigation : IEntityDataNavigation
+    {
+    }
+}
+
+namespace PrireNor.Web.Interfaces.Entities
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using PrireNor.Defs;
+    using PrireNor.Web.Interfaces.Entities.Model;
+    using PrireNor.Web.Interfaces.Facts.Model;
+    using Prirenor.Catalog;
+    using Prirenor.Metadata.Entities.Actions;
+    using Prirenor.Metadata.Entities.Searches;
+    using Prirenor.Metadata.Entities.Shortcuts;
+    using Prirenor.Web.Interfaces.Collections;
+
+    public partial interface IStakeholderContext
+    {
+        /// <summary>
+        /// The items of that kind of object that are in the user's context: a collection (Entity /
+        /// CollectionEntity: entity collections; N_Nvirtual: virtual ones of one receiver; N_Nvirtualmr: virtual
+        /// ones of several; VirtualCollection: any virtual one) when it names no stakeholder or one the user is
+        /// an enabled member of; a search (Search, MySearch) or a shortcut (Shortcut, ProcessShortcut) always.
+        /// Items of another kind are left out.
+        /// </summary>
+        IEnumerable<T> GetContextByStakeholder<T>(ICredential credential, IEnumerable<T> items, Objects objectType);
+    }
+
+    public partial class StakeholderContext
+    {
+        public IEnumerable<T> GetContextByStakeholder<T>(ICredential credential, IEnumerable<T> items, Objects objectType)
+        {
+            var enabled = Stubs.PersonalItems.StakeholdersOf(credential.UserId, true);
+            return (items ?? Enumerable.Empty<T>()).Where(item => IsOfKind(item, objectType) && InContext(item, enabled)).ToList();
+        }
+
+        private static bool IsOfKind(object item, Objects objectType)
+        {
+            switch (item)
+            {
+                case EntityFact fact:
+                    switch (objectType)
+                    {
+                        case Objects.Entity:
+                        case Objects.CollectionEntity: return fact.CollectionType == CollectionType.Entity;
+                        case Objects.N_Nvirtual: return fact.CollectionType == CollectionType.Virtual && !fact.MultiReceivers;
+                        case Objects.N_Nvirtualmr: return fact.CollectionType == CollectionType.Virtual && fact.MultiReceivers;
+                        case Objects.VirtualCollection: return fact.CollectionType == CollectionType.Virtual;
+                        default: return false;
+                    }
+                case MySearch _:
+                    return objectType == Objects.Search || objectType == Objects.MySearch;
+                case ProcessShortcut _:
+                    return objectType == Objects.Shortcut || objectType == Objects.ProcessShortcut;
+                default:
+                    return false;
+            }
+        }
+
+        private static bool InContext(object item, List<int> enabledStakeholders)
+        {
+            if (item is EntityFact fact)
+            {
+                var collection = Stubs.PersonalItems.FindCollection(fact.GuidCollection);
+                return collection != null && (!collection.Stakeholder.HasValue || enabledStakeholders.Contains(collection.Stakeholder.Value));
+            }
+            return true;
+        }
+    }
+
+    public partial interface IEntityDataNavigation
+    {
+        /// <summary>
+        /// A page of the data reached from the instance (EntityGuid, SurrogateKey) by Xpath: the rows of the
+        /// collection of that name (or CollectionId) of the entity, or the instance a relation attribute points
+        /// to; filtered by Filters (and the collection's default filter when DefaultFilterApplied).
+        /// </summary>
+        CollectionsDataFiltered GetEntityPolimorphicDataByTemplate(ParameterDataCollectionsVO parameters);
+
+        /// <summary>The filters of that data: each attribute's values among the rows, with their counts.</summary>
+        List<CollectionFilterVO> GetFilters(ParameterDataCollectionsVO parameters);
+    }
+
+    public partial class EntityDataNavigation
+    {
+        public CollectionsDataFiltered GetEntityPolimorphicDataByTemplate(ParameterDataCollectionsVO parameters)
+        {
+            var rows = Navigate(parameters, out _);
+            var filters = Stubs.PersonalItems.ReadFilters(parameters.Filters);
+            return Stubs.PersonalItems.Page(rows.Where(r => filters.All(f => f.Holds(r))), parameters.ActualPage, parameters.PageSize);
+        }
+
+        public List<CollectionFilterVO> GetFilters(ParameterDataCollectionsVO parameters)
+        {
+            var rows = Navigate(parameters, out var entity);
+            var filters = Stubs.PersonalItems.ReadFilters(parameters.Filters);
+            return Stubs.PersonalItems.FiltersOf(entity, rows.Where(r => filters.All(f => f.Holds(r))).ToList(), filters);
+        }
+
+        private static List<Newtonsoft.Json.Linq.JObject> Navigate(ParameterDataCollectionsVO parameters, out Guid reachedEntity)
+        {
+            var collection = parameters.CollectionId != Guid.Empty
+                ? Stubs.PersonalItems.GetCollection(parameters.CollectionId)
+                : Stubs.PersonalItems.Collections().FirstOrDefault(c => c.LeftEntity == parameters.EntityGuid
+                                                                        && string.Equals(c.Name, parameters.Xpath, StringComparison.OrdinalIgnoreCase));
+            if (collection != null)
+            {
+                if (parameters.Credential != null && !Stubs.PersonalItems.Sees(collection, parameters.Credential.UserId, true))
+                {
+                    throw new UnauthorizedAccessException("The collection " + collection.Guid + " is not in the user's context.");
+                }
+                reachedEntity = collection.RightEntity;
+                return Stubs.PersonalItems.CollectionRows(collection, parameters.SurrogateKey, parameters.DefaultFilterApplied);
+            }
+
+            var definition = Stubs.EntityData.Definition(parameters.EntityGuid.ToString())
+                             ?? throw new KeyNotFoundException("The entity " + parameters.EntityGuid + " does not exist.");
+            var attribute = (definition["attributes"] as Newtonsoft.Json.Linq.JArray ?? new Newtonsoft.Json.Linq.JArray())
+                .OfType<Newtonsoft.Json.Linq.JObject>()
+                .FirstOrDefault(a => string.Equals((string)a["name"], (parameters.Xpath ?? string.Empty).Split('.', '/').Last(), StringComparison.OrdinalIgnoreCase));
+            var related = attribute == null ? null : Stubs.EntityData.Definition((string)attribute["relatedEntity"] ?? string.Empty);
+            if (related == null)
+            {
+                throw new KeyNotFoundException("The entity " + (string)definition["name"] + " has no collection or relation " + parameters.Xpath + ".");
+            }
+            var instance = Stubs.EntityData.Row(parameters.EntityGuid.ToString(), parameters.SurrogateKey)
+                           ?? throw new KeyNotFoundException("The entity " + (string)definition["name"] + " has no instance " + parameters.SurrogateKey + ".");
+            reachedEntity = Guid.Parse((string)related["guid"]);
+            var key = instance[(string)attribute["name"]];
+            return Stubs.EntityData.Rows(reachedEntity.ToString()).Where(r => Stubs.PersonalItems.Compare(r["surrogateKey"], key) == 0).ToList();
+        }
+    }
+
+    public partial interface IActionManager
+    {
+        /// <summary>
+        /// The action of a collection (seed "process": starts that process; "action": that entity action) for
+        /// one of its rows (surrogateKey of the right entity); null when the collection is not of that entity,
+        /// has no action, or has no such row.
+        /// </summary>
+        EntityAction GetCollectionAction(Guid entityGuid, Guid collectionGuid, ICredential credential, long surrogateKey);
+    }
+
+    public partial class ActionManager
+    {
+        public EntityAction GetCollectionAction(Guid entityGuid, Guid collectionGuid, ICredential credential, long surrogateKey)
+        {
+            var collection = Stubs.PersonalItems.GetCollection(collectionGuid);
+            if (collection.LeftEntity != entityGuid || Stubs.EntityData.Row(collection.RightEntity.ToString(), surrogateKey) == null)
+            {
+                return null;
+            }
+            if (collection.Process.HasValue)
+            {
+                var process = Stubs.ProcessEngine.GetProcess(collection.Process.Value);
+                return new EntityAction
+                {
+                    Id = Stubs.ProcessEngine.StableGuid("collectionAction", collection.Order),
+                    EntityGuid = collection.RightEntity,
+                    CatalogName = "New" + process.Name,
+                    DisplayName = process.DisplayName,
+                    Description = "Starts a " + process.DisplayName + " case",
+                    Action = new EntityActionDefinition { Type = EnumEntityActionType.Process, Reference = process.Guid }
+                };
+            }
+            return collection.Action.HasValue ? EntityActions.Find(collection.Action.Value) : null;
+        }
+    }
+}

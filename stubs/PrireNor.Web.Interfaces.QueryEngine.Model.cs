@@ -72,3 +72,11 @@ namespace PrireNor.Web.Interfaces.QueryEngine.Model
     {
     }
 }
+
+namespace PrireNor.Web.Interfaces.QueryEngine.Model
+{
+    /// <summary>A query parameter given by xpath.</summary>
+    public partial class QueryParameter
+    {
+    }
+}

@@ -6,16 +6,8 @@ using Prirenor.Injection.Attributes;
 
 namespace PrireNor.Web.Interfaces.QueryEngine
 {
-    /// <summary>What a query reads: the inbox, cases, cases by task or activity, or entity data.</summary>
-    public enum EQueryClass
-    {
-        Default,
-        Inbox,
-        Cases,
-        ByCase,
-        ByTask,
-        ByActivity
-    }
+    // EQueryClass lives in PrireNor.WFES.Query (stubs/PrireNor.WFES.Query.cs): every caller imports that
+    // namespace, and SearchController imports only that one; a second copy here would be ambiguous.
 
     public partial interface IQueryFacade
     {

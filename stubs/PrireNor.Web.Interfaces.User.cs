@@ -15,3 +15,42 @@ namespace PrireNor.Web.Interfaces.User
     {
     }
 }
+
+namespace PrireNor.Web.Interfaces.User
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using PrireNor.Defs;
+    using PrireNor.Web.Interfaces.Entities.Model;
+    using PrireNor.Web.Interfaces.Forms.Model;
+    using PrireNor.WFES.Query;
+    using Prirenor.Metadata.Forms;
+
+    public partial interface ISearchesManager
+    {
+        /// <summary>
+        /// A page (from 1) of the rows of the template's entity (seed entities) that meet the parameters: each
+        /// parameter's xpath names an attribute; Exact/Equal/Eq compare for equality, the other search types
+        /// look for the text. Parameters without a value are skipped.
+        /// </summary>
+        CollectionsDataFiltered GetEntityDataByTemplate(Guid templateId, List<ParameterVo> parameters, int page, int pageSize, ICredential credential,
+            bool calculateFilters = true, bool isOData = false, TemplateType templateType = TemplateType.Base, EQueryClass queryClass = EQueryClass.Normal,
+            bool onlyLocalResults = false);
+    }
+
+    public partial class SearchesManager
+    {
+        public CollectionsDataFiltered GetEntityDataByTemplate(Guid templateId, List<ParameterVo> parameters, int page, int pageSize, ICredential credential,
+            bool calculateFilters = true, bool isOData = false, TemplateType templateType = TemplateType.Base, EQueryClass queryClass = EQueryClass.Normal,
+            bool onlyLocalResults = false)
+        {
+            var rows = Stubs.EntityData.Rows(templateId.ToString())
+                       ?? throw new KeyNotFoundException("The entity " + templateId + " does not exist.");
+            var filters = (parameters ?? new List<ParameterVo>())
+                .Select(p => Stubs.PersonalItems.Filter(p.Xpath, p.Value == null ? null : Newtonsoft.Json.Linq.JToken.FromObject(p.Value), p.SearchType.ToString()))
+                .Where(f => f != null).ToList();
+            return Stubs.PersonalItems.Page(rows.Where(r => filters.All(f => f.Holds(r))), page, pageSize);
+        }
+    }
+}

@@ -61,3 +61,16 @@ namespace PrireNor.Web.Services.Rest.Base.ValueObject
         public object Data { get; set; }
     }
 }
+
+namespace PrireNor.Web.Services.Rest.Base.ValueObject
+{
+    /// <summary>A filter on a field of entity data.</summary>
+    public partial class Filter
+    {
+    }
+
+    /// <summary>An entity as listed for the user.</summary>
+    public partial class EntityInfoVo
+    {
+    }
+}

@@ -18,3 +18,11 @@ namespace PrireNor.Web.Services.Rest.EntityHandler.Model.ValueObject
     {
     }
 }
+
+namespace PrireNor.Web.Services.Rest.EntityHandler.Model.ValueObject
+{
+    /// <summary>A page of a parameter entity's instances.</summary>
+    public partial class EntityMetadata
+    {
+    }
+}

@@ -173,3 +173,11 @@ namespace PrireNor.Web.Services.Rest.ProcessesHandler.Model.ValueObject
         public List<ActivityMapNode> Activities { get; set; } = new List<ActivityMapNode>();
     }
 }
+
+namespace PrireNor.Web.Services.Rest.ProcessesHandler.Model.ValueObject
+{
+    /// <summary>The state of a case after an activity moved on or was saved.</summary>
+    public partial class CProcessStateVO
+    {
+    }
+}

@@ -9,3 +9,11 @@ namespace PrireNor.Web.Services.Rest.QueryHandler.Model.ValueObject
         public string Message { get; set; }
     }
 }
+
+namespace PrireNor.Web.Services.Rest.QueryHandler.Model.ValueObject
+{
+    /// <summary>A node of the query tree (a folder or a query form).</summary>
+    public partial class Node
+    {
+    }
+}

@@ -41,6 +41,7 @@ namespace PrireNor.Web.Services.Rest.Security
 
         public void BuildUnauthorizedResponse(HttpContext context)
         {
+            PrireNor.Defs.BaseHandlerException.KeepAsLast(context, 401, "the user is not authenticated");
             context.Response.Clear();
             context.Response.StatusCode = 401;
             context.Response.ContentType = "application/json";

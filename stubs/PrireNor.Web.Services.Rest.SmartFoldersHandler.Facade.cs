@@ -74,3 +74,38 @@ namespace PrireNor.Web.Services.Rest.SmartFoldersHandler.Facade
         }
     }
 }
+
+namespace PrireNor.Web.Services.Rest.SmartFoldersHandler.Facade
+{
+    using System.Collections.Generic;
+    using System.Linq;
+    using PrireNor.Web.Services.Rest.SmartFoldersHandler.Model.ValueObject;
+
+    public partial class SmartFoldersHandlerFacade
+    {
+        /// <summary>Copies of every user's smart folders (for the work portal's pages).</summary>
+        public static List<SmartFolderVO> AllSmartFolders()
+        {
+            lock (_lock)
+            {
+                return Folders.Select(f => new SmartFolderVO { Id = f.Id, IdUser = f.IdUser, Name = f.Name, IdWfClass = f.IdWfClass, ProcessName = f.ProcessName, Filter = f.Filter }).ToList();
+            }
+        }
+
+        /// <summary>Adds the folder (Id below 1: the next id) or replaces the folder of its id; returns its id.</summary>
+        public static int SaveSmartFolder(SmartFolderVO folder)
+        {
+            lock (_lock)
+            {
+                if (folder.Id < 1)
+                {
+                    folder.Id = Folders.Count == 0 ? 1 : Folders.Max(f => f.Id) + 1;
+                }
+                folder.ProcessName = Stubs.ProcessEngine.FindProcess(folder.IdWfClass)?.DisplayName;
+                Folders.RemoveAll(f => f.Id == folder.Id);
+                Folders.Add(folder);
+                return folder.Id;
+            }
+        }
+    }
+}

@@ -19,7 +19,6 @@ using PrireNor.Organization.UserSync;
 using PrireNor.Organization.Users;
 using PrireNor.Web.Services.Rest.Base.ValueObject;
 using PrireNor.Web.Services.Rest.UserHandler.Model.ValueObject;
-using PrireNor.Web.Services.Rest.UtilHandler.Model.ValueObject;
 using PrireNor.Web.Interfaces.User.Model;
 using PrireNor.Defs.DTO;
 using Prirenor.Injection.Attributes;

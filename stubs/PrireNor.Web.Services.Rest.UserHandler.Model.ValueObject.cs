@@ -197,3 +197,28 @@ namespace PrireNor.Web.Services.Rest.UserHandler.Model.ValueObject
         public Option<Exception> Exception { get; set; } = Option<Exception>.None;
     }
 }
+
+namespace PrireNor.Web.Services.Rest.UserHandler.Model.ValueObject
+{
+    using System;
+
+    /// <summary>A mail to a user with its authentication data.</summary>
+    public partial class EmailAuthenticationData
+    {
+        public EmailAuthenticationData()
+        {
+        }
+
+        public EmailAuthenticationData(string subject, string body, string emailTo)
+        {
+            Subject = subject;
+            Body = body;
+            EmailTo = emailTo;
+        }
+
+        public string Subject { get; set; }
+        public string Body { get; set; }
+        public string EmailTo { get; set; }
+        public DateTime? Sent { get; set; }
+    }
+}

@@ -6,7 +6,6 @@ using System.Linq;
 using PrireNor.Organization;
 using PrireNor.Web.Services.Rest.Base.ValueObject;
 using PrireNor.Web.Services.Rest.UserHandler.Model.ValueObject;
-using PrireNor.Web.Services.Rest.UtilHandler.Model.ValueObject;
 using PrireNor.Web.Interfaces.User.Model;
 using PrireNor.Defs.DTO;
 using Prirenor.Injection.Attributes;

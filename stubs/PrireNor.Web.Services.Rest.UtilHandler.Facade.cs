@@ -13,7 +13,6 @@ using PrireNor.Commons;
 using PrireNor.Web.Interfaces.Operations;
 using PrireNor.Web.Interfaces.Operations.Model;
 using PrireNor.Web.Services.Rest.UserHandler.Model.ValueObject;
-using PrireNor.Web.Services.Rest.UtilHandler.Model.ValueObject;
 
 namespace PrireNor.Web.Services.Rest.UtilHandler.Facade
 {

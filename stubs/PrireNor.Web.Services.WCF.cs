@@ -2,6 +2,7 @@
 // file (.asmx), so that the service answers at an extensionless URL too.
 using System.Web;
 using System.Web.Routing;
+using System.Linq;
 using System.Web.Services.Protocols;
 
 namespace PrireNor.Web.Services.WCF
@@ -28,8 +29,29 @@ namespace PrireNor.Web.Services.WCF
         public IHttpHandler GetHttpHandler(RequestContext requestContext)
         {
             var context = HttpContext.Current;
-            return new WebServiceHandlerFactory().GetHandler(context, context.Request.HttpMethod, _virtualPath,
-                context.Server.MapPath(_virtualPath));
+            var virtualPath = MatchCase(context, _virtualPath);
+            return new WebServiceHandlerFactory().GetHandler(context, context.Request.HttpMethod, virtualPath,
+                context.Server.MapPath(virtualPath));
+        }
+
+        /// <summary>
+        /// The virtual path as the files are named on disk: Windows hosts ignore the letter case of a
+        /// path, so callers may write it in any case.
+        /// </summary>
+        private static string MatchCase(HttpContext context, string virtualPath)
+        {
+            var folder = context.Server.MapPath("~/");
+            var result = "~";
+            foreach (var segment in virtualPath.TrimStart('~', '/').Split('/'))
+            {
+                var match = System.IO.Directory.Exists(folder)
+                    ? System.IO.Directory.GetFileSystemEntries(folder).Select(System.IO.Path.GetFileName)
+                        .FirstOrDefault(name => string.Equals(name, segment, System.StringComparison.OrdinalIgnoreCase))
+                    : null;
+                result += "/" + (match ?? segment);
+                folder = System.IO.Path.Combine(folder, match ?? segment);
+            }
+            return result;
         }
     }
 }

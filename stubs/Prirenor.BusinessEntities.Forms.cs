@@ -42,3 +42,24 @@ namespace Prirenor.BusinessEntities.Forms
         public Guid IdGroup { get; set; }
     }
 }
+
+namespace Prirenor.BusinessEntities.Forms
+{
+    /// <summary>How a control or an attribute is rendered.</summary>
+    public enum RenderType
+    {
+        NotSupported,
+        Form,
+        Grid,
+        NestedForm,
+        HistoryLog,
+        SearchUser,
+        Text,
+        Letters,
+        Image,
+        FileUpload,
+        FILE_UPLOAD,
+        Combo,
+        Link
+    }
+}

@@ -29,3 +29,15 @@ namespace Prirenor.BusinessEntities.Processes
         public int EstimatedDuration { get; set; }
     }
 }
+
+namespace Prirenor.BusinessEntities.Processes
+{
+    /// <summary>Keys of the project's information table (BIZAGIINFO infoKey).</summary>
+    public enum PrireNorInfoKey
+    {
+        AdvancedDeployment,
+        ProjectName,
+        VersionClass,
+        Environment
+    }
+}

@@ -6,6 +6,8 @@ namespace Prirenor.Interfaces.Entities
         Master,
         Parameter,
         Stakeholder,
-        System
+        System,
+        Adhoc,
+        CaseInfo
     }
 }

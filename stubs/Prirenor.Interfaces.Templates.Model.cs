@@ -15,8 +15,43 @@ namespace Prirenor.Interfaces.Templates.Model
     {
     }
 
-    /// <summary>A template of an entity.</summary>
-    public partial class EntityTemplateData
+}
+
+namespace Prirenor.Interfaces.Templates.Model
+{
+    using Prirenor.DA.Defs;
+
+    /// <summary>What an xpath of a template shows.</summary>
+    public enum EElementType
     {
+        Text,
+        Combo,
+        Link,
+        Image,
+        File,
+        Relation,
+        FactRelation
+    }
+
+    public partial class TemplateXPath
+    {
+        public string XPath { get; set; }
+
+        /// <summary>The display name (empty: the xpath is shown).</summary>
+        public string Name { get; set; }
+
+        public EElementType ElementType { get; set; }
+
+        public EDataType AttribType { get; set; }
+    }
+
+    public partial class ProcessEntityTemplateXPath
+    {
+        public Guid EntityGuid { get; set; }
+
+        public List<TemplateXPath> TemplateXPaths { get; set; } = new List<TemplateXPath>();
+
+        /// <summary>True when the entity has no template of its own and its attributes are shown.</summary>
+        public bool IsDefaultTemplate { get; set; } = true;
     }
 }

@@ -67,3 +67,21 @@ namespace Prirenor.Metadata.Entities.Actions
         }
     }
 }
+
+namespace Prirenor.Metadata.Entities.Actions
+{
+    public partial class EntityAction
+    {
+        /// <summary>The action as a catalog object (id, catalog name, display name, description).</summary>
+        public static explicit operator Prirenor.Metadata.MetadataObjectAdapter(EntityAction action)
+        {
+            return action == null ? null : new Prirenor.Metadata.MetadataObjectAdapter
+            {
+                Id = action.Id ?? System.Guid.Empty,
+                CatalogName = action.CatalogName,
+                DisplayName = action.DisplayName,
+                Description = action.Description
+            };
+        }
+    }
+}

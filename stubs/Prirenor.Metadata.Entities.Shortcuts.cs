@@ -22,3 +22,52 @@ namespace Prirenor.Metadata.Entities.Shortcuts
         public string DisplayName { get; set; }
     }
 }
+
+namespace Prirenor.Metadata.Entities.Shortcuts
+{
+    /// <summary>The process shortcuts suggested to a user.</summary>
+    public partial interface ISuggested
+    {
+    }
+
+    [Prirenor.Injection.Attributes.DefaultInterfaceImplementation(LifetimeScope = Prirenor.Injection.Attributes.LifetimeScopeType.Singleton)]
+    public partial class Suggested : ISuggested
+    {
+    }
+}
+
+namespace Prirenor.Metadata.Entities.Shortcuts
+{
+    using System.Collections.Generic;
+    using System.Linq;
+    using PrireNor.Defs;
+
+    public partial interface ISuggested
+    {
+        /// <summary>Shortcuts to the processes the user may start (first task for one of his roles; all for an
+        /// Admin), each under its category of seed.json "applications".</summary>
+        IEnumerable<ProcessShortcut> GetSuggested(ICredential credential);
+    }
+
+    public partial class Suggested
+    {
+        public IEnumerable<ProcessShortcut> GetSuggested(ICredential credential)
+        {
+            var seed = Stubs.SeedData.Array("processes").OfType<Newtonsoft.Json.Linq.JObject>().ToList();
+            return Stubs.PersonalItems.StartableProcesses(credential.UserId).Select(p =>
+            {
+                var category = Stubs.PersonalItems.CategoryOf(p);
+                var entry = seed.FirstOrDefault(s => (int?)s["id"] == p.Id);
+                return new ProcessShortcut
+                {
+                    Id = Stubs.ProcessEngine.StableGuid("shortcut", p.Id),
+                    CatalogName = p.Name,
+                    DisplayName = p.DisplayName,
+                    Process = p.Guid,
+                    Classification = new ProcessClassification { Name = category.Item1, DisplayName = category.Item2 },
+                    ShowConfirmation = (bool?)entry?["showConfirmation"] ?? false
+                };
+            }).ToList();
+        }
+    }
+}

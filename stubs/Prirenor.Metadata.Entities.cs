@@ -139,3 +139,11 @@ namespace Prirenor.Metadata.Entities
         public FactRelationalType RelationalType { get; set; }
     }
 }
+
+namespace Prirenor.Metadata.Entities
+{
+    /// <summary>A template of an entity (the xpaths shown for it).</summary>
+    public partial class Template
+    {
+    }
+}

@@ -32,3 +32,27 @@ namespace Prirenor.Metadata.Forms
         }
     }
 }
+
+namespace Prirenor.Metadata.Forms
+{
+    /// <summary>Forms facade.</summary>
+    public partial interface IFormFacade
+    {
+    }
+
+    [Prirenor.Injection.Attributes.DefaultInterfaceImplementation(LifetimeScope = Prirenor.Injection.Attributes.LifetimeScopeType.Singleton)]
+    public partial class FormFacade : IFormFacade
+    {
+    }
+}
+
+namespace Prirenor.Metadata.Forms
+{
+    /// <summary>Which template of an entity a data request renders (the columns it shows).</summary>
+    public enum TemplateType
+    {
+        Execution = 0,
+        Base = 1,
+        Buildin = 2
+    }
+}

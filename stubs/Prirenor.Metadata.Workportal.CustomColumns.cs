@@ -25,3 +25,30 @@ namespace Prirenor.Metadata.Workportal.CustomColumns
     {
     }
 }
+
+namespace Prirenor.Metadata.Workportal.CustomColumns
+{
+    /// <summary>The internal (built-in) columns of the inbox and case lists.</summary>
+    public enum EInternalColumns
+    {
+        CaseNumber,
+        State,
+        ProcessName,
+        StartDate,
+        DueDate,
+        Activity,
+        IdCase,
+        CreationDate,
+        SolutionDate,
+        IdWFClass,
+        IdTask,
+        TaskState,
+        SOLUTIONDATE,
+        ESTIMATEDSOLUTIONDATE,
+        CREATIONDATE,
+        CURRENTTASK,
+        PROCESSDISPLAYNAME,
+        WIDISPLAYNAME,
+        RADNUMBER
+    }
+}

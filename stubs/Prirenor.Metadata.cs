@@ -206,3 +206,78 @@ namespace Stubs
         }
     }
 }
+
+// Stand-in for the missing product library PrireNor.Metadata (capital N): the definitions of the
+// users' saved queries (favorite searches). It stays in this file because the build's file globbing
+// takes PrireNor.Metadata.cs and Prirenor.Metadata.cs for one file.
+namespace PrireNor.Metadata
+{
+    using System;
+    using System.Collections.Generic;
+
+    /// <summary>A saved query: its owner, name, process and the field values it filters on.</summary>
+    public partial class CQueryDefinition
+    {
+        public int Id { get; set; }
+        public int IdUser { get; set; }
+        public string Name { get; set; }
+        public int IdWfClass { get; set; }
+        public Dictionary<string, string> Parameters { get; set; } = new Dictionary<string, string>();
+        public List<int> SharedWithUsers { get; set; } = new List<int>();
+        public DateTime Created { get; set; } = DateTime.Now;
+    }
+}
+
+namespace PrireNor.Metadata
+{
+    using System.Collections.Generic;
+    using System.Linq;
+
+    public partial class CQueryDefinition
+    {
+        private static readonly List<CQueryDefinition> _saved = new List<CQueryDefinition>();
+
+        /// <summary>Keeps the query (a new id when its id is below 1; else it replaces the query of its id).</summary>
+        public static CQueryDefinition Save(CQueryDefinition query)
+        {
+            lock (_saved)
+            {
+                if (query.Id < 1)
+                {
+                    query.Id = _saved.Count == 0 ? 1 : _saved.Max(q => q.Id) + 1;
+                }
+                _saved.RemoveAll(q => q.Id == query.Id);
+                _saved.Add(query);
+                return query;
+            }
+        }
+
+        /// <summary>The queries the user saved or that were shared with the user.</summary>
+        public static List<CQueryDefinition> ForUser(int idUser)
+        {
+            lock (_saved)
+            {
+                return _saved.Where(q => q.IdUser == idUser || q.SharedWithUsers.Contains(idUser)).OrderBy(q => q.Name).ToList();
+            }
+        }
+
+        public static CQueryDefinition Find(int id)
+        {
+            lock (_saved)
+            {
+                return _saved.FirstOrDefault(q => q.Id == id);
+            }
+        }
+
+        /// <summary>The filter of the query's parameters (name = value conditions, and its process).</summary>
+        public string ToFilter()
+        {
+            var conditions = Parameters.Where(p => !string.IsNullOrEmpty(p.Value)).Select(p => p.Key + " = " + p.Value).ToList();
+            if (IdWfClass > 0)
+            {
+                conditions.Insert(0, "IDWFCLASS = " + IdWfClass);
+            }
+            return string.Join(" AND ", conditions);
+        }
+    }
+}

@@ -1,7 +1,8 @@
 // Stand-in for the missing product library Prirenor.Web.RestServices.Framework.GenericRestHandler: the
 // generic REST handler. It keeps a table of REST resources (verb + path template such as
-// "Authentication/PrirenorConfig" or "Multilanguage/{culture}"), finds the one a request names,
-// checks that the caller is signed in unless the resource is open, runs it and answers JSON.
+// "Authentication/PrirenorConfig" or "Multilanguage/{category}/{culture}"), finds the one a request names,
+// checks that the caller is signed in unless the resource is open, runs it and answers JSON. A
+// failure is also kept as the session's last error (PrireNor.Defs.BaseHandlerException.KeepAsLast).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -136,10 +137,28 @@ namespace Prirenor.Web.RestServices.Framework.GenericRestHandler
             call.Credential = authorizationFilter?.GetCredential(request);
             if (!resource.AllowAnonymous && (authorizationFilter == null || !authorizationFilter.IsAuthorized(request)))
             {
+                BaseHandlerException.KeepAsLast(call.Context, 401, "the user is not authenticated");
                 throw new UIAuthenticationException("the user is not authenticated");
             }
 
-            return Json(resource.Execute(call));
+            try
+            {
+                return Json(resource.Execute(call));
+            }
+            catch (Exception ex)
+            {
+                // The failure is also kept as the session's last error (see the error handler).
+                BaseHandlerException.KeepAsLast(call.Context, StatusOf(ex), ex.Message, ex);
+                throw;
+            }
+        }
+
+        private static int StatusOf(Exception ex)
+        {
+            if (ex is UIAuthenticationException) return 401;
+            if (ex is PrireNor.Web.Services.Rest.ExceptionManagement.ServiceArgumentException || ex is ArgumentException) return 400;
+            if (ex is KeyNotFoundException) return 404;
+            return (ex as HttpException)?.GetHttpCode() ?? 500;
         }
 
         private static HttpResponseModel Json(object value)

@@ -1,7 +1,9 @@
 // Stand-in for the missing product library Vision.Web: the generator of the proxy assemblies that
 // call an external web service. The stand-in opens no connection, so it reaches only services
-// described by a local WSDL file (file: url): for those it writes the proxy's configuration and
-// an assembly holding the service description; any other url fails as an unreachable service would.
+// described by a local WSDL file (file: url). For those it compiles no proxy: it writes the proxy's
+// configuration (.config) and, under the proxy assembly's file name (.dll), a byte-for-byte copy of the
+// service description (WSDL), so a caller gets both files but the .dll is not a loadable assembly.
+// Any other url fails as an unreachable service would.
 using System;
 using System.IO;
 using System.Net;
@@ -12,7 +14,7 @@ namespace Vision.Web
 {
     public partial interface IProxyGeneratorFacade
     {
-        /// <summary>Writes the proxy of the service at url; answers the path of its .config (the .dll beside it).</summary>
+        /// <summary>Writes the proxy files of the service at url; answers the path of its .config (beside it, the .dll file holds a copy of the WSDL).</summary>
         void GenerateDownloadingResources(string url, NetworkCredential credentials, string webHelperContext, string project, ref string error,
             string workingFolder, out string assemblyPath, bool overwrite, string localAssembliesFolder, bool includeConfig,
             string proxyNamespace, string bindingName, string endpointName, bool downloadResources);

@@ -19,7 +19,6 @@ using Prirenor.Web.RestServices.Framework.StatusCodesHttp.Interfaces;
 using PrireNor.UI;
 using PrireNor.Defs;
 using PrireNor.Configuration;
-using PrireNor.Metadata;
 using PrireNor.Web;
 using PrireNor.UI.WFBiz;
 using Prirenor.DA;

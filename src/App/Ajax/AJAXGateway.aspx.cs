@@ -16,7 +16,7 @@ namespace PrivaTo.App.Ajax
 	///     Customized page that dispatches AJAX actions
 	///     Add here additional functionality (as validations, protections)
 	/// </summary>
-	public class AJAXGateway : CSite
+	public class AJAXGateway : PrireNor.UI.WFBiz.CSite
 	{
 
         protected void Page_Load(object sender, EventArgs e)

@@ -12,7 +12,7 @@ using PrireNor.Defs;
 using PrireNor.EntityManager;
 using PrireNor.EntityManager.EntityFacade;
 using Prirenor.Metadata.Entities.Searches;
-using PrireNor.Metadata.Entities.Sorts;
+using Prirenor.Metadata.Entities.Sorts;
 using PrireNor.OAuth2.CustomAttributes;
 using PrireNor.Organization;
 using PrireNor.PAL;

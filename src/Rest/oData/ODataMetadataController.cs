@@ -15,7 +15,7 @@ using PrireNor.Configuration;
 using PrireNor.Defs;
 using PrireNor.Defs.Traces;
 using PrireNor.EntityManager;
-using PrireNor.Metadata;
+using Prirenor.Metadata;
 using PrireNor.OAuth2.CustomAttributes;
 using PrireNor.Util;
 using PrireNor.Web.Interfaces.Entities.Actions;

@@ -453,7 +453,7 @@ namespace PrivaTo.Rest.Controllers.Alarms
         /// <response code="404">Task not found, check the given information.</response>
         /// <response code="500">Internal server error.</response>
         [HttpGet, AuthorizedPages(Prirenor.Metadata.AuthorizationPages.AlarmsRoleAndRoleEntityManagement), Route("TaskAlarms")]
-        public JsonContent getTaskAlarms([System.Web.ModelBinding.QueryString]int idTask)
+        public JsonContent getTaskAlarms([FromUri]int idTask)
         {
             // idTask comes from the query string, for example /rest/alarm/TaskAlarms?idTask=5.
             ICredential credential = _authenticationService.GetCurrentCredential(HttpContext.Current);

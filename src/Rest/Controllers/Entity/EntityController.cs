@@ -10,6 +10,7 @@ using PrireNor.Authentication.CustomAttributes;
 using PrireNor.OAuth2.CustomAttributes;
 using PrireNor.Web.Interfaces.Entities;
 using PrireNor.Web.Interfaces.Entities.Model;
+using PrireNor.Web.Interfaces.Facts.Model;
 using PrivaTo.Rest.Controllers.ControllerUtil.Content;
 using PrireNor.Web.Interfaces.BL;
 using PrivaTo.Rest.oData.Utils;

@@ -27,7 +27,6 @@ namespace PrivaTo.Rest.Controllers.User
     using PrireNor.Web.Services.Rest.UserHandler.Facade;
     using PrireNor.Web.Services.Rest.UserHandler.Model.ValueObject;
     using PrireNor.Web.Services.Rest.UserHandler.Serializer;
-    using PrireNor.Web.Services.Rest.UtilHandler.Model.ValueObject;
     using PrivaTo.Rest.Controllers.ControllerUtil.Content;
 
     using Prirenor.DA;

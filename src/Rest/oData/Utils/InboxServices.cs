@@ -27,7 +27,7 @@ using PrireNor.Web.Interfaces.QueryEngine.Model;
 using PrireNor.Web.Interfaces.QueryEngine.Result;
 using PrireNor.Web.Interfaces.User;
 using PrireNor.Web.Services.Rest.ProcessesHandler.Facade;
-using PrireNor.Web.Services.Rest.Workflow.DataContract;
+// (nothing of PrireNor.Web.Services.Rest.Workflow.DataContract is used; that namespace would hide the type Workflow of the processes handler)
 using PrireNor.WFES;
 using PrireNor.WFES.Query;
 using PrireNor.WFES.Query.Facade;
@@ -125,7 +125,7 @@ namespace PrivaTo.Rest.oData.Utils
         /// Report variant: the xpaths choose which case fields and entity attributes go into each
         /// token. When entity is null, no business data is added.
         /// </summary>
-        public JArray GetCasesODataReportBusinessData(ICredential credential, QueryDefinition queryDefinition, Prirenor.EntityManager.CEntity entity, JArray xpaths, out int count, bool showBusinessData = true)
+        public JArray GetCasesODataReportBusinessData(ICredential credential, QueryDefinition queryDefinition, PrireNor.EntityManager.CEntity entity, JArray xpaths, out int count, bool showBusinessData = true)
         {
             queryDefinition.Configuration.CasesOnlyForOData = true;
             var json = _caseStateManager.GetCasesAsJson(credential, queryDefinition);
@@ -374,7 +374,7 @@ namespace PrivaTo.Rest.oData.Utils
         {
             return GetCaseInformation(credential, casesJson, out count, showBusinessData, BuildCaseToken);
         }
-        private JArray BuildCasesResponse(ICredential credential, JArray xpaths, Prirenor.EntityManager.CEntity entity, string casesJson, out int count)
+        private JArray BuildCasesResponse(ICredential credential, JArray xpaths, PrireNor.EntityManager.CEntity entity, string casesJson, out int count)
         {
 
 
@@ -441,7 +441,7 @@ namespace PrivaTo.Rest.oData.Utils
             return response;
         }
         private JArray GetCaseInformation(ICredential credential, JArray xpaths, string jsonFromQueryResult, out int count,
-          Prirenor.EntityManager.CEntity entity, Func<ICredential, JArray, JArray, JToken, Prirenor.EntityManager.CEntity, JToken> BuildToken)
+          PrireNor.EntityManager.CEntity entity, Func<ICredential, JArray, JArray, JToken, PrireNor.EntityManager.CEntity, JToken> BuildToken)
         {
             var response = new JArray();
             JToken jsonCase = JObject.Parse(jsonFromQueryResult);
@@ -658,7 +658,7 @@ namespace PrivaTo.Rest.oData.Utils
         /// row, and the other xpaths come from the entity query.
         /// </summary>
         private JObject BuildCaseToken
-            (ICredential credential, JArray headers, JArray xpaths, JToken r, Prirenor.EntityManager.CEntity entity)
+            (ICredential credential, JArray headers, JArray xpaths, JToken r, PrireNor.EntityManager.CEntity entity)
         {
             var idCase = Convert.ToInt32(r[GetItemIndex(headers, "idcase")].ToString());
             var guidWfClass = r[GetItemIndex(headers, "guidwfclass")].ToString();
@@ -766,7 +766,7 @@ namespace PrivaTo.Rest.oData.Utils
         /// Adds the requested entity attributes as flat properties. Xpaths that contain "@" are
         /// case fields handled in GetBasicCaseToken and are not queried here.
         /// </summary>
-        private void AddProcessEntityParameters(ICredential credential, int idCase, string guidWFClass, JObject caseToken, JArray xpaths, Prirenor.EntityManager.CEntity entity)
+        private void AddProcessEntityParameters(ICredential credential, int idCase, string guidWFClass, JObject caseToken, JArray xpaths, PrireNor.EntityManager.CEntity entity)
         {
             Guid processEntityGuid;
             long processEntitySurrogateKey;

@@ -4,6 +4,8 @@ using PrireNor.EntityManager.Entities;
 using PrireNor.EntityManager.EntityManager.Entities;
 using PrireNor.Logging.WCF.Client;
 using PrireNor.WFES.ProcessEngine;
+using PrireNor.WFES;
+using Prirenor.Metadata.Entities.Shortcuts;
 using PrireNor.Web.Interfaces.Entities;
 using PrivaTo.Rest.oData.Models;
 using PrivaTo.Rest.oData.Models.Adhoc;
@@ -43,14 +45,14 @@ using PrireNor.Interfaces;
 using Prirenor.Interfaces.Templates.Model;
 using PrivaTo.Rest.oData.Models.v1;
 using Prirenor.MD.BusinessEntities.Forms;
-using PrireNor.Metadata.Process.Handlers.Model;
+using Prirenor.Metadata.Process.Handlers.Model;
 using Prirenor.BusinessEntities.Forms;
 using Prirenor.BusinessEntities.Metadata.Forms;
 using PrireNor.Web.Interfaces;
 using Prirenor.DA.Defs;
 using Prirenor.Injection.Attributes;
 using PrireNor.Defs;
-using PrireNor.Settings;
+using Prirenor.Settings;
 using Prirenor.Metadata.Cache;
 using Prirenor.Metadata.Entities.Workportal;
 using Prirenor.Metadata.Interfaces;
@@ -61,7 +63,7 @@ using PrireNor.Render.Util;
 using PrireNor.Defs.AppDomains.Interfaces;
 using PrireNor.Defs.WFES;
 using Prirenor.BusinessEntities.Entities;
-using LinkTargetType = PrivaTo.Rest.oData.Models.LinkTargetType;
+using LinkTargetType = PrivaTo.Rest.oData.Utils.LinkTargetType;
 using Prirenor.Metadata.Process.AdHoc;
 using System.Security.Cryptography;
 using PrireNor.PAL.Query;
@@ -600,18 +602,18 @@ namespace PrivaTo.Rest.oData.Utils
         public JArray ProcessesTreeCategoryToJson(IEnumerable<object> pagedProcesses)
         {
             var jarray = new JArray();
-            jarray.Add(pagedProcesses.ToArray().Select(p => ProcessToJsonTreeCategory((PrireNor.Web.Services.Rest.ProcessesHandler.Model.ValueObject.TreeCategory)p)));
+            jarray.Add(pagedProcesses.ToArray().Select(p => ProcessToJsonTreeCategory((PrireNor.Defs.WFES.TreeCategory)p)));
             return jarray;
         }
       
         public JArray ProcessesWorkportalTreeCategoryToJson(IEnumerable<object> pagedProcesses)
         {
             var jarray = new JArray();
-            jarray.Add(pagedProcesses.ToArray().Select(p => ProcessWorkportalToJsonTreeCategory((PrireNor.Web.Services.Rest.ProcessesHandler.Model.ValueObject.TreeCategory)p)));
+            jarray.Add(pagedProcesses.ToArray().Select(p => ProcessWorkportalToJsonTreeCategory((PrireNor.Defs.WFES.TreeCategory)p)));
             return jarray;
         }
         
-        private object ProcessToJsonTreeCategory(PrireNor.Web.Services.Rest.ProcessesHandler.Model.ValueObject.TreeCategory p)
+        private object ProcessToJsonTreeCategory(PrireNor.Defs.WFES.TreeCategory p)
         {
             var startFormId = _processEngineManager.GetStartFormId(p.CategoryInfo.GuidCategory.Value);
             var entityId = _processEngineManager.GetProcessEntityId(p.CategoryInfo.IdCategory, null);
@@ -633,7 +635,7 @@ namespace PrivaTo.Rest.oData.Utils
             return JObject.FromObject(result);
         }
         
-        private object ProcessWorkportalToJsonTreeCategory(PrireNor.Web.Services.Rest.ProcessesHandler.Model.ValueObject.TreeCategory p)
+        private object ProcessWorkportalToJsonTreeCategory(PrireNor.Defs.WFES.TreeCategory p)
         {
             // The display name is used for both name and displayName.
             var result = new

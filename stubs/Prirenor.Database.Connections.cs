@@ -1,0 +1,9 @@
+// Stand-in for the missing product library Prirenor.Database.Connections: the namespace the project's files import; the types it
+// holds join here as their callers are brought into the build.
+namespace Prirenor.Database.Connections
+{
+    /// <summary>Names this namespace for the files that import it (no type of it is used yet).</summary>
+    internal static partial class ODataNamespaceMarker
+    {
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for the missing product library Prirenor.Metadata.Entities.Treds: the namespace the project's files import; the types it
+// holds join here as their callers are brought into the build.
+namespace Prirenor.Metadata.Entities.Treds
+{
+    /// <summary>Names this namespace for the files that import it (no type of it is used yet).</summary>
+    internal static partial class ODataNamespaceMarker
+    {
+    }
+}
