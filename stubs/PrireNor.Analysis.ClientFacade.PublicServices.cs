@@ -32,3 +32,24 @@ namespace PrireNor.Analysis.ClientFacade.PublicServices
         public List<EntityPathNode> Children { get; set; } = new List<EntityPathNode>();
     }
 }
+
+namespace PrireNor.Analysis.ClientFacade.PublicServices
+{
+    using Prirenor.Injection.Attributes;
+
+    /// <summary>The analysis' metadata: the workflow (process) a case runs in.</summary>
+    public partial interface IAnalysisMetadataManager
+    {
+        /// <summary>The workflow id of the case; 0 when the case does not exist.</summary>
+        long GetCaseWorkflow(int idCase);
+    }
+
+    [DefaultInterfaceImplementation(LifetimeScope = LifetimeScopeType.Singleton)]
+    public partial class AnalysisMetadataManager : IAnalysisMetadataManager
+    {
+        public long GetCaseWorkflow(int idCase)
+        {
+            return Stubs.ProcessEngine.FindCase(idCase)?.WorkflowId ?? 0;
+        }
+    }
+}

@@ -61,3 +61,20 @@ namespace PrireNor.Commons
         }
     }
 }
+
+namespace PrireNor.Commons
+{
+    using System.Collections.Generic;
+
+    public static partial class DictionaryExtensions
+    {
+        /// <summary>Adds (or replaces) every entry of the source.</summary>
+        public static void AddRange<TKey, TValue>(this IDictionary<TKey, TValue> target, IEnumerable<KeyValuePair<TKey, TValue>> source)
+        {
+            foreach (var pair in source)
+            {
+                target[pair.Key] = pair.Value;
+            }
+        }
+    }
+}

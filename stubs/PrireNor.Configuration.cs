@@ -46,6 +46,7 @@ namespace PrireNor.Configuration
 namespace PrireNor.Configuration
 {
     using Prirenor.Metadata.Configuration.Environment;
+    using EnvironmentType = PrireNor.Defs.EnvironmentType;
 
     public partial interface IConfigurationManager
     {

@@ -71,3 +71,11 @@ namespace PrireNor.Defs.WFES
         public List<CApplication> Items { get; set; } = new List<CApplication>();
     }
 }
+
+namespace PrireNor.Defs.WFES
+{
+    public partial class CApplicationVO
+    {
+        public System.Guid Guid { get; set; }
+    }
+}

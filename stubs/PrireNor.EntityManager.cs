@@ -90,9 +90,14 @@ namespace PrireNor.EntityManager
 
         public EDataType Type { get; set; }
 
-        public int AttributeType { get; set; }
+        /// <summary>What kind of value the attribute holds (computed from its data type).</summary>
+        public PrireNor.Defs.EntityManager.MD.IAttributeTypeMD AttributeType => new PrireNor.Defs.EntityManager.MD.AttributeTypeMD(Type);
 
-        public int DisplayType { get; set; }
+        /// <summary>How the attribute is shown (computed from its data type).</summary>
+        public Prirenor.BusinessEntities.Forms.RenderType DisplayType =>
+            Type == EDataType.Image ? Prirenor.BusinessEntities.Forms.RenderType.Image
+            : Type == EDataType.File || Type == EDataType.Files ? Prirenor.BusinessEntities.Forms.RenderType.FileUpload
+            : Prirenor.BusinessEntities.Forms.RenderType.Text;
 
         public int MaxLength { get; set; }
 
@@ -126,7 +131,7 @@ namespace PrireNor.EntityManager
 
         public int IdEditForm { get; set; }
 
-        public List<CAttribute> Attributes { get; set; } = new List<CAttribute>();
+        public CAttributeList Attributes { get; set; } = new CAttributeList();
 
         public CAttribute DisplayAttrib => Attributes.FirstOrDefault(a => a.BusinessKey) ?? Attributes.FirstOrDefault();
 
@@ -253,5 +258,123 @@ namespace PrireNor.EntityManager
     /// <summary>A process class as the entity manager sees it.</summary>
     public partial class CProcess
     {
+    }
+}
+
+namespace PrireNor.EntityManager
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using Newtonsoft.Json.Linq;
+
+    /// <summary>The attributes of an entity: a list that is also read by attribute name.</summary>
+    public partial class CAttributeList : List<CAttribute>
+    {
+        /// <summary>The attribute with that name (case-insensitive); KeyNotFoundException when there is none.</summary>
+        public CAttribute this[string name] =>
+            this.FirstOrDefault(a => string.Equals(a.Name, name, StringComparison.OrdinalIgnoreCase))
+            ?? throw new KeyNotFoundException("No attribute " + name);
+
+        public IEnumerable<string> Keys => this.Select(a => a.Name).ToList();
+
+        public IEnumerable<CAttribute> Values => this.ToList();
+    }
+
+    /// <summary>A fact (collection) of an entity: the rows of the right entity linked to a row of the left one.</summary>
+    public partial class CFact
+    {
+        public Guid GuidFact { get; set; }
+
+        public string Name { get; set; }
+
+        public string DisplayName { get; set; }
+
+        public CEntity LeftEntity { get; set; }
+
+        public CEntity RightEntity { get; set; }
+
+        /// <summary>The attribute of the right entity that holds the left row's key (or business key).</summary>
+        public string Link { get; set; }
+    }
+
+    public partial class CEntity
+    {
+        /// <summary>The name of the surrogate-key column.</summary>
+        public string SurrogateKey => "surrogateKey";
+
+        public CAttribute[] BizKeyAttributes => Attributes.Where(a => a.BusinessKey).ToArray();
+
+        /// <summary>The facts (seed "collections") whose left entity is this one.</summary>
+        public List<CFact> Facts =>
+            Stubs.SeedData.Array("collections").OfType<JObject>()
+                .Where(c => string.Equals((string)c["leftEntity"], GuidEnt.ToString(), StringComparison.OrdinalIgnoreCase) && c["rightEntity"] != null)
+                .Select(c => new CFact
+                {
+                    GuidFact = Guid.Parse((string)c["guid"]),
+                    Name = (string)c["name"],
+                    DisplayName = (string)c["displayName"] ?? (string)c["name"],
+                    LeftEntity = this,
+                    RightEntity = CEntityManager.GetEntity((string)c["rightEntity"]),
+                    Link = (string)c["link"]
+                })
+                .ToList();
+
+        /// <summary>The fact an xpath names ("Fact" or "Entity.Fact"); null when there is none.</summary>
+        public CFact GetEMFactXPath(string xpath)
+        {
+            var name = (xpath ?? string.Empty).Split('.').Last();
+            return Facts.FirstOrDefault(f => string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase));
+        }
+    }
+
+    public static partial class CEntityManager
+    {
+        /// <summary>The entity of a process's case (the process entity).</summary>
+        public static CEntity GetEntity(Guid entity, int caseId) => GetEntity(entity);
+    }
+
+    /// <summary>The metadata of an entity.</summary>
+    public partial class CEntityMD
+    {
+        public int Id { get; set; }
+
+        /// <summary>The entity's guid, as text.</summary>
+        public string Guid { get; set; }
+
+        public string Name { get; set; }
+
+        public string DisplayName { get; set; }
+    }
+
+    /// <summary>Reads entity metadata (from the seed entities).</summary>
+    public static partial class CEntityManagerMD
+    {
+        public static CEntityMD GetEntityMD(int idEntity) => From(CEntityManager.GetEntity(idEntity));
+
+        public static CEntityMD GetEntityMD(Guid entity) => From(CEntityManager.GetEntity(entity));
+
+        public static CEntityMD GetEntityMD(Guid? entity) => From(CEntityManager.GetEntity(entity ?? System.Guid.Empty));
+
+        private static CEntityMD From(CEntity entity) =>
+            new CEntityMD { Id = entity.Id, Guid = entity.GuidEnt.ToString(), Name = entity.Name, DisplayName = entity.DisplayName };
+    }
+
+    /// <summary>A case of a process as the entity manager reads it (its process entity row is its scope).</summary>
+    public partial class CProcess
+    {
+        public int Id { get; set; }
+
+        public string RadicationNumber { get; set; }
+
+        public DateTime? SolutionDate { get; set; }
+
+        public PrireNor.WFES.CProcessDefinition ProcessDefinition { get; set; }
+
+        /// <summary>The process entity.</summary>
+        public CEntity ApplicationEntity { get; set; }
+
+        /// <summary>The case's scope (its process entity row).</summary>
+        public PrireNor.PAL.IScopeable caseScope { get; set; }
     }
 }

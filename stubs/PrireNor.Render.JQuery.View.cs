@@ -15,3 +15,35 @@ namespace PrireNor.Render.JQuery.View
         }
     }
 }
+
+namespace PrireNor.Render.JQuery.View
+{
+    using System;
+    using System.Web;
+    using PrireNor.Render.JQuery.Model;
+    using PrireNor.Render.JQuery.View.Views;
+
+    /// <summary>The request a view renders into.</summary>
+    public partial class PrireNorRenderContext
+    {
+        public PrireNorRenderContext(HttpContext context)
+        {
+            HttpContext = context ?? throw new ArgumentNullException(nameof(context));
+        }
+
+        public HttpContext HttpContext { get; }
+    }
+
+    /// <summary>Chooses the view of a model (every model is written as JSON).</summary>
+    public static partial class ViewFactory
+    {
+        public static AbstractView GetView(PrireNorRenderContext context, AbstractModel model)
+        {
+            if (model == null)
+            {
+                throw new ArgumentNullException(nameof(model));
+            }
+            return new JsonView(context);
+        }
+    }
+}

@@ -17,10 +17,10 @@ namespace PrireNor.UI.WFBase
         /// <summary>When true the page does not check the Referer header (API-style callers).</summary>
         protected bool m_bIgnoreReferer;
 
-        private CUser _user;
+        private PrireNor.BL.User.CUser _user;
 
         /// <summary>The signed-in user of this request (null when there is no session).</summary>
-        public CUser oUser
+        public PrireNor.BL.User.CUser oUser
         {
             get
             {
@@ -31,7 +31,7 @@ namespace PrireNor.UI.WFBase
                         : ServiceLocator.GlobalLazyComponentForLegacyCode<IAuthenticationService>.Service.GetCurrentCredential(context);
                     if (credential != null)
                     {
-                        _user = new CUser(credential);
+                        _user = new PrireNor.BL.User.CUser(credential);
                     }
                 }
                 return _user;
@@ -215,6 +215,12 @@ namespace PrireNor.UI.WFBase
         public string ReadQFString(string name, string defaultValue)
         {
             return Request.QueryString[name] ?? Request.Form[name] ?? defaultValue;
+        }
+
+        /// <summary>The text with its line breaks and tabs turned into spaces (for a one-line answer).</summary>
+        protected string RemoveNewLineCharacter(string text)
+        {
+            return text == null ? null : System.Text.RegularExpressions.Regex.Replace(text, @"\r\n?|\n|\t", " ");
         }
     }
 }

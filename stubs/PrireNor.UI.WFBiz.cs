@@ -59,9 +59,23 @@ namespace PrireNor.UI.WFBiz
     {
         public static string E(object value) => HttpUtility.HtmlEncode(Convert.ToString(value, System.Globalization.CultureInfo.CurrentCulture) ?? "");
 
-        /// <summary>Adds HTML at the end of the page's form; a page without a form gets it in a document of its own.</summary>
+        /// <summary>
+        /// Adds HTML at the end of the page's form (without form tags of its own); a page without a
+        /// form gets it in a document of its own, its fields in a form that posts back.
+        /// </summary>
         public static void Write(Page page, string html)
         {
+            if (page.Form != null)
+            {
+                // The page's own form holds the fields (forms do not nest).
+                html = System.Text.RegularExpressions.Regex.Replace(html, "</?form\\b[^>]*>", "", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            }
+            else if (html.IndexOf("<form", StringComparison.OrdinalIgnoreCase) < 0
+                     && System.Text.RegularExpressions.Regex.IsMatch(html, "<(input|button|select|textarea)\\b", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
+            {
+                // Fields on a page without a form get a form that posts back to the page.
+                html = "<form method=\"post\">" + html + "</form>";
+            }
             if (page.Form != null)
             {
                 page.Form.Controls.Add(new LiteralControl(html));
@@ -679,6 +693,16 @@ namespace PrireNor.UI.WFBiz
                 var method = GetType().GetMethod("GetMagicFormInstance", Type.EmptyTypes);
                 return method != null && method.DeclaringType != typeof(CSite) && !method.DeclaringType.Namespace.StartsWith("PrireNor.UI", StringComparison.Ordinal)
                        && !(this is CListaDetalle) && !(this is CRadicar);
+            }
+        }
+
+        /// <summary>A page that shows a form (ShowsMagicForm) adds it after its Load handlers ran.</summary>
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            if (ShowsMagicForm)
+            {
+                ShowMagicForm();
             }
         }
 
@@ -1582,9 +1606,9 @@ namespace PrireNor.UI.WFBiz
             PageOutput.Write(this, PageOutput.Table("defaults", new[] { "Process", "Default user", "" }, Stubs.ProcessEngine.Processes().Select(p => new object[]
             {
                 p.DisplayName, UserDirectory.Find(DefaultUserOf(p.Id))?.DomainAndLogin ?? "-",
-                new HtmlString("<select name=\"idUser\" form=\"f" + p.Id + "\"><option value=\"0\">-</option>"
+                new HtmlString("<form method=\"post\"><select name=\"idUser\"><option value=\"0\">-</option>"
                     + string.Concat(users.Select(u => "<option value=\"" + u.Id + "\">" + PageOutput.E(u.DomainAndLogin) + "</option>"))
-                    + "</select><button type=\"submit\" name=\"idProcess\" value=\"" + p.Id + "\">Set</button>")
+                    + "</select><button type=\"submit\" name=\"idProcess\" value=\"" + p.Id + "\">Set</button></form>")
             })));
         }
     }

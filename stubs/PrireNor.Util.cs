@@ -80,3 +80,17 @@ namespace PrireNor.Util
         }
     }
 }
+
+namespace PrireNor.Util
+{
+    using System.Text.RegularExpressions;
+
+    public static partial class SecurityUtils
+    {
+        /// <summary>The value without the characters that could break out of HTML or script (&lt; &gt; " ' ` ; ( ) \ and line breaks); null stays null.</summary>
+        public static string sanitizeData(string value)
+        {
+            return value == null ? null : Regex.Replace(value, "[<>\"'`;()\\\\\\r\\n]", "");
+        }
+    }
+}

@@ -69,11 +69,3 @@ namespace PrireNor.WFES.ProcessEngine
         }
     }
 }
-
-namespace PrireNor.WFES.ProcessEngine
-{
-    /// <summary>Process definitions by id, guid or status.</summary>
-    public static partial class CProcessDefinitionManager
-    {
-    }
-}

@@ -252,8 +252,201 @@ namespace PrireNor.WFES
         all = 2
     }
 
-    /// <summary>Filters on the process list.</summary>
+    /// <summary>The status of cases a filter asks for.</summary>
+    public enum EProcessStatus
+    {
+        all = 0,
+        opened = 1,
+        closed = 2,
+        aborted = 3
+    }
+
+    /// <summary>Filters on the case list (user, case number, process, dates, status).</summary>
     public partial class CProcessFilters
     {
+        public CProcessFilters(string domain, string userName, string idCase, string radNumber, string taskName, string entityFilter,
+            string processName, System.DateTime creationFrom, System.DateTime creationTo, System.DateTime solutionFrom, System.DateTime solutionTo, EProcessStatus status)
+        {
+            Domain = domain;
+            UserName = userName;
+            IdCase = idCase;
+            RadNumber = radNumber;
+            TaskName = taskName;
+            EntityFilter = entityFilter;
+            ProcessName = processName;
+            CreationFrom = creationFrom;
+            CreationTo = creationTo;
+            SolutionFrom = solutionFrom;
+            SolutionTo = solutionTo;
+            Status = status;
+        }
+
+        public string Domain { get; }
+        public string UserName { get; }
+        public string IdCase { get; }
+        public string RadNumber { get; }
+        public string TaskName { get; }
+        public string EntityFilter { get; }
+        public string ProcessName { get; }
+        public System.DateTime CreationFrom { get; }
+        public System.DateTime CreationTo { get; }
+        public System.DateTime SolutionFrom { get; }
+        public System.DateTime SolutionTo { get; }
+        public EProcessStatus Status { get; }
+    }
+
+    /// <summary>The cases (as CProcess) that match a filter, from the process engine's cases.</summary>
+    public static partial class CProcessManager
+    {
+        public static System.Collections.ArrayList getProcesses(CProcessFilters filters)
+        {
+            var result = new System.Collections.ArrayList();
+            foreach (var record in Stubs.ProcessEngine.Cases())
+            {
+                var process = Stubs.ProcessEngine.FindProcess(record.ProcessId);
+                if (process == null)
+                {
+                    continue;
+                }
+
+                if (!string.IsNullOrEmpty(filters.ProcessName) && !string.Equals(process.Name, filters.ProcessName, System.StringComparison.OrdinalIgnoreCase)
+                    && !string.Equals(process.Guid.ToString(), filters.ProcessName, System.StringComparison.OrdinalIgnoreCase))
+                {
+                    continue;
+                }
+
+                if (!string.IsNullOrEmpty(filters.IdCase) && filters.IdCase != record.Id.ToString())
+                {
+                    continue;
+                }
+
+                if ((filters.Status == EProcessStatus.opened && !record.IsOpen) || (filters.Status == EProcessStatus.closed && record.Status != "Closed")
+                    || (filters.Status == EProcessStatus.aborted && !record.IsAborted))
+                {
+                    continue;
+                }
+
+                result.Add(CProcessDefinitionManager.ToCProcess(record));
+            }
+
+            return result;
+        }
+    }
+
+    /// <summary>The category a process is listed under (its application).</summary>
+    public partial class CProcessCategory
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+        public object Application { get; set; }
+    }
+
+    public partial class CProcessDefinition
+    {
+        public System.Guid GuidWfClass { get; set; }
+        public int WorkflowClassId { get; set; }
+        public string Name { get; set; }
+        public string DisplayName { get; set; }
+        public string Description { get; set; }
+        public System.DateTime CreationDate { get; set; }
+        public int Version { get; set; }
+        public bool HasSummaryForm { get; set; }
+        public System.Guid EntityGuid { get; set; }
+        /// <summary>Live processes are ad hoc; the others are designed (standard) processes.</summary>
+        public string ProcessType { get; set; } = "Standard";
+        public CProcessCategory Category { get; set; }
+
+        /// <summary>The id of the process entity.</summary>
+        public int GetProcessEntityId() => IdEntity;
+
+        /// <summary>The attribute of the process entity that relates it to the application (its business key).</summary>
+        public string GetPVToProcessRelatedAttributeName()
+        {
+            var entity = PrireNor.EntityManager.CEntityManager.GetEntity(IdEntity);
+            return entity.Attributes.FirstOrDefault(a => a.Id == IdRelatedAttribute)?.Name ?? entity.SurrogateKey;
+        }
+    }
+
+    /// <summary>Process definitions by id, guid or status, from the process engine's processes.</summary>
+    public static partial class CProcessDefinitionManager
+    {
+        public static CProcessDefinition From(Stubs.ProcessRecord process)
+        {
+            var entity = PrireNor.EntityManager.CEntityManager.GetEntity(process.EntityGuid);
+            var attribute = entity.Attributes.FirstOrDefault(a => a.BusinessKey) ?? entity.Attributes.FirstOrDefault();
+            var app = Stubs.SeedData.Array("applications").OfType<Newtonsoft.Json.Linq.JObject>().FirstOrDefault(a => (int?)a["id"] == process.ApplicationId);
+            return new CProcessDefinition
+            {
+                IdWfClass = process.Id,
+                WorkflowClassId = process.Id,
+                GuidWfClass = process.Guid,
+                Name = process.Name,
+                DisplayName = process.DisplayName,
+                Description = process.DisplayName,
+                Version = process.Version,
+                CreationDate = new System.DateTime(2026, 1, 1),
+                EntityGuid = process.EntityGuid,
+                IdEntity = entity.Id,
+                IdRelatedAttribute = attribute?.Id ?? 0,
+                Category = new CProcessCategory
+                {
+                    Id = process.ApplicationId,
+                    Name = (string)app?["name"],
+                    Application = new PrireNor.Defs.WFES.CApplicationVO
+                    {
+                        Id = process.ApplicationId,
+                        Name = (string)app?["name"],
+                        DisplayName = (string)app?["displayName"] ?? (string)app?["name"],
+                        Guid = Stubs.ProcessEngine.StableGuid("application", process.ApplicationId)
+                    }
+                }
+            };
+        }
+
+        public static CProcessDefinition getProcessDefinitionByWfClassGuid(object credential, System.Guid processId)
+        {
+            var process = Stubs.ProcessEngine.FindProcess(processId) ?? throw new System.Collections.Generic.KeyNotFoundException("The process " + processId + " does not exist");
+            return From(process);
+        }
+
+        public static CProcessDefinition GetExactProcessDefinition(object credential, int idWorkflow)
+        {
+            return From(Stubs.ProcessEngine.GetProcess(idWorkflow));
+        }
+
+        public static System.Collections.ArrayList getAllProcessDefinitionList(object credential, EStatus status)
+        {
+            return new System.Collections.ArrayList(Stubs.ProcessEngine.Processes().Select(From).ToList());
+        }
+
+        /// <summary>The definition of a live (ad hoc) process (seed "liveProcesses").</summary>
+        public static CProcessDefinition GetAdhocProcessDefinition(System.Guid processId)
+        {
+            var live = Stubs.SeedData.Array("liveProcesses").OfType<Newtonsoft.Json.Linq.JObject>()
+                .FirstOrDefault(p => string.Equals((string)p["guid"], processId.ToString(), System.StringComparison.OrdinalIgnoreCase))
+                ?? throw new System.Collections.Generic.KeyNotFoundException("The live process " + processId + " does not exist");
+            return new CProcessDefinition
+            {
+                GuidWfClass = processId,
+                Name = (string)live["name"],
+                DisplayName = (string)live["displayName"] ?? (string)live["name"],
+                ProcessType = "Adhoc"
+            };
+        }
+
+        /// <summary>A case of the process engine as a CProcess (its process entity row is its scope).</summary>
+        public static PrireNor.EntityManager.CProcess ToCProcess(Stubs.CaseRecord record)
+        {
+            var process = Stubs.ProcessEngine.GetProcess(record.ProcessId);
+            return new PrireNor.EntityManager.CProcess
+            {
+                Id = record.Id,
+                RadicationNumber = record.RadNumber,
+                SolutionDate = record.Closed,
+                ProcessDefinition = From(process),
+                ApplicationEntity = PrireNor.EntityManager.CEntityManager.GetEntity(process.EntityGuid),
+                caseScope = new PrireNor.PAL.Scope(process.EntityGuid, record.SurrogateKey, record.Id)
+            };
+        }
     }
 }

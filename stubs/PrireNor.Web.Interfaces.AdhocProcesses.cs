@@ -289,7 +289,8 @@ namespace PrireNor.Web.Interfaces.AdhocProcesses
                 Type = (AdhocPropertyType)Enum.Parse(typeof(AdhocPropertyType), (string)property["type"] ?? "String", true),
                 Source = property["relatedEntity"] != null ? AdhocPropertySourceType.EntityAttribute : AdhocPropertySourceType.Local,
                 RelatedEntity = property["relatedEntity"] != null ? Guid.Parse((string)property["relatedEntity"]) : (Guid?)null,
-                IsColumn = (bool?)property["isColumn"] ?? true
+                // isColumn marks a column of a grid property ("grid.column"); plain properties are not.
+                IsColumn = (bool?)property["isColumn"] ?? false
             };
         }
 

@@ -230,3 +230,109 @@ namespace PrireNor.Web.Interfaces.BL
         }
     }
 }
+
+namespace PrireNor.Web.Interfaces.BL
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using Newtonsoft.Json.Linq;
+    using PrireNor.Defs;
+    using PrireNor.WFES.Query;
+    using PrireNor.Web.Interfaces.QueryEngine.Model;
+    using PrireNor.Web.Interfaces.QueryEngine.Result;
+
+    public partial interface ICaseStateManager
+    {
+        /// <summary>The cases (as {headers, rows, totalRecords} JSON) the filters select; startIndex is the page, endIndex the page size.</summary>
+        string GetCasesAsJson(ICredential credential, string caseNumber, object processEntity = null, int? wfClassId = null, bool? getSubprocesses = null,
+            int? stateId = null, string userName = null, int startIndex = 1, int endIndex = 0, string groupBy = null, bool totalRecordsNeeded = true, bool allUsers = false);
+
+        /// <summary>The cases a query definition selects, as {headers, rows, totalRecords} JSON.</summary>
+        string GetCasesAsJson(ICredential credential, QueryDefinition queryDefinition);
+
+        /// <summary>The pending (or, with getAllStates, all) workitems, as {headers, rows, totalRecords} JSON.</summary>
+        string GetActivitiesAsJson(ICredential credential, string radNumber, int? wfClassId, int? taskId, int? stateId, string groupBy,
+            string userName = null, int startIndex = 1, int endIndex = 0, int? caseId = null, bool getAllStates = false);
+
+        /// <summary>The cases (and their pending workitems) a query definition selects.</summary>
+        QueryResultsHandler GetCases(ICredential credential, EQueryClass queryClass, QueryDefinition queryDefinition);
+    }
+
+    public partial class CaseStateManager
+    {
+        private static readonly string[] CaseHeaders = { "idcase", "guidwfclass", "caseclosed", "radnumber", "cascreationdate", "cassolutiondate", "wfclsdisplayname", "idcasestate" };
+
+        private static readonly string[] ActivityHeaders = { "idcase", "idworkitem", "taskid", "taskstate", "currenttask", "currentuser", "currentfullname", "wiestimatedsolutiondate" };
+
+        public string GetCasesAsJson(ICredential credential, string caseNumber, object processEntity = null, int? wfClassId = null, bool? getSubprocesses = null,
+            int? stateId = null, string userName = null, int startIndex = 1, int endIndex = 0, string groupBy = null, bool totalRecordsNeeded = true, bool allUsers = false)
+        {
+            var cases = Stubs.ProcessEngine.Cases()
+                .Where(c => string.IsNullOrEmpty(caseNumber) || c.RadNumber == caseNumber)
+                .Where(c => wfClassId == null || c.ProcessId == wfClassId)
+                .Where(c => allUsers || credential == null || Stubs.ProcessEngine.IsParticipant(c, credential.UserId))
+                .ToList();
+            return Json(CaseHeaders, cases.Select(CaseRow), startIndex, endIndex);
+        }
+
+        public string GetCasesAsJson(ICredential credential, QueryDefinition queryDefinition)
+        {
+            var ids = PrireNor.Web.Interfaces.QueryEngine.QueryFacade.CaseIds(queryDefinition, credential);
+            var cases = Stubs.ProcessEngine.Cases().Where(c => ids.Contains(c.Id)).ToList();
+            return Json(CaseHeaders, cases.Select(CaseRow), (int)Math.Ceiling(queryDefinition.Configuration.Page), queryDefinition.Configuration.PageSize);
+        }
+
+        public string GetActivitiesAsJson(ICredential credential, string radNumber, int? wfClassId, int? taskId, int? stateId, string groupBy,
+            string userName = null, int startIndex = 1, int endIndex = 0, int? caseId = null, bool getAllStates = false)
+        {
+            var rows = new List<object[]>();
+            foreach (var c in Stubs.ProcessEngine.Cases())
+            {
+                if ((caseId != null && c.Id != caseId) || (!string.IsNullOrEmpty(radNumber) && c.RadNumber != radNumber) || (wfClassId != null && c.ProcessId != wfClassId))
+                {
+                    continue;
+                }
+
+                foreach (var w in c.WorkItems.Where(w => getAllStates || w.IsPending))
+                {
+                    var task = Stubs.ProcessEngine.FindTask(w.TaskId);
+                    if (task == null || (taskId != null && task.Id != taskId))
+                    {
+                        continue;
+                    }
+
+                    var user = Stubs.Users.FindById(w.AssigneeId);
+                    rows.Add(new object[] { c.Id, w.Id, task.Id, w.Status, task.DisplayName, user?.Login, user?.FullName, w.EntryDate.AddMinutes(task.Duration) });
+                }
+            }
+
+            return Json(ActivityHeaders, rows, startIndex, endIndex);
+        }
+
+        public QueryResultsHandler GetCases(ICredential credential, EQueryClass queryClass, QueryDefinition queryDefinition)
+        {
+            return new PrireNor.Web.Interfaces.QueryEngine.QueryFacade().ExecuteQuery(queryClass, queryDefinition, credential, PrireNor.WFES.Query.Facade.CultureInformation.InvariantCulture());
+        }
+
+        private static object[] CaseRow(Stubs.CaseRecord c)
+        {
+            var process = Stubs.ProcessEngine.FindProcess(c.ProcessId);
+            return new object[] { c.Id, process?.Guid.ToString() ?? string.Empty, c.IsOpen ? "0" : "1", c.RadNumber, c.Created, c.Closed, process?.DisplayName, c.Status };
+        }
+
+        /// <summary>{headers: [{fieldName}], rows: [[...]], totalRecords}; page is 1-based, pageSize 0 gives every row.</summary>
+        private static string Json(string[] headers, IEnumerable<object[]> rows, int page, int pageSize)
+        {
+            var all = rows.ToList();
+            var selected = pageSize > 0 ? all.Skip(Math.Max(page - 1, 0) * pageSize).Take(pageSize) : all;
+            var json = new JObject
+            {
+                ["headers"] = new JArray(headers.Select(h => new JObject { ["fieldName"] = h })),
+                ["rows"] = new JArray(selected.Select(r => new JArray(r.Select(v => v == null ? JValue.CreateNull() : JToken.FromObject(v))))),
+                ["totalRecords"] = all.Count
+            };
+            return json.ToString(Newtonsoft.Json.Formatting.None);
+        }
+    }
+}

@@ -409,8 +409,8 @@ namespace PrireNor.Web.Interfaces.Entities
 
         private static List<Newtonsoft.Json.Linq.JObject> Navigate(ParameterDataCollectionsVO parameters, out Guid reachedEntity)
         {
-            var collection = parameters.CollectionId != Guid.Empty
-                ? Stubs.PersonalItems.GetCollection(parameters.CollectionId)
+            var collection = parameters.CollectionId.HasValue && parameters.CollectionId.Value != Guid.Empty
+                ? Stubs.PersonalItems.GetCollection(parameters.CollectionId.Value)
                 : Stubs.PersonalItems.Collections().FirstOrDefault(c => c.LeftEntity == parameters.EntityGuid
                                                                         && string.Equals(c.Name, parameters.Xpath, StringComparison.OrdinalIgnoreCase));
             if (collection != null)
@@ -446,7 +446,7 @@ namespace PrireNor.Web.Interfaces.Entities
         /// <summary>
         /// The action of a collection (seed "process": starts that process; "action": that entity action) for
         /// one of its rows (surrogateKey of the right entity); null when the collection is not of that entity,
-        /// has no action, or has no such row.
+        /// is not in the user's context, has no action, or has no such row.
         /// </summary>
         EntityAction GetCollectionAction(Guid entityGuid, Guid collectionGuid, ICredential credential, long surrogateKey);
     }
@@ -456,7 +456,8 @@ namespace PrireNor.Web.Interfaces.Entities
         public EntityAction GetCollectionAction(Guid entityGuid, Guid collectionGuid, ICredential credential, long surrogateKey)
         {
             var collection = Stubs.PersonalItems.GetCollection(collectionGuid);
-            if (collection.LeftEntity != entityGuid || Stubs.EntityData.Row(collection.RightEntity.ToString(), surrogateKey) == null)
+            if (collection.LeftEntity != entityGuid || Stubs.EntityData.Row(collection.RightEntity.ToString(), surrogateKey) == null
+                || (credential != null && !Stubs.PersonalItems.Sees(collection, credential.UserId, true)))
             {
                 return null;
             }

@@ -49,7 +49,8 @@ namespace PrireNor.Web.Interfaces.Facts.Model
         public string Filters { get; set; }
         public int ActualPage { get; set; } = 1;
         public int PageSize { get; set; } = 10;
-        public Guid CollectionId { get; set; }
+        /// <summary>The collection to read (none: the one the xpath names).</summary>
+        public Guid? CollectionId { get; set; }
         public bool DefaultFilterApplied { get; set; }
         public bool IsOData { get; set; }
         public bool CalculateFilters { get; set; }

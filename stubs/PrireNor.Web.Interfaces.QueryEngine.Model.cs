@@ -33,7 +33,8 @@ namespace PrireNor.Web.Interfaces.QueryEngine.Model
 
     public partial class QueryConfiguration
     {
-        public int Page { get; set; } = 1;
+        /// <summary>The page to read (1-based; oData paging may give a fractional page).</summary>
+        public double Page { get; set; } = 1;
         public int PageSize { get; set; } = 20;
         public bool AvoidPlans { get; set; }
     }
@@ -78,5 +79,74 @@ namespace PrireNor.Web.Interfaces.QueryEngine.Model
     /// <summary>A query parameter given by xpath.</summary>
     public partial class QueryParameter
     {
+        private string _xpath;
+
+        public virtual string XPath
+        {
+            get { return _xpath; }
+            set { _xpath = value; }
+        }
+    }
+
+    /// <summary>A search parameter is a query parameter whose xpath is its name.</summary>
+    public partial class SearchParameter : QueryParameter
+    {
+        public override string XPath
+        {
+            get { return Name; }
+            set { Name = value; }
+        }
+    }
+
+    public partial class QueryConfiguration
+    {
+        /// <summary>The query serves an oData request.</summary>
+        public bool OnlyForOData { get; set; }
+
+        /// <summary>The case query serves an oData request (cases only, no workitem rows).</summary>
+        public bool CasesOnlyForOData { get; set; }
+    }
+
+    public partial class QueryDefinition
+    {
+        public void AddApproxSearchParameter(EQueryEngineInternalParam parameter, object value) => AddApproxSearchParameter(parameter, value, true);
+
+        public void AddApproxSearchParameter(string parameter, object value) => AddApproxSearchParameter(parameter, value, true);
+
+        public void AddApproxSearchParameter(string parameter, object value, bool contains) =>
+            Parameters.Add(new SearchParameter { Name = parameter, Kind = SearchParameterKind.Approx, Value = value, Contains = contains });
+
+        /// <summary>The lower end of a range on the parameter (the upper end stays open until AddBetweenParameterTo).</summary>
+        public void AddBetweenParameterFrom(EQueryEngineInternalParam parameter, object from) => AddBetweenParameterFrom(parameter.ToString(), from);
+
+        public void AddBetweenParameterFrom(string parameter, object from) => Range(parameter).Value = from;
+
+        /// <summary>The upper end of a range on the parameter.</summary>
+        public void AddBetweenParameterTo(EQueryEngineInternalParam parameter, object to) => AddBetweenParameterTo(parameter.ToString(), to);
+
+        public void AddBetweenParameterTo(string parameter, object to) => Range(parameter).To = to;
+
+        private SearchParameter Range(string name)
+        {
+            var p = Parameters.LastOrDefault(x => x.Kind == SearchParameterKind.Between && string.Equals(x.Name, name, StringComparison.OrdinalIgnoreCase));
+            if (p == null)
+            {
+                p = new SearchParameter { Name = name, Kind = SearchParameterKind.Between };
+                Parameters.Add(p);
+            }
+
+            return p;
+        }
+    }
+
+    /// <summary>A query over the rows of one entity.</summary>
+    public partial class EntityQueryDefinition : QueryDefinition
+    {
+        public EntityQueryDefinition(int idEntity)
+        {
+            IdEntity = idEntity;
+        }
+
+        public int IdEntity { get; }
     }
 }

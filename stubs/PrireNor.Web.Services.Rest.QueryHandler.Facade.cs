@@ -142,7 +142,7 @@ namespace PrireNor.Web.Services.Rest.QueryHandler.Facade
                 ? (orderType == 1 ? cases.OrderByDescending(c => c.Created) : cases.OrderBy(c => c.Created))
                 : (orderType == 1 ? cases.OrderByDescending(c => c.Id) : cases.OrderBy(c => c.Id));
             var all = ordered.ToList();
-            var paging = paginationInfo ?? new PaginationInfo(query.Configuration.Page, query.Configuration.PageSize);
+            var paging = paginationInfo ?? new PaginationInfo((int)query.Configuration.Page, query.Configuration.PageSize);
             paging.TotalRecords = all.Count;
             return new CasesQueryResult
             {

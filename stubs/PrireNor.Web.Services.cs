@@ -173,3 +173,21 @@ namespace PrireNor.Web.Services
         }
     }
 }
+
+namespace PrireNor.Web.Services
+{
+    using System.Web.Services;
+
+    /// <summary>The base of the site's own web services: a web service that says which user calls it.</summary>
+    public partial class CWebService : WebService
+    {
+        /// <summary>The signed-in user's domain\login (null without a session).</summary>
+        [WebMethod]
+        public string WhoAmI()
+        {
+            var credential = Prirenor.Injection.ServiceLocator.GlobalLazyComponentForLegacyCode<PrireNor.Authentication.Service.IAuthenticationService>.Service
+                .GetCurrentCredential(Context);
+            return credential == null ? null : credential.Domain + "\\" + credential.UserName;
+        }
+    }
+}

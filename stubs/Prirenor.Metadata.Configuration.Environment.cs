@@ -3,16 +3,10 @@
 // seed data's "environments").
 using System;
 using System.Collections.Generic;
+using PrireNor.Defs;
 
 namespace Prirenor.Metadata.Configuration.Environment
 {
-    public enum EnvironmentType
-    {
-        Development,
-        Test,
-        Production
-    }
-
     public partial class EnvironmentParams
     {
         public string SmtpServer { get; set; }

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using Prirenor.Metadata.Configuration.Environment;
+using PrireNor.Defs;
 
 namespace Prirenor.Metadata.Provider
 {

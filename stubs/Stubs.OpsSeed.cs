@@ -49,8 +49,8 @@ namespace Stubs
                     Id = Guid.Parse(environments.Value<string>("id")),
                     Environments = ((JArray)environments["environments"] ?? new JArray()).Select(e => new Prirenor.Metadata.Configuration.Environment.Environment
                     {
-                        EnvironmentName = (Prirenor.Metadata.Configuration.Environment.EnvironmentType)System.Enum.Parse(
-                            typeof(Prirenor.Metadata.Configuration.Environment.EnvironmentType), e.Value<string>("name"), true),
+                        EnvironmentName = (PrireNor.Defs.EnvironmentType)System.Enum.Parse(
+                            typeof(PrireNor.Defs.EnvironmentType), e.Value<string>("name"), true),
                         Params = new Prirenor.Metadata.Configuration.Environment.EnvironmentParams
                         {
                             SmtpServer = e.Value<string>("smtpServer"),

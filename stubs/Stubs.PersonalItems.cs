@@ -264,9 +264,19 @@ namespace Stubs
             return Tuple.Create(string.Empty, string.Empty);
         }
 
-        /// <summary>Puts the collections' icons in the metadata repository (under the collection).</summary>
+        /// <summary>Puts the icons of the collections and of the entities (seed "icon") in the metadata
+        /// repository, under the collection or entity.</summary>
         private static void SeedMetadataStore()
         {
+            foreach (var entity in SeedData.Array("entities").OfType<JObject>().Where(e => !string.IsNullOrEmpty((string)e["icon"])))
+            {
+                MetadataStore.Put(new Prirenor.Metadata.Workportal.Icon
+                {
+                    Id = ProcessEngine.StableGuid("entityIcon", (long?)entity["id"] ?? 0),
+                    ParentId = Guid.Parse((string)entity["guid"]),
+                    Font = (string)entity["icon"]
+                });
+            }
             foreach (var collection in Collections().Where(c => !string.IsNullOrEmpty(c.Icon)))
             {
                 MetadataStore.Put(new Prirenor.Metadata.Workportal.Icon

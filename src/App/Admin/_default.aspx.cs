@@ -15,7 +15,7 @@ namespace PrivaTo.App.Admin
     /// <summary>
     /// Descripción breve de _default.
     /// </summary>
-    public class _Default : CSite
+    public class _Default : PrireNor.UI.WFBiz.CSite
     {
         protected PrireNor.UI.WFBase.CLabel lblUserPendingRequests;
         protected System.Web.UI.HtmlControls.HtmlForm Default;

@@ -74,7 +74,7 @@ namespace PrivaTo.Rest.Controllers.ControllerUtil
                 {
                     // When no response exists yet, a 500 is built from the exception so that the
                     // header can still be attached.
-                    context.Response = HttpRequestMessageExtensions.CreateErrorResponse(context.Request, System.Net.HttpStatusCode.InternalServerError, context.Exception);
+                    context.Response = context.Request.CreateErrorResponse(System.Net.HttpStatusCode.InternalServerError, context.Exception);
                 }
 
                 context.Response.Content.Headers.Add(_key, _value);

@@ -14,7 +14,6 @@ using Prirenor.Diagnostics.Collector;
 using PrireNor.Authentication.CustomAttributes;
 using PrireNor.Defs;
 using PrivaTo.Rest.Controllers.ControllerUtil.Content;
-using PrivaTo.Rest.Controllers.ControllerUtil.RestContract;
 using PrireNor.Authentication.Service;
 using Prirenor.Metadata;
 using ICSharpCode.SharpZipLib.Zip;

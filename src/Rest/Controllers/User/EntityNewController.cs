@@ -49,7 +49,7 @@ namespace PrivaTo.Rest.Controllers.User
             [FromUri]bool isProcessData = false,
             [FromUri]int pag = 1,
             [FromUri]int pagSize = 10,
-            [FromUri]Guid collectionId = default(Guid),
+            [FromUri]Guid? collectionId = null,
             [FromUri]bool defaultFilterApplied = true
         )
         {
@@ -81,7 +81,7 @@ namespace PrivaTo.Rest.Controllers.User
             string xpath,
             Prirenor.Metadata.Forms.TemplateType templateType = Prirenor.Metadata.Forms.TemplateType.Execution,
             string filters = "[]",
-            [FromUri]Guid collectionId = default(Guid),
+            [FromUri]Guid? collectionId = null,
             [FromUri]bool defaultFilterApplied = true
             )
         {

@@ -21,6 +21,7 @@ using PrireNor.Defs.Entities;
 using Prirenor.DA.Defs;
 using Prirenor.BusinessEntities.Forms;
 using Prirenor.BusinessEntities.Query;
+using Prirenor.Metadata.Process.AdHoc;
 using Prirenor.Injection.Attributes;
 
 namespace PrivaTo.Rest.oData.Utils

@@ -31,6 +31,7 @@ using PrireNor.Web.Services.Rest.ProcessesHandler.Facade;
 using PrireNor.WFES;
 using PrireNor.WFES.Query;
 using PrireNor.WFES.Query.Facade;
+using PrireNor.Defs.QueryEngine;
 using PrivaTo.Rest.oData.Utils.QueryEntity;
 using PrivaTo.Rest.oData.Utils.Utils;
 using PrivaTo.Rest.oData.ValueObjects;

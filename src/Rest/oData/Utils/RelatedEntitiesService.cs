@@ -12,6 +12,7 @@ namespace PrivaTo.Rest.oData.Utils
     using PrireNor.Render.JQuery.Metadata;
     using PrireNor.Render.JQuery.Model.Controls;
     using PrireNor.Render.JQuery.Model.processor;
+    using Prirenor.BusinessEntities.Forms;
     using Prirenor.Injection;
     using PrireNor.WFES.ProcessEngine;
     using Newtonsoft.Json.Linq;

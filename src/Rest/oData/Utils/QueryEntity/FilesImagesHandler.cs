@@ -30,7 +30,7 @@ namespace PrivaTo.Rest.oData.Utils.QueryEntity
 
             // Only attributes that are file-upload typed or shown as a file upload are read. Any
             // other xpath gives an empty list.
-            bool isFileAttribute = attributeSrc is not null && (attributeSrc.DisplayType == Prirenor.BusinessEntities.Forms.RenderType.FILE_UPLOAD || attributeSrc.AttributeType.IsFileUpload);
+            bool isFileAttribute = !(attributeSrc is null) && (attributeSrc.DisplayType == Prirenor.BusinessEntities.Forms.RenderType.FILE_UPLOAD || attributeSrc.AttributeType.IsFileUpload);
             if (isFileAttribute)
             {
                 // Reads through an admin scope for the given entity and surrogate key.
@@ -66,7 +66,7 @@ namespace PrivaTo.Rest.oData.Utils.QueryEntity
         {
             // A null record or null data gives an empty string rather than null, so FileData is
             // never null.
-            if (file is not null)
+            if (!(file is null))
             {
                 var data = file.getData();
                 if (data != null)

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="PrivaTo.App.Admin.BusinessPolicies.PolicyItemVocabularyContext" AutoEventWireup="false" %>

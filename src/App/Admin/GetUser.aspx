@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="PrivaTo.App.Admin.GetUser" AutoEventWireup="false" %>
