@@ -27,7 +27,7 @@ namespace PrireNor.Defs.WFES
     public partial class CategoryInfo
     {
         public int IdCategory { get; set; }
-        public Guid GuidCategory { get; set; }
+        public Guid? GuidCategory { get; set; }
         public int IdWorkflow { get; set; }
         public string Name { get; set; }
         public string DisplayName { get; set; }

@@ -39,6 +39,7 @@ namespace PrireNor.Render.JQuery.Model.Controls
         SerializedObject,
         Reference,
         Metavalue,
+        Expression,
         Rule,
         Relationship,
         DataXPath,

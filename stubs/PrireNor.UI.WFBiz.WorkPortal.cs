@@ -362,14 +362,9 @@ namespace PrireNor.UI.WFBiz.WorkPortal
             NumberOfControls = Math.Max(Math.Max(NumberOfControls, oValues.Count), 1);
         }
 
-        /// <summary>Draws the value inputs; with a posted "save", saves the filter.</summary>
+        /// <summary>With a posted "save", saves the filter; shows the folder.</summary>
         protected void ProcessButton()
         {
-            var holder = ValuesHolder;
-            for (var i = 0; i < NumberOfControls; i++)
-            {
-                holder?.Controls.Add(new TextBox { ID = "value" + i, Text = i < oValues.Count ? oValues[i] : "" });
-            }
             var attribute = AttributeList?.SelectedValue;
             if (Request.Form["save"] != null && !string.IsNullOrEmpty(attribute) && oValues.Count > 0)
             {
@@ -389,7 +384,17 @@ namespace PrireNor.UI.WFBiz.WorkPortal
         protected void btnAddNewValue_Click(object sender, EventArgs e)
         {
             NumberOfControls++;
-            ValuesHolder?.Controls.Add(new TextBox { ID = "value" + (NumberOfControls - 1) });
+        }
+
+        /// <summary>Draws the value inputs (at least one), once the request's events ran.</summary>
+        protected override void OnPreRender(EventArgs e)
+        {
+            base.OnPreRender(e);
+            var holder = ValuesHolder;
+            for (var i = 0; holder != null && i < Math.Max(NumberOfControls, 1); i++)
+            {
+                holder.Controls.Add(new TextBox { ID = "value" + i, Text = i < oValues.Count ? oValues[i] : "" });
+            }
         }
     }
 

@@ -273,8 +273,7 @@ namespace PrireNor.UI.WFBiz
                 PageOutput.SetText(this, "Label1", refusal);
                 return;
             }
-            Response.Redirect(PageOutput.LocalUrl(this, Request.QueryString["ReturnUrl"], LandingUrl), false);
-            Context.ApplicationInstance.CompleteRequest();
+            Response.Redirect(PageOutput.LocalUrl(this, Request.QueryString["ReturnUrl"], LandingUrl), true);
         }
     }
 
@@ -691,7 +690,7 @@ namespace PrireNor.UI.WFBiz
             get
             {
                 var method = GetType().GetMethod("GetMagicFormInstance", Type.EmptyTypes);
-                return method != null && method.DeclaringType != typeof(CSite) && !method.DeclaringType.Namespace.StartsWith("PrireNor.UI", StringComparison.Ordinal)
+                return method != null && method.DeclaringType != typeof(CSite) && !(method.DeclaringType.Namespace ?? "").StartsWith("PrireNor.UI", StringComparison.Ordinal)
                        && !(this is CListaDetalle) && !(this is CRadicar);
             }
         }
@@ -911,7 +910,8 @@ namespace PrireNor.UI.WFBiz
             else if (m_bCheckBoxItem)
             {
                 // The administrator's list (items with check boxes): every case, of the organization
-                // I_ORGANIZATION when one is given.
+                // I_ORGANIZATION when one is given; only for users who may open the Admin page (else 403).
+                CheckUserAuthorization(Prirenor.Metadata.AuthorizationPages.Admin);
                 var idOrganization = ReadQFInt("I_ORGANIZATION", -1);
                 cases = Stubs.ProcessEngine.Cases().Where(c => idOrganization == -1 || c.IdOrganization == idOrganization).ToList();
                 title = PageOutput.Text("AllCases", "Cases");
@@ -1254,8 +1254,12 @@ namespace PrireNor.UI.WFBiz
                     rows.Add(new object[] { name, "", PageOutput.Text("FileRefused", "refused") });
                     continue;
                 }
-                var content = new byte[file.ContentLength];
-                file.InputStream.Read(content, 0, content.Length);
+                byte[] content;
+                using (var buffer = new MemoryStream())
+                {
+                    file.InputStream.CopyTo(buffer);
+                    content = buffer.ToArray();
+                }
                 var stored = Stubs.FileStore.Add(name, file.ContentType, content, ReadQFInt("idCase", 0) == 0 ? (int?)null : ReadQFInt("idCase", 0));
                 File.WriteAllBytes(Path.Combine(folder, stored.Id.ToString("N") + "_" + name), content);
                 rows.Add(new object[] { name, stored.Id, content.Length });
@@ -1296,10 +1300,8 @@ namespace PrireNor.UI.WFBiz
             var execution = Stubs.SeedData.Array("asynchExecutions").OfType<JObject>()
                                 .FirstOrDefault(x => (idWorkItem != 0 && (int?)x["workitem"] == idWorkItem) || (id != 0 && (int?)x["id"] == id))
                             ?? throw new HttpException(404, "No asynchronous execution of that activity is known.");
-            PageOutput.SetText(this, "CLabel1", (string)x(execution, "error") + " (" + PageOutput.Text("Retries", "retries") + ": " + (int?)execution["retries"] + ")");
+            PageOutput.SetText(this, "CLabel1", (string)execution["error"] + " (" + PageOutput.Text("Retries", "retries") + ": " + (int?)execution["retries"] + ")");
         }
-
-        private static JToken x(JObject o, string key) => o[key];
     }
 
     /// <summary>The waiting page while a case is created: the process (?idWfClass) in lblProcessName and the case (?idCase) in lblRadNumberName.</summary>
@@ -1589,6 +1591,15 @@ namespace PrireNor.UI.WFBiz
             PageOutput.SetText(this, "lblOrganization", PageOutput.Text("Organization", "Organization"));
             PageOutput.SetText(this, "ClabelOrganization", oOrganizationManager.getOrganizations().FirstOrDefault()?.DisplayName ?? "");
             PageOutput.SetText(this, "lblSelectUser", PageOutput.Text("SelectUser", "User"));
+            if (FindControl("selectCategoryControl") is PrireNor.UI.WFBiz.WorkPortal.CSelectCategoryItem chooser)
+            {
+                var applications = oBLApplication.GetApplication(0);
+                chooser.setApplicationInfo(applications, oUser);
+                foreach (System.Data.DataRow row in applications.Tables[0].Rows)
+                {
+                    chooser.addCategoryInfo(oBLApplication.GetCategory(Convert.ToInt32(row["idApplication"]), true, false), oUser);
+                }
+            }
             if (PageOutput.Posted(this, "idProcess"))
             {
                 var idProcess = ReadQFInt("idProcess", 0);

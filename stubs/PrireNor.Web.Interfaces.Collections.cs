@@ -112,3 +112,33 @@ namespace PrireNor.Web.Interfaces.Collections
         }
     }
 }
+
+namespace PrireNor.Web.Interfaces.Collections
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using PrireNor.Web.Interfaces.Facts.Model;
+
+    public partial interface ICollections
+    {
+        /// <summary>The collections of a stakeholder (seed collections whose "stakeholder" is it).</summary>
+        IEnumerable<EntityFact> GetCollectionsFromCache(Guid stakeholderId);
+    }
+
+    public partial class Collections
+    {
+        public IEnumerable<EntityFact> GetCollectionsFromCache(Guid stakeholderId)
+        {
+            var seed = Stubs.Stakeholders.Find(stakeholderId);
+            if (seed == null)
+            {
+                return new List<EntityFact>();
+            }
+
+            var ids = new HashSet<Guid>(Stubs.SeedData.Array("collections").OfType<Newtonsoft.Json.Linq.JObject>()
+                .Where(c => (int?)c["stakeholder"] == (int)seed["id"]).Select(c => Guid.Parse((string)c["guid"])));
+            return Stubs.PersonalItems.Collections().Where(c => ids.Contains(c.Guid)).Select(ToFact).ToList();
+        }
+    }
+}

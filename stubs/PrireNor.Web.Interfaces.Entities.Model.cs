@@ -1,5 +1,6 @@
 // Stand-in for the missing product library PrireNor.Web.Interfaces.Entities.Model: value objects of
-// the entity and case-list services (a page request, the kind of case list, a filtered page of rows).
+// the entity and case-list services (a page request, the kind of case list, a filtered page of rows
+// and its row set, the filters of a collection).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -152,5 +153,51 @@ namespace PrireNor.Web.Interfaces.Entities.Model
         public long SurrogateKey { get; set; }
 
         public Dictionary<string, object> Data { get; set; } = new Dictionary<string, object>();
+    }
+}
+
+namespace PrireNor.Web.Interfaces.Entities.Model
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+
+    public partial class EntityActionVO
+    {
+        public Prirenor.Metadata.Entities.Actions.EntityAction EntityActionBase { get; set; }
+
+        public Prirenor.Metadata.Entities.Actions.EnumEntityActionType ActionType { get; set; }
+    }
+
+    public partial class HeaderAttribute
+    {
+        public string displayName { get; set; }
+        public string fieldValue { get; set; }
+        public string dataType { get; set; }
+        public string attributeType { get; set; }
+        public Guid? RelatedEntity { get; set; }
+        public Guid? GuidAttribute { get; set; }
+        public Guid? MasterEntity { get; set; }
+        public bool isSurrogateKey { get; set; }
+    }
+
+    public partial class CollectionsDataFiltered
+    {
+        private List<EntityTemplateData> _collectionsData;
+
+        /// <summary>The rows as template data (surrogate key and values by xpath).</summary>
+        public List<EntityTemplateData> CollectionsData
+        {
+            get
+            {
+                return _collectionsData ?? Rows.Select(r => new EntityTemplateData
+                {
+                    SurrogateKey = Convert.ToInt64(r.TryGetValue("surrogateKey", out var key) ? key : r.TryGetValue("id", out var id) ? id : 0),
+                    Data = r
+                }).ToList();
+            }
+
+            set { _collectionsData = value; }
+        }
     }
 }

@@ -1,7 +1,9 @@
 // Stand-in for the missing product library PrireNor.Web.Interfaces.Entities: the entity action
 // manager (the actions of an entity instance; rules that change instances), the actions helper and
 // the entity data manager, over the seed entities (Stubs.EntityData). A rule is an entity action
-// with "setAttribute"/"value": running it sets that attribute on the instance(s) it runs on.
+// with "setAttribute"/"value": running it sets that attribute on the instance(s) it runs on. Also the
+// stakeholder context (which of a user's collections, searches and shortcuts are his) and the
+// navigation from an instance to a collection or relation (Stubs.PersonalItems).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,7 +28,7 @@ namespace PrireNor.Web.Interfaces.Entities
     {
         EntityAction GetEntityActionByGuidAction(Guid guidAction);
 
-        List<EntityAction> GetEntityActionsByEntityGuid(Guid entityGuid);
+        List<PrireNor.Web.Interfaces.Entities.Model.EntityActionVO> GetEntityActionsByEntityGuid(Guid entityGuid);
     }
 
     public partial interface IEntityDataManager
@@ -35,9 +37,9 @@ namespace PrireNor.Web.Interfaces.Entities
 
         string GetFilesId(Guid entity, int surrogateKey, string xpath);
 
-        IEnumerable<object> GetAdministrableEntities(ICredential credential);
+        List<PrireNor.Web.Services.Rest.Base.ValueObject.EntityInfoVo> GetAdministrableEntities(ICredential credential);
 
-        IEnumerable<object> GetAllStakeHolderEntitiesInfo(ICredential credential);
+        List<PrireNor.Web.Services.Rest.Base.ValueObject.EntityInfoVo> GetAllStakeHolderEntitiesInfo(ICredential credential);
     }
 
     /// <summary>The entity actions of the seed data.</summary>
@@ -130,9 +132,9 @@ namespace PrireNor.Web.Interfaces.Entities
             return EntityActions.Find(guidAction) ?? throw new KeyNotFoundException($"No entity has the action {guidAction}.");
         }
 
-        public List<EntityAction> GetEntityActionsByEntityGuid(Guid entityGuid)
+        public List<PrireNor.Web.Interfaces.Entities.Model.EntityActionVO> GetEntityActionsByEntityGuid(Guid entityGuid)
         {
-            return EntityActions.Of(entityGuid);
+            return EntityActions.Of(entityGuid).Select(a => new PrireNor.Web.Interfaces.Entities.Model.EntityActionVO { EntityActionBase = a, ActionType = a.Action.Type }).ToList();
         }
     }
 
@@ -163,19 +165,19 @@ namespace PrireNor.Web.Interfaces.Entities
             return FileBytes(entity, surrogateKey, xpath) == null ? string.Empty : $"{entity}:{surrogateKey}:{xpath.Split('.').Last()}";
         }
 
-        public IEnumerable<object> GetAdministrableEntities(ICredential credential)
+        public List<PrireNor.Web.Services.Rest.Base.ValueObject.EntityInfoVo> GetAdministrableEntities(ICredential credential)
         {
             return Stubs.EntityData.Definitions()
                 .Where(e => string.Equals((string)e["kind"], "Parameter", StringComparison.OrdinalIgnoreCase))
-                .Select(e => (object)new { id = Guid.Parse((string)e["guid"]), name = (string)e["name"], displayName = (string)e["displayName"] ?? (string)e["name"] })
+                .Select(PrireNor.Web.Services.Rest.Base.ValueObject.EntityInfoVo.FromSeed)
                 .ToList();
         }
 
-        public IEnumerable<object> GetAllStakeHolderEntitiesInfo(ICredential credential)
+        public List<PrireNor.Web.Services.Rest.Base.ValueObject.EntityInfoVo> GetAllStakeHolderEntitiesInfo(ICredential credential)
         {
             return Stubs.EntityData.Definitions()
                 .Where(e => string.Equals((string)e["kind"], "Stakeholder", StringComparison.OrdinalIgnoreCase))
-                .Select(e => (object)new { id = Guid.Parse((string)e["guid"]), name = (string)e["name"], displayName = (string)e["displayName"] ?? (string)e["name"] })
+                .Select(PrireNor.Web.Services.Rest.Base.ValueObject.EntityInfoVo.FromSeed)
                 .ToList();
         }
 
@@ -475,6 +477,107 @@ namespace PrireNor.Web.Interfaces.Entities
                 };
             }
             return collection.Action.HasValue ? EntityActions.Find(collection.Action.Value) : null;
+        }
+    }
+}
+
+namespace Stubs
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using Newtonsoft.Json.Linq;
+
+    /// <summary>The stakeholders of the seed data ("stakeholders": id, name, entity, users); a stakeholder is known by its entity's guid.</summary>
+    public static partial class Stakeholders
+    {
+        public static List<JObject> All() => SeedData.Array("stakeholders").OfType<JObject>().ToList();
+
+        public static Guid GuidOf(JObject stakeholder) => Guid.Parse((string)stakeholder["entity"]);
+
+        public static JObject Find(Guid stakeholder) => All().FirstOrDefault(s => GuidOf(s) == stakeholder);
+
+        public static List<int> Users(Guid stakeholder) => (Find(stakeholder)?["users"] as JArray ?? new JArray()).Select(u => (int)u).ToList();
+    }
+}
+
+namespace PrireNor.Web.Interfaces.Entities
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using PrireNor.Defs;
+    using PrireNor.EntityManager;
+    using PrireNor.EntityManager.Util;
+    using Prirenor.Metadata.Entities.Contexts;
+
+    public partial interface IEntityHelper
+    {
+        Guid GetEntityGuidFromId(int idEntity);
+
+        /// <summary>The value of an attribute of the row of the entity that a case points to (its surrogate key).</summary>
+        object GetEntityInstanceAttibValue(int idEntity, int idCase, string attributeName);
+
+        Guid GetGuidById(Guid entityGuid, long surrogateKey);
+
+        long? GetIdByGuid(Guid entityGuid, Guid instanceGuid);
+    }
+
+    public partial class EntityHelper
+    {
+        public Guid GetEntityGuidFromId(int idEntity) => CEntityManager.GetEntity(idEntity).GuidEnt;
+
+        public object GetEntityInstanceAttibValue(int idEntity, int idCase, string attributeName)
+        {
+            var record = Stubs.ProcessEngine.FindCase(idCase) ?? throw new KeyNotFoundException("The case " + idCase + " does not exist");
+            var entity = CEntityManager.GetEntity(idEntity);
+            if (string.IsNullOrEmpty(attributeName) || string.Equals(attributeName, entity.SurrogateKey, StringComparison.OrdinalIgnoreCase))
+            {
+                return (long)record.SurrogateKey;
+            }
+
+            var token = Stubs.EntityData.Row(entity.GuidEnt.ToString(), record.SurrogateKey)?[attributeName];
+            return token == null || token.Type == Newtonsoft.Json.Linq.JTokenType.Null ? null : ((Newtonsoft.Json.Linq.JValue)token).Value;
+        }
+
+        public Guid GetGuidById(Guid entityGuid, long surrogateKey) => PrirenorIdUtil.GetGuidById(entityGuid, surrogateKey);
+
+        public long? GetIdByGuid(Guid entityGuid, Guid instanceGuid) => PrirenorIdUtil.GetIdByGuid(entityGuid, instanceGuid);
+    }
+
+    public partial interface IStakeholderContext
+    {
+        /// <summary>The contexts of the stakeholders the user belongs to.</summary>
+        IEnumerable<Context> GetUserContexts(ICredential credential);
+    }
+
+    public partial class StakeholderContext
+    {
+        public IEnumerable<Context> GetUserContexts(ICredential credential)
+        {
+            return Stubs.Stakeholders.All()
+                .Where(s => credential == null || Stubs.Stakeholders.Users(Stubs.Stakeholders.GuidOf(s)).Contains(credential.UserId))
+                .SelectMany(s => Context.Of(Stubs.Stakeholders.GuidOf(s)))
+                .ToList();
+        }
+    }
+
+    public partial interface IEntityMDFacade
+    {
+        /// <summary>The stakeholders (seed "stakeholders"), each known by its entity's guid.</summary>
+        List<Prirenor.BusinessEntities.Entities.Entity> GetAllStakeHolderEntitiesInfo();
+    }
+
+    public partial class EntityMDFacade
+    {
+        public List<Prirenor.BusinessEntities.Entities.Entity> GetAllStakeHolderEntitiesInfo()
+        {
+            return Stubs.Stakeholders.All().Select(s => new Prirenor.BusinessEntities.Entities.Entity
+            {
+                Guid = Stubs.Stakeholders.GuidOf(s),
+                Name = (string)s["name"],
+                DisplayName = (string)s["displayName"] ?? (string)s["name"]
+            }).ToList();
         }
     }
 }

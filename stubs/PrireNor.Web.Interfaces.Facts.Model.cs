@@ -1,5 +1,6 @@
 // Stand-in for the missing product library PrireNor.Web.Interfaces.Facts.Model: facts (relations
-// between entities: collections, stuff of a stakeholder).
+// between entities: collections, stuff of a stakeholder) and the request for a page of a collection's
+// or related entity's data.
 using System;
 
 namespace PrireNor.Web.Interfaces.Facts.Model

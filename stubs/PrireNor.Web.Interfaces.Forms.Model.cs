@@ -1,11 +1,13 @@
 // Stand-in for the missing product library PrireNor.Web.Interfaces.Forms.Model: shared form-data
-// definitions (the direction of an ordering).
+// definitions (the direction of an ordering; a query parameter: xpath, value, comparison, order).
 namespace PrireNor.Web.Interfaces.Forms.Model
 {
     public enum OrderDirection
     {
         Asc,
-        Desc
+        Desc,
+        asc = Asc,
+        desc = Desc
     }
 }
 

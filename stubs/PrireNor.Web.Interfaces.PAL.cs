@@ -89,8 +89,7 @@ namespace PrireNor.Web.Interfaces.PAL
 
         public long? GetEntityIdByGuid(Guid entityGuid, Guid instanceGuid)
         {
-            var key = PrirenorIdUtil.GetIdByGuid(entityGuid, instanceGuid);
-            return key < 0 ? (long?)null : key;
+            return PrirenorIdUtil.GetIdByGuid(entityGuid, instanceGuid);
         }
 
         /// <summary>The surrogate key of the row whose business key has that value; null when none has.</summary>

@@ -74,3 +74,57 @@ namespace PrireNor.Web.Services.Rest.Base.ValueObject
     {
     }
 }
+
+namespace PrireNor.Web.Services.Rest.Base.ValueObject
+{
+    using System;
+    using Newtonsoft.Json;
+    using Newtonsoft.Json.Linq;
+
+    public partial class Filter
+    {
+        /// <summary>The attribute filtered on.</summary>
+        public string Field { get; set; }
+
+        public object Value { get; set; }
+
+        /// <summary>"=", "<>", "<", ">", "like"...</summary>
+        public string Operator { get; set; } = "=";
+
+        public Prirenor.DA.Defs.EDataType DataType { get; set; }
+    }
+
+    /// <summary>Serialized as {id, name, displayName}: the forms are not part of the list.</summary>
+    public partial class EntityInfoVo
+    {
+        [JsonProperty("id")]
+        public Guid Guid { get; set; }
+
+        [JsonProperty("name")]
+        public string Name { get; set; }
+
+        [JsonProperty("displayName")]
+        public string DisplayName { get; set; }
+
+        /// <summary>The form that adds an instance (generated from the entity's attributes).</summary>
+        [JsonIgnore]
+        public Guid? IdAddForm { get; set; }
+
+        /// <summary>The form that edits an instance (generated from the entity's attributes).</summary>
+        [JsonIgnore]
+        public Guid? IdEditForm { get; set; }
+
+        public static EntityInfoVo FromSeed(JObject entity)
+        {
+            var name = (string)entity["name"];
+            return new EntityInfoVo
+            {
+                Guid = Guid.Parse((string)entity["guid"]),
+                Name = name,
+                DisplayName = (string)entity["displayName"] ?? name,
+                IdAddForm = Stubs.ProcessEngineGuid.For("entity-add-form", name),
+                IdEditForm = Stubs.ProcessEngineGuid.For("entity-edit-form", name)
+            };
+        }
+    }
+}

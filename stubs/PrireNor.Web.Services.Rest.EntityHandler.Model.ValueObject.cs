@@ -26,3 +26,33 @@ namespace PrireNor.Web.Services.Rest.EntityHandler.Model.ValueObject
     {
     }
 }
+
+namespace PrireNor.Web.Services.Rest.EntityHandler.Model.ValueObject
+{
+    using System;
+    using System.Collections.Generic;
+    using PrireNor.Web.Services.Rest.Base.ValueObject;
+
+    /// <summary>One column of a parameter entity's instance list.</summary>
+    public partial class EntityHeader
+    {
+        public string DisplayName { get; set; }
+        public string FieldValue { get; set; }
+        public string DataType { get; set; }
+        public string AttributeType { get; set; }
+        public Guid? RelatedEntity { get; set; }
+        public Guid? GuidAttribute { get; set; }
+        public Guid? MasterEntity { get; set; }
+        public bool isSurrogateKey { get; set; }
+    }
+
+    public partial class EntityMetadata
+    {
+        /// <summary>The rows of the page: values by column.</summary>
+        public List<Dictionary<string, object>> EntityDataList { get; set; } = new List<Dictionary<string, object>>();
+
+        public List<EntityHeader> EntityHeaderList { get; set; } = new List<EntityHeader>();
+
+        public PaginationInfo PagInfo { get; set; } = new PaginationInfo();
+    }
+}

@@ -9,3 +9,15 @@ namespace Prirenor.BusinessEntities.Entities
     {
     }
 }
+
+namespace Prirenor.BusinessEntities.Entities
+{
+    public partial class Entity
+    {
+        public Guid Guid { get; set; }
+
+        public string Name { get; set; }
+
+        public string DisplayName { get; set; }
+    }
+}

@@ -345,6 +345,7 @@ namespace Prirenor.DA.Defs
         Unknown, String, Text, ShortText, MediumText, LiteText, Alfanumeric, Char, Memo, Multilingual, vbText,
         Int, Integer, SmallInt, SmallInteger, BigInt, BigInteger, Numeric, Decimal, Real, Float, Currency, Money, OracleNumber,
         Bool, Boolean, TypeBool, Date, ADate, DateTime, Datetime, SmallDateTime, Guid,
-        Blob, Image, File, Files, Multioption, OptionMultiple
+        Blob, Image, File, Files, Multioption, OptionMultiple,
+        Int8, Int16, Int32, Int64
     }
 }

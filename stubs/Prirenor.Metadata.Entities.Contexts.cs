@@ -9,3 +9,35 @@ namespace Prirenor.Metadata.Entities.Contexts
     {
     }
 }
+
+namespace Prirenor.Metadata.Entities.Contexts
+{
+    using System.Collections.Generic;
+    using System.Linq;
+
+    public partial class Context
+    {
+        public Guid? Id { get; set; }
+
+        public string Name { get; set; }
+
+        /// <summary>The stakeholder the context belongs to.</summary>
+        public Guid? ParentId { get; set; }
+
+        /// <summary>The contexts of a stakeholder: one per collection of the stakeholder (seed "collections").</summary>
+        public static List<Context> Of(Guid stakeholder)
+        {
+            var seed = Stubs.Stakeholders.Find(stakeholder);
+            if (seed == null)
+            {
+                return new List<Context>();
+            }
+
+            var id = (int)seed["id"];
+            return Stubs.SeedData.Array("collections").OfType<Newtonsoft.Json.Linq.JObject>()
+                .Where(c => (int?)c["stakeholder"] == id)
+                .Select(c => new Context { Id = Guid.Parse((string)c["guid"]), Name = (string)c["name"], ParentId = stakeholder })
+                .ToList();
+        }
+    }
+}

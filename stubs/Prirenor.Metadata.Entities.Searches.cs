@@ -1,5 +1,5 @@
-// Stand-in for the missing product library Prirenor.Metadata.Entities.Searches: a user's saved search
-// (a query form over an entity; built from seed.json "queryForms").
+// Stand-in for the missing product library Prirenor.Metadata.Entities.Searches: a user's saved searches
+// (one per query form over an entity, built from seed.json "queryForms"), listed and read by id.
 using System;
 using Prirenor.Catalog;
 

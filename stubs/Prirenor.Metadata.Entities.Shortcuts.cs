@@ -1,5 +1,6 @@
 // Stand-in for the missing product library Prirenor.Metadata.Entities.Shortcuts: a shortcut to start a
-// process (with the category it is listed under).
+// process (with the category it is listed under), and the shortcuts suggested to a user (the seed
+// processes he may start).
 using System;
 
 namespace Prirenor.Metadata.Entities.Shortcuts

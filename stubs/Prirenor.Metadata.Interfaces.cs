@@ -212,3 +212,67 @@ namespace Prirenor.Metadata.Interfaces
         }
     }
 }
+
+namespace Prirenor.Metadata.Interfaces
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using Prirenor.Metadata.Cache;
+    using Prirenor.Metadata.Entities.Contexts;
+    using Prirenor.Metadata.Entities.Searches;
+    using Prirenor.Metadata.Entities.Shortcuts;
+
+    public partial interface IMetadataManager
+    {
+        /// <summary>The contexts of a stakeholder.</summary>
+        IEnumerable<Context> GetContexByStakeholder(Guid stakeholderId, ICacheManager cacheManager);
+
+        /// <summary>The searches of a stakeholder's users (the query forms they see).</summary>
+        List<MySearch> GetSearchesByEntityId(Guid stakeholderId, ICacheManager cacheManager);
+
+        /// <summary>The shortcuts (relevants) of a stakeholder: the processes its users may start.</summary>
+        IEnumerable<ProcessShortcut> GetShortcutsByEntityId(Guid stakeholderId, ICacheManager cacheManager);
+
+        /// <summary>A shortcut by id; KeyNotFoundException when there is none.</summary>
+        ProcessShortcut GetShortcutsById(Guid shortcutId, ICacheManager cacheManager);
+    }
+
+    public partial class MetadataManager
+    {
+        public IEnumerable<Context> GetContexByStakeholder(Guid stakeholderId, ICacheManager cacheManager) => Context.Of(stakeholderId);
+
+        public List<MySearch> GetSearchesByEntityId(Guid stakeholderId, ICacheManager cacheManager)
+        {
+            var users = Stubs.Stakeholders.Users(stakeholderId);
+            var all = Stubs.SeedData.Array("queryForms").OfType<Newtonsoft.Json.Linq.JObject>().ToList();
+            var visible = new HashSet<Guid>(all.Where(q => q["users"] == null || q["users"].Any(u => users.Contains((int)u))).Select(q => Guid.Parse((string)q["guid"])));
+            return new Searches().GetMySearches(null).Where(s => s.Id.HasValue && visible.Contains(s.Id.Value)).ToList();
+        }
+
+        public IEnumerable<ProcessShortcut> GetShortcutsByEntityId(Guid stakeholderId, ICacheManager cacheManager)
+        {
+            var processes = Stubs.Stakeholders.Users(stakeholderId).SelectMany(Stubs.PersonalItems.StartableProcesses).GroupBy(p => p.Id).Select(g => g.First());
+            return processes.Select(Shortcut).ToList();
+        }
+
+        public ProcessShortcut GetShortcutsById(Guid shortcutId, ICacheManager cacheManager)
+        {
+            return Stubs.ProcessEngine.Processes().Select(Shortcut).FirstOrDefault(s => s.Id == shortcutId)
+                   ?? throw new KeyNotFoundException("The shortcut " + shortcutId + " does not exist");
+        }
+
+        private static ProcessShortcut Shortcut(Stubs.ProcessRecord p)
+        {
+            var category = Stubs.PersonalItems.CategoryOf(p);
+            return new ProcessShortcut
+            {
+                Id = Stubs.ProcessEngine.StableGuid("shortcut", p.Id),
+                CatalogName = p.Name,
+                DisplayName = p.DisplayName,
+                Process = p.Guid,
+                Classification = new ProcessClassification { Name = category.Item1, DisplayName = category.Item2 }
+            };
+        }
+    }
+}

@@ -19,7 +19,9 @@ namespace Prirenor.Metadata.Process.AdHoc
 
     public enum AdhocTaskType
     {
-        Start,
+        UserTask = 100,
+        AdhocUserTask = 101,
+        Start = 0,
         UserStart,
         Middle,
         CheckPoint,

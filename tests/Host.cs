@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Text;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace PrivaTo.Tests
@@ -29,6 +33,28 @@ namespace PrivaTo.Tests
         public HttpClient Client { get; }
 
         public HttpResponseMessage Get(string path) => Client.GetAsync(path).Result;
+
+        public HttpResponseMessage Post(string path, HttpContent content) => Client.PostAsync(path, content).Result;
+
+        public HttpResponseMessage PostForm(string path, params (string Key, string Value)[] fields) =>
+            Post(path, new FormUrlEncodedContent(fields.Select(f => new KeyValuePair<string, string>(f.Key, f.Value))));
+
+        public HttpResponseMessage PostJson(string path, object body) =>
+            Post(path, new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json"));
+
+        /// <summary>Signs in through api/Authentication/User; the session cookie stays with this client.</summary>
+        public JObject SignIn(string user = "admin", string password = "admin123", string domain = "domain")
+        {
+            var response = PostForm("api/Authentication/User", ("domain", domain), ("user", user), ("password", password));
+            var body = JObject.Parse(response.Content.ReadAsStringAsync().Result);
+            if (body.Value<bool>("isAuthenticate") != true)
+            {
+                throw new InvalidOperationException("Sign-in refused: " + body);
+            }
+            return body;
+        }
+
+        public static JToken Json(HttpResponseMessage response) => JToken.Parse(response.Content.ReadAsStringAsync().Result);
 
         public JToken GetJson(string path)
         {
