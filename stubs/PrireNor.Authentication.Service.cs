@@ -1397,3 +1397,23 @@ namespace PrireNor.Authentication.Service
         }
     }
 }
+
+namespace PrireNor.Authentication.Service
+{
+    using PrireNor.Defs;
+
+    public partial interface IAuthenticationService
+    {
+        /// <summary>The credential of a user given by domain and login; null when there is no such enabled user.</summary>
+        ICredential LoadCredential(string domain, string userName);
+    }
+
+    public partial class AuthenticationService
+    {
+        public ICredential LoadCredential(string domain, string userName)
+        {
+            var user = Stubs.Users.FindByLogin(domain, userName);
+            return user == null || !user.Enabled ? null : new PrireNor.Authentication.CCredential(user);
+        }
+    }
+}

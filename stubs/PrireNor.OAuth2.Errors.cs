@@ -30,6 +30,7 @@ namespace PrireNor.OAuth2.Errors
         AuthErrorResponse AccessDenied { get; }
     }
 
+    [Prirenor.Injection.Attributes.DefaultInterfaceImplementation(LifetimeScope = Prirenor.Injection.Attributes.LifetimeScopeType.Singleton)]
     public partial class OAuth2ErrorResponse : IOAuth2ErrorResponse
     {
         public AuthErrorResponse InvalidScope =>

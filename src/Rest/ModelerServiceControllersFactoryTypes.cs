@@ -14,7 +14,9 @@ using PrivaTo.Rest.Controllers.CaseResources;
 using PrivaTo.Rest.Controllers.Cases;
 using PrivaTo.Rest.Controllers.CaseSecurity;
 using PrivaTo.Rest.Controllers.CatalogQL;
+using PrivaTo.Rest.Controllers.CatalogViewer;
 using PrivaTo.Rest.Controllers.DataMart;
+using PrivaTo.Rest.Controllers.Deployment;
 using PrivaTo.Rest.Controllers.Diagnostics;
 using PrivaTo.Rest.Controllers.Dimensions;
 using PrivaTo.Rest.Controllers.DRT;
@@ -158,7 +160,9 @@ namespace PrivaTo.Rest
 			To<ODataRulesController>(),
 			To<SmartInboxController>(),
 			To<HealthCheckController>(),
-			To<ErrorLogController>()
+			To<ErrorLogController>(),
+			To<CatalogViewerController>(),
+			To<PostDeploymentController>()
 		};
 	}
 }

@@ -208,7 +208,7 @@ namespace PrivaTo.Rest.oData
                 skip, 
                 top,
                 out letTheFrameworkDoTheJob,
-                stateFilter: "Running");
+                caseState: "Running");
 
             if (allUsers)
             {
@@ -243,7 +243,7 @@ namespace PrivaTo.Rest.oData
                 0,
                 10,
                 out letTheFrameworkDoTheJob,
-                stateFilter: "Running");   
+                caseState: "Running");   
 
             qd.AddExactSearchParameter(EQueryEngineInternalParam.idCase, caseId);
 

@@ -523,7 +523,7 @@ namespace PrivaTo.Rest.oData
                 // framework. In that case the total count is reported as -1 below. processFilter
                 // is then ignored.
                 queryDefinition = _queryDefinitionBuilder.GetQueryDefinition(filter, "", skip, top, out letTheFrameworkDoTheJob,
-                    caseStateExpected : "ALL", relatedAttributeName: relatedAttribute);
+                    caseState : "ALL", relatedPVToProcessEntityAttribName: relatedAttribute);
             }
             else
             {
