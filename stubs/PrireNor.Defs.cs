@@ -177,10 +177,12 @@ namespace PrireNor.Defs
         private static bool IsAdmin(UserRecord user) =>
             user != null && user.Roles.Any(r => string.Equals(r, "Admin", StringComparison.OrdinalIgnoreCase));
 
+        /// <summary>Admins may open every page; other enabled users the pages their roles hold (seed.json "pageAuthorizations").</summary>
         public bool HasAccessToPage(ICredential credential, AuthorizationPages page)
         {
             var user = User(credential);
-            return user != null && user.Enabled && IsAdmin(user);
+            return user != null && user.Enabled
+                && (IsAdmin(user) || PrireNor.Web.Services.Rest.AuthorizationHandler.Facade.AuthorizationHandlerFacade.IsPageAuthorized(credential, page));
         }
 
         public bool HasAccessToApplication(ICredential credential, Guid applicationGuid)

@@ -22,7 +22,7 @@ namespace PrireNor.EntityManager.Entities
         public string getFileName() => FileName;
 
         /// <summary>The bytes as the product's (Java-ported) layer hands them: sbyte[]; null when empty.</summary>
-        public object getData()
+        public sbyte[] getData()
         {
             if (_data == null)
             {

@@ -16,7 +16,7 @@ namespace PrireNor.PAL
 
     public partial interface IBaseEntity : IXPathable
     {
-        Guid? getGuidEnt();
+        Guid getGuidEnt();
 
         long getSurrogateKey();
     }
@@ -49,7 +49,7 @@ namespace PrireNor.PAL
 
         public long SurrogateKey { get; }
 
-        public Guid? getGuidEnt() => Entity;
+        public Guid getGuidEnt() => Entity;
 
         public long getSurrogateKey() => SurrogateKey;
 
@@ -122,7 +122,8 @@ namespace PrireNor.PAL
     {
         string getFileName();
 
-        object getData();
+        /// <summary>The file's bytes as the product keeps them (signed bytes); null when empty.</summary>
+        sbyte[] getData();
     }
 
     public partial class Scope : IScope
@@ -369,7 +370,7 @@ namespace PrireNor.PAL
 
         public string getFileName() => FileName;
 
-        public object getData() => Data;
+        public sbyte[] getData() => Data;
 
         /// <summary>"data" gives the bytes, "fileName" the name, "id" the id.</summary>
         public object getXPath(string xpath)

@@ -57,7 +57,7 @@ namespace PrireNor.Web.Interfaces.Interop.Rpa
                 Results = resultParameters ?? new Dictionary<string, object>()
             };
             var entity = scope.getBaseEntity(true);
-            var entityGuid = entity.getGuidEnt();
+            Guid? entityGuid = entity.getGuidEnt();
             if (entityGuid.HasValue && entityGuid.Value != Guid.Empty)
             {
                 var definition = Stubs.EntityData.Definition(entityGuid.Value.ToString());

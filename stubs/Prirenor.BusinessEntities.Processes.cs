@@ -13,11 +13,14 @@ namespace Prirenor.BusinessEntities.Processes
         public string Description { get; set; }
         /// <summary>The configured duration, in minutes.</summary>
         public int Duration { get; set; }
-        public int TaskType { get; set; } = 1;
+        public TaskType TaskType { get; set; } = TaskType.WebFormUserTask;
+
+        /// <summary>The task's form (a form over the process entity's attributes).</summary>
+        public Guid? IdForm { get; set; }
 
         public static Task From(Stubs.TaskRecord t)
         {
-            return new Task { Id = t.Id, Guid = t.Guid, Name = t.Name, DisplayName = t.DisplayName, Description = t.Description, Duration = t.Duration, TaskType = 1 };
+            return new Task { Id = t.Id, Guid = t.Guid, Name = t.Name, DisplayName = t.DisplayName, Description = t.Description, Duration = t.Duration, TaskType = TaskType.WebFormUserTask, IdForm = Stubs.ProcessEngineGuid.For("task-form", t.Id.ToString()) };
         }
     }
 
@@ -39,5 +42,50 @@ namespace Prirenor.BusinessEntities.Processes
         ProjectName,
         VersionClass,
         Environment
+    }
+}
+
+namespace Prirenor.BusinessEntities.Processes
+{
+    using System;
+
+    /// <summary>The kinds of task (user tasks have forms).</summary>
+    public enum TaskType
+    {
+        WebFormUserTask = 1,
+        SystemBoundWebFormUserTask = 2,
+        BackUser = 3,
+        UiBackUser = 4,
+        ScriptTask = 5,
+        ServiceTask = 6,
+        Event = 7
+    }
+
+    /// <summary>A workitem of a case.</summary>
+    public partial class WorkItem
+    {
+        public long Id { get; set; }
+        public int IdCase { get; set; }
+        public int IdTask { get; set; }
+        public Task Task { get; set; }
+        /// <summary>1 when the workitem is closed (completed or aborted), 0 while pending.</summary>
+        public int Closed { get; set; }
+        public int IdUser { get; set; }
+        public DateTime EntryDate { get; set; }
+
+        public static WorkItem From(Stubs.WorkItemRecord w)
+        {
+            var task = Stubs.ProcessEngine.FindTask(w.TaskId);
+            return new WorkItem
+            {
+                Id = w.Id,
+                IdCase = w.CaseId,
+                IdTask = w.TaskId,
+                Task = task == null ? null : Task.From(task),
+                Closed = w.IsPending ? 0 : 1,
+                IdUser = w.AssigneeId,
+                EntryDate = w.EntryDate
+            };
+        }
     }
 }

@@ -38,3 +38,34 @@ namespace Prirenor.DataServices
         public static ProcessesDataContext Processes { get; } = new ProcessesDataContext();
     }
 }
+
+namespace Prirenor.DataServices
+{
+    using System.Collections.Generic;
+    using System.Linq;
+    using Prirenor.BusinessEntities.Processes;
+
+    public partial class ProcessesDataContext
+    {
+        /// <summary>The task with that id; null when there is none.</summary>
+        public Task GetTask(int idTask)
+        {
+            var task = Stubs.ProcessEngine.FindTask(idTask);
+            return task == null ? null : Task.From(task);
+        }
+
+        /// <summary>The workitem with that id; null when there is none.</summary>
+        public WorkItem GetWorkItem(long idWorkItem)
+        {
+            var w = Stubs.ProcessEngine.FindWorkItem(idWorkItem);
+            return w == null ? null : WorkItem.From(w);
+        }
+
+        /// <summary>The workitems of a case (only the pending ones unless all is true).</summary>
+        public List<WorkItem> GetWorkItemsByWorkflowCase(int idCase, bool all)
+        {
+            var record = Stubs.ProcessEngine.FindCase(idCase);
+            return record == null ? new List<WorkItem>() : record.WorkItems.Where(w => all || w.IsPending).Select(WorkItem.From).ToList();
+        }
+    }
+}

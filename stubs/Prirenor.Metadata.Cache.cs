@@ -28,3 +28,22 @@ namespace Prirenor.Metadata.Cache
         }
     }
 }
+
+namespace Prirenor.Metadata.Cache
+{
+    public partial interface ICacheManager
+    {
+        /// <summary>Adds a value under a key of a region.</summary>
+        void Add(string region, string key, object value);
+
+        /// <summary>The value under a key of a region, as T; default when absent or of another type.</summary>
+        T GetData<T>(string region, string key);
+    }
+
+    public partial class CacheManager
+    {
+        public void Add(string region, string key, object value) => Add(region + "|" + key, value);
+
+        public T GetData<T>(string region, string key) => GetData(region + "|" + key) is T value ? value : default(T);
+    }
+}

@@ -1,7 +1,7 @@
 namespace PrivaTo.Rest.Controllers.DTO
 {
     /// <summary>
-    /// Wraps a single value so that it is returned as a JSON object ({"Value": ...}) rather than as a bare value.
+    /// Wraps a single value so that it is returned as a JSON object with one property, Value, rather than as a bare value.
     /// </summary>
     public class ValueWrapper<T>
     {

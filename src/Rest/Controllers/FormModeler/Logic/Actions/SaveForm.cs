@@ -82,7 +82,7 @@ namespace PrivaTo.Rest.Controllers.FormModeler.Logic.Actions
 
         private BasResponse Response(Guid? formId)
         {
-            var response = new BasResponse();
+            var response = new BasResponse { ActionType = FormsModelerAction.SaveForm };
             response.Result = new Result();
             response.Result.Success = true;
             response.Result.Parameters.Add(new BasParameterItem() { Key = "idForm", Value = formId.ToString() });
