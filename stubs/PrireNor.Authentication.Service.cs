@@ -855,9 +855,14 @@ namespace PrireNor.Authentication.Service
             return json.ToString(Formatting.None);
         }
 
+        /// <summary>
+        /// The signed-in user's identity: the user's GUID (GetDomainAndUsernameByUserIdentity reads it
+        /// back); empty without a session.
+        /// </summary>
         public string GetUserIdentity(HttpContext context)
         {
-            return ValidateRequest(context)?.DomainAndUsername ?? string.Empty;
+            var credential = ValidateRequest(context);
+            return credential == null ? string.Empty : credential.GuidUser.ToString();
         }
 
         public MultipleAuthenticatorConfiguration GetAuthenticationConfigForMultipleAuthenticatorByDomain(string domain, HttpContext context)
@@ -1414,6 +1419,27 @@ namespace PrireNor.Authentication.Service
         {
             var user = Stubs.Users.FindByLogin(domain, userName);
             return user == null || !user.Enabled ? null : new PrireNor.Authentication.CCredential(user);
+        }
+    }
+}
+
+namespace PrireNor.Authentication.Service
+{
+    using PrireNor.Defs;
+
+    public partial interface IAuthenticationService
+    {
+        /// <summary>The credential of a user given as "domain\login" (or a bare login); null when there is no such enabled user.</summary>
+        ICredential LoadCredential(string domainAndUserName);
+    }
+
+    public partial class AuthenticationService
+    {
+        public ICredential LoadCredential(string domainAndUserName)
+        {
+            var name = domainAndUserName ?? string.Empty;
+            var slash = name.IndexOf('\\');
+            return slash < 0 ? LoadCredential(null, name) : LoadCredential(name.Substring(0, slash), name.Substring(slash + 1));
         }
     }
 }

@@ -23,6 +23,9 @@ namespace PrireNor.BL.EntityMapping
 
         /// <summary>The attribute of caseEntity that points to userEntity; null when there is none.</summary>
         EntityRelated GetAttributeToMap(CEntity caseEntity, CEntity userEntity);
+
+        /// <summary>As GetAttributeToMap; the context (unused by the seed data's mappings) may be null.</summary>
+        EntityRelated GetAttributeToMap(CEntity caseEntity, CEntity userEntity, object context);
     }
 
     [DefaultInterfaceImplementation(LifetimeScope = LifetimeScopeType.Singleton)]
@@ -32,6 +35,8 @@ namespace PrireNor.BL.EntityMapping
         {
             return CEntityManager.GetEntity(idEntity);
         }
+
+        public EntityRelated GetAttributeToMap(CEntity caseEntity, CEntity userEntity, object context) => GetAttributeToMap(caseEntity, userEntity);
 
         public EntityRelated GetAttributeToMap(CEntity caseEntity, CEntity userEntity)
         {

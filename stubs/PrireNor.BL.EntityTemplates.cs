@@ -31,6 +31,8 @@ namespace PrireNor.BL.EntityTemplates
         ProcessEntityTemplateXPath GetProcessEntityOnlyOdataTemplateXPaths(Guid entityGuid);
 
         ProcessEntityTemplateXPath GetProcessEntityOnlyOdataTemplateXPaths(Guid entityGuid, bool includeRelations);
+
+        ProcessEntityTemplateXPath GetProcessEntityOdataTemplateXPaths(Guid entityGuid, bool includeRelations);
     }
 
     public partial class Templates
@@ -40,6 +42,8 @@ namespace PrireNor.BL.EntityTemplates
         public ProcessEntityTemplateXPath GetProcessEntityOnlyOdataTemplateXPaths(Guid entityGuid) => Build(entityGuid, true);
 
         public ProcessEntityTemplateXPath GetProcessEntityOnlyOdataTemplateXPaths(Guid entityGuid, bool includeRelations) => Build(entityGuid, includeRelations);
+
+        public ProcessEntityTemplateXPath GetProcessEntityOdataTemplateXPaths(Guid entityGuid, bool includeRelations) => Build(entityGuid, includeRelations);
 
         private static ProcessEntityTemplateXPath Build(Guid entityGuid, bool includeRelations)
         {

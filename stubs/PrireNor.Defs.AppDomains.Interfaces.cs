@@ -44,3 +44,17 @@ namespace PrireNor.Defs.AppDomains.Interfaces
         }
     }
 }
+
+namespace PrireNor.Defs.AppDomains.Interfaces
+{
+    public partial interface IResourceCatalog
+    {
+        /// <summary>The text of a resource key; empty when there is none.</summary>
+        string GetResourceOrEmpty(string key);
+    }
+
+    public partial class ResourceCatalog
+    {
+        public string GetResourceOrEmpty(string key) => GetResourceOrDefault(key, string.Empty);
+    }
+}

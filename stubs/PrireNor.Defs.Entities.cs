@@ -7,3 +7,12 @@ namespace PrireNor.Defs.Entities
     {
     }
 }
+
+namespace PrireNor.Defs.Entities
+{
+    /// <summary>Text helpers.</summary>
+    public static partial class StringExtensions
+    {
+        public static bool IsNullOrEmpty(this string value) => string.IsNullOrEmpty(value);
+    }
+}

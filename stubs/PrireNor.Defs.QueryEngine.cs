@@ -73,3 +73,13 @@ namespace PrireNor.Defs.QueryEngine
         Status
     }
 }
+
+namespace PrireNor.Defs.QueryEngine
+{
+    /// <summary>The xpaths of the query engine's internal parameters.</summary>
+    public static partial class QueryEngineInternalXPathManager
+    {
+        /// <summary>The xpath of the parameter: its name with "_" read as the path separator.</summary>
+        public static string AsXPath(EQueryEngineInternalParam parameter) => parameter.ToString();
+    }
+}

@@ -353,3 +353,24 @@ namespace PrireNor.Defs
         SurrogateKey
     }
 }
+
+namespace PrireNor.Defs
+{
+    using System.Collections.Generic;
+    using System.Linq;
+
+    public partial interface IBLAuthorization
+    {
+        /// <summary>The pages the user may open.</summary>
+        IEnumerable<Prirenor.Metadata.AuthorizationPages> GetPageAccess(ICredential credential);
+    }
+
+    public partial class BLAuthorization
+    {
+        public IEnumerable<Prirenor.Metadata.AuthorizationPages> GetPageAccess(ICredential credential)
+        {
+            return System.Enum.GetValues(typeof(Prirenor.Metadata.AuthorizationPages)).Cast<Prirenor.Metadata.AuthorizationPages>()
+                .Where(p => HasAccessToPage(credential, p)).ToList();
+        }
+    }
+}

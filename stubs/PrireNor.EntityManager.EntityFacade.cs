@@ -75,3 +75,59 @@ namespace PrireNor.EntityManager.EntityFacade
         }
     }
 }
+
+namespace PrireNor.EntityManager.EntityFacade
+{
+    using System.Collections.Generic;
+    using System.Linq;
+    using Prirenor.Injection.Attributes;
+
+    /// <summary>Entity metadata facade (SitesController and RubikServices both import this namespace).</summary>
+    public partial interface IEntityMDFacade
+    {
+        /// <summary>The stakeholders (seed "stakeholders"), each known by its entity's guid.</summary>
+        List<Prirenor.BusinessEntities.Entities.Entity> GetAllStakeHolderEntitiesInfo();
+    }
+
+    [DefaultInterfaceImplementation(LifetimeScope = LifetimeScopeType.Singleton)]
+    public partial class EntityMDFacade : IEntityMDFacade
+    {
+        public List<Prirenor.BusinessEntities.Entities.Entity> GetAllStakeHolderEntitiesInfo()
+        {
+            return Stubs.Stakeholders.All().Select(s => new Prirenor.BusinessEntities.Entities.Entity
+            {
+                Guid = Stubs.Stakeholders.GuidOf(s),
+                Name = (string)s["name"],
+                DisplayName = (string)s["displayName"] ?? (string)s["name"]
+            }).ToList();
+        }
+    }
+}
+
+namespace PrireNor.EntityManager.EntityFacade
+{
+    using System.Collections.Generic;
+    using System.Linq;
+    using PrireNor.PAL;
+
+    public partial interface IStakeHolderFacade
+    {
+        /// <summary>The stakeholder instances the user stands for: the rows that the collections he sees (as an
+        /// enabled member of their stakeholder, or collections of no stakeholder) start from.</summary>
+        List<IBaseEntity> GetBaseEntitieStakeholders(int idUser);
+    }
+
+    public partial class StakeHolderFacade
+    {
+        public List<IBaseEntity> GetBaseEntitieStakeholders(int idUser)
+        {
+            return Stubs.PersonalItems.Collections()
+                .Where(c => Stubs.PersonalItems.Sees(c, idUser, true))
+                .Select(c => new { c.LeftEntity, c.SurrogateKey })
+                .Distinct()
+                .Where(i => Stubs.EntityData.Row(i.LeftEntity.ToString(), i.SurrogateKey) != null)
+                .Select(i => (IBaseEntity)new BaseEntity(i.LeftEntity, i.SurrogateKey))
+                .ToList();
+        }
+    }
+}

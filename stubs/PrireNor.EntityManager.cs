@@ -232,7 +232,7 @@ namespace PrireNor.EntityManager
     public partial class CEntity
     {
         /// <summary>The attributes by id.</summary>
-        public Dictionary<int, CAttribute> AttributesID => Attributes.ToDictionary(a => a.Id);
+        public CAttributesById AttributesID => new CAttributesById(Attributes);
     }
 }
 
@@ -306,7 +306,7 @@ namespace PrireNor.EntityManager
         public CAttribute[] BizKeyAttributes => Attributes.Where(a => a.BusinessKey).ToArray();
 
         /// <summary>The facts (seed "collections") whose left entity is this one.</summary>
-        public List<CFact> Facts =>
+        public CFactList Facts => new CFactList(
             Stubs.SeedData.Array("collections").OfType<JObject>()
                 .Where(c => string.Equals((string)c["leftEntity"], GuidEnt.ToString(), StringComparison.OrdinalIgnoreCase) && c["rightEntity"] != null)
                 .Select(c => new CFact
@@ -317,8 +317,7 @@ namespace PrireNor.EntityManager
                     LeftEntity = this,
                     RightEntity = CEntityManager.GetEntity((string)c["rightEntity"]),
                     Link = (string)c["link"]
-                })
-                .ToList();
+                }));
 
         /// <summary>The fact an xpath names ("Fact" or "Entity.Fact"); null when there is none.</summary>
         public CFact GetEMFactXPath(string xpath)
@@ -331,7 +330,7 @@ namespace PrireNor.EntityManager
     public static partial class CEntityManager
     {
         /// <summary>The entity of a process's case (the process entity).</summary>
-        public static CEntity GetEntity(Guid entity, int caseId) => GetEntity(entity);
+        public static CEntity GetEntity(int idEntity, long caseId) => GetEntity(idEntity);
     }
 
     /// <summary>The metadata of an entity.</summary>
@@ -345,6 +344,9 @@ namespace PrireNor.EntityManager
         public string Name { get; set; }
 
         public string DisplayName { get; set; }
+
+        /// <summary>The name of the attribute that names a row (its business key).</summary>
+        public string DisplayAttrib { get; set; }
     }
 
     /// <summary>Reads entity metadata (from the seed entities).</summary>
@@ -357,7 +359,7 @@ namespace PrireNor.EntityManager
         public static CEntityMD GetEntityMD(Guid? entity) => From(CEntityManager.GetEntity(entity ?? System.Guid.Empty));
 
         private static CEntityMD From(CEntity entity) =>
-            new CEntityMD { Id = entity.Id, Guid = entity.GuidEnt.ToString(), Name = entity.Name, DisplayName = entity.DisplayName };
+            new CEntityMD { Id = entity.Id, Guid = entity.GuidEnt.ToString(), Name = entity.Name, DisplayName = entity.DisplayName, DisplayAttrib = entity.DisplayAttrib?.Name };
     }
 
     /// <summary>A case of a process as the entity manager reads it (its process entity row is its scope).</summary>
@@ -376,5 +378,75 @@ namespace PrireNor.EntityManager
 
         /// <summary>The case's scope (its process entity row).</summary>
         public PrireNor.PAL.IScopeable caseScope { get; set; }
+    }
+}
+
+namespace PrireNor.EntityManager
+{
+    using System;
+    using System.Collections;
+    using System.Collections.Generic;
+    using System.Linq;
+
+    /// <summary>The facts of an entity: a list that is also read by fact name and as Values (as a dictionary is).</summary>
+    public partial class CFactList : List<CFact>
+    {
+        public CFactList()
+        {
+        }
+
+        public CFactList(IEnumerable<CFact> facts) : base(facts)
+        {
+        }
+
+        /// <summary>The fact with that name (case-insensitive); KeyNotFoundException when there is none.</summary>
+        public CFact this[string name] =>
+            this.FirstOrDefault(f => string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase))
+            ?? throw new KeyNotFoundException("No fact " + name);
+
+        public IEnumerable<string> Keys => this.Select(f => f.Name).ToList();
+
+        public IEnumerable<CFact> Values => this.ToList();
+    }
+
+    /// <summary>The attributes of an entity by id (also indexed with a nullable id).</summary>
+    public partial class CAttributesById : Dictionary<int, CAttribute>
+    {
+        public CAttributesById(IEnumerable<CAttribute> attributes)
+        {
+            foreach (var attribute in attributes)
+            {
+                base[attribute.Id] = attribute;
+            }
+        }
+
+        /// <summary>The attribute with that id; KeyNotFoundException when there is none (or the id is null).</summary>
+        public CAttribute this[int? id] =>
+            id.HasValue ? base[id.Value] : throw new KeyNotFoundException("No attribute id given");
+    }
+
+    public partial class CFact
+    {
+        /// <summary>The id of the right entity.</summary>
+        public int IdRightEntity => RightEntity?.Id ?? 0;
+    }
+
+    public partial class CProcess
+    {
+        /// <summary>The case's pending workitems (PrireNor.WFES.CWorkItem), from the process engine.</summary>
+        public ArrayList CurrentWorkItems
+        {
+            get
+            {
+                var record = Stubs.ProcessEngine.FindCase(Id);
+                var items = new ArrayList();
+                foreach (var workItem in record?.Pending ?? Enumerable.Empty<Stubs.WorkItemRecord>())
+                {
+                    items.Add(new PrireNor.WFES.CWorkItem(workItem));
+                }
+
+                return items;
+            }
+        }
     }
 }

@@ -61,6 +61,11 @@ namespace PrireNor.PAL
             {
                 return null;
             }
+            var collection = CollectionRows(xpath);
+            if (collection != null)
+            {
+                return collection;
+            }
             var token = row[xpath.Split('.').Last()];
             return token == null || token.Type == JTokenType.Null ? null : ((JValue)token).Value;
         }
@@ -382,6 +387,50 @@ namespace PrireNor.PAL
                 case "id": return Id;
                 default: return null;
             }
+        }
+    }
+}
+
+namespace PrireNor.PAL
+{
+    public partial class Scope
+    {
+        /// <summary>The entity of the scope's row.</summary>
+        public System.Guid EntityGuid => _entity.Entity;
+    }
+
+    /// <summary>A row of a grid (its values by column).</summary>
+    public partial class GenericBaseEntity
+    {
+        public System.Collections.Generic.Dictionary<string, object> Data { get; set; } = new System.Collections.Generic.Dictionary<string, object>();
+    }
+}
+
+namespace PrireNor.PAL
+{
+    using System;
+    using System.Linq;
+
+    public partial class BaseEntity
+    {
+        /// <summary>The rows (BaseEntity) of the collection that starts from this row, when the xpath names one
+        /// (seed "collections": its xpath or name, with this row's entity as left entity); null otherwise.</summary>
+        private PrirenorArrayList CollectionRows(string xpath)
+        {
+            var collection = Stubs.PersonalItems.Collections().FirstOrDefault(c => c.LeftEntity == Entity
+                && (string.Equals(c.Xpath, xpath, StringComparison.OrdinalIgnoreCase) || string.Equals(c.Name, xpath, StringComparison.OrdinalIgnoreCase)));
+            if (collection == null)
+            {
+                return null;
+            }
+
+            var items = new PrirenorArrayList();
+            foreach (var row in Stubs.PersonalItems.CollectionRows(collection, SurrogateKey, false))
+            {
+                items.Add(new BaseEntity(collection.RightEntity, (long)row["surrogateKey"]));
+            }
+
+            return items;
         }
     }
 }

@@ -7,3 +7,21 @@ namespace PrireNor.Render.CaseList
     {
     }
 }
+
+namespace PrireNor.Render.CaseList
+{
+    /// <summary>The captions of the case-list columns.</summary>
+    public static partial class CCaseList
+    {
+        /// <summary>The caption of a column (its key with the words split: "SOLUTIONDATE" stays upper case, "CaseNumber" becomes "Case Number").</summary>
+        public static string GetColumnCaption(string columnKey)
+        {
+            if (string.IsNullOrEmpty(columnKey))
+            {
+                return string.Empty;
+            }
+
+            return System.Text.RegularExpressions.Regex.Replace(columnKey, "(?<=[a-z])(?=[A-Z])", " ");
+        }
+    }
+}

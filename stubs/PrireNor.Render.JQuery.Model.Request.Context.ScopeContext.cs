@@ -7,3 +7,16 @@ namespace PrireNor.Render.JQuery.Model.Request.Context.ScopeContext
     {
     }
 }
+
+namespace PrireNor.Render.JQuery.Model.Request.Context.ScopeContext
+{
+    using System;
+
+    /// <summary>The entity a form is rendered for.</summary>
+    public partial class EntityScopeContext
+    {
+        public int IdEntity { get; set; }
+
+        public Guid GuidEntity { get; set; }
+    }
+}

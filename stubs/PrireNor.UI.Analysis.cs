@@ -42,7 +42,7 @@ namespace PrireNor.UI.Analysis
                     Dimensions.Select(d => new object[] { (int?)d["id"], (string)d["name"], (string)d["displayName"], (string)d["entityPath"] })));
                 return;
             }
-            var dimension = Dimensions.FirstOrDefault(d => (int?)d["id"] == id) ?? throw new HttpException(404, "The dimension " + id + " does not exist.");
+            var dimension = Dimensions.FirstOrDefault(d => (int?)d["id"] == id) ?? throw EndWithStatus(404, "The dimension " + id + " does not exist.");
             var displayName = Request.Form["displayName"];
             if (string.Equals(Request.HttpMethod, "POST", StringComparison.OrdinalIgnoreCase) && !string.IsNullOrWhiteSpace(displayName))
             {

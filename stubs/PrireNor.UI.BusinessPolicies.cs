@@ -231,7 +231,9 @@ namespace PrireNor.UI.BusinessPolicies
             var policy = BusinessPolicyStore.Find(IdPolicy);
             if (policy == null)
             {
-                throw new HttpException(404, "The business policy " + IdPolicy + " does not exist.");
+                Response.StatusCode = 404;
+                PageOutput.Write(this, "<p class=\"error\">" + PageOutput.E("The business policy " + IdPolicy + " does not exist.") + "</p>");
+                return;
             }
             var items = (policy["items"] as JArray ?? new JArray()).OfType<JObject>().ToList();
             if (ReadQFInt("download", 0) == 1)

@@ -217,6 +217,21 @@ namespace PrireNor.UI.WFBase
             return Request.QueryString[name] ?? Request.Form[name] ?? defaultValue;
         }
 
+        /// <summary>
+        /// Ends the request with that status and the message as plain text (an HttpException thrown
+        /// by page code would reach the client as 500 under Mono); returns the matching HttpException
+        /// for a caller to throw when the response cannot be ended.
+        /// </summary>
+        public HttpException EndWithStatus(int status, string message)
+        {
+            Response.Clear();
+            Response.StatusCode = status;
+            Response.ContentType = "text/plain";
+            Response.Write(message);
+            Response.End();
+            return new HttpException(status, message);
+        }
+
         /// <summary>The text with its line breaks and tabs turned into spaces (for a one-line answer).</summary>
         protected string RemoveNewLineCharacter(string text)
         {

@@ -205,7 +205,7 @@ namespace PrireNor.UI.WFBiz.WorkPortal
             }
             catch (KeyNotFoundException ex)
             {
-                throw new HttpException(404, ex.Message);
+                throw EndWithStatus(404, ex.Message);
             }
             PageOutput.Write(this, HtmlRender.Heading(folder.Name) + HtmlRender.Paragraph("folderFilter", folder.Filter)
                                    + CaseOutput.Table("folderCases", oBLWorkPortal.GetFolderCases(folder), oUser.Credential.UserId));
@@ -228,7 +228,7 @@ namespace PrireNor.UI.WFBiz.WorkPortal
                 }
                 catch (KeyNotFoundException ex)
                 {
-                    throw new HttpException(404, ex.Message);
+                    throw EndWithStatus(404, ex.Message);
                 }
             }
         }
@@ -239,7 +239,7 @@ namespace PrireNor.UI.WFBiz.WorkPortal
             var name = Request.Form["name"];
             if (string.IsNullOrWhiteSpace(name))
             {
-                name = Folder?.Name ?? throw new HttpException(400, "A folder needs a name.");
+                name = Folder?.Name ?? throw EndWithStatus(400, "A folder needs a name.");
             }
             var idWfClass = ReadQFInt("idWfClass", Folder?.IdWfClass ?? 0);
             var id = oBLWorkPortal.SaveWPQuery(Folder?.Id ?? 0, name.Trim(), idWfClass, filter);
@@ -370,7 +370,7 @@ namespace PrireNor.UI.WFBiz.WorkPortal
             {
                 if (Folder == null)
                 {
-                    throw new HttpException(400, "Give the folder to filter (iQueryFormId).");
+                    throw EndWithStatus(400, "Give the folder to filter (iQueryFormId).");
                 }
                 var conditions = (Folder.Filter ?? "").Split(new[] { " AND " }, StringSplitOptions.RemoveEmptyEntries)
                     .Where(c => !c.Trim().StartsWith(attribute + " ", StringComparison.OrdinalIgnoreCase)).ToList();

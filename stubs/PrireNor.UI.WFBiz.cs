@@ -354,8 +354,9 @@ namespace PrireNor.UI.WFBiz
     /// <summary>
     /// User administration. Page_Load (wired at construction; pages override it) handles the posted
     /// action (save: the user's fullName, email, enabled and locked; sendPassword: mails the user
-    /// its password), then shows the user that BindUserData read (?idUser), else the users whose
-    /// login, name or e-mail hold ?search (or ?text).
+    /// its password), then shows the user that BindUserData read (?idUser; the base binds it on a
+    /// first load that the page did not bind), else the users whose login, name or e-mail hold
+    /// ?search (or ?text).
     /// </summary>
     public partial class CAdminUser : CAdminPage
     {
@@ -392,10 +393,12 @@ namespace PrireNor.UI.WFBiz
             }
             else if (action == "sendPassword" && UserDirectory.Find(idUser) != null)
             {
-                PageOutput.Write(this, "<p class=\"message\">" + PageOutput.E(AdminMail.SendPassword(UserDirectory.Find(idUser))) + "</p>");
+                m_oUserData = UserDirectory.Find(idUser);
+                PageOutput.Write(this, "<p class=\"message\">" + PageOutput.E(AdminMail.SendPassword(m_oUserData)) + "</p>");
             }
-            if (m_oUserData == null && idUser != 0)
+            if (m_oUserData == null && idUser != 0 && !IsPostBack)
             {
+                // First load of a page that did not bind the user itself.
                 BindUserData();
             }
             if (m_oUserData != null)
@@ -767,7 +770,7 @@ namespace PrireNor.UI.WFBiz
         public virtual void Prepare()
         {
             _case = CaseOutput.RequestedCase(PageContext)
-                    ?? throw new HttpException(404, "The request names no existing case (idCase or idWorkItem).");
+                    ?? throw PageContext.EndWithStatus(404, "The request names no existing case (idCase or idWorkItem).");
         }
 
         public virtual string RenderHtml()
@@ -843,11 +846,11 @@ namespace PrireNor.UI.WFBiz
         public override void Prepare()
         {
             var entity = EntityOutput.Find(PageContext.ReadQFString("idEntity", null))
-                         ?? throw new HttpException(404, "The request names no existing entity (idEntity).");
+                         ?? throw PageContext.EndWithStatus(404, "The request names no existing entity (idEntity).");
             _entityName = (string)entity["displayName"] ?? (string)entity["name"];
             var key = PageContext.ReadQFInt("surrogateKey", PageContext.ReadQFInt("idRow", 0));
             _row = Stubs.EntityData.Rows((string)entity["guid"])?.FirstOrDefault(r => (int?)r["surrogateKey"] == key)
-                   ?? throw new HttpException(404, "The entity " + _entityName + " has no row " + key + ".");
+                   ?? throw PageContext.EndWithStatus(404, "The entity " + _entityName + " has no row " + key + ".");
         }
 
         public override string RenderHtml()
@@ -903,7 +906,15 @@ namespace PrireNor.UI.WFBiz
             string title;
             if (idFolder != -1)
             {
-                var folder = (PrireNor.WorkPortal.ValueObject.WPQueryTO)oBLWorkPortal.GetWPQuery(idFolder);
+                PrireNor.WorkPortal.ValueObject.WPQueryTO folder;
+                try
+                {
+                    folder = (PrireNor.WorkPortal.ValueObject.WPQueryTO)oBLWorkPortal.GetWPQuery(idFolder);
+                }
+                catch (KeyNotFoundException ex)
+                {
+                    throw EndWithStatus(404, ex.Message);
+                }
                 cases = oBLWorkPortal.GetFolderCases(folder);
                 title = folder.getName();
             }
@@ -942,7 +953,7 @@ namespace PrireNor.UI.WFBiz
                         { (int?)x["id"], (string)x["name"], (string)x["displayName"], Stubs.EntityData.Rows((string)x["guid"])?.Count ?? 0 })));
                 return;
             }
-            var entity = EntityOutput.Find(idEntity) ?? throw new HttpException(404, "The entity " + idEntity + " does not exist.");
+            var entity = EntityOutput.Find(idEntity) ?? throw EndWithStatus(404, "The entity " + idEntity + " does not exist.");
             var rows = Stubs.EntityData.Rows((string)entity["guid"]) ?? new List<JObject>();
             var key = ReadQFInt("surrogateKey", -1);
             if (key != -1)
@@ -950,7 +961,7 @@ namespace PrireNor.UI.WFBiz
                 rows = rows.Where(r => (int?)r["surrogateKey"] == key).ToList();
                 if (rows.Count == 0)
                 {
-                    throw new HttpException(404, "The entity " + idEntity + " has no row " + key + ".");
+                    throw EndWithStatus(404, "The entity " + idEntity + " has no row " + key + ".");
                 }
             }
             var columns = rows.SelectMany(r => r.Properties().Select(p => p.Name)).Distinct().ToList();
@@ -971,7 +982,7 @@ namespace PrireNor.UI.WFBiz
         {
             base.OnLoad(e);
             var idWfClass = ReadQFInt("idWfClass", 0);
-            var process = Stubs.ProcessEngine.FindProcess(idWfClass) ?? throw new HttpException(404, "The process " + idWfClass + " does not exist.");
+            var process = Stubs.ProcessEngine.FindProcess(idWfClass) ?? throw EndWithStatus(404, "The process " + idWfClass + " does not exist.");
             if (string.Equals(Request.HttpMethod, "POST", StringComparison.OrdinalIgnoreCase))
             {
                 var created = Stubs.ProcessEngine.StartCase(process.Id, oUser.Credential.UserId);
@@ -1106,7 +1117,7 @@ namespace PrireNor.UI.WFBiz
                 var target = UserDirectory.Find(ReadQFInt("idUser", 0));
                 if (query == null || query.IdUser != oUser.Credential.UserId || target == null)
                 {
-                    throw new HttpException(404, "The query or the user does not exist, or the query is not the signed-in user's.");
+                    throw EndWithStatus(404, "The query or the user does not exist, or the query is not the signed-in user's.");
                 }
                 if (!query.SharedWithUsers.Contains(target.Id))
                 {
@@ -1137,7 +1148,7 @@ namespace PrireNor.UI.WFBiz
             var idQuery = ReadQFInt("idQuery", 0);
             if (idQuery != 0)
             {
-                var query = favorites.FirstOrDefault(q => q.Id == idQuery) ?? throw new HttpException(404, "The favorite search " + idQuery + " does not exist.");
+                var query = favorites.FirstOrDefault(q => q.Id == idQuery) ?? throw EndWithStatus(404, "The favorite search " + idQuery + " does not exist.");
                 PageOutput.Write(this, CaseOutput.Table("favoriteResults", oBLWorkPortal.QueryCases(query.ToFilter()), idUser));
             }
         }
@@ -1149,7 +1160,7 @@ namespace PrireNor.UI.WFBiz
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
-            var record = CaseOutput.RequestedCase(this) ?? throw new HttpException(404, "The request names no existing case (idCase).");
+            var record = CaseOutput.RequestedCase(this) ?? throw EndWithStatus(404, "The request names no existing case (idCase).");
             var data = new JObject();
             foreach (var pair in CBLWorkPortal.Values(record))
             {
@@ -1196,10 +1207,10 @@ namespace PrireNor.UI.WFBiz
 
         protected void OpenLetter()
         {
-            var record = CaseOutput.RequestedCase(this) ?? throw new HttpException(404, "The request names no existing case (idCase).");
+            var record = CaseOutput.RequestedCase(this) ?? throw EndWithStatus(404, "The request names no existing case (idCase).");
             var idLetter = ReadQFString("idLetter", null);
             var letter = (idLetter == null ? CCaseLetter.All().FirstOrDefault() : CCaseLetter.Find(idLetter))
-                         ?? throw new HttpException(404, "The letter " + idLetter + " does not exist.");
+                         ?? throw EndWithStatus(404, "The letter " + idLetter + " does not exist.");
             PageOutput.Write(this, HtmlRender.Heading(letter.Name) + "<pre id=\"letter\">" + PageOutput.E(letter.Fill(record.Id)) + "</pre>");
         }
     }
@@ -1299,7 +1310,7 @@ namespace PrireNor.UI.WFBiz
             var id = ReadQFInt("idAsynchExecution", 0);
             var execution = Stubs.SeedData.Array("asynchExecutions").OfType<JObject>()
                                 .FirstOrDefault(x => (idWorkItem != 0 && (int?)x["workitem"] == idWorkItem) || (id != 0 && (int?)x["id"] == id))
-                            ?? throw new HttpException(404, "No asynchronous execution of that activity is known.");
+                            ?? throw EndWithStatus(404, "No asynchronous execution of that activity is known.");
             PageOutput.SetText(this, "CLabel1", (string)execution["error"] + " (" + PageOutput.Text("Retries", "retries") + ": " + (int?)execution["retries"] + ")");
         }
     }

@@ -13,3 +13,14 @@ namespace PrireNor.WFES.ExceptionManagement.WFE
         }
     }
 }
+
+namespace PrireNor.WFES.ExceptionManagement.WFE
+{
+    /// <summary>An error of the workflow engine.</summary>
+    public partial class WorkflowException : System.Exception
+    {
+        public WorkflowException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -8,20 +8,5 @@ namespace PrireNor.WFES.Query.Facade
     }
 }
 
-namespace PrireNor.WFES.Query.Facade
-{
-    using System.Globalization;
-
-    /// <summary>The culture a query formats its values with.</summary>
-    public partial class CultureInformation
-    {
-        public CultureInformation(CultureInfo culture)
-        {
-            Culture = culture;
-        }
-
-        public CultureInfo Culture { get; }
-
-        public static CultureInformation InvariantCulture() => new CultureInformation(CultureInfo.InvariantCulture);
-    }
-}
+// CultureInformation lives in PrireNor.WFES.Query: SitesController imports only that namespace, the
+// other callers both.

@@ -13,3 +13,24 @@ namespace PrireNor.WFES.Query
         ByTask = 6
     }
 }
+
+namespace PrireNor.WFES.Query
+{
+    using System.Globalization;
+
+    /// <summary>The culture a query formats its values with.</summary>
+    public partial class CultureInformation
+    {
+        public CultureInformation(CultureInfo culture)
+        {
+            Culture = culture;
+        }
+
+        public CultureInfo Culture { get; }
+
+        public static CultureInformation InvariantCulture() => new CultureInformation(CultureInfo.InvariantCulture);
+
+        /// <summary>The culture of the running thread.</summary>
+        public static CultureInformation CurrentCulture() => new CultureInformation(CultureInfo.CurrentCulture);
+    }
+}

@@ -344,9 +344,7 @@ namespace PrireNor.WFES
     public partial class CProcessDefinition
     {
         public System.Guid GuidWfClass { get; set; }
-        public int WorkflowClassId { get; set; }
-        public string Name { get; set; }
-        public string DisplayName { get; set; }
+        // WorkflowClassId, Name and DisplayName come from CWorkflowClassVO (SitesController casts to it).
         public string Description { get; set; }
         public System.DateTime CreationDate { get; set; }
         public int Version { get; set; }
@@ -448,5 +446,42 @@ namespace PrireNor.WFES
                 caseScope = new PrireNor.PAL.Scope(process.EntityGuid, record.SurrogateKey, record.Id)
             };
         }
+    }
+}
+
+namespace PrireNor.WFES
+{
+    using System.Linq;
+
+    /// <summary>A process definition is a workflow class (its id, name and display name).</summary>
+    public partial class CProcessDefinition : PrireNor.Defs.WFES.CWorkflowClassVO
+    {
+        /// <summary>The process's id (its workflow class id).</summary>
+        public int Id => IdWfClass;
+    }
+
+    public static partial class CProcessDefinitionManager
+    {
+        /// <summary>Every process definition.</summary>
+        public static System.Collections.ArrayList getAllProcessDefinitionList()
+        {
+            return new System.Collections.ArrayList(Stubs.ProcessEngine.Processes().Select(From).ToList());
+        }
+    }
+
+    public partial class CWorkflowManager
+    {
+        /// <summary>A case as a CProcess; KeyNotFoundException when the case does not exist.</summary>
+        public PrireNor.EntityManager.CProcess getProcessInstance(PrireNor.Authentication.CCredential credential, int idCase)
+        {
+            var record = Stubs.ProcessEngine.FindCase(idCase) ?? throw new System.Collections.Generic.KeyNotFoundException("The case " + idCase + " does not exist");
+            return CProcessDefinitionManager.ToCProcess(record);
+        }
+    }
+
+    public partial class CWorkItem
+    {
+        /// <summary>The scope the workitem works in: its case's scope (a case has one scope).</summary>
+        public PrireNor.PAL.IScopeable Scope => new PrireNor.PAL.ScopeManager().getCaseScope(IdCase);
     }
 }

@@ -495,7 +495,9 @@ namespace PrireNor.Web.Interfaces.AdhocProcesses
             {
                 return Option<JObject>.Some(task.FormContent);
             }
-            return Option<JObject>.None;
+            // A form saved by the forms designer is kept in the metadata under its task.
+            var saved = task == null ? null : Stubs.MetadataStore.Children<Form>(taskId).FirstOrDefault(f => f.Content != null);
+            return saved != null ? Option<JObject>.Some(saved.Content) : Option<JObject>.None;
         }
 
         public AdhocProcess GetProcess(Guid processId)

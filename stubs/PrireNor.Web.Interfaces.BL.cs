@@ -312,7 +312,7 @@ namespace PrireNor.Web.Interfaces.BL
 
         public QueryResultsHandler GetCases(ICredential credential, EQueryClass queryClass, QueryDefinition queryDefinition)
         {
-            return new PrireNor.Web.Interfaces.QueryEngine.QueryFacade().ExecuteQuery(queryClass, queryDefinition, credential, PrireNor.WFES.Query.Facade.CultureInformation.InvariantCulture());
+            return new PrireNor.Web.Interfaces.QueryEngine.QueryFacade().ExecuteQuery(queryClass, queryDefinition, credential, PrireNor.WFES.Query.CultureInformation.InvariantCulture());
         }
 
         private static object[] CaseRow(Stubs.CaseRecord c)

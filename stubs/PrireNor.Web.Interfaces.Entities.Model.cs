@@ -152,7 +152,8 @@ namespace PrireNor.Web.Interfaces.Entities.Model
 
         public long SurrogateKey { get; set; }
 
-        public Dictionary<string, object> Data { get; set; } = new Dictionary<string, object>();
+        /// <summary>The values by xpath, as text.</summary>
+        public Dictionary<string, string> Data { get; set; } = new Dictionary<string, string>();
     }
 }
 
@@ -192,12 +193,34 @@ namespace PrireNor.Web.Interfaces.Entities.Model
             {
                 return _collectionsData ?? Rows.Select(r => new EntityTemplateData
                 {
+                    GuidEntity = GuidEntity,
                     SurrogateKey = Convert.ToInt64(r.TryGetValue("surrogateKey", out var key) ? key : r.TryGetValue("id", out var id) ? id : 0),
-                    Data = r
+                    Data = r.ToDictionary(p => p.Key, p => p.Value == null ? null : Convert.ToString(p.Value, System.Globalization.CultureInfo.InvariantCulture))
+                }).Select(d =>
+                {
+                    // "id" is the row's surrogate key (as the other values, as text).
+                    if (!d.Data.ContainsKey("id"))
+                    {
+                        d.Data["id"] = Convert.ToString(d.SurrogateKey, System.Globalization.CultureInfo.InvariantCulture);
+                    }
+
+                    return d;
                 }).ToList();
             }
 
             set { _collectionsData = value; }
         }
+    }
+}
+
+namespace PrireNor.Web.Interfaces.Entities.Model
+{
+    using System.Collections.Generic;
+    using System.Linq;
+
+    public partial class CollectionsDataFiltered
+    {
+        /// <summary>The guid (as text) of the entity the rows belong to, when the producer knows it.</summary>
+        public string GuidEntity { get; set; }
     }
 }

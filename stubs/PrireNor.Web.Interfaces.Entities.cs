@@ -291,15 +291,8 @@ namespace PrireNor.Web.Interfaces.Entities
     {
     }
 
-    /// <summary>Entity metadata facade.</summary>
-    public partial interface IEntityMDFacade
-    {
-    }
-
-    [Prirenor.Injection.Attributes.DefaultInterfaceImplementation(LifetimeScope = Prirenor.Injection.Attributes.LifetimeScopeType.Singleton)]
-    public partial class EntityMDFacade : IEntityMDFacade
-    {
-    }
+    // IEntityMDFacade (and EntityMDFacade) live in PrireNor.EntityManager.EntityFacade: SitesController
+    // imports only that namespace, RubikServices both.
 
     /// <summary>Navigation through entity data (relations between instances).</summary>
     public partial interface IEntityDataNavigation
@@ -516,7 +509,7 @@ namespace PrireNor.Web.Interfaces.Entities
         Guid GetEntityGuidFromId(int idEntity);
 
         /// <summary>The value of an attribute of the row of the entity that a case points to (its surrogate key).</summary>
-        object GetEntityInstanceAttibValue(int idEntity, int idCase, string attributeName);
+        object GetEntityInstanceAttibValue(int idEntity, long idCase, string attributeName);
 
         Guid GetGuidById(Guid entityGuid, long surrogateKey);
 
@@ -527,9 +520,9 @@ namespace PrireNor.Web.Interfaces.Entities
     {
         public Guid GetEntityGuidFromId(int idEntity) => CEntityManager.GetEntity(idEntity).GuidEnt;
 
-        public object GetEntityInstanceAttibValue(int idEntity, int idCase, string attributeName)
+        public object GetEntityInstanceAttibValue(int idEntity, long idCase, string attributeName)
         {
-            var record = Stubs.ProcessEngine.FindCase(idCase) ?? throw new KeyNotFoundException("The case " + idCase + " does not exist");
+            var record = Stubs.ProcessEngine.FindCase((int)idCase) ?? throw new KeyNotFoundException("The case " + idCase + " does not exist");
             var entity = CEntityManager.GetEntity(idEntity);
             if (string.IsNullOrEmpty(attributeName) || string.Equals(attributeName, entity.SurrogateKey, StringComparison.OrdinalIgnoreCase))
             {
@@ -562,22 +555,85 @@ namespace PrireNor.Web.Interfaces.Entities
         }
     }
 
-    public partial interface IEntityMDFacade
+}
+
+namespace PrireNor.Web.Interfaces.Entities
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using Newtonsoft.Json.Linq;
+    using PrireNor.Defs;
+    using PrireNor.Web.Interfaces.Entities.Model;
+    using PrireNor.Web.Interfaces.Facts.Model;
+    using PrireNor.Web.Interfaces.Forms.Model;
+    using PrireNor.Web.Services.Rest.Base.ValueObject;
+    using Prirenor.Metadata.Entities.Actions;
+
+    public partial interface IActionManager
     {
-        /// <summary>The stakeholders (seed "stakeholders"), each known by its entity's guid.</summary>
-        List<Prirenor.BusinessEntities.Entities.Entity> GetAllStakeHolderEntitiesInfo();
+        /// <summary>Every action of the entity (no visibility expression is evaluated).</summary>
+        IEnumerable<EntityAction> GetAvailableActionsNotFilteredByExpression(Guid entityId, ICredential credential);
     }
 
-    public partial class EntityMDFacade
+    public partial class ActionManager
     {
-        public List<Prirenor.BusinessEntities.Entities.Entity> GetAllStakeHolderEntitiesInfo()
+        public IEnumerable<EntityAction> GetAvailableActionsNotFilteredByExpression(Guid entityId, ICredential credential) => EntityActions.Of(entityId);
+    }
+
+    public partial interface IEntityDataManager
+    {
+        /// <summary>A page of the entity's rows that pass the filters, ordered by the order parameter.</summary>
+        CollectionsDataFiltered GetDataCollection(ParameterDataCollectionsVO parameters, ParameterVo order, List<Filter> filters, Guid entity, int page, int pageSize);
+
+        /// <summary>A page built from rows already read (values by column).</summary>
+        CollectionsDataFiltered GetdataCollection(List<Dictionary<string, object>> rows, List<EntityTemplateData> templateData, List<HeaderAttribute> headers, int page, int pageSize, int totalRecords);
+    }
+
+    public partial class EntityDataManager
+    {
+        public CollectionsDataFiltered GetDataCollection(ParameterDataCollectionsVO parameters, ParameterVo order, List<Filter> filters, Guid entity, int page, int pageSize)
         {
-            return Stubs.Stakeholders.All().Select(s => new Prirenor.BusinessEntities.Entities.Entity
+            IEnumerable<JObject> rows = Stubs.EntityData.Rows(entity.ToString()) ?? throw new KeyNotFoundException("The entity " + entity + " does not exist");
+            foreach (var filter in filters ?? new List<Filter>())
             {
-                Guid = Stubs.Stakeholders.GuidOf(s),
-                Name = (string)s["name"],
-                DisplayName = (string)s["displayName"] ?? (string)s["name"]
-            }).ToList();
+                if (string.IsNullOrEmpty(filter.Field) || filter.Value == null)
+                {
+                    continue;
+                }
+
+                var field = filter.Field;
+                var value = Convert.ToString(filter.Value, System.Globalization.CultureInfo.InvariantCulture);
+                rows = rows.Where(r => string.Equals(r.Properties().FirstOrDefault(p => string.Equals(p.Name, field, StringComparison.OrdinalIgnoreCase))?.Value?.ToString(), value, StringComparison.OrdinalIgnoreCase));
+            }
+
+            if (order != null && !string.IsNullOrEmpty(order.Xpath))
+            {
+                var name = order.Xpath.Split('.').Last();
+                rows = order.OrderType == OrderDirection.Desc ? rows.OrderByDescending(r => r[name]?.ToString()) : rows.OrderBy(r => r[name]?.ToString());
+            }
+
+            var list = rows.ToList();
+            var size = pageSize > 0 ? pageSize : Math.Max(list.Count, 1);
+            var current = page > 0 ? page : 1;
+            return new CollectionsDataFiltered
+            {
+                Page = current,
+                PageSize = size,
+                TotalRecords = list.Count,
+                Rows = list.Skip((current - 1) * size).Take(size).Select(r => r.ToObject<Dictionary<string, object>>()).ToList()
+            };
+        }
+
+        public CollectionsDataFiltered GetdataCollection(List<Dictionary<string, object>> rows, List<EntityTemplateData> templateData, List<HeaderAttribute> headers, int page, int pageSize, int totalRecords)
+        {
+            return new CollectionsDataFiltered
+            {
+                Page = page,
+                PageSize = pageSize,
+                TotalRecords = totalRecords,
+                Rows = rows ?? new List<Dictionary<string, object>>()
+            };
         }
     }
 }

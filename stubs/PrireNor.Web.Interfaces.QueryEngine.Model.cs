@@ -150,3 +150,12 @@ namespace PrireNor.Web.Interfaces.QueryEngine.Model
         public int IdEntity { get; }
     }
 }
+
+namespace PrireNor.Web.Interfaces.QueryEngine.Model
+{
+    public partial class EntityQueryDefinition
+    {
+        /// <summary>A SQL condition the rows must also meet ("attribute = value" terms joined by AND).</summary>
+        public string AdditionalWhereClause { get; set; }
+    }
+}

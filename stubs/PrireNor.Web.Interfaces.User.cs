@@ -50,7 +50,9 @@ namespace PrireNor.Web.Interfaces.User
             var filters = (parameters ?? new List<ParameterVo>())
                 .Select(p => Stubs.PersonalItems.Filter(p.Xpath, p.Value == null ? null : Newtonsoft.Json.Linq.JToken.FromObject(p.Value), p.SearchType.ToString()))
                 .Where(f => f != null).ToList();
-            return Stubs.PersonalItems.Page(rows.Where(r => filters.All(f => f.Holds(r))), page, pageSize);
+            var result = Stubs.PersonalItems.Page(rows.Where(r => filters.All(f => f.Holds(r))), page, pageSize);
+            result.GuidEntity = templateId.ToString();
+            return result;
         }
     }
 }

@@ -131,3 +131,61 @@ namespace PrireNor.Web.Services.Rest.EntityHandler.Facade
         }
     }
 }
+
+namespace PrireNor.Web.Services.Rest.EntityHandler.Facade
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using Newtonsoft.Json.Linq;
+    using PrireNor.Defs;
+    using PrireNor.Web.Services.Rest.Base.ValueObject;
+    using PrireNor.Web.Services.Rest.EntityHandler.Model.ValueObject;
+
+    public partial interface IEntityHandlerFacade
+    {
+        /// <summary>A page of the rows of a parameter entity (by id), filtered and ordered, with its column headers.</summary>
+        EntityMetadata EntityInstances(ICredential credential, int idEntity, PaginationInfo paginationInfo, string orderType, string orderField, List<Filter> filters);
+    }
+
+    public partial class EntityHandlerFacade
+    {
+        public EntityMetadata EntityInstances(ICredential credential, int idEntity, PaginationInfo paginationInfo, string orderType, string orderField, List<Filter> filters)
+        {
+            var entity = PrireNor.EntityManager.CEntityManager.GetEntity(idEntity);
+            IEnumerable<JObject> rows = Stubs.EntityData.Rows(entity.GuidEnt.ToString());
+            foreach (var filter in filters ?? new List<Filter>())
+            {
+                if (string.IsNullOrEmpty(filter.Field) || filter.Value == null) continue;
+                var field = filter.Field;
+                var value = Convert.ToString(filter.Value, System.Globalization.CultureInfo.InvariantCulture);
+                rows = rows.Where(r => string.Equals(r.Properties().FirstOrDefault(p => string.Equals(p.Name, field, StringComparison.OrdinalIgnoreCase))?.Value?.ToString(), value, StringComparison.OrdinalIgnoreCase));
+            }
+
+            if (!string.IsNullOrEmpty(orderField))
+            {
+                rows = string.Equals(orderType, "DESC", StringComparison.OrdinalIgnoreCase) ? rows.OrderByDescending(r => r[orderField]?.ToString()) : rows.OrderBy(r => r[orderField]?.ToString());
+            }
+
+            var list = rows.ToList();
+            var page = paginationInfo ?? new PaginationInfo();
+            var size = page.PageSize > 0 ? page.PageSize : Math.Max(list.Count, 1);
+            var current = page.ActualPage > 0 ? page.ActualPage : 1;
+            return new EntityMetadata
+            {
+                EntityDataList = list.Skip((current - 1) * size).Take(size).Select(r => r.ToObject<Dictionary<string, object>>()).ToList(),
+                EntityHeaderList = entity.Attributes.Select(a => new EntityHeader
+                {
+                    DisplayName = a.DisplayName,
+                    FieldValue = a.Name,
+                    DataType = a.Type.ToString(),
+                    AttributeType = a.RelatedEntity != null ? "Relation" : "Attribute",
+                    RelatedEntity = a.RelatedEntity?.GuidEnt,
+                    GuidAttribute = a.GuidAttrib,
+                    MasterEntity = entity.GuidEnt
+                }).ToList(),
+                PagInfo = new PaginationInfo(current, size, list.Count)
+            };
+        }
+    }
+}

@@ -498,3 +498,21 @@ namespace PrireNor.Web.Services.Rest.ProcessesHandler.Facade
         }
     }
 }
+
+namespace PrireNor.Web.Services.Rest.ProcessesHandler.Facade
+{
+    public partial interface IProcessesHandlerFacade
+    {
+        /// <summary>The process tree of the user given (the caller when null).</summary>
+        CategoriesData GetProcessesTree(HttpContext context, int idApp, int idCategory, bool onlyModifiables, bool onlyStartables, ICredential credential);
+    }
+
+    public partial class ProcessesHandlerFacade
+    {
+        public CategoriesData GetProcessesTree(HttpContext context, int idApp, int idCategory, bool onlyModifiables, bool onlyStartables, ICredential credential)
+        {
+            var user = credential ?? Credential(context);
+            return _applications.GetProcessesTree(user, idApp, idCategory, idApp == -1, false, Prirenor.Metadata.Authorization.AuthorizationObjectType.ProcessAuthorization);
+        }
+    }
+}

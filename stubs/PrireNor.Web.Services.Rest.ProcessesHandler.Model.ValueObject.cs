@@ -179,5 +179,17 @@ namespace PrireNor.Web.Services.Rest.ProcessesHandler.Model.ValueObject
     /// <summary>The state of a case after an activity moved on or was saved.</summary>
     public partial class CProcessStateVO
     {
+        public int IdCase { get; set; }
+
+        /// <summary>Open, Closed or Aborted.</summary>
+        public string CaseStatus { get; set; }
+
+        /// <summary>The pending workitems of the case after the operation.</summary>
+        public List<long> PendingWorkItems { get; set; } = new List<long>();
+
+        public static CProcessStateVO From(Stubs.CaseRecord record)
+        {
+            return new CProcessStateVO { IdCase = record.Id, CaseStatus = record.Status, PendingWorkItems = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(record.Pending, w => w.Id)) };
+        }
     }
 }

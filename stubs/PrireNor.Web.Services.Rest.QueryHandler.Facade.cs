@@ -289,3 +289,44 @@ namespace PrireNor.Web.Services.Rest.QueryHandler.Facade
         }
     }
 }
+
+namespace PrireNor.Web.Services.Rest.QueryHandler.Facade
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using Newtonsoft.Json.Linq;
+    using PrireNor.Defs;
+    using PrireNor.Web.Interfaces.Forms.QueryForms;
+    using PrireNor.Web.Services.Rest.QueryHandler.Model.ValueObject;
+
+    public partial interface IQueryHandlerFacade
+    {
+        /// <summary>The query forms of a kind that the user sees (seed "queryForms"; those that name "users" only for them).
+        /// A query form over the entity of a process searches cases; the others search entities.</summary>
+        List<Node> GetQueriesByType(ICredential credential, QueryFormType type);
+    }
+
+    public partial class QueryHandlerFacade
+    {
+        public List<Node> GetQueriesByType(ICredential credential, QueryFormType type)
+        {
+            var processEntities = new HashSet<Guid>(Stubs.ProcessEngine.Processes().Select(p => p.EntityGuid));
+            return Stubs.SeedData.Array("queryForms").OfType<JObject>()
+                .Where(q => credential == null || q["users"] == null || q["users"].Any(u => (int)u == credential.UserId))
+                .Select(q =>
+                {
+                    var entity = Guid.TryParse((string)q["entity"], out var e) ? e : Guid.Empty;
+                    return new Node
+                    {
+                        GuidForm = Guid.Parse((string)q["guid"]),
+                        DisplayName = (string)q["displayName"] ?? (string)q["name"],
+                        GuidContextEntity = entity,
+                        QueryType = processEntities.Contains(entity) ? QueryFormType.Case : QueryFormType.Entity
+                    };
+                })
+                .Where(n => n.QueryType == type)
+                .ToList();
+        }
+    }
+}

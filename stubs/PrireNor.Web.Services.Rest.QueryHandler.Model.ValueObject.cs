@@ -17,3 +17,21 @@ namespace PrireNor.Web.Services.Rest.QueryHandler.Model.ValueObject
     {
     }
 }
+
+namespace PrireNor.Web.Services.Rest.QueryHandler.Model.ValueObject
+{
+    using System;
+
+    public partial class Node
+    {
+        /// <summary>The query form.</summary>
+        public Guid GuidForm { get; set; }
+
+        public string DisplayName { get; set; }
+
+        public PrireNor.Web.Interfaces.Forms.QueryForms.QueryFormType QueryType { get; set; }
+
+        /// <summary>The entity the query searches (the process entity of the cases it finds).</summary>
+        public Guid GuidContextEntity { get; set; }
+    }
+}

@@ -222,3 +222,30 @@ namespace PrireNor.Web.Services.Rest.UserHandler.Model.ValueObject
         public DateTime? Sent { get; set; }
     }
 }
+
+namespace PrireNor.Web.Services.Rest.UserHandler.Model.ValueObject
+{
+    using System.Collections.Generic;
+
+    /// <summary>A property of a user (name and value).</summary>
+    public partial class UserPropertyVO
+    {
+        public string Key { get; set; }
+
+        public string Value { get; set; }
+    }
+
+    public partial class UserVO
+    {
+        /// <summary>The user's picture (base64), empty when he has none.</summary>
+        public string UserPicture { get; set; }
+
+        public List<UserPropertyVO> UserProperties { get; set; } = new List<UserPropertyVO>();
+    }
+
+    public partial class PaginationUsersVO
+    {
+        /// <summary>The users of the page (the same list as Users).</summary>
+        public List<UserVO> UserVO => Users;
+    }
+}

@@ -95,7 +95,8 @@ namespace Prirenor.Diagnostics.Collector.Health
 
         public FileSystemTest(string path) : base("FILESYSTEM", path ?? string.Empty)
         {
-            _path = path;
+            // A relative path (the UploadPath setting) is relative to the application's folder.
+            _path = string.IsNullOrWhiteSpace(path) || Path.IsPathRooted(path) ? path : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path);
         }
 
         protected override bool Check(out string message)

@@ -36,8 +36,32 @@ namespace Prirenor.Metadata.Entities.Contexts
             var id = (int)seed["id"];
             return Stubs.SeedData.Array("collections").OfType<Newtonsoft.Json.Linq.JObject>()
                 .Where(c => (int?)c["stakeholder"] == id)
-                .Select(c => new Context { Id = Guid.Parse((string)c["guid"]), Name = (string)c["name"], ParentId = stakeholder })
+                .Select(c => new Context
+                {
+                    Id = Guid.Parse((string)c["guid"]),
+                    Name = (string)c["name"],
+                    ParentId = stakeholder,
+                    RelatedObjects = new[] { (string)c["guid"], (string)c["rightEntity"], (string)c["process"] }
+                        .Where(r => r != null).Select(r => new ContextRelatedObject { Reference = Guid.Parse(r) }).ToList()
+                })
                 .ToList();
         }
+    }
+}
+
+namespace Prirenor.Metadata.Entities.Contexts
+{
+    using System.Collections.Generic;
+
+    /// <summary>An object a context refers to.</summary>
+    public partial class ContextRelatedObject
+    {
+        public Guid Reference { get; set; }
+    }
+
+    public partial class Context
+    {
+        /// <summary>The objects the context refers to: its collection, the collection's entity and process.</summary>
+        public List<ContextRelatedObject> RelatedObjects { get; set; } = new List<ContextRelatedObject>();
     }
 }

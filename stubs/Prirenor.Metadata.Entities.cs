@@ -147,3 +147,14 @@ namespace Prirenor.Metadata.Entities
     {
     }
 }
+
+namespace Prirenor.Metadata.Entities
+{
+    public partial class Entity
+    {
+        public string CatalogName => Name;
+
+        /// <summary>The name of the surrogate-key column.</summary>
+        public string SurrogateKey => "surrogateKey";
+    }
+}

@@ -15,3 +15,26 @@ namespace Prirenor.Metadata.Process.Catalog
     {
     }
 }
+
+namespace Prirenor.Metadata.Process.Catalog
+{
+    public partial class ProcessClassCatalog
+    {
+        public Guid? Id { get; set; }
+
+        public string Name { get; set; }
+
+        public string DisplayName { get; set; }
+    }
+
+    public partial class ProcessEntityRelation
+    {
+        public Guid? Id { get; set; }
+
+        /// <summary>The process.</summary>
+        public Guid? ParentId { get; set; }
+
+        /// <summary>The relation as JSON: {"entity": guid, "attribute": name}.</summary>
+        public string Content { get; set; }
+    }
+}

@@ -9,6 +9,9 @@ namespace Prirenor.UtilCommon.Logger.EventLogCore
     public partial interface IEventLogService
     {
         void WriteErrorInEventLog(string message);
+
+        /// <summary>Writes an error with its source.</summary>
+        void WriteErrorInEventLog(string source, string message);
     }
 
     [DefaultInterfaceImplementation(LifetimeScope = LifetimeScopeType.Singleton)]
@@ -29,5 +32,7 @@ namespace Prirenor.UtilCommon.Logger.EventLogCore
             }
             System.Diagnostics.Trace.TraceError(message);
         }
+
+        public void WriteErrorInEventLog(string source, string message) => WriteErrorInEventLog(source + ": " + message);
     }
 }

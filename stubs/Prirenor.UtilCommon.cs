@@ -69,3 +69,39 @@ namespace Prirenor.UtilCommon
         }
     }
 }
+
+namespace Prirenor.UtilCommon
+{
+    using System;
+
+    public partial class UtilCommons
+    {
+        /// <summary>True for null, DBNull and empty text.</summary>
+        public static bool IsNull(object value) => value == null || value is DBNull || (value is string s && s.Length == 0);
+
+        /// <summary>The bytes of a signed-byte array.</summary>
+        public static byte[] ArrayConvertToByte(sbyte[] values)
+        {
+            if (values == null)
+            {
+                return null;
+            }
+
+            var bytes = new byte[values.Length];
+            Buffer.BlockCopy(values, 0, bytes, 0, values.Length);
+            return bytes;
+        }
+    }
+
+    /// <summary>The SOA logger of a request (its error logger and its flag).</summary>
+    public partial class CSOALogger
+    {
+        private static readonly CSOALogger Instance = new CSOALogger();
+
+        public static CSOALogger getSOALogger() => Instance;
+
+        public System.Collections.Generic.List<string> ErrorLogger { get; } = new System.Collections.Generic.List<string>();
+
+        public int FlagSOA { get; set; }
+    }
+}

@@ -128,6 +128,7 @@ namespace Prirenor.oData.Controllers
                 }
 
                 object result;
+                RegisterIsODataInOperationalCache?.Invoke();
                 try
                 {
                     result = match.Method.Invoke(this, args);
@@ -135,6 +136,10 @@ namespace Prirenor.oData.Controllers
                 catch (TargetInvocationException ex) when (ex.InnerException != null)
                 {
                     throw ex.InnerException;
+                }
+                finally
+                {
+                    UnregisterIsODataFromOperationalCache?.Invoke();
                 }
 
                 int? count = null;
@@ -183,6 +188,12 @@ namespace Prirenor.oData.Controllers
                 return Error(HttpStatusCode.InternalServerError, ex.Message);
             }
         }
+
+        /// <summary>Raised before an oData action runs (controllers register their per-request caches).</summary>
+        protected event Action RegisterIsODataInOperationalCache;
+
+        /// <summary>Raised after an oData action ran, also when it failed.</summary>
+        protected event Action UnregisterIsODataFromOperationalCache;
 
         /// <summary>The JSON description of the controller's entity sets, served at $metadata.</summary>
         protected virtual string MetadataDescriptor => null;

@@ -15,4 +15,6 @@
 <%= AddMenuOption(AuthorizationPages.Admin, "App/Admin/Licenses.aspx", "img/menu/license.png", "Licenses", !IsProductionEnvironment) %>
 <%= AddMenuFooter(AuthorizationPages.Admin) %>
 <% if (IsPrirenorAuthentication) { %><a class="menuItem" href="App/Inicio/ChangeAccountPassword.aspx" target="BAMainFrame">Change password</a><% } %>
+<a class="menuItem" href="App/Admin/CurrentUser.aspx<%= UserPreferencesForm > 0 ? "?idForm=" + UserPreferencesForm : "" %>" target="BAMainFrame">Preferences</a>
+<% if (HasAdvancedDeployment && HasAccessToPage(AuthorizationPages.Admin)) { %><span class="advancedDeployment">Advanced deployment</span><% } %>
 </div>

@@ -119,7 +119,7 @@ namespace PrivaTo.Rest.Controllers.Plans
         public object GetStakeholders()
         {
             EntityBuilder.GetAssembly();
-            var entities = _entityMdFacade.GetAllStakeHolderEntitiesInfo() as IEnumerable<Entity>;
+            var entities = _entityMdFacade.GetAllStakeHolderEntitiesInfo() as IEnumerable<Prirenor.BusinessEntities.Entities.Entity>;
 
             return new
             {

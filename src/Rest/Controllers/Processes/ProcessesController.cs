@@ -86,7 +86,7 @@ namespace PrivaTo.Rest.Controllers.Processes
             //Obtiene el attributo relacionado con el workflow
             var relatedAttribute = this.GetRelatedAttributeByGuidProcess(processId);
 
-            var hasStartForm = this._processEngine.HasStartForm(processId) == PrireNor.WFES.ProcessEngine.Entities.TypeForm.None;
+            var hasStartForm = this._processEngine.HasStartForm(processId) != PrireNor.WFES.ProcessEngine.Entities.TypeForm.None;
 
             return new
             {

@@ -5,12 +5,12 @@ namespace PrivaTo.Rest.oData.Utils.Utils
     using PrireNor.Defs;
     using PrireNor.WFES.Util;
 
-    public class Utils
+    public static class Utils
     {
         /// <summary>
         /// A missing expiration date shows as black, and so do LATE and any unlisted state.
         /// </summary>
-        public static string GetTaskTypeColor(DateTime? expirationDate)
+        public static string GetTaskTypeColor(this DateTime? expirationDate)
         {
             if (expirationDate is null)
                 return "black";
@@ -29,7 +29,7 @@ namespace PrivaTo.Rest.oData.Utils.Utils
         /// <summary>
         /// Only ids "5" and "4" are recognised; any other string, including null, reports Running.
         /// </summary>
-        public static string GetCaseState(string idCaseState)
+        public static string GetCaseState(this string idCaseState)
         {
             switch (idCaseState)
             {

@@ -1,0 +1,169 @@
+using System;
+using System.Linq;
+using System.Net;
+using Xunit;
+
+namespace PrivaTo.Tests
+{
+    /// <summary>
+    /// Issue 4: processes through api/Processes (R57) and rest/Processes (R58, R59, R60), with
+    /// ProcessSerializer's and the controllers' own branches.
+    /// </summary>
+    public class ProcessesTests
+    {
+        private const string LiveProcess = "7a1e0000-0001-4c3d-9e8f-1a2b3c4d5e01";
+
+        // R57
+        [Fact]
+        public void StartContextNamesTheProcessEntityAndMyActivitiesListTheCase()
+        {
+            using (var admin = new Host())
+            using (var jdoe = new Host())
+            {
+                admin.SignIn();
+                var context = admin.GetJson("api/Processes/" + CasesTests.ProcessGuid + "/StartContext");
+                Assert.Equal(CasesTests.EntityGuid, (string)context["contextId"]);
+                Assert.Equal("PurchaseOrder", (string)context["contextName"]);
+
+                var caseId = CasesTests.StartCase(admin);
+                jdoe.SignIn("jdoe", "secret");
+                var row = jdoe.GetJson("api/Processes/CasesData/MyActivities?idCase=" + caseId)["rows"].Single();
+                Assert.Equal(caseId, (int)row["idCase"]);
+                Assert.Equal("Register order", (string)row["taskName"]);
+                Assert.Empty(admin.GetJson("api/Processes/CasesData/MyActivities?idCase=" + caseId)["rows"]);
+            }
+        }
+
+        /// <summary>ProcessesController.Get: the start context says whether the process has a start
+        /// form, as rest/Processes/HasStartForm does; a process that doesn't exist fails.</summary>
+        [Fact]
+        public void StartContextAgreesWithHasStartForm()
+        {
+            using (var host = new Host())
+            {
+                host.SignIn();
+                var context = host.GetJson("api/Processes/" + CasesTests.ProcessGuid + "/StartContext");
+                var hasStartForm = host.GetJson("rest/Processes/HasStartForm?guidWFClass=" + CasesTests.ProcessGuid);
+                Assert.Equal((bool)hasStartForm["hasStartForm"], (bool)context["hasStartForm"]);
+
+                Assert.Equal(HttpStatusCode.InternalServerError, host.Get("api/Processes/" + Guid.NewGuid() + "/StartContext").StatusCode);
+            }
+        }
+
+        // R58
+        [Fact]
+        public void ProcessListAndActivityMapShowTheProcessAndACase()
+        {
+            using (var host = new Host())
+            {
+                host.SignIn();
+                var workflow = host.GetJson("rest/Processes")["workflows"]["workflow"].Single(w => (string)w["guidWFClass"] == CasesTests.ProcessGuid);
+                Assert.Equal("Purchase order", (string)workflow["name"]);
+                Assert.Equal("Sales/Orders", (string)workflow["path"]);
+
+                var caseId = CasesTests.StartCase(host);
+                var map = host.GetJson("rest/Processes/ActivityMap?radNumber=" + caseId);
+                Assert.Equal(caseId, (int)map["idCase"]);
+                var activity = map["activities"].Single();
+                Assert.Equal("Register order", (string)activity["taskName"]);
+                Assert.Equal("John Doe", (string)activity["assignee"]);
+            }
+        }
+
+        /// <summary>ProcessSerializer.Serialize(CategoriesData): the root of the tree is grouped by
+        /// application and carries totalApps; a sub-category is a flat list without it.</summary>
+        [Fact]
+        public void CategoriesRootIsGroupedByApplicationWithTotalApps()
+        {
+            using (var host = new Host())
+            {
+                host.SignIn();
+                var root = host.GetJson("rest/Processes/Categories");
+                Assert.Equal(1, (int)root["totalApps"]);
+                var app = root["category"].Single();
+                Assert.Equal("Sales", (string)app["appName"]);
+                Assert.Equal("Orders", (string)app["subCategories"].Single()["categoryName"]);
+
+                var orders = host.GetJson("rest/Processes/Categories?idApp=1&idCategory=1");
+                Assert.Null(orders["totalApps"]);
+                var process = orders["category"].Single();
+                Assert.Equal("Purchase order", (string)process["categoryName"]);
+                Assert.Equal("true", (string)process["isProcess"]);
+                Assert.False((bool)process["isAdhocProcess"]);
+            }
+        }
+
+        // R59
+        [Fact]
+        public void StartProcessCreatesACaseWithTheStartersWorkItem()
+        {
+            using (var host = new Host())
+            {
+                host.SignIn("jdoe", "secret");
+                var started = Host.Json(host.PostForm("rest/Processes/StartProcess/1", ("idParentCase", "0")));
+                Assert.Equal(1, (int)started["idProcess"]);
+                var caseInfo = started["caseInfo"];
+                var caseId = (int)caseInfo["idCase"];
+                var workItem = caseInfo["workItems"].Single();
+                Assert.Equal("Register order", (string)workItem["displayName"]);
+                Assert.Equal(caseId, (int)workItem["idCase"]);
+
+                var summary = host.GetJson("rest/Cases/" + caseId + "/Summary");
+                Assert.Equal("jdoe", (string)summary["createdBy"]["userName"]);
+                Assert.Equal((string)workItem["idWorkItem"], (string)summary["currentState"].Single()["idWorkItem"]);
+            }
+        }
+
+        // R59 (live process)
+        [Fact]
+        public void StartProcessByGuidStartsALiveProcessCase()
+        {
+            using (var host = new Host())
+            {
+                host.SignIn();
+                var started = Host.Json(host.PostForm("rest/Processes/StartProcess/" + LiveProcess, ("idOrganization", "0")));
+                Assert.True((bool)started["isLiveProcess"]);
+                Assert.Equal("Travel request", (string)started["processName"]);
+                var caseId = (int)started["idCase"];
+                var cases = host.GetJson("api/LiveProcesses/" + LiveProcess + "/Cases")["cases"];
+                var found = cases.Single(c => (int)c["idCase"] == caseId);
+                Assert.Equal("Ada Admin", (string)found["creator"]);
+                Assert.Equal("Open", (string)found["status"]);
+            }
+        }
+
+        // R60
+        [Fact]
+        public void DurationsOfWorkflowAndTaskChange()
+        {
+            using (var host = new Host())
+            {
+                host.SignIn();
+                var minutes = new Random().Next(100, 100000);
+                var workflow = Host.Json(host.PostForm("rest/Processes/1/Duration", ("duration", minutes.ToString())))["workflow"];
+                Assert.Equal(1, (int)workflow["id"]);
+                Assert.Equal(minutes, (int)workflow["duration"]);
+
+                var task = Host.Json(host.PostForm("rest/Processes/Task/3/Duration", ("duration", (minutes + 1).ToString())))["task"];
+                Assert.Equal("Ship order", (string)task["name"]);
+                Assert.Equal(minutes + 1, (int)task["duration"]);
+                var listed = host.GetJson("rest/Processes/TasksByWorkflow?idWorkflow=1")["Tasks"].Single(t => (int)t["id"] == 3);
+                Assert.Equal(minutes + 1, (int)listed["duration"]);
+            }
+        }
+
+        /// <summary>ProcessesRestController: a duration is required (the form value check).</summary>
+        [Fact]
+        public void DurationIsRequired()
+        {
+            using (var host = new Host())
+            {
+                host.SignIn();
+                var before = (int)host.GetJson("rest/Processes/TasksByWorkflow?idWorkflow=1")["Tasks"].Single(t => (int)t["id"] == 3)["duration"];
+                var response = host.PostForm("rest/Processes/Task/3/Duration", ("other", "1"));
+                Assert.False(response.IsSuccessStatusCode);
+                Assert.Equal(before, (int)host.GetJson("rest/Processes/TasksByWorkflow?idWorkflow=1")["Tasks"].Single(t => (int)t["id"] == 3)["duration"]);
+            }
+        }
+    }
+}
