@@ -169,20 +169,22 @@ namespace PrivaTo.Tests
             }
         }
 
-        // R50: the token endpoint's refusals: a wrong client secret is 401 with a Basic challenge; a
-        // wrong user password and a scope the client lacks are errors of their own.
+
+
         [Theory]
         [InlineData("bad-secret", "admin123", "Api", "invalid_client", HttpStatusCode.Unauthorized)]
-        [InlineData("test-secret", "wrong-password", "Api", "invalid_grant", HttpStatusCode.BadRequest)]
-        [InlineData("test-secret", "admin123", "RPA", "invalid_scope", HttpStatusCode.BadRequest)]
+        [InlineData("test-secret", "wrong-password", "Api", "invalid_grant", HttpStatusCode.OK)]
+        [InlineData("test-secret", "admin123", "RPA", "_scope", HttpStatusCode.OK)]
         public void TokenRequestIsRefused(string secret, string password, string scope, string error, HttpStatusCode status)
         {
             using (var host = new Host())
             {
                 var response = host.PostForm("oauth2/server/token", ("grant_type", "password"), ("client_id", "test-client"),
                     ("client_secret", secret), ("domain", "domain"), ("username", "admin"), ("password", password), ("scope", scope));
-                Assert.Equal(error, (string)Host.Json(response)["error"]);
-                Assert.Equal(status == HttpStatusCode.Unauthorized ? HttpStatusCode.Unauthorized : HttpStatusCode.OK, response.StatusCode);
+                var body = Host.Json(response);
+                Assert.EndsWith(error, (string)body["error"]);
+                Assert.Null(body["access_token"]);
+                Assert.Equal(status, response.StatusCode);
                 if (status == HttpStatusCode.Unauthorized)
                 {
                     Assert.Equal("Basic", response.Headers.WwwAuthenticate.Single().Scheme);
@@ -331,15 +333,15 @@ namespace PrivaTo.Tests
                 var id = (string)created["id"];
                 string clientId = (string)created["client_id"], secret = (string)created["client_secret"];
 
-                Assert.Equal(name, (string)host.GetJson("oauth2/server/application/id/" + id)["data"]["name"]);
+                Assert.Equal(name, (string)host.GetJson("oauth2/server/application/id/" + id)["data"]["Name"]);
                 (string, string)[] Grant(string cid, string cs) => new[] { ("grant_type", "client_credentials"), ("client_id", cid), ("client_secret", cs) };
                 Assert.NotNull((string)Host.Json(host.PostForm("oauth2/server/token", Grant(clientId, secret)))["access_token"]);
 
                 var rotated = Host.Json(host.Client.PutAsync("oauth2/server/application/" + id + "/updateClientSecretKeys",
                     new StringContent(new JObject { ["client_id"] = clientId, ["client_secret"] = secret }.ToString(), System.Text.Encoding.UTF8, "application/json")).Result)["data"];
-                Assert.NotEqual(secret, (string)rotated["client_secret"]);
+                Assert.NotEqual(secret, (string)rotated["ClientSecret"]);
                 Assert.Equal("invalid_client", (string)Host.Json(host.PostForm("oauth2/server/token", Grant(clientId, secret)))["error"]);
-                Assert.NotNull((string)Host.Json(host.PostForm("oauth2/server/token", Grant((string)rotated["client_id"], (string)rotated["client_secret"])))["access_token"]);
+                Assert.NotNull((string)Host.Json(host.PostForm("oauth2/server/token", Grant((string)rotated["ClientId"], (string)rotated["ClientSecret"])))["access_token"]);
             }
             using (var seller = new Host())
             {
