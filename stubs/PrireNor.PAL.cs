@@ -325,6 +325,20 @@ namespace PrireNor.PAL
                 return value;
             }
 
+            // A fact (collection) of the entity gives its records.
+            var fact = Stubs.EntityData.Exists(_entity.Entity.ToString()) ? PrireNor.EntityManager.CEntityManager.GetEntity(_entity.Entity).GetEMFactXPath(xpath) : null;
+            if (fact != null && !(PrireNor.EntityManager.CEntityManager.GetEntity(_entity.Entity).TryGetEMAttXPath(xpath, out _)))
+            {
+                var collection = Stubs.PersonalItems.FindCollection(fact.GuidFact);
+                var records = new PrirenorArrayList();
+                foreach (var r in collection == null ? new List<JObject>() : Stubs.PersonalItems.CollectionRows(collection, Key, false))
+                {
+                    records.Add(new BaseEntity(fact.RightEntity.GuidEnt, (long?)r["surrogateKey"] ?? 0));
+                }
+
+                return records;
+            }
+
             var row = Stubs.EntityData.Row(_entity.Entity.ToString(), Key);
             var token = row?[name];
             return token == null || token.Type == JTokenType.Null ? null : (token as JValue)?.Value ?? token;

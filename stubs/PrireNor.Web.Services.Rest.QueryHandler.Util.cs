@@ -37,3 +37,22 @@ namespace PrireNor.Web.Services.Rest.QueryHandler.Util
         }
     }
 }
+
+namespace PrireNor.Web.Services.Rest.QueryHandler.Util
+{
+    public partial class Util
+    {
+        /// <summary>The state label the query engine filters workitems by: "Running" for pending/open/running, "Completed" for
+        /// completed/closed/finished, "Aborted" for aborted/cancelled; other text as given.</summary>
+        public string GetStateName(string state)
+        {
+            switch ((state ?? string.Empty).Trim().Trim('\'').ToLowerInvariant())
+            {
+                case "pending": case "open": case "running": case "1": return "Running";
+                case "completed": case "closed": case "finished": case "2": return "Completed";
+                case "aborted": case "cancelled": case "canceled": case "3": return "Aborted";
+                default: return state;
+            }
+        }
+    }
+}

@@ -69,3 +69,19 @@ namespace Prirenor.DataServices
         }
     }
 }
+
+namespace Prirenor.DataServices
+{
+    using System.Linq;
+    using Prirenor.BusinessEntities.Processes;
+
+    public partial class ProcessesDataContext
+    {
+        /// <summary>The task with that guid; null when there is none.</summary>
+        public Task GetTask(System.Guid guidTask)
+        {
+            var task = Stubs.ProcessEngine.FindTask(guidTask);
+            return task == null ? null : Task.From(task);
+        }
+    }
+}

@@ -169,8 +169,8 @@ namespace PrivaTo.Tests
             }
         }
 
-
-
+        // R50: the token endpoint's refusals, with no token: a wrong client secret is 401 with a Basic
+        // challenge; a wrong user password and a scope the client may not have answer 200 with the error.
         [Theory]
         [InlineData("bad-secret", "admin123", "Api", "invalid_client", HttpStatusCode.Unauthorized)]
         [InlineData("test-secret", "wrong-password", "Api", "invalid_grant", HttpStatusCode.OK)]

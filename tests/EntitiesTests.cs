@@ -323,7 +323,7 @@ namespace PrivaTo.Tests
                 var caseId = CasesTests.StartCase(host);
                 var workItem = (long)CasesTests.Assignee(host, caseId)["idWorkitem"];
                 var token = Host.Json(host.PostForm("oauth2/server/token", ("grant_type", "password"), ("username", "admin"), ("password", "admin123"),
-                    ("client_id", "test-client"), ("client_secret", "test-secret"), ("scope", "Api")))["access_token"];
+                    ("client_id", "test-client"), ("client_secret", "test-secret"), ("scope", "RPA")))["access_token"];
 
                 var request = new HttpRequestMessage(HttpMethod.Post, "api/rpa/automation/callback")
                 {

@@ -70,7 +70,10 @@ namespace PrivaTo.Tests
                 var copyId = (string)copy["value"];
                 Assert.NotEqual(id, copyId);
                 Assert.StartsWith(name + " v2", (string)copy["displayName"]);
-                Assert.Equal("Ask", (string)host.GetJson("api/LiveProcesses/" + copyId + "/Diagram")["elements"]["start"]["displayName"]);
+                // The copy's elements get ids of their own.
+                var copied = ((JObject)host.GetJson("api/LiveProcesses/" + copyId + "/Diagram")["elements"]).Properties().ToList();
+                Assert.Equal(2, copied.Count);
+                Assert.Contains(copied, p => (string)p.Value["displayName"] == "Ask");
 
                 var deleted = Host.Json(Send(host, HttpMethod.Delete, "api/LiveProcesses/" + id));
                 Assert.Contains(deleted, r => (string)r["item1"] == "Deleted" && (bool)r["item2"]);

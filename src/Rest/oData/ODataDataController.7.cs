@@ -13,6 +13,7 @@ using Prirenor.Interfaces.Templates.Model;
 using Prirenor.oData.Core.Routing;
 using Prirenor.oData.Controllers;
 using Prirenor.Trace;
+using PrireNor.Defs.Traces;
 using Prirenor.UtilCommon;
 using PrireNor.Defs.QueryEngine;
 using PrireNor.EntityManager.Util;
@@ -526,5 +527,15 @@ namespace PrivaTo.Rest.oData
         }
 
         #endregion
-    }
+    
+        // The stored instance of the entity with that surrogate key (none when it does not exist).
+        private List<IBaseEntity> GetBaseEntityRes(Guid entityId, long entitySurrogateKey)
+        {
+            var entity = CEntityManager.GetEntity(entityId);
+            var persistenceManager = PrireNor.EntityManager.Persistence.PersistenceManagerFactory.getDefaultPersistenceManager();
+            return persistenceManager.getEntities(entity.Name, entity.SurrogateKey + " = " + entitySurrogateKey, 0, true)
+                .Cast<IBaseEntity>()
+                .ToList();
+        }
+}
 }

@@ -7,13 +7,13 @@ using System.Web.Http;
 
 namespace PrivaTo.Rest.Controllers.ControllerUtil
 {
-    class WebApiUtil
+    static class WebApiUtil
     {
         /// <summary>
-        /// A missing key gives the default value when isRequired is false and 400 when it is true;
+        /// A missing key gives the default value when required is false and 400 when it is true;
         /// a null formData is treated as missing.
         /// </summary>
-        public static T GetFormValue<T>(FormDataCollection formData, string key, bool isRequired = true, T defaultValue = default(T))
+        public static T GetFormValue<T>(this FormDataCollection formData, string key, bool required = true, T defaultValue = default(T))
         {
             T value = defaultValue;
             string formValue = null;
@@ -57,7 +57,7 @@ namespace PrivaTo.Rest.Controllers.ControllerUtil
                 }
             }
 
-            if (isRequired && formValue == null)
+            if (required && formValue == null)
             {
                 throw new System.Web.Http.HttpResponseException(System.Net.HttpStatusCode.BadRequest);
             }

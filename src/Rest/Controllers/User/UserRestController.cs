@@ -316,7 +316,7 @@ namespace PrivaTo.Rest.Controllers.User
         [Route("ByIds")]
         public JsonContent GetUsersByIds([FromBody] FormDataCollection formData)
         {
-            List<int> ids = JsonConvert.DeserializeObject<List<int>>(WebApiUtil.GetFormValue<string>(formData, "ids", isRequired: true));
+            List<int> ids = JsonConvert.DeserializeObject<List<int>>(WebApiUtil.GetFormValue<string>(formData, "ids", required: true));
             List<UserVO> result = _businessFacade.GetUsersByIds(ids);
 
             return new JsonContent(_serializer.Serialize(result));
@@ -555,8 +555,8 @@ namespace PrivaTo.Rest.Controllers.User
         [Route("LogOff")]
         public LogOutResponse LogOffUser([FromBody] FormDataCollection formData)
         {
-            string logooutSource = WebApiUtil.GetFormValue<string>(formData, "sourceLogout", isRequired: false);
-            string userIdentity = WebApiUtil.GetFormValue<string>(formData, "userIdentity", isRequired: false);
+            string logooutSource = WebApiUtil.GetFormValue<string>(formData, "sourceLogout", required: false);
+            string userIdentity = WebApiUtil.GetFormValue<string>(formData, "userIdentity", required: false);
 
             return _businessFacade.LogOut(HttpContext.Current, logooutSource, userIdentity);
         }
@@ -677,11 +677,11 @@ namespace PrivaTo.Rest.Controllers.User
             _authorizationFacade.ValidatePageAuthorization(credential,
                 System.Reflection.MethodBase.GetCurrentMethod());
 
-            int idUser = WebApiUtil.GetFormValue<int>(formData, "idUser", isRequired: true);
-            string password = WebApiUtil.GetFormValue<string>(formData, "password", isRequired: false, defaultValue: string.Empty);
-            bool enabled = WebApiUtil.GetFormValue<bool>(formData, "enabled", isRequired: false, defaultValue: true);
-            bool expired = WebApiUtil.GetFormValue<bool>(formData, "expired", isRequired: false, defaultValue: true);
-            bool locked = WebApiUtil.GetFormValue<bool>(formData, "locked", isRequired: false, defaultValue: false);
+            int idUser = WebApiUtil.GetFormValue<int>(formData, "idUser", required: true);
+            string password = WebApiUtil.GetFormValue<string>(formData, "password", required: false, defaultValue: string.Empty);
+            bool enabled = WebApiUtil.GetFormValue<bool>(formData, "enabled", required: false, defaultValue: true);
+            bool expired = WebApiUtil.GetFormValue<bool>(formData, "expired", required: false, defaultValue: true);
+            bool locked = WebApiUtil.GetFormValue<bool>(formData, "locked", required: false, defaultValue: false);
 
             AuthenticationInfoParameters authInfoParameters = new AuthenticationInfoParameters(password, enabled, expired, locked);
 
@@ -709,7 +709,7 @@ namespace PrivaTo.Rest.Controllers.User
             _authorizationFacade.ValidatePageAuthorization(credential,
                 System.Reflection.MethodBase.GetCurrentMethod());
 
-            int idUser = WebApiUtil.GetFormValue<int>(formData, "idUser", isRequired: true);
+            int idUser = WebApiUtil.GetFormValue<int>(formData, "idUser", required: true);
 
             EmailAuthenticationData result = _businessFacade.GenerateDataToSendPassword(idUser);
 
@@ -802,7 +802,7 @@ namespace PrivaTo.Rest.Controllers.User
             var credential = _authenticationService.GetCurrentCredential(HttpContext.Current);
             _authorizationFacade.ValidatePageAuthorization(credential, System.Reflection.MethodBase.GetCurrentMethod());
 
-            int idUser = WebApiUtil.GetFormValue<int>(formData, "idUser", isRequired: false, defaultValue: -1);
+            int idUser = WebApiUtil.GetFormValue<int>(formData, "idUser", required: false, defaultValue: -1);
 
             bool assigned = _businessFacade.AssignationUser(process.GetValueOrDefault(), idUser);
 
@@ -826,7 +826,7 @@ namespace PrivaTo.Rest.Controllers.User
             var credential = _authenticationService.GetCurrentCredential(HttpContext.Current);
             _authorizationFacade.ValidatePageAuthorization(credential, System.Reflection.MethodBase.GetCurrentMethod());
 
-            Guid guidUser = WebApiUtil.GetFormValue<Guid>(formData, "guidUser", isRequired: false, defaultValue: default(Guid));
+            Guid guidUser = WebApiUtil.GetFormValue<Guid>(formData, "guidUser", required: false, defaultValue: default(Guid));
 
             bool assigned = _businessFacade.AssignationUser(process.GetValueOrDefault(), guidUser);
 
@@ -970,8 +970,8 @@ namespace PrivaTo.Rest.Controllers.User
         {
             var credential = _authenticationService.GetCurrentCredential(HttpContext.Current);
 
-            string prefix = WebApiUtil.GetFormValue<string>(formData, "prefix", isRequired: false, defaultValue: string.Empty);
-            string domain = WebApiUtil.GetFormValue<string>(formData, "domain", isRequired: false, defaultValue: string.Empty);
+            string prefix = WebApiUtil.GetFormValue<string>(formData, "prefix", required: false, defaultValue: string.Empty);
+            string domain = WebApiUtil.GetFormValue<string>(formData, "domain", required: false, defaultValue: string.Empty);
             Option<string> prefixOption =
                 string.IsNullOrEmpty(prefix) ? Option<string>.None : prefix;
             Option<string> domainOption =
@@ -1028,10 +1028,10 @@ namespace PrivaTo.Rest.Controllers.User
             var credential = _authenticationService.GetCurrentCredential(HttpContext.Current);
             _authorizationFacade.ValidatePageAuthorization(credential, System.Reflection.MethodBase.GetCurrentMethod());
 
-            string emailTo = WebApiUtil.GetFormValue<string>(formData, "emailTo", isRequired: true);
-            string subject = WebApiUtil.GetFormValue<string>(formData, "subject", isRequired: true);
-            string body = WebApiUtil.GetFormValue<string>(formData, "body", isRequired: true);
-            string userSecret = WebApiUtil.GetFormValue<string>(formData, "userSecret", isRequired: true);
+            string emailTo = WebApiUtil.GetFormValue<string>(formData, "emailTo", required: true);
+            string subject = WebApiUtil.GetFormValue<string>(formData, "subject", required: true);
+            string body = WebApiUtil.GetFormValue<string>(formData, "body", required: true);
+            string userSecret = WebApiUtil.GetFormValue<string>(formData, "userSecret", required: true);
 
             var result = _businessFacade.SendUserEmail(new EmailAuthenticationData(subject, body, emailTo), userSecret);
 
@@ -1056,10 +1056,10 @@ namespace PrivaTo.Rest.Controllers.User
                 return new JsonContent(Serializer.SerializeValue("error", "Some fields have illegal characters"));
             }
             // userIds: Comma separated list of ids
-            string usersGuids = WebApiUtil.GetFormValue<string>(formData, "userIds", isRequired: true);
-            int width = WebApiUtil.GetFormValue<int>(formData, "width", isRequired: false, defaultValue: 50);
-            int height = WebApiUtil.GetFormValue<int>(formData, "height", isRequired: false, defaultValue: 50);
-            bool square = WebApiUtil.GetFormValue<bool>(formData, "square", isRequired: false, defaultValue: false);
+            string usersGuids = WebApiUtil.GetFormValue<string>(formData, "userIds", required: true);
+            int width = WebApiUtil.GetFormValue<int>(formData, "width", required: false, defaultValue: 50);
+            int height = WebApiUtil.GetFormValue<int>(formData, "height", required: false, defaultValue: 50);
+            bool square = WebApiUtil.GetFormValue<bool>(formData, "square", required: false, defaultValue: false);
 
             string[] usersGuidsOnlyArray = usersGuids.Split(',');
 
@@ -1085,10 +1085,10 @@ namespace PrivaTo.Rest.Controllers.User
 
         private bool ContainsXSSCharacters(FormDataCollection formData)
         {
-            bool userIds = UtilServer.ContainsXSSCharacters(WebApiUtil.GetFormValue<string>(formData, "userIds", isRequired: false));
-            bool width = UtilServer.ContainsXSSCharacters(WebApiUtil.GetFormValue<string>(formData, "width", isRequired: false));
-            bool height = UtilServer.ContainsXSSCharacters(WebApiUtil.GetFormValue<string>(formData, "height", isRequired: false));
-            bool square = UtilServer.ContainsXSSCharacters(WebApiUtil.GetFormValue<string>(formData, "square", isRequired: false));
+            bool userIds = UtilServer.ContainsXSSCharacters(WebApiUtil.GetFormValue<string>(formData, "userIds", required: false));
+            bool width = UtilServer.ContainsXSSCharacters(WebApiUtil.GetFormValue<string>(formData, "width", required: false));
+            bool height = UtilServer.ContainsXSSCharacters(WebApiUtil.GetFormValue<string>(formData, "height", required: false));
+            bool square = UtilServer.ContainsXSSCharacters(WebApiUtil.GetFormValue<string>(formData, "square", required: false));
             return (userIds || width || height || square);
         }
 

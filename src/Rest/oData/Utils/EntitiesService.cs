@@ -578,5 +578,19 @@ namespace PrivaTo.Rest.oData.Utils
 
             throw new HttpException("Form not found");
         }
-    }
+    
+        // The add and edit forms of an entity, by the entity's metadata (administrable parameter entities, then
+        // stakeholders); null when the entity is neither.
+        private Guid? GetEntityFormGuid(Guid entityGuid, FormPurpose formPurpose, ICredential credential)
+        {
+            var entity = GetEntityMetadata(entityGuid, credential, _entityDataManager.GetAdministrableEntities)
+                         ?? GetEntityMetadata(entityGuid, credential, _entityDataManager.GetAllStakeHolderEntitiesInfo);
+            return entity == null ? (Guid?)null : GetFormGuid(entity, formPurpose);
+        }
+
+        private JArray GetEntityFormParameters(Guid guidEntity, ICredential credential, FormPurpose formPurpose)
+        {
+            return GetParameters(guidEntity, GetEntityFormGuid(guidEntity, formPurpose, credential));
+        }
+}
 }

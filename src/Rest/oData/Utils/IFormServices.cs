@@ -16,7 +16,7 @@ namespace PrivaTo.Rest.oData.Utils
         /// applyFinalAction receives the parameters array, the control, a string and the optional
         /// entity Guid, and returns a bool. joinGridAction returns nothing.
         /// </summary>
-        void BrowseFormElements(List<BasicControl> form, string contextXPath, object[] parameters, Func<object[], BasicControl, string, Guid?,bool> applyFinalAction, Action<object[], ContainerControl, BasicControl> joinGridAction, Guid? entityGuid = null);
+        void BrowseFormElements(List<BasicControl> form, string contextXPath, object[] parameters, Func<object[], BasicControl, string, Guid?,bool> applyFinalAction, Action<object[], ContainerControl, BasicControl> joinGridAction = null, Guid? entityGuid = null);
         string GetSearchTypeForQueryForms(RenderControl render);
         ContainerControl GetOrGenerateForm(Guid guidForm, Guid? guidEntity);
         bool GetEditableRenderXPath(BasicControl render, out string xpath);

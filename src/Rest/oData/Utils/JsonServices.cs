@@ -1454,5 +1454,32 @@ namespace PrivaTo.Rest.oData.Utils
         }
 
         #endregion
-    }
+    
+        // The value the start xpath selects from the left instance: the records of a collection (a
+        // PrirenorArrayList) or the related record of a relation attribute. Empty when the instance does not
+        // exist or the xpath selects nothing.
+        private List<object> GetPrirenorEntityObjectList(Guid leftEntityGuid, long leftEntitySurrogateKey, string xpathInit)
+        {
+            var result = new List<object>();
+            var leftEntity = CEntityManager.GetEntity(leftEntityGuid);
+            var persistenceManager = PrireNor.EntityManager.Persistence.PersistenceManagerFactory.getDefaultPersistenceManager();
+            var instance = persistenceManager.find("PrireNor.EntityManager.Entities." + leftEntity.Name, leftEntitySurrogateKey) as IXPathable;
+            if (instance == null)
+            {
+                return result;
+            }
+
+            var value = instance.getXPath(xpathInit);
+            if (value is PrirenorArrayList || value is IBaseEntity)
+            {
+                result.Add(value);
+            }
+            else if (value != null && leftEntity.TryGetEMAttXPath(xpathInit, out CAttribute attribute) && attribute.RelatedEntity != null)
+            {
+                result.Add(new BaseEntity(attribute.RelatedEntity.GuidEnt, Convert.ToInt64(value)));
+            }
+
+            return result;
+        }
+}
 }
