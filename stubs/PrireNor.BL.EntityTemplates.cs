@@ -68,6 +68,15 @@ namespace PrireNor.BL.EntityTemplates
                 });
             }
 
+            if (includeRelations)
+            {
+                // The facts (collections) of the entity are relations too: they lead to the rows of their right entity.
+                foreach (var fact in entity.Facts)
+                {
+                    template.TemplateXPaths.Add(new TemplateXPath { XPath = fact.Name, Name = fact.DisplayName, ElementType = EElementType.Relation, AttribType = EDataType.Unknown });
+                }
+            }
+
             return template;
         }
     }

@@ -41,13 +41,13 @@ namespace PrireNor.EntityManager.Util
             return Stubs.ProcessEngine.StableGuid("row:" + entity, surrogateKey);
         }
 
-        /// <summary>The surrogate key of the row of the entity with that guid; null when there is none.</summary>
+        /// <summary>The surrogate key of the row of the entity with that guid; -1 when there is none.</summary>
         public static long? GetIdByGuid(Guid entity, Guid instance)
         {
             var rows = Stubs.EntityData.Rows(entity.ToString());
             if (rows == null)
             {
-                return null;
+                return -1;
             }
 
             foreach (var row in rows)
@@ -59,7 +59,7 @@ namespace PrireNor.EntityManager.Util
                 }
             }
 
-            return null;
+            return -1;
         }
     }
 }

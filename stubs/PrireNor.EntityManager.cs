@@ -214,10 +214,12 @@ namespace PrireNor.EntityManager
             return CEntity.FromSeed(definition);
         }
 
+        /// <summary>A seed entity, or an application entity (Stubs.ApplicationEntities), by id.</summary>
         public static CEntity GetEntity(int idEntity)
         {
-            var definition = Stubs.EntityData.Definitions().FirstOrDefault(d => (int?)d["id"] == idEntity) ?? throw new KeyNotFoundException("The entity " + idEntity + " does not exist");
-            return CEntity.FromSeed(definition);
+            var definition = Stubs.EntityData.Definitions().FirstOrDefault(d => (int?)d["id"] == idEntity);
+            return definition != null ? CEntity.FromSeed(definition)
+                : Stubs.ApplicationEntities.Find(idEntity) ?? throw new KeyNotFoundException("The entity " + idEntity + " does not exist");
         }
 
         public static int GetEntityIdFromGuid(Guid entity) => GetEntity(entity).Id;

@@ -319,6 +319,14 @@ namespace PrireNor.PAL
                 return Key;
             }
 
+            // A case's scope starts at its application entity: the attribute named after the process entity
+            // (Stubs.ApplicationEntities) reaches the case's row (one with no values while the case has not saved it).
+            if (IdCase > 0 && Stubs.EntityData.Definition(_entity.Entity.ToString()) is JObject definition
+                && string.Equals(xpath, (string)definition["name"], StringComparison.OrdinalIgnoreCase))
+            {
+                return new BaseEntity(_entity.Entity, Key);
+            }
+
             var name = (xpath ?? string.Empty).Split('.').Last();
             if (_pending != null && _pending.TryGetValue(name, out var value))
             {

@@ -32,8 +32,24 @@ namespace PrireNor.UI.WFBiz
         /// <summary>Builds the application; what is left of the start runs in the returned task.</summary>
         protected Task ApplicationStartAsync()
         {
+            EnsureHostingEnvironment();
             _prirenorWebApplication = BuildInjector();
             return Task.FromResult(_prirenorWebApplication);
+        }
+
+        /// <summary>
+        /// Mono's FastCGI host never registers itself with HostingEnvironment, so
+        /// HostingEnvironment.QueueBackgroundWorkItem refuses to run; Mono's own bare host fills the gap.
+        /// </summary>
+        private static void EnsureHostingEnvironment()
+        {
+            var host = typeof(System.Web.Hosting.HostingEnvironment).GetField("Host",
+                System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+            var bareHost = typeof(System.Web.Hosting.HostingEnvironment).Assembly.GetType("System.Web.Hosting.BareApplicationHost");
+            if (host != null && bareHost != null && host.GetValue(null) == null)
+            {
+                Activator.CreateInstance(bareHost, true);
+            }
         }
 
         protected virtual void Application_End(object sender, EventArgs e)
@@ -94,7 +110,12 @@ namespace PrireNor.UI.WFBiz
         public static void SetText(Control root, string id, string text)
         {
             var control = root.FindControl(id);
-            if (control is ITextControl textControl)
+            if (control is Label || control is Literal)
+            {
+                // Labels and literals write their Text as HTML: the text is encoded.
+                ((ITextControl)control).Text = HttpUtility.HtmlEncode(text);
+            }
+            else if (control is ITextControl textControl)
             {
                 textControl.Text = text;
             }
@@ -1577,21 +1598,18 @@ namespace PrireNor.UI.WFBiz
     }
 
     /// <summary>
-    /// The default assignation user of each process (kept in memory): a POST with idProcess and
-    /// idUser sets it (idUser 0 clears it).
+    /// The default assignation user of each process (the user service's, which the REST side reads
+    /// too): a POST with idProcess and idUser sets it (idUser 0 clears it).
     /// </summary>
     public partial class CDefaultAssignationUser : CAdminPage
     {
-        private static readonly Dictionary<int, int> _defaults = new Dictionary<int, int>();
+        private static PrireNor.Web.Services.Rest.UserHandler.Facade.IUserHandlerFacade Users =>
+            ServiceLocator.GlobalLazyComponentForLegacyCode<PrireNor.Web.Services.Rest.UserHandler.Facade.IUserHandlerFacade>.Service;
 
         /// <summary>The default assignation user of the process, or 0.</summary>
         public static int DefaultUserOf(int idProcess)
         {
-            lock (_defaults)
-            {
-                int idUser;
-                return _defaults.TryGetValue(idProcess, out idUser) ? idUser : 0;
-            }
+            return Users.GetDefaultAssignationUserToAllProcess().FirstOrDefault(d => d.IdWfClass == idProcess)?.IdUser ?? 0;
         }
 
         protected override void OnLoad(EventArgs e)
@@ -1617,10 +1635,7 @@ namespace PrireNor.UI.WFBiz
                 var idUser = ReadQFInt("idUser", 0);
                 if (Stubs.ProcessEngine.FindProcess(idProcess) != null && (idUser == 0 || UserDirectory.Find(idUser) != null))
                 {
-                    lock (_defaults)
-                    {
-                        if (idUser == 0) _defaults.Remove(idProcess); else _defaults[idProcess] = idUser;
-                    }
+                    Users.AssignationUser(idProcess, idUser);
                     PageOutput.Write(this, "<p class=\"message\">" + PageOutput.E(PageOutput.Text("Saved", "Saved.")) + "</p>");
                 }
             }
@@ -1769,100 +1784,72 @@ namespace PrireNor.UI.WFBiz
         }
     }
 
-    /// <summary>One request for a user account (seed.json "userPendingRequests"), kept in memory.</summary>
-    public partial class UserPendingRequest
-    {
-        public int Id { get; set; }
-        public string Login { get; set; }
-        public string Domain { get; set; }
-        public string FullName { get; set; }
-        public string Email { get; set; }
-        public DateTime Requested { get; set; }
-
-        private static List<UserPendingRequest> _requests;
-
-        /// <summary>The requests still pending.</summary>
-        public static List<UserPendingRequest> All
-        {
-            get
-            {
-                lock (typeof(UserPendingRequest))
-                {
-                    if (_requests == null)
-                    {
-                        _requests = Stubs.SeedData.Array("userPendingRequests").OfType<JObject>().Select(o => new UserPendingRequest
-                        {
-                            Id = (int)o["id"],
-                            Login = (string)o["login"],
-                            Domain = (string)o["domain"] ?? "domain",
-                            FullName = (string)o["fullName"],
-                            Email = (string)o["email"],
-                            Requested = (DateTime?)o["requested"] ?? DateTime.Now
-                        }).ToList();
-                    }
-                    return _requests.ToList();
-                }
-            }
-        }
-
-        public static bool Remove(int id)
-        {
-            var unused = All;
-            lock (typeof(UserPendingRequest))
-            {
-                return _requests.RemoveAll(r => r.Id == id) > 0;
-            }
-        }
-    }
-
-    /// <summary>The pending account requests.</summary>
+    /// <summary>
+    /// The users' pending requests, as the user service lists them (IUserHandlerFacade, also read by
+    /// rest/Users/UserPendingRequests): a locked user asks to be unlocked, an expired one for a new
+    /// password, a disabled one to be enabled.
+    /// </summary>
     public partial class CUserPendingRequests : CAdminPage
     {
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
-            PageOutput.SetText(this, "lblHeader", PageOutput.Text("UserPendingRequestsTitle", "Pending account requests"));
-            PageOutput.Write(this, PageOutput.Table("requests", new[] { "Login", "Full name", "E-mail", "Requested" }, UserPendingRequest.All.Select(r => new object[]
+            PageOutput.SetText(this, "lblHeader", PageOutput.Text("UserPendingRequestsTitle", "Pending user requests"));
+            var requests = ServiceLocator.GlobalLazyComponentForLegacyCode<PrireNor.Web.Services.Rest.UserHandler.Facade.IUserHandlerFacade>.Service
+                .GetUserPendingRequests(new PrireNor.Web.Services.Rest.Base.ValueObject.PaginationInfo { ActualPage = 1, PageSize = 1000 }).Requests;
+            PageOutput.Write(this, PageOutput.Table("requests", new[] { "User", "Full name", "Request" }, requests.Select(r => new object[]
             {
-                PageOutput.Link("ProcessUserPendingRequest.aspx?id=" + r.Id, r.Domain + "\\" + r.Login), r.FullName, r.Email, r.Requested.ToString("yyyy-MM-dd")
+                PageOutput.Link("ProcessUserPendingRequest.aspx?idUser=" + r.IdUser, r.Domain + "\\" + r.UserName), r.FullName, r.Request
             })));
         }
     }
 
-    /// <summary>One pending account request (?id): a POST action=approve creates the user (enabled, not locked, not expired), action=reject drops the request.</summary>
+    /// <summary>
+    /// Processes the pending request of one user (?idUser): shows the user's name, domain, e-mail and
+    /// state; a POST action=save sets the state posted (locked, enabled, expired: check boxes) and,
+    /// when one is given, a new password.
+    /// </summary>
     public partial class CProcessUserPendingRequest : CAdminPage
     {
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
-            var id = ReadQFInt("id", 0);
-            var request = UserPendingRequest.All.FirstOrDefault(r => r.Id == id);
-            PageOutput.SetText(this, "lblHeader", PageOutput.Text("ProcessUserPendingRequestTitle", "Account request"));
-            var action = Request.HttpMethod == "POST" ? Request.Form["action"] : null;
-            if (request != null && (action == "approve" || action == "reject"))
+            var idUser = ReadQFInt("idUser", 0);
+            PageOutput.SetText(this, "lblHeader", PageOutput.Text("ProcessUserPendingRequestTitle", "User request"));
+            if (UserDirectory.Find(idUser) == null)
             {
-                UserPendingRequest.Remove(id);
-                if (action == "approve")
+                PageOutput.Write(this, "<p class=\"error\">" + PageOutput.E(PageOutput.Text("UnknownUser", "Unknown user")) + "</p>");
+                return;
+            }
+            if (Request.HttpMethod == "POST" && Request.Form["action"] == "save")
+            {
+                var password = Request.Form["password"];
+                UserDirectory.Update(idUser, u =>
                 {
-                    var user = UserDirectory.Add(new UserRecord { Login = request.Login, Domain = request.Domain, FullName = request.FullName, Email = request.Email, Enabled = true, Guid = Guid.NewGuid(), Password = Request.Form["password"] ?? "" });
-                    UserDirectory.Log(user.Id, oUser.idUser, "Create", "Approved account request " + id);
-                }
-                PageOutput.Write(this, "<p class=\"message\">" + PageOutput.E(action == "approve" ? PageOutput.Text("RequestApproved", "The user was created.") : PageOutput.Text("RequestRejected", "The request was rejected.")) + "</p>");
-                return;
+                    u.Locked = Request.Form["locked"] != null;
+                    u.Enabled = Request.Form["enabled"] != null;
+                    u.Expired = Request.Form["expired"] != null;
+                    if (!string.IsNullOrEmpty(password))
+                    {
+                        u.Password = password;
+                    }
+                });
+                UserDirectory.Log(idUser, oUser.idUser, "ProcessRequest", "Processed the user's pending request");
+                PageOutput.Write(this, "<p class=\"message\">" + PageOutput.E(PageOutput.Text("RequestProcessed", "The request was processed.")) + "</p>");
             }
-            if (request == null)
-            {
-                PageOutput.Write(this, "<p class=\"error\">" + PageOutput.E(PageOutput.Text("RequestNotFound", "There is no such request.")) + "</p>");
-                return;
-            }
-            PageOutput.SetText(this, "lblUsername", PageOutput.Text("UserName", "User name") + ": " + request.Login);
-            PageOutput.SetText(this, "lblDomain", PageOutput.Text("Domain", "Domain") + ": " + request.Domain);
-            PageOutput.SetText(this, "lblEmail", PageOutput.Text("Email", "E-mail") + ": " + request.Email);
-            PageOutput.SetText(this, "lblPassword", PageOutput.Text("Password", "Password"));
-            PageOutput.SetText(this, "lblLocked", PageOutput.Text("Locked", "Locked") + ": " + false);
-            PageOutput.SetText(this, "lblEnabled", PageOutput.Text("Enabled", "Enabled") + ": " + true);
-            PageOutput.SetText(this, "lblExpired", PageOutput.Text("Expired", "Expired") + ": " + false);
-            PageOutput.Write(this, "<p><input type=\"password\" name=\"password\"> <button type=\"submit\" name=\"action\" value=\"approve\">Approve</button> <button type=\"submit\" name=\"action\" value=\"reject\">Reject</button></p>");
+            var user = UserDirectory.Find(idUser);
+            PageOutput.SetText(this, "lblUsername", PageOutput.Text("UserName", "User name") + ": " + user.Login);
+            PageOutput.SetText(this, "lblDomain", PageOutput.Text("Domain", "Domain") + ": " + user.Domain);
+            PageOutput.SetText(this, "lblEmail", PageOutput.Text("Email", "E-mail") + ": " + user.Email);
+            PageOutput.SetText(this, "lblPassword", PageOutput.Text("NewPassword", "New password"));
+            PageOutput.SetText(this, "lblLocked", PageOutput.Text("Locked", "Locked") + ": " + user.Locked);
+            PageOutput.SetText(this, "lblEnabled", PageOutput.Text("Enabled", "Enabled") + ": " + user.Enabled);
+            PageOutput.SetText(this, "lblExpired", PageOutput.Text("Expired", "Expired") + ": " + user.Expired);
+            PageOutput.Write(this, "<p><input type=\"password\" name=\"password\"> "
+                + "<label><input type=\"checkbox\" name=\"locked\"" + (user.Locked ? " checked" : "") + "> Locked</label> "
+                + "<label><input type=\"checkbox\" name=\"enabled\"" + (user.Enabled ? " checked" : "") + "> Enabled</label> "
+                + "<label><input type=\"checkbox\" name=\"expired\"" + (user.Expired ? " checked" : "") + "> Expired</label> "
+                + "<button type=\"submit\" name=\"action\" value=\"save\">Save</button></p>");
         }
     }
 

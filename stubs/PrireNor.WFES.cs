@@ -211,8 +211,13 @@ namespace PrireNor.WFES
         public int IdEntity { get; set; }
         public int IdRelatedAttribute { get; set; }
 
-        /// <summary>The process's case entity id (as a nullable value).</summary>
-        public int? GetProcessPV() => IdEntity;
+        /// <summary>The id of the process's application entity (its "PV" entity, Stubs.ApplicationEntities); null for
+        /// a definition of no designed process.</summary>
+        public int? GetProcessPV()
+        {
+            var process = Stubs.ProcessEngine.FindProcess(IdWfClass);
+            return process == null ? (int?)null : Stubs.ApplicationEntities.IdOf(process.ApplicationId);
+        }
 
         public int GetProcessEntity_ApplicationRelatedAttribute() => IdRelatedAttribute;
     }
@@ -222,13 +227,13 @@ namespace PrireNor.WFES
         public static CWorkflowManager WfManager { get; } = new CWorkflowManager();
 
         /// <summary>The definition of the process: its case entity (seed "entity") and, as related
-        /// attribute, the entity's business-key attribute.</summary>
+        /// attribute, the attribute of its application entity that relates it to the case entity.</summary>
         public CProcessDefinition getProcessDefinition(int idWfClass)
         {
             var process = Stubs.ProcessEngine.GetProcess(idWfClass);
             var entity = PrireNor.EntityManager.CEntityManager.GetEntity(process.EntityGuid);
-            var attribute = entity.Attributes.FirstOrDefault(a => a.BusinessKey) ?? entity.Attributes.First();
-            return new CProcessDefinition { IdWfClass = process.Id, IdEntity = entity.Id, IdRelatedAttribute = attribute.Id };
+            var attribute = Stubs.ApplicationEntities.AttributeFor(process);
+            return new CProcessDefinition { IdWfClass = process.Id, IdEntity = entity.Id, IdRelatedAttribute = attribute?.Id ?? 0 };
         }
     }
 }
@@ -357,11 +362,13 @@ namespace PrireNor.WFES
         /// <summary>The id of the process entity.</summary>
         public int GetProcessEntityId() => IdEntity;
 
-        /// <summary>The attribute of the process entity that relates it to the application (its business key).</summary>
+        /// <summary>The name of the attribute of the application entity that relates it to the process entity (the
+        /// process entity's name).</summary>
         public string GetPVToProcessRelatedAttributeName()
         {
-            var entity = PrireNor.EntityManager.CEntityManager.GetEntity(IdEntity);
-            return entity.Attributes.FirstOrDefault(a => a.Id == IdRelatedAttribute)?.Name ?? entity.SurrogateKey;
+            var pv = GetProcessPV();
+            var attribute = pv.HasValue ? PrireNor.EntityManager.CEntityManager.GetEntity(pv.Value).Attributes.FirstOrDefault(a => a.Id == IdRelatedAttribute) : null;
+            return attribute?.Name ?? PrireNor.EntityManager.CEntityManager.GetEntity(IdEntity).SurrogateKey;
         }
     }
 
@@ -371,7 +378,7 @@ namespace PrireNor.WFES
         public static CProcessDefinition From(Stubs.ProcessRecord process)
         {
             var entity = PrireNor.EntityManager.CEntityManager.GetEntity(process.EntityGuid);
-            var attribute = entity.Attributes.FirstOrDefault(a => a.BusinessKey) ?? entity.Attributes.FirstOrDefault();
+            var attribute = Stubs.ApplicationEntities.AttributeFor(process);
             var app = Stubs.SeedData.Array("applications").OfType<Newtonsoft.Json.Linq.JObject>().FirstOrDefault(a => (int?)a["id"] == process.ApplicationId);
             return new CProcessDefinition
             {

@@ -1421,6 +1421,7 @@ namespace PrireNor.Web.Interfaces.AdhocProcesses
                         property.Source = string.Equals((string)(control["source"] as JValue), "prirenor", StringComparison.OrdinalIgnoreCase)
                             ? AdhocPropertySourceType.EntityAttribute : AdhocPropertySourceType.Local;
                     }
+                    if (control["predefinedValues"] is JArray values) property.PredefinedValues = values.Select(v => (string)v).ToList();
                     if (propertyType == AdhocPropertyType.Relation) childGrid = xpath;
                 }
             }

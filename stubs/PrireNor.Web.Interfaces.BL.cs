@@ -318,7 +318,9 @@ namespace PrireNor.Web.Interfaces.BL
         private static object[] CaseRow(Stubs.CaseRecord c)
         {
             var process = Stubs.ProcessEngine.FindProcess(c.ProcessId);
-            return new object[] { c.Id, process?.Guid.ToString() ?? string.Empty, c.IsOpen ? "0" : "1", c.RadNumber, c.Created, c.Closed, process?.DisplayName, c.Status };
+            // An open case gives its estimated solution date (creation plus the process's duration).
+            var solution = c.Closed ?? c.Created.AddMinutes(process?.Duration ?? 1440);
+            return new object[] { c.Id, process?.Guid.ToString() ?? string.Empty, c.IsOpen ? "0" : "1", c.RadNumber, c.Created, solution, process?.DisplayName, c.Status };
         }
 
         /// <summary>{headers: [{fieldName}], rows: [[...]], totalRecords}; page is 1-based, pageSize 0 gives every row.</summary>

@@ -529,12 +529,20 @@ namespace PrireNor.Web.Interfaces.Entities
                 return (long)record.SurrogateKey;
             }
 
+            // The application entity's attribute related to the case's process entity holds the case's row.
+            var process = Stubs.ProcessEngine.FindProcess(record.ProcessId);
+            if (entity.Attributes.Any(a => string.Equals(a.Name, attributeName, StringComparison.OrdinalIgnoreCase) && a.RelatedEntity != null && a.RelatedEntity.GuidEnt == process?.EntityGuid))
+            {
+                return (long)record.SurrogateKey;
+            }
+
             var token = Stubs.EntityData.Row(entity.GuidEnt.ToString(), record.SurrogateKey)?[attributeName];
             return token == null || token.Type == Newtonsoft.Json.Linq.JTokenType.Null ? null : ((Newtonsoft.Json.Linq.JValue)token).Value;
         }
 
         public Guid GetGuidById(Guid entityGuid, long surrogateKey) => PrirenorIdUtil.GetGuidById(entityGuid, surrogateKey);
 
+        /// <summary>The surrogate key of the instance; -1 when the entity has no such instance.</summary>
         public long? GetIdByGuid(Guid entityGuid, Guid instanceGuid) => PrirenorIdUtil.GetIdByGuid(entityGuid, instanceGuid);
     }
 

@@ -89,7 +89,8 @@ namespace PrireNor.Web.Interfaces.PAL
 
         public long? GetEntityIdByGuid(Guid entityGuid, Guid instanceGuid)
         {
-            return PrirenorIdUtil.GetIdByGuid(entityGuid, instanceGuid);
+            var key = PrirenorIdUtil.GetIdByGuid(entityGuid, instanceGuid);
+            return key < 0 ? null : key;
         }
 
         /// <summary>The surrogate key of the row whose business key has that value; null when none has.</summary>

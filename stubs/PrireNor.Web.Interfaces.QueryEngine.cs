@@ -91,7 +91,7 @@ namespace PrireNor.Web.Interfaces.QueryEngine
             }
 
             var taskTable = data.Tables.Add("TASKTABLE");
-            foreach (var c in new[] { "idCase", "guidTask", "idWorkItem", "idTask", "taskName", "taskDisplayName", "estimatedSolutionDate", "entryDate", "idUser" })
+            foreach (var c in new[] { "idCase", "guidTask", "guidAdHocTask", "activityPlanName", "idWorkItem", "idTask", "taskName", "taskDisplayName", "TaskState", "wiEstimatedSolutionDate", "entryDate", "idUser" })
             {
                 taskTable.Columns.Add(c, typeof(object));
             }
@@ -113,9 +113,9 @@ namespace PrireNor.Web.Interfaces.QueryEngine
                     {
                         case "idcase": case "caseid": case "caseidcase": case "taskidcase": return record.Id;
                         case "radnumber": case "casenumber": return record.RadNumber;
-                        case "idwfclass": case "wfclassid": case "workflowid": case "idworkflow": case "taskidwfclass": return process.Id;
+                        case "idwfclass": case "wfclassid": case "workflowid": case "idworkflow": case "taskidwfclass": case "processid": return process.Id;
                         case "guidwfclass": return process.Guid.ToString();
-                        case "status": case "casestate": case "state": case "idcasestate":
+                        case "status": case "casestate": case "state": case "idcasestate": case "processstatus":
                             return record.IsOpen ? "Running" : record.IsAborted ? "Aborted" : "Completed";
                         case "casecreationdate": case "creationdate": return record.Created;
                         case "casesolutiondate": case "solutiondate": return record.Closed;
@@ -129,11 +129,12 @@ namespace PrireNor.Web.Interfaces.QueryEngine
                     continue;
                 }
 
-                caseTable.Rows.Add(record.Id, process.Guid.ToString(), record.IsOpen ? "0" : "1", string.Empty, record.RadNumber, record.Created, (object)record.Closed ?? DBNull.Value, process.DisplayName, string.Empty, string.Empty);
+                caseTable.Rows.Add(record.Id, process.Guid.ToString(), record.IsOpen ? "0" : "1", string.Empty, record.RadNumber, record.Created, record.Closed ?? record.Created.AddMinutes(process.Duration), process.DisplayName, string.Empty, string.Empty);
                 foreach (var w in record.WorkItems.Where(w => w.IsPending))
                 {
                     var task = Stubs.ProcessEngine.FindTask(w.TaskId);
-                    taskTable.Rows.Add(record.Id, task?.Guid.ToString(), w.Id, w.TaskId, task?.Name, task?.DisplayName, w.EntryDate.AddMinutes(task?.Duration ?? 480), w.EntryDate, w.AssigneeId);
+                    var dueDate = w.EntryDate.AddMinutes(task?.Duration ?? 480);
+                    taskTable.Rows.Add(record.Id, task?.Guid.ToString(), string.Empty, string.Empty, w.Id, w.TaskId, task?.Name, task?.DisplayName, dueDate, dueDate, w.EntryDate, w.AssigneeId);
                 }
 
                 var items = inbox

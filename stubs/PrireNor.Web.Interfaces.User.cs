@@ -47,10 +47,18 @@ namespace PrireNor.Web.Interfaces.User
         {
             var rows = Stubs.EntityData.Rows(templateId.ToString())
                        ?? throw new KeyNotFoundException("The entity " + templateId + " does not exist.");
+            // "id" is the surrogate key; a list of values selects the rows that match any of them.
             var filters = (parameters ?? new List<ParameterVo>())
-                .Select(p => Stubs.PersonalItems.Filter(p.Xpath, p.Value == null ? null : Newtonsoft.Json.Linq.JToken.FromObject(p.Value), p.SearchType.ToString()))
-                .Where(f => f != null).ToList();
-            var result = Stubs.PersonalItems.Page(rows.Where(r => filters.All(f => f.Holds(r))), page, pageSize);
+                .Where(p => p.Value != null)
+                .Select(p =>
+                {
+                    var xpath = string.Equals(p.Xpath, "id", StringComparison.OrdinalIgnoreCase) ? "surrogateKey" : p.Xpath;
+                    var value = Newtonsoft.Json.Linq.JToken.FromObject(p.Value);
+                    var values = value is Newtonsoft.Json.Linq.JArray list ? list.ToList() : new List<Newtonsoft.Json.Linq.JToken> { value };
+                    return values.Select(v => Stubs.PersonalItems.Filter(xpath, v, p.SearchType.ToString())).Where(f => f != null).ToList();
+                })
+                .Where(any => any.Count > 0).ToList();
+            var result = Stubs.PersonalItems.Page(rows.Where(r => filters.All(any => any.Any(f => f.Holds(r)))), page, pageSize);
             result.GuidEntity = templateId.ToString();
             return result;
         }

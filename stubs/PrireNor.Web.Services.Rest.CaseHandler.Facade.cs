@@ -320,7 +320,41 @@ namespace PrireNor.Web.Services.Rest.CaseHandler.Facade
 
         public CaseSummary GetCaseSummary(ICredential credential, int idCase, bool onlyUserWorkItems, bool eventAsTasks, bool mobileDevice, bool isAutoTesting)
         {
+            PrireNor.Web.Interfaces.AdhocProcesses.LiveProcessCase liveCase;
+            if (Stubs.ProcessEngine.FindCase(idCase) == null && PrireNor.Web.Interfaces.AdhocProcesses.LiveProcessState.Cases.TryGetValue(idCase, out liveCase))
+            {
+                return LiveSummaryOf(liveCase, credential);
+            }
             return SummaryOf(Stubs.ProcessEngine.GetCase(idCase), credential, onlyUserWorkItems);
+        }
+
+        /// <summary>The summary of a case of a live (ad hoc) process, which the live-process state keeps.</summary>
+        private static CaseSummary LiveSummaryOf(PrireNor.Web.Interfaces.AdhocProcesses.LiveProcessCase liveCase, ICredential credential)
+        {
+            Prirenor.Metadata.Process.AdHoc.AdhocProcess process;
+            PrireNor.Web.Interfaces.AdhocProcesses.LiveProcessState.Processes.TryGetValue(liveCase.ProcessId, out process);
+            var creator = Stubs.Users.FindById(liveCase.Creator);
+            var isOpen = !string.Equals(liveCase.Status, "Closed", StringComparison.OrdinalIgnoreCase);
+            return new CaseSummary
+            {
+                IdCase = liveCase.IdCase,
+                CaseNumber = liveCase.IdCase.ToString(),
+                Process = process?.DisplayName,
+                ProcessPath = process?.DisplayName ?? "",
+                CreationDate = liveCase.Created,
+                SolutionDate = liveCase.Closed,
+                IsOpen = isOpen,
+                IsClosed = !isOpen,
+                RadNumberParentCase = "",
+                ParentDisplayName = "",
+                AbortReason = "",
+                HelpUrl = "",
+                CaseDescription = process?.DisplayName + " " + liveCase.IdCase,
+                CreatedBy = new CreatedBy { Id = liveCase.Creator, UserName = creator?.Login, Name = creator?.FullName },
+                IsAdhocProcess = true,
+                IdAdhocProcess = liveCase.ProcessId,
+                HasAccessToCase = credential == null ? (bool?)null : (liveCase.Creator == credential.UserId || IsAdmin(credential))
+            };
         }
 
         public CaseSummary GetCaseSummary(ICredential credential, Guid guidCase, bool onlyUserWorkItems, bool eventAsTasks, bool mobileDevice, bool isAutoTesting)

@@ -106,11 +106,30 @@ namespace PrireNor.Web.Services.Rest.DimensionsHandler.Facade
             if (string.IsNullOrWhiteSpace(name)) return "The dimension needs a name.";
             if (Process(idWfClass) == null) return "There is no process with id " + idWfClass + ".";
             if (string.IsNullOrWhiteSpace(entityPath)) return "The dimension needs an entity path.";
+            if (!PathExists(Process(idWfClass), entityPath)) return "The entity path " + entityPath + " is not in the data model of process " + idWfClass + ".";
             if (_dimensions.Any(d => d.Id != idDimension && string.Equals(d.Name, name, StringComparison.OrdinalIgnoreCase)))
             {
                 return "A dimension named " + name + " already exists.";
             }
             return null;
+        }
+
+        /// <summary>Whether the path (entity name, then attribute names through related entities) starts at the process's entity and exists.</summary>
+        private static bool PathExists(JObject process, string entityPath)
+        {
+            if (!Guid.TryParse((string)process["entity"], out var entityId)) return false;
+            var entities = Stubs.MetadataStore.All<Entity>();
+            var entity = entities.FirstOrDefault(e => e.Id == entityId);
+            var parts = entityPath.Split('.');
+            if (entity == null || parts[0] != entity.Name) return false;
+            for (int i = 1; i < parts.Length; i++)
+            {
+                if (entity == null) return false;
+                var attribute = Stubs.MetadataStore.Children<Attrib>(entity.Id.Value).FirstOrDefault(a => a.Name == parts[i]);
+                if (attribute == null) return false;
+                entity = attribute.RelatedEntity.HasValue ? entities.FirstOrDefault(e => e.Id == attribute.RelatedEntity) : null;
+            }
+            return true;
         }
 
         public DimensionModel CreateAdministrableDimension(ICredential credential, string name, string displayName, string description, int idWfClass, string entityPath)

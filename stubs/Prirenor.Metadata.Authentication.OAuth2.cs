@@ -95,7 +95,8 @@ namespace Prirenor.Metadata.Authentication.OAuth2
 
         public JObject ToJson()
         {
-            return JObject.FromObject(this);
+            // A serializer of its own: the names stay the properties' whatever JsonConvert.DefaultSettings holds.
+            return JObject.FromObject(this, new JsonSerializer());
         }
     }
 }

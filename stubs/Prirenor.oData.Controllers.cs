@@ -241,7 +241,13 @@ namespace Prirenor.oData.Controllers
                     }
                 }
 
-                answer = new JObject { ["value"] = new JArray(rows) };
+                var page = new JArray();
+                foreach (var row in rows.ToList())
+                {
+                    page.Add(row);
+                }
+
+                answer = new JObject { ["value"] = page };
             }
             else if (data is JObject obj)
             {

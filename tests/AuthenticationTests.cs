@@ -174,7 +174,7 @@ namespace PrivaTo.Tests
         [Theory]
         [InlineData("bad-secret", "admin123", "Api", "invalid_client", HttpStatusCode.Unauthorized)]
         [InlineData("test-secret", "wrong-password", "Api", "invalid_grant", HttpStatusCode.OK)]
-        [InlineData("test-secret", "admin123", "RPA", "_scope", HttpStatusCode.OK)]
+        [InlineData("test-secret", "admin123", "Content", "_scope", HttpStatusCode.OK)]
         public void TokenRequestIsRefused(string secret, string password, string scope, string error, HttpStatusCode status)
         {
             using (var host = new Host())
@@ -261,6 +261,28 @@ namespace PrivaTo.Tests
 
                 Assert.Throws<InvalidOperationException>(() => host.SignIn(login, "first-pass"));
                 Assert.Equal("domain\\" + login, (string)host.SignIn(login, "second-pass")["domainAndUsername"]);
+            }
+        }
+
+        // R10: five wrong passwords lock a user (then even the right one is refused); unlock with the
+        // password opens sign-in again (on a user of its own, made through SCIM).
+        [Fact]
+        public void WrongPasswordsLockUserAndUnlockReopensSignIn()
+        {
+            using (var host = new Host())
+            {
+                var login = "lk" + Guid.NewGuid().ToString("N").Substring(0, 8);
+                AuthorizationTests.CreateScimUser(host, login, "lock-pass");
+                JToken SignIn(string password) => Host.Json(host.PostForm("api/Authentication/User", ("domain", "domain"), ("user", login), ("password", password)));
+                for (var i = 0; i < 5; i++)
+                {
+                    Assert.Equal("invalid_credentials", (string)SignIn("wrong")["error"]);
+                }
+                Assert.Equal("user_locked", (string)SignIn("lock-pass")["error"]);
+
+                var unlock = Host.Json(host.PostForm("rest/Authentication/Unlock", ("domain", "domain"), ("user", login), ("password", "lock-pass"), ("observation", "test")));
+                Assert.True((bool)unlock["success"]);
+                Assert.True((bool)SignIn("lock-pass")["isAuthenticate"]);
             }
         }
 

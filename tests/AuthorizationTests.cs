@@ -108,7 +108,10 @@ namespace PrivaTo.Tests
                 });
                 Assert.Equal(HttpStatusCode.OK, patch.StatusCode);
                 Assert.False((bool)Host.Json(Send(host, "GET", "scim/v2/Users/" + id, token))["active"]);
-                Assert.Throws<InvalidOperationException>(() => new Host().SignIn(login, "scim-pass"));
+                using (var other = new Host())
+                {
+                    Assert.Throws<InvalidOperationException>(() => other.SignIn(login, "scim-pass"));
+                }
 
                 var schemas = Host.Json(Send(host, "GET", "scim/v2/Schemas", token));
                 Assert.Contains(schemas["Resources"], s => (string)s["id"] == "urn:ietf:params:scim:schemas:core:2.0:User");

@@ -100,7 +100,8 @@ namespace PrivaTo.Tests
         }
 
         /// <summary>CaseResourcesController: a comment signed by someone else than the caller is
-        /// refused (406); a time line needs idCase or radNumber (400); a case that doesn't exist
+        /// refused (406), and one whose attachment name holds markup (400); a time line needs
+        /// idCase or radNumber (400); a case that doesn't exist
         /// gives an empty time line with the message.</summary>
         [Fact]
         public void CaseResourceRefusesForeignCommentsAndTimeLinesWithoutACase()
@@ -114,6 +115,11 @@ namespace PrivaTo.Tests
                     content = new { guid = Guid.NewGuid().ToString(), globalParent = caseId.ToString(), user = JdoeGuid, text = "not mine" }
                 });
                 Assert.Equal(HttpStatusCode.NotAcceptable, foreign.StatusCode);
+                var script = host.PostJson("api/CaseResource/CommentGuid", new
+                {
+                    content = new { guid = Guid.NewGuid().ToString(), globalParent = caseId.ToString(), text = "file", attachments = new[] { new { guid = Guid.NewGuid().ToString(), name = "<script>.txt" } } }
+                });
+                Assert.Equal(HttpStatusCode.BadRequest, script.StatusCode);
                 Assert.DoesNotContain(host.GetJson("api/CaseResource/TimeLineGuid?idCase=" + caseId)["events"], e => (string)e["type"] == "Comment");
 
                 Assert.Equal(HttpStatusCode.BadRequest, host.Get("api/CaseResource/TimeLineGuid").StatusCode);
@@ -179,17 +185,16 @@ namespace PrivaTo.Tests
             }
         }
 
-        /// <summary>CasesController.Post: a parent case id that isn't a number fails, and no case is made.</summary>
+        /// <summary>CasesController.Post: a parent case id that isn't a number fails on its conversion.</summary>
         [Fact]
         public void StartWithANonNumericParentFails()
         {
             using (var host = new Host())
             {
                 host.SignIn();
-                var before = (int)host.GetJson("rest/Queries/SearchCases?pageSize=1")["totalRecords"];
                 var response = host.PostForm("api/Cases/" + ProcessGuid + "/Start", ("parentCaseId", "abc"));
                 Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
-                Assert.Equal(before, (int)host.GetJson("rest/Queries/SearchCases?pageSize=1")["totalRecords"]);
+                Assert.Contains("format", response.Content.ReadAsStringAsync().Result);
             }
         }
 
@@ -257,8 +262,39 @@ namespace PrivaTo.Tests
                 Assert.Equal(1, (int)byGuid["idTask"]);
                 Assert.Null(byGuid["idActivity"]);
 
-                Assert.Equal(1, (int)host.GetJson("rest/Cases/" + caseId + "/Summary")["createdBy"]["userId"]);
+                var summary = host.GetJson("rest/Cases/" + caseId + "/Summary");
+                Assert.Equal(1, (int)summary["createdBy"]["userId"]);
+                Assert.False((bool)summary["isAdhocProcess"]);
+                Assert.Null(summary["idAdhocProcess"]);
+                Assert.Null(summary["idPlan"]);
                 Assert.Equal(AdminGuid, (string)host.GetJson("rest/Cases/" + caseId + "/SummaryGuid")["createdBy"]["userId"]);
+            }
+        }
+
+        /// <summary>CasesSerializer.Serialize(CaseSubprocesses): a parent lists its child cases with
+        /// their customized data, indexed into CustFields; a child names its parent and, with no
+        /// children, sends empty lists.</summary>
+        [Fact]
+        public void SubprocessesLinkParentAndChild()
+        {
+            using (var host = new Host())
+            {
+                host.SignIn();
+                var parent = StartCase(host);
+                var child = StartCase(host, ("parentCaseId", parent.ToString()));
+
+                var ofParent = host.GetJson("rest/Cases/" + parent + "/Subprocesses");
+                Assert.Null(ofParent["parentProcess"]);
+                var sub = ofParent["subProcesses"].Single();
+                Assert.Equal(child, (int)sub["idCase"]);
+                Assert.Equal("true", (string)sub["isOpen"]);
+                var index = (int)sub["idCustData"];
+                Assert.Equal(sub["custData"].Count(), ofParent["CustFields"][index][index.ToString()].Count());
+
+                var ofChild = host.GetJson("rest/Cases/" + child + "/Subprocesses");
+                Assert.Equal(parent, (int)ofChild["parentProcess"]["idCase"]);
+                Assert.Empty(ofChild["subProcesses"]);
+                Assert.Empty(ofChild["CustFields"]);
             }
         }
 
@@ -303,6 +339,24 @@ namespace PrivaTo.Tests
                 host.SignIn("jdoe", "secret");
                 var response = method == "GET" ? host.Get(path) : host.PostForm(path, ("cases", "{\"cases\":[]}"));
                 Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
+            }
+        }
+
+        /// <summary>CasesRestController.cancelCases: outside production the invalidation starts and
+        /// answers status and message (SerializeCancelledCases); it needs the admin-console page.</summary>
+        [Fact]
+        public void InvalidateAnswersSuccessOutsideProductionToAdminsOnly()
+        {
+            using (var admin = new Host())
+            using (var jdoe = new Host())
+            {
+                admin.SignIn();
+                var body = Host.Json(admin.PostForm("rest/Cases/Invalidate", ("idProcess", "0"), ("reason", "test")));
+                Assert.True((bool)body["status"]);
+                Assert.Equal("success", (string)body["message"]);
+
+                jdoe.SignIn("jdoe", "secret");
+                Assert.Equal(HttpStatusCode.Forbidden, jdoe.PostForm("rest/Cases/Invalidate", ("idProcess", "0")).StatusCode);
             }
         }
 

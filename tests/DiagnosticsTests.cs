@@ -97,10 +97,50 @@ namespace PrivaTo.Tests
             }
         }
 
-        // R31: an imported error log is listed (by date range and filter), its content read, and
-        // exported as a password-protected zip holding that content.
+        private static JArray Items(Host host, DateTime from, DateTime to, string filter) =>
+            (JArray)host.GetJson("api/ErrorLogs/Items/" + (from - Epoch).Ticks + "/" + (to - Epoch).Ticks + "/" + filter);
+
+        // R31: the error of a failed request is logged (with its user) and listed by date range and
+        // filter; its content is read, and exported as a password-protected zip holding that content.
         [Fact]
-        public void ErrorLogIsImportedListedAndExported()
+        public void ErrorLogIsListedReadAndExported()
+        {
+            var missing = Guid.NewGuid();
+            using (var host = new Host())
+            {
+                host.SignIn();
+                Assert.NotEqual(HttpStatusCode.OK, host.Get("api/Replication/" + missing).StatusCode);
+
+                var item = Items(host, DateTime.Today, DateTime.Today.AddDays(2), missing.ToString()).Single();
+                Assert.Contains(missing.ToString(), (string)item["Description"]);
+                Assert.Contains("admin", (string)item["UserName"]);
+                Assert.Empty(Items(host, DateTime.Today.AddDays(-2), DateTime.Today.AddDays(-1), missing.ToString()));
+                var id = (Guid)item["Id"];
+                var when = (DateTime)item["DateTime"];
+
+                var content = (JArray)Host.Json(host.PostJson("api/ErrorLogs/Content", new[] { id }));
+                var text = Encoding.UTF8.GetString(Convert.FromBase64String((string)content.Single()["Content"]));
+                Assert.Contains(missing.ToString(), text);
+
+                var export = Host.Json(host.PostJson("api/ErrorLogs/Export", new[] { id }));
+                using (var zip = new ZipFile(new MemoryStream(Convert.FromBase64String((string)export["ZipContent"]))))
+                {
+                    zip.Password = (string)export["Password"];
+                    var entry = zip.Cast<ZipEntry>().Single();
+                    Assert.StartsWith(when.ToString("yyyyMMdd") + "_", entry.Name);
+                    Assert.EndsWith("_" + id + ".baerror", entry.Name);
+                    Assert.True(entry.IsCrypted);
+                    using (var reader = new StreamReader(zip.GetInputStream(entry), Encoding.UTF8))
+                    {
+                        Assert.Equal(text, reader.ReadToEnd());
+                    }
+                }
+            }
+        }
+
+        // R31: imported error logs are registered in the background and then listed with their content.
+        [Fact]
+        public void ErrorLogImportIsListed()
         {
             var id = Guid.NewGuid();
             var title = "Import-" + id.ToString("N");
@@ -109,41 +149,24 @@ namespace PrivaTo.Tests
             using (var host = new Host())
             {
                 host.SignIn();
-                var import = Host.Json(host.PostJson("api/ErrorLogs/Import", new[]
+                var import = host.PostJson("api/ErrorLogs/Import", new[]
                 {
                     new { Id = id, DateTime = when, Username = "domain\\admin", Source = "node-t", Title = title, Message = message }
-                }));
-                Assert.Equal("Synchronizing 1 error logs.", (string)import["Result"]);
+                });
+                var answer = import.Content.ReadAsStringAsync().Result;
+                Assert.True(import.IsSuccessStatusCode, (int)import.StatusCode + " " + answer);
+                Assert.Equal("Synchronizing 1 error logs.", (string)JToken.Parse(answer)["Result"]);
 
-                var range = "api/ErrorLogs/Items/" + (when.Date - Epoch).Ticks + "/" + (when.Date.AddDays(1) - Epoch).Ticks + "/" + title;
                 JArray items = null;
                 for (var i = 0; i < 50 && (items == null || items.Count == 0); i++)
                 {
                     Thread.Sleep(100);
-                    items = (JArray)host.GetJson(range);
+                    items = Items(host, when.Date, when.Date.AddDays(1), title);
                 }
                 Assert.Equal(id, (Guid)items.Single()["Id"]);
                 Assert.Equal("node-t", (string)items.Single()["Node"]);
-                var later = "api/ErrorLogs/Items/" + (when.Date.AddDays(1) - Epoch).Ticks + "/" + (when.Date.AddDays(2) - Epoch).Ticks + "/" + title;
-                Assert.Empty((JArray)host.GetJson(later));
-
                 var content = (JArray)Host.Json(host.PostJson("api/ErrorLogs/Content", new[] { id }));
-                var text = Encoding.UTF8.GetString(Convert.FromBase64String((string)content.Single()["Content"]));
-                Assert.True(JToken.DeepEquals(message, JToken.Parse(text)));
-
-                var export = Host.Json(host.PostJson("api/ErrorLogs/Export", new[] { id }));
-                using (var zip = new ZipFile(new MemoryStream(Convert.FromBase64String((string)export["ZipContent"]))))
-                {
-                    zip.Password = (string)export["Password"];
-                    var entry = zip.Cast<ZipEntry>().Single();
-                    Assert.StartsWith("20010203_", entry.Name);
-                    Assert.EndsWith("_" + id + ".baerror", entry.Name);
-                    Assert.True(entry.IsCrypted);
-                    using (var reader = new StreamReader(zip.GetInputStream(entry), Encoding.UTF8))
-                    {
-                        Assert.Equal(text, reader.ReadToEnd());
-                    }
-                }
+                Assert.True(JToken.DeepEquals(message, JToken.Parse(Encoding.UTF8.GetString(Convert.FromBase64String((string)content.Single()["Content"])))));
             }
         }
 
@@ -161,21 +184,6 @@ namespace PrivaTo.Tests
                 var import = host.PostJson("api/ErrorLogs/Import", new object[0]);
                 Assert.Equal(HttpStatusCode.BadRequest, import.StatusCode);
                 Assert.Equal("No error logs were sent with the request.", (string)Host.Json(import)["Result"]);
-            }
-        }
-
-        // R31: a request that fails is logged, with its user, and found by its message.
-        [Fact]
-        public void FailedRequestIsLogged()
-        {
-            var missing = Guid.NewGuid();
-            using (var host = new Host())
-            {
-                host.SignIn();
-                Assert.NotEqual(HttpStatusCode.OK, host.Get("api/Replication/" + missing).StatusCode);
-                var item = ((JArray)host.GetJson("api/ErrorLogs/Items/0/" + (DateTime.Now.AddDays(1) - Epoch).Ticks + "/" + missing)).Single();
-                Assert.Contains(missing.ToString(), (string)item["Description"]);
-                Assert.Contains("admin", (string)item["UserName"]);
             }
         }
 

@@ -169,5 +169,72 @@ namespace PrivaTo.Tests
                 Assert.Equal("UP", (string)check["status"]);
             }
         }
+        // HealthCheckCloudMonitorResult: the overall status is ERROR over MAINTENANCE (reported as
+        // DEGRADED) over DOWN over UP, whatever the Critical flags.
+        [Theory]
+        [InlineData("", "UP")]
+        [InlineData("UP,UP", "UP")]
+        [InlineData("UP,DOWN", "DOWN")]
+        [InlineData("DOWN,MAINTENANCE", "DEGRADED")]
+        [InlineData("MAINTENANCE,ERROR,DOWN", "ERROR")]
+        public void CloudMonitorStatusFollowsTheWorstCheck(string checks, string expected)
+        {
+            var result = new PrivaTo.HealthCheck.HealthCheckCloudMonitorResult();
+            foreach (var status in checks.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                result.AddCheck(new PrivaTo.HealthCheck.HealthCheckCloudMonitorCheckResult
+                {
+                    Name = status, Critical = false,
+                    MonitorStatus = (PrivaTo.HealthCheck.HealthCheckCloudMonitorStatus)Enum.Parse(typeof(PrivaTo.HealthCheck.HealthCheckCloudMonitorStatus), status)
+                });
+            }
+            Assert.Equal(expected, result.Status);
+            Assert.Equal(expected, (string)JObject.FromObject(result)["status"]);
+        }
+
+        // HealthCheckServerEnvironmentModule.AppSettings: listed keys are hidden whatever their case, and
+        // any key or value holding "password" or "pwd"; other settings are shown with their values.
+        [Theory]
+        [InlineData("OpsTestVisible", "plain value", true)]
+        [InlineData("opstestSmtpPassword", "x", false)]
+        [InlineData("OpsTestKey", "Server=db;Pwd=secret", false)]
+        [InlineData("OpsTestKey2", "my PASSWORD here", false)]
+        public void AppSettingsRuleHidesCredentials(string key, string value, bool shown)
+        {
+            Prirenor.Settings.CSettingsFactory.Settings[key] = value;
+            Prirenor.Settings.CSettingsFactory.Settings["providertype"] = "MySql";
+            var module = new PrivaTo.HealthCheck.HealthCheckServerEnvironmentModule(null);
+            module.PrepareModule();
+            var data = module.AppSettings(null).Data;
+            Assert.Equal(shown, data.ContainsKey(key));
+            if (shown)
+            {
+                Assert.Equal(value, data[key]);
+            }
+            Assert.False(data.ContainsKey("providertype"));
+        }
+        private sealed class InfoStub : Prirenor.Metadata.Configuration.IPrirenorInfoManager
+        {
+            private readonly string _project;
+
+            public InfoStub(string project) { _project = project; }
+
+            public string GetValue(Prirenor.Metadata.Configuration.PrirenorInfoKeys key) =>
+                key == Prirenor.Metadata.Configuration.PrirenorInfoKeys.ProjectName ? _project : null;
+
+            public void SetValue(Prirenor.Metadata.Configuration.PrirenorInfoKeys key, string value) { }
+        }
+
+        // HealthCheckServerEnvironmentModule.GetProjectName: the information table first, then the
+        // Project setting, then a fixed name.
+        [Theory]
+        [InlineData("FromInfo", "FromSetting", "FromInfo")]
+        [InlineData("", "FromSetting", "FromSetting")]
+        [InlineData(null, "", "Contoso Project")]
+        public void ProjectNameFallsBack(string info, string setting, string expected)
+        {
+            Prirenor.Settings.CSettingsFactory.Settings["Project"] = setting;
+            Assert.Equal(expected, new PrivaTo.HealthCheck.HealthCheckServerEnvironmentModule(new InfoStub(info)).GetProjectName());
+        }
     }
 }

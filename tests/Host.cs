@@ -54,6 +54,43 @@ namespace PrivaTo.Tests
             return body;
         }
 
+        /// <summary>Signs every request of this client in with HTTP Basic (as a browser does after the prompt).</summary>
+        public Host BasicAuth(string user, string password)
+        {
+            Client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(
+                "Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password)));
+            return this;
+        }
+
+        public static string Text(HttpResponseMessage response) => response.Content.ReadAsStringAsync().Result;
+
+        /// <summary>
+        /// A WebForms postback: GETs the page, then POSTs its hidden fields (__VIEWSTATE,
+        /// __EVENTVALIDATION...) with the fields given; multipart when a file (field, name, bytes) is given.
+        /// </summary>
+        public HttpResponseMessage PostBack(string path, (string Key, string Value)[] fields, (string Field, string FileName, byte[] Content)? file = null)
+        {
+            var page = Text(Get(path));
+            var hidden = System.Text.RegularExpressions.Regex.Matches(page, "<input type=\"hidden\" name=\"(__[A-Z]+)\" id=\"[^\"]*\" value=\"([^\"]*)\"")
+                .Cast<System.Text.RegularExpressions.Match>()
+                .Select(m => (m.Groups[1].Value, System.Net.WebUtility.HtmlDecode(m.Groups[2].Value)))
+                .Where(h => !fields.Any(f => f.Key == h.Item1));
+            var all = hidden.Concat(fields).ToList();
+            if (file == null)
+            {
+                return PostForm(path, all.ToArray());
+            }
+            var multipart = new MultipartFormDataContent();
+            foreach (var field in all)
+            {
+                var part = new StringContent(field.Item2 ?? "");
+                part.Headers.ContentType = null;
+                multipart.Add(part, field.Item1);
+            }
+            multipart.Add(new ByteArrayContent(file.Value.Content), file.Value.Field, file.Value.FileName);
+            return Post(path, multipart);
+        }
+
         public static JToken Json(HttpResponseMessage response) => JToken.Parse(response.Content.ReadAsStringAsync().Result);
 
         public JToken GetJson(string path)

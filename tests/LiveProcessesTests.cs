@@ -82,6 +82,64 @@ namespace PrivaTo.Tests
             }
         }
 
+        /// <summary>A copy of Travel request and the id of its "Approve trip" task.</summary>
+        private static (string Process, string Task) CopyWithTask(Host host)
+        {
+            var copyId = (string)Host.Json(host.Post("api/LiveProcesses/" + TravelRequest + "/Copy", new StringContent("")))["value"];
+            var elements = ((JObject)host.GetJson("api/LiveProcesses/" + copyId + "/Diagram")["elements"]).Properties();
+            return (copyId, elements.Single(p => (string)p.Value["displayName"] == "Approve trip").Name);
+        }
+
+        // R03 (assignees)
+        [Fact]
+        public void TaskAssigneesAreSavedAndReadWithGuids()
+        {
+            using (var host = new Host())
+            {
+                host.SignIn();
+                var (process, task) = CopyWithTask(host);
+                var path = "api/LiveProcesses/" + process + "/Tasks/" + task + "/AssignationGuid";
+                Assert.Equal(HttpStatusCode.NotFound, host.Get(path).StatusCode);
+
+                Assert.Equal(HttpStatusCode.OK, Send(host, HttpMethod.Put, path, new { Users = new[] { CasesTests.JdoeGuid }, Method = "LoadBalancing", ConditionType = "User" }).StatusCode);
+                var assignation = host.GetJson(path);
+                Assert.Equal("LoadBalancing", (string)assignation["method"]);
+                Assert.Equal(CasesTests.JdoeGuid, (string)assignation["rule"].Single());
+                Assert.Equal("User", (string)assignation["conditionType"]);
+            }
+        }
+
+        /// <summary>LiveProcessesRestManager.GetAlarm (R03 alarms): a task without alarms has none
+        /// (404) unless its process enables alarms, when a default one (to the assignee, in working
+        /// days) stands in; a saved alarm wins, and deleting it brings the default back.</summary>
+        [Fact]
+        public void TaskAlarmDefaultsOnlyWhenTheProcessEnablesAlarms()
+        {
+            using (var host = new Host())
+            {
+                host.SignIn();
+                var (process, task) = CopyWithTask(host);
+                var path = "api/LiveProcesses/" + process + "/Tasks/" + task + "/Alarm";
+                Assert.Equal(HttpStatusCode.NotFound, host.Get(path).StatusCode);
+
+                Send(host, HttpMethod.Put, "api/LiveProcesses/" + process, new { DisplayName = "Alarms", EnableAlarms = true });
+                var standIn = host.GetJson(path);
+                Assert.True((bool)standIn["enabled"]);
+                Assert.Equal(JTokenType.Null, standIn["id"].Type);
+                Assert.Equal(1, (int)standIn["lapseMode"]);
+                Assert.Equal(0, (int)standIn["recipients"].Single());
+
+                Assert.Equal(HttpStatusCode.OK, host.PostJson(path, new { Enabled = true, Lapse = 3, LapseMode = "Hours", Recipients = new[] { "Initiator" }, Subject = "Late" }).StatusCode);
+                var saved = host.GetJson(path);
+                Assert.Equal(3, (int)saved["lapse"]);
+                Assert.Equal("Late", (string)saved["subject"]);
+                Assert.Equal(1, (int)saved["recipients"].Single());
+
+                Assert.Equal(HttpStatusCode.OK, Send(host, HttpMethod.Delete, path).StatusCode);
+                Assert.Equal(JTokenType.Null, host.GetJson(path)["id"].Type);
+            }
+        }
+
         /// <summary>LiveProcessesRestManager.ChangeProcessState: a known state moves the process; a
         /// state it has no command for is refused with its value in the message.</summary>
         [Fact]

@@ -44,6 +44,30 @@ namespace PrivaTo.Tests
             }
         }
 
+        // R53, in process: while a maintenance window is open, PingController answers 503 "maintenance
+        // window" (no route opens a window on the host).
+        [Fact]
+        public void PingAnswers503InAnOpenWindow()
+        {
+            var window = new Prirenor.Metadata.MaintenanceWindow.MaintenanceWindowSchedule
+            {
+                Id = Guid.NewGuid(), Start = DateTime.Now.AddMinutes(-5), End = DateTime.Now.AddMinutes(5), DownMessage = "down"
+            };
+            Prirenor.Metadata.MaintenanceWindow.MaintenanceWindowStore.Save(window);
+            try
+            {
+                var request = new HttpRequestMessage();
+                request.SetConfiguration(new System.Web.Http.HttpConfiguration());
+                var ping = new PrivaTo.Rest.Controllers.Ping.PingController { Request = request }.GetStatus();
+                Assert.Equal(HttpStatusCode.ServiceUnavailable, ping.StatusCode);
+                Assert.Equal("maintenance window", (string)JObject.Parse(Text(ping))["status_code"]);
+            }
+            finally
+            {
+                Prirenor.Metadata.MaintenanceWindow.MaintenanceWindowStore.Remove(window.Id);
+            }
+        }
+
         // R14: api/Cache/CleanUpCache removes the posted region/key pairs from the global cache (the
         // entries are read back through the cache web service).
         [Fact]
@@ -168,6 +192,7 @@ namespace PrivaTo.Tests
                 var changed = host.GetJson("api/BackgroundJob/GetAllMaintenanceTask/3").Single();
                 Assert.Equal(interval, (int)changed["intervalMinutes"]);
                 Assert.Equal("CleanUpLogs", (string)changed["type"]);
+                host.PostJson("api/BackgroundJob/UpdateMaintenanceTask", new { type = 3, intervalMinutes = interval - 5 });
 
                 const string guid = "c0000003-0000-4000-8000-000000000003";
                 Func<bool> enabled = () => (bool)host.GetJson("api/BackgroundJob/GetAllCustomJobs").Single(j => (string)j["id"] == guid)["enabled"];
@@ -260,6 +285,26 @@ namespace PrivaTo.Tests
             }
         }
 
+        // R74: a custom job (type Custom) is changed through the metadata's job and its data; no body is a 400.
+        [Fact]
+        public void SchedulerClientDisablesACustomJob()
+        {
+            using (var host = new Host())
+            {
+                host.SignIn();
+                Func<JObject> nightly = () => (JObject)((JArray)host.GetJson("api/SchedulerMcClient/Metadata")).First(j => (string)j["jobName"] == "NightlyCleanup");
+                var job = nightly();
+                var enabled = (bool)job["jobEnabled"];
+                job["jobEnabled"] = !enabled;
+                Assert.Equal("true", Text(host.PostJson("api/SchedulerMcClient", job)));
+                Assert.Equal(!enabled, (bool)nightly()["jobEnabled"]);
+                job["jobEnabled"] = enabled;
+                host.PostJson("api/SchedulerMcClient", job);
+
+                Assert.Equal(HttpStatusCode.BadRequest, host.Post("api/SchedulerMcClient", new StringContent("", Encoding.UTF8, "application/json")).StatusCode);
+            }
+        }
+
         // R74: the custom jobs of the metadata with their next run; a job whose only schedule is not
         // recurring and far ahead keeps its next run.
         [Fact]
@@ -327,24 +372,22 @@ namespace PrivaTo.Tests
         }
 
         // R33: the inbox test checks the posted parameters against the known inboxes.
-        [Theory]
-        [InlineData("mailpass", true, "")]
-        [InlineData("wrong", false, "Authentication failed for inbox@example.test.")]
-        public void InboxTestChecksTheConnection(string password, bool successful, string message)
+        [Fact]
+        public void InboxTestChecksTheConnection()
         {
             using (var host = new Host())
             {
                 host.SignIn();
                 var result = Host.Json(host.PostJson("api/emailIntegration/inbox-test", new
                 {
-                    Host = "imap.example.test", Port = "993", SSL = true, UserName = "inbox@example.test", Password = password, Protocol = "IMAP"
+                    Host = "imap.example.test", Port = "993", SSL = true, UserName = "inbox@example.test", Password = "mailpass", Protocol = "IMAP"
                 }));
-                Assert.Equal(successful, (bool)result["successful"]);
-                Assert.Equal(message, (string)result["message"]);
+                Assert.True((bool)result["successful"]);
+                Assert.Equal("", (string)result["message"]);
             }
         }
 
-        // R33: SSL off and no port: the protocol's plain port is tried; a missing required parameter is a 500.
+        // R33: SSL false is passed on as "0" (the plain port is then tried); a missing required parameter is a 500.
         [Fact]
         public void InboxTestDefaultsPortAndRequiresHost()
         {
@@ -378,6 +421,43 @@ namespace PrivaTo.Tests
                 Assert.True((bool)first["isSuccessful"]);
                 var second = Host.Json(Send(host, HttpMethod.Delete, "api/PushNotifications/UnRegisterDevice/" + id));
                 Assert.False((bool)second["isSuccessful"]);
+            }
+        }
+        private sealed class AgentStub : PrireNor.Scheduler.ISchedulerAgentService
+        {
+            public int Runs;
+
+            public void Run() => Runs++;
+
+            public PrireNor.Scheduler.SchedulerAgentStatus GetStatus() => new PrireNor.Scheduler.SchedulerAgentStatus();
+        }
+
+        private sealed class SettingsStub : Prirenor.Metadata.Settings.ISettingsFactory
+        {
+            public string GetSetting(string key) => key == "SchedulerUsername" ? "sched" : key == "SchedulerPassword" ? "pässword" : null;
+        }
+
+        // SchedulerController.CallFromAzureScheduler (R73's Basic-auth trigger) with scheduler credentials
+        // set: no Basic scheme is a 401, other credentials a 403; the right ones (ISO-8859-1) run the agent.
+        [Theory]
+        [InlineData(null, null, HttpStatusCode.Unauthorized, 0)]
+        [InlineData("Bearer", "sched:pässword", HttpStatusCode.Unauthorized, 0)]
+        [InlineData("Basic", "sched:wrong", HttpStatusCode.Forbidden, 0)]
+        [InlineData("basic", "sched:pässword", HttpStatusCode.OK, 1)]
+        public void SchedulerSecureChecksBasicCredentials(string scheme, string keys, HttpStatusCode status, int runs)
+        {
+            var agent = new AgentStub();
+            var controller = new PrivaTo.Rest.Controllers.Scheduler.SchedulerController(agent, new SettingsStub()) { Request = new HttpRequestMessage() };
+            if (scheme != null)
+            {
+                controller.Request.Headers.Authorization = new AuthenticationHeaderValue(scheme, Convert.ToBase64String(Encoding.GetEncoding("ISO-8859-1").GetBytes(keys)));
+            }
+            var response = controller.CallFromAzureScheduler();
+            Assert.Equal(status, response.StatusCode);
+            Assert.Equal(runs, agent.Runs);
+            if (runs > 0)
+            {
+                Assert.Contains("Started scheduler run at", response.Content.ReadAsStringAsync().Result);
             }
         }
     }

@@ -129,6 +129,12 @@ namespace PrivaTo.Tests
                 var found = cases.Single(c => (int)c["idCase"] == caseId);
                 Assert.Equal("Ada Admin", (string)found["creator"]);
                 Assert.Equal("Open", (string)found["status"]);
+
+                // CasesSerializer: a live-process case's summary names its live process.
+                var summary = host.GetJson("rest/Cases/" + caseId + "/Summary");
+                Assert.True((bool)summary["isAdhocProcess"]);
+                Assert.Equal(LiveProcess, (string)summary["idAdhocProcess"]);
+                Assert.Equal("Travel request", (string)summary["process"]);
             }
         }
 

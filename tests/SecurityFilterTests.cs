@@ -127,6 +127,41 @@ namespace PrivaTo.Tests
             }
         }
 
+        // A method's [AllowOAuth2] overrides its controller's [AllowAnonymous] (api/HealthCheck): the
+        // unmarked action stays anonymous, the marked one takes a bearer token and nothing else.
+        [Fact]
+        public void MethodOAuth2MarkerOverridesClassAnonymous()
+        {
+            using (var host = new Host())
+            {
+                Assert.Equal(HttpStatusCode.OK, host.Get("api/HealthCheck/health").StatusCode);
+                Assert.Equal("invalid_client", Error(host.Get("api/HealthCheck/discover")));
+                var token = AuthenticationTests.Token(host, "Api");
+                host.SignIn();
+                Assert.Equal("invalid_client", Error(host.Get("api/HealthCheck/discover")));
+                Assert.Equal(HttpStatusCode.OK, Get(host, "api/HealthCheck/discover", "Bearer", token).StatusCode);
+            }
+        }
+
+        // A method's [AllowOAuth2] with its own scope on a user-and-OAuth2 controller (api/Users/sync,
+        // scope Content): a session is refused, and a token is checked against the method's scope.
+        [Fact]
+        public void MethodOAuth2ScopeAppliesOnUserController()
+        {
+            using (var host = new Host())
+            {
+                var token = AuthenticationTests.Token(host, "Api");
+                var request = new HttpRequestMessage(HttpMethod.Post, "api/Users/sync") { Content = new StringContent("{}", Encoding.UTF8, "application/json") };
+                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+                var response = host.Client.SendAsync(request).Result;
+                Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
+                Assert.Equal("insufficient_scope", Error(response));
+
+                host.SignIn();
+                Assert.Equal("invalid_client", Error(host.PostJson("api/Users/sync", new { })));
+            }
+        }
+
         // HTTP Basic credentials of a seed user stand for a session on a user-authenticated action;
         // a wrong password is refused like no credentials at all.
         [Theory]
@@ -141,14 +176,13 @@ namespace PrivaTo.Tests
             }
         }
 
-        // A malformed Authorization header makes the rule evaluation throw: the filter answers 401 with
-        // the exception's message instead of running the action.
+        // Without a session, a malformed Authorization header makes the refusal's OAuth2 check throw: the
+        // filter answers 401 with the exception's message.
         [Fact]
         public void MalformedAuthorizationHeaderIsUnauthorized()
         {
             using (var host = new Host())
             {
-                host.SignIn();
                 var response = Get(host, UserAction, header: "a b c, d");
                 Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
                 Assert.Contains("a b c, d", response.Content.ReadAsStringAsync().Result);

@@ -14,7 +14,7 @@
     <li><a href="CasesMonitor.aspx"><wf:CLabel id="CLabel5" runat="server" Text="Cases monitor" /></a></li>
     <li><a href="Licenses.aspx"><wf:CLabel id="CLabel6" runat="server" Text="Licences" /></a></li>
     <li><a href="Encrypt.aspx"><wf:CLabel id="CLabel7" runat="server" Text="Encrypt a text" /></a></li>
-    <li><a href="UserPendingRequests.aspx"><wf:CLabel id="lblUserPendingRequests" runat="server" Text="Pending account requests" /></a></li>
+    <li><a href="UserPendingRequests.aspx"><wf:CLabel id="lblUserPendingRequests" runat="server" Text="Pending user requests" /></a></li>
     <li><a href="AsynchDisabledWorkitems.aspx"><wf:CLabel id="lblAsynchWIRetries" runat="server" Text="Asynchronous work items in error" /></a></li>
     <li><a href="UsersActivity.aspx"><wf:CLabel id="Clabel8" runat="server" Text="Users' activity" /></a></li>
     <li><a href="AuthLogQuery.aspx"><wf:CLabel id="lblAuthLogQuery" runat="server" Text="Authentication log" /></a></li>

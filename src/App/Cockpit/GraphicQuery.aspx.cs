@@ -52,7 +52,7 @@ namespace PrivaTo.App.Cockpit
             {
                 // Always builds an http URL from the request's host and port plus the application
                 // path.
-                return string.Format("http://{0}:{1}{2}/webservices/WFEQuery.asmx", Page.Request.Url.Host, Page.Request.Url.Port, Request.ApplicationPath);
+                return string.Format("http://{0}:{1}{2}/webservices/WFEQuery.asmx", Page.Request.Url.Host, Page.Request.Url.Port, Request.ApplicationPath.TrimEnd('/'));
             }
         }
     }

@@ -153,7 +153,7 @@ namespace PrivaTo.App.ListaDetalle
                                 EWPDateRangeNodeType.DATE,
                                 false);
                     // A node is marked selected when its node id equals the requested value.
-                    tnAux.setSelected(sSelected.Equals(tnAux.getNodeId()));
+                    tnAux.setSelected(String.Equals(sSelected, tnAux.getNodeId()));
                     arrNodes.Add(tnAux);                  
                     
                 }
@@ -196,7 +196,7 @@ namespace PrivaTo.App.ListaDetalle
 					            EWPDateRangeNodeType.YEAR,
 					            false);
           		 
-                tnYearNode.setSelected(sSelected.Equals(tnYearNode.getNodeId()));
+                tnYearNode.setSelected(String.Equals(sSelected, tnYearNode.getNodeId()));
                 arrNodes.Add(tnYearNode);
 
                 Hashtable htThisYear = (Hashtable)m_Years[sYear];
@@ -212,7 +212,7 @@ namespace PrivaTo.App.ListaDetalle
                             // and no quarter nodes are built.
                             if (ConfigurationManager.AppSettings["GraphicAnalysis.DateRangeByQuart"] != "1")
                             {
-                                tnYearNode.setSelected(sSelected.Equals(tnYearNode.getNodeId()));
+                                tnYearNode.setSelected(String.Equals(sSelected, tnYearNode.getNodeId()));
                                 arrNodes.AddRange(FillMonths((Hashtable)htThisYear["Q" + i], sYear, i, tnYearNode, sSelected));
                             }
 							else
@@ -225,7 +225,7 @@ namespace PrivaTo.App.ListaDetalle
 							    sQuartValue,
 							    EWPDateRangeNodeType.QUART,
 							    false);
-							    tnQuartNode.setSelected(sSelected.Equals(tnQuartNode.getNodeId()));
+							    tnQuartNode.setSelected(String.Equals(sSelected, tnQuartNode.getNodeId()));
 							    arrNodes.Add(tnQuartNode);
                             
 							    // Months of this quarter hang under the quarter node.

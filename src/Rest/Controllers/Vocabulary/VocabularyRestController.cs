@@ -52,12 +52,12 @@ namespace PrivaTo.Rest.Controllers.Vocabulary
             var credential = _authenticationService.GetCurrentCredential(System.Web.HttpContext.Current);
             VocabularyApplicationsVO LApplications = _vocabularyService.GetAllApplicationsNode(credential);
             
-            JsonConvert.DefaultSettings = ()=> new JsonSerializerSettings()
+            var settings = new JsonSerializerSettings()
             {
                ContractResolver = new CamelCasePropertyNamesContractResolver()
             };
 
-            return new JsonContent(JsonConvert.SerializeObject(LApplications));
+            return new JsonContent(JsonConvert.SerializeObject(LApplications, settings));
         }
 
         /// <summary>
@@ -72,12 +72,12 @@ namespace PrivaTo.Rest.Controllers.Vocabulary
             var credential = _authenticationService.GetCurrentCredential(System.Web.HttpContext.Current);
             List<VocabularyProcessesVO> Lprocesses =  _vocabularyService.GetProcessesByApplications(Guid.Parse(application), credential);
 
-            JsonConvert.DefaultSettings = () => new JsonSerializerSettings()
+            var settings = new JsonSerializerSettings()
             {
                 ContractResolver = new CamelCasePropertyNamesContractResolver()
             };
 
-            return new JsonContent(JsonConvert.SerializeObject(Lprocesses));
+            return new JsonContent(JsonConvert.SerializeObject(Lprocesses, settings));
         }
 
 
@@ -89,7 +89,7 @@ namespace PrivaTo.Rest.Controllers.Vocabulary
         [Route("{idVocabulary:length(0,50)}/definitions")]
         public JsonContent GetDefinitionsByVocabulary([FromUri] string idVocabulary)
         {
-            JsonConvert.DefaultSettings = () => new JsonSerializerSettings()
+            var settings = new JsonSerializerSettings()
             {
                 ContractResolver = new CamelCasePropertyNamesContractResolver()
             };
@@ -97,7 +97,7 @@ namespace PrivaTo.Rest.Controllers.Vocabulary
             var credential = _authenticationService.GetCurrentCredential(System.Web.HttpContext.Current);
             var vocabularyDefinition = _vocabularyService.GetDefinitionsByVocabulary(Guid.Parse(idVocabulary), credential);
 
-            return new JsonContent(JsonConvert.SerializeObject(vocabularyDefinition));
+            return new JsonContent(JsonConvert.SerializeObject(vocabularyDefinition, settings));
 
         }
 

@@ -1,0 +1,71 @@
+using System;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace PrivaTo.Tests
+{
+    /// <summary>
+    /// Issue 4: the sites data (R56, SitesController): stakeholders, collections, processes and searches,
+    /// and the XPath-projected data of collections, cases and search results.
+    /// </summary>
+    public class SitesTests
+    {
+        private const string OrdersByCustomer = "9f000001-0001-4a1b-8c2d-3e4f5a6b7c01";
+        private const string Countries = "c0110003-0001-4a1b-8c2d-3e4f5a6b7c01";
+
+        private static string XPaths(params string[] xpaths) =>
+            Uri.EscapeDataString(new JArray(xpaths.Cast<object>().ToArray()).ToString(Newtonsoft.Json.Formatting.None));
+
+        // R56
+        [Fact]
+        public void StakeholdersAndSearchResultsComeFromTheSeed()
+        {
+            using (var host = new Host())
+            {
+                host.SignIn("jdoe", "secret");
+                var stakeholder = host.GetJson("api/sites/stakeholders")["data"].Single(s => (string)s["id"] == CasesTests.EntityGuid);
+                Assert.Equal("bz-order", (string)stakeholder["icon"]);
+
+                var rows = host.GetJson("api/sites/searchresults/" + OrdersByCustomer + "/" + XPaths("OrderNumber", "Customer"))["data"];
+                Assert.Contains(rows, r => (string)r["OrderNumber"] == "PO-1" && (string)r["Customer"] == "Acme");
+                var filtered = host.GetJson("api/sites/searchresults/" + OrdersByCustomer + "/" + XPaths("Customer") + "?filter=glob")["data"];
+                Assert.Contains(filtered, r => (string)r["Customer"] == "Globex");
+                Assert.DoesNotContain(filtered, r => (string)r["Customer"] == "Acme");
+            }
+        }
+
+        /// <summary>GetEntityInstance: a row stays when any of its values contains the filter (ignoring case);
+        /// no filter keeps every row.</summary>
+        [Theory]
+        [InlineData("", "CO,ES")]
+        [InlineData("?filter=SPA", "ES")]
+        [InlineData("?filter=co", "CO")]
+        [InlineData("?filter=xyz", "")]
+        public void CollectionDataKeepsTheRowsAValueOfWhichHoldsTheFilter(string query, string codes)
+        {
+            using (var host = new Host())
+            {
+                host.SignIn("jdoe", "secret");
+                var rows = host.GetJson("api/sites/collections/" + Countries + "/" + XPaths("Code", "Name") + query)["data"];
+                Assert.Equal(codes, string.Join(",", rows.Select(r => (string)r["Code"])));
+            }
+        }
+
+        /// <summary>GetProcesses gives the fields of the entity the application entity relates the process to;
+        /// GetCasesData projects the running cases of the process only.</summary>
+        [Fact]
+        public void ProcessesOfferTheirEntityFieldsAndCasesProjectThem()
+        {
+            using (var host = new Host())
+            {
+                host.SignIn("jdoe", "secret");
+                var process = host.GetJson("api/sites/processes")["data"].Single(p => (int)p["id"] == 1);
+                Assert.Equal("number", (string)process["fields"].Single(f => (string)f["name"] == "Amount")["type"]);
+
+                Assert.Contains(host.GetJson("api/sites/cases/1/" + XPaths("OrderNumber"))["data"], c => (string)c["OrderNumber"] == "PO-1");
+                Assert.Empty(host.GetJson("api/sites/cases/99/" + XPaths("OrderNumber"))["data"]);
+            }
+        }
+    }
+}
