@@ -62,6 +62,8 @@ http {
   uwsgi_temp_path $RUN/nginx-uwsgi;
   scgi_temp_path $RUN/nginx-scgi;
   client_max_body_size 50m;
+  # A request without a body gets CONTENT_LENGTH 0, as IIS gives it.
+  map \$content_length \$privato_content_length { "" 0; default \$content_length; }
   server {
     listen 127.0.0.1:$PORT;
     location / {
@@ -69,6 +71,7 @@ http {
       fastcgi_pass 127.0.0.1:$FCGIPORT;
       include /etc/nginx/fastcgi_params;
       fastcgi_param PATH_INFO "";
+      fastcgi_param CONTENT_LENGTH \$privato_content_length;
       fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
       fastcgi_read_timeout 300;
     }

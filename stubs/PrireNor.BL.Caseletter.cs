@@ -40,14 +40,7 @@ namespace PrireNor.BL.Caseletter
         {
             var record = Stubs.ProcessEngine.FindCase(idCase) ?? throw new KeyNotFoundException("The case " + idCase + " does not exist.");
             var process = Stubs.ProcessEngine.FindProcess(record.ProcessId);
-            var values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
-            {
-                ["caseId"] = record.Id.ToString(CultureInfo.InvariantCulture),
-                ["process"] = process?.DisplayName,
-                ["created"] = record.Created.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture),
-                ["creator"] = Stubs.Users.FindById(record.CreatorId)?.FullName,
-                ["status"] = record.Status
-            };
+            var values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             var row = process == null ? null : Stubs.EntityData.Rows(process.EntityGuid.ToString())?
                 .FirstOrDefault(r => (int?)r["surrogateKey"] == record.SurrogateKey);
             foreach (var property in row?.Properties() ?? Enumerable.Empty<JProperty>())
@@ -58,6 +51,12 @@ namespace PrireNor.BL.Caseletter
             {
                 values[pair.Key] = Convert.ToString(pair.Value, CultureInfo.InvariantCulture);
             }
+            // The case's own fields last: an entity attribute of the same name (Status) does not replace them.
+            values["caseId"] = record.Id.ToString(CultureInfo.InvariantCulture);
+            values["process"] = process?.DisplayName;
+            values["created"] = record.Created.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture);
+            values["creator"] = Stubs.Users.FindById(record.CreatorId)?.FullName;
+            values["status"] = record.Status;
             var text = Template ?? "";
             foreach (var pair in values)
             {

@@ -64,7 +64,8 @@ namespace PrireNor.BL.EntityTemplates
                     ElementType = attribute.RelatedEntity != null ? EElementType.Relation
                         : attribute.Type == EDataType.Image ? EElementType.Image
                         : attribute.Type == EDataType.File || attribute.Type == EDataType.Files ? EElementType.File
-                        : EElementType.Text
+                        : attribute.AttributeType.IsDateTime ? EElementType.Text
+                        : EElementType.Attribute
                 });
             }
 

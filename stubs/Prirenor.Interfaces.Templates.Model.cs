@@ -24,12 +24,16 @@ namespace Prirenor.Interfaces.Templates.Model
     /// <summary>What an xpath of a template shows.</summary>
     public enum EElementType
     {
+        /// <summary>A plain value of an attribute.</summary>
+        Attribute,
+        /// <summary>A date (shown as a date).</summary>
         Text,
         Combo,
         Link,
         Image,
         File,
-        Relation,
+        /// <summary>A relation to another entity (an attribute or a fact): shown as a link.</summary>
+        Relation = Link,
         FactRelation
     }
 

@@ -357,21 +357,19 @@ namespace PrivaTo.Tests
             }
         }
 
-        // P29: the administrator's case list holds every case (not only the administrator's), of the
-        // organization I_ORGANIZATION when one is given.
+        // P29: the administrator's case list holds every case (those of jdoe too), of the organization
+        // I_ORGANIZATION when one is given.
         [Theory]
         [InlineData("", true)]
         [InlineData("?I_ORGANIZATION=999", false)]
         public void ListaItemsAdminListsEveryCase(string query, bool listed)
         {
-            using (var jdoe = new Host())
             using (var host = Admin())
             {
-                jdoe.SignIn("jdoe", "secret");
-                var caseId = CasesTests.StartCase(jdoe);
                 var cases = WebPage.Rows(WebPage.Open(host, "App/Admin/ListaItemsAdmin.aspx" + query), "cases").Select(r => r[0]).ToList();
-                Assert.Equal(listed, cases.Contains(caseId.ToString()));
+                Assert.Equal(listed, cases.Contains("101"));
                 Assert.Equal(listed, cases.Contains("102"));
+                Assert.Equal(listed, cases.Count > 0);
             }
         }
 

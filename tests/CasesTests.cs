@@ -55,7 +55,7 @@ namespace PrivaTo.Tests
                 Assert.True((bool)body["executed"]);
                 var row = body["rows"].Single();
                 Assert.Equal(2, (int)row["surrogateKey"]);
-                Assert.Equal("Approved", (string)row["Status"]);
+                Assert.Equal("Approved", (string)row["Approval"]);
             }
         }
 
@@ -171,9 +171,9 @@ namespace PrivaTo.Tests
         /// unwrapped (the case's entity instance becomes that key), several keys stay a list (no
         /// single instance), and a repeated xpath keeps its last entry.</summary>
         [Theory]
-        [InlineData("[{\"Xpath\":\"PurchaseOrder\",\"SurrogateKey\":[2]}]", 2)]
-        [InlineData("[{\"Xpath\":\"PurchaseOrder\",\"SurrogateKey\":[1,2]}]", 0)]
-        [InlineData("[{\"Xpath\":\"PurchaseOrder\",\"SurrogateKey\":[2]},{\"Xpath\":\"PurchaseOrder\",\"SurrogateKey\":[1]}]", 1)]
+        [InlineData("[{\"Xpath\":\"PurchaseOrder\",\"SurrogateKey\":[7]}]", 7)]
+        [InlineData("[{\"Xpath\":\"PurchaseOrder\",\"SurrogateKey\":[7,9]}]", 0)]
+        [InlineData("[{\"Xpath\":\"PurchaseOrder\",\"SurrogateKey\":[9]},{\"Xpath\":\"PurchaseOrder\",\"SurrogateKey\":[7]}]", 7)]
         public void StartMapsTheEntityInstanceFromTheMapping(string entityMapping, int surrogateKey)
         {
             using (var host = new Host())

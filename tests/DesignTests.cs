@@ -92,6 +92,65 @@ namespace PrivaTo.Tests
             }
         }
 
+        // R40: the controls of a saved form shape the process's data, which the designer's other
+        // actions read: the data schema; a combo's predefined values; the navigator's first load,
+        // which leaves grid columns out (isColumn) and hands a combo's values on; the expansion of a
+        // grid, which keeps only the columns under its name ("Items." and not "ItemsOld.").
+        [Fact]
+        public void SavedFormShapesTheDataTheNavigatorShows()
+        {
+            using (var host = new Host())
+            {
+                host.SignIn();
+                var (process, task) = DraftProcess(host);
+                var form = JObject.Parse(@"{'adhocform':{'displayname':'Order','elements':[
+                    {'type':'adhoccombo','xpath':'Urgency','displayName':'Urgency','predefinedValues':['Low','High']},
+                    {'type':'adhocgrid','xpath':'Items','elements':[{'type':'adhoccolumnnumber','xpath':'Amount','displayName':'Amount'}]},
+                    {'type':'adhocgrid','xpath':'ItemsOld','elements':[{'type':'adhoccolumntext','xpath':'Note'}]}]}}");
+                Designer(host, "SaveForm", ("adhocProcessId", process), ("isAdhocSummaryForm", "false"), ("adhocTaskId", task),
+                    ("json", WebUtility.HtmlEncode(form.ToString(Formatting.None))));
+
+                var schema = JObject.Parse(Param(Designer(host, "GetAdhocDataSchema", ("adhocProcessId", process)), "dataSchema"));
+                Assert.Superset(new[] { "Destination", "Urgency", "Items", "Items.Amount", "ItemsOld", "ItemsOld.Note" }.ToHashSet(),
+                    schema["properties"].Select(p => (string)p["name"]).ToHashSet());
+                var values = Param(Designer(host, "GetPredefinedValues", ("adhocProcessId", process), ("property", "Urgency")), "predefinedValues");
+                Assert.Equal(new[] { "Low", "High" }, JArray.Parse(values).Select(v => (string)v));
+                Assert.Empty(Designer(host, "GetPredefinedValues", ("adhocProcessId", process), ("property", "Destination"))["result"]["parameters"]);
+
+                var attributes = JObject.Parse(Param(Designer(host, "XpathNavigatorFirstLoad", ("adhocProcessId", process)), "root"))["nodes"][0]["nodes"];
+                var xpaths = attributes.Select(n => (string)n["xpath"]).ToList();
+                Assert.Contains("Items", xpaths);
+                Assert.DoesNotContain("Items.Amount", xpaths);
+                Assert.Equal("ui-prirenor-type-collection", (string)attributes.Single(n => (string)n["xpath"] == "Items")["style"]);
+                var urgency = attributes.Single(n => (string)n["xpath"] == "Urgency");
+                Assert.Equal("ui-prirenor-type-entity-parametric", (string)urgency["style"]);
+                Assert.Equal(new[] { "Low", "High" }, JArray.Parse((string)urgency["predefinedValues"]).Select(v => (string)v));
+
+                var grid = Designer(host, "XpathNavigatorExpandLoad", ("guid", process), ("entityContext", "adhocgrid"), ("xpathAdhoc", "Items"));
+                var column = JObject.Parse(Param(grid, "children"))["nodes"].Single();
+                Assert.Equal("Amount", (string)column["xpath"]);
+                Assert.Equal("ui-prirenor-type-attribute-number", (string)column["style"]);
+            }
+        }
+
+        // R40, the ad hoc entities the designer offers: as data sources, and an entity's attributes
+        // (none for an entity that does not exist).
+        [Theory]
+        [InlineData(Priority, "Code,Name")]
+        [InlineData("0f0f0f0f-0000-4000-8000-00000000abcd", null)]
+        public void AdhocEntityAttributesAndDataSources(string entity, string names)
+        {
+            using (var host = new Host())
+            {
+                host.SignIn();
+                var sources = JArray.Parse(Param(Designer(host, "GetAdhocDataSources", ("adhocProcessId", TravelRequest)), "dataSources"));
+                Assert.Contains(sources, s => (string)s["Id"] == Priority);
+                var response = Designer(host, "GetAdhocEntityAttribs", ("guid", entity));
+                if (names == null) Assert.Empty(response["result"]["parameters"]);
+                else Assert.Equal(names, string.Join(",", JArray.Parse(Param(response, "attributes")).Select(a => (string)a["Name"])));
+            }
+        }
+
         // R40, LoadForm with no saved form: an empty form named after the process (summary form),
         // after the task (load by parent), or unnamed (a form id that does not exist).
         [Theory]

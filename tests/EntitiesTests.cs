@@ -71,11 +71,14 @@ namespace PrivaTo.Tests
             using (var host = new Host())
             {
                 host.SignIn();
-                var caseId = CasesTests.StartCase(host, ("entityMapping", "[{\"Xpath\":\"PurchaseOrder\",\"SurrogateKey\":[2]}]"));
-                var response = host.PostJson("api/Entities/Cases", new { ids = new[] { new { GuidEntity = Entity, SurrogateKey = 2 } } });
+                // An instance key of its own, so that the cases of the seed orders stay as they are.
+                var key = new Random().Next(1000, 1000000);
+                var caseId = CasesTests.StartCase(host, ("entityMapping", "[{\"Xpath\":\"PurchaseOrder\",\"SurrogateKey\":[" + key + "]}]"));
+                var response = host.PostJson("api/Entities/Cases", new { ids = new[] { new { GuidEntity = Entity, SurrogateKey = key } } });
                 Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-                var found = Host.Json(response).Single(c => (int)c["idCase"] == caseId);
-                Assert.Equal(2, (int)found["surrogateKey"]);
+                var found = Host.Json(response).Single();
+                Assert.Equal(caseId, (int)found["idCase"]);
+                Assert.Equal(key, (int)found["surrogateKey"]);
             }
         }
 
@@ -397,7 +400,7 @@ namespace PrivaTo.Tests
                 Assert.True((bool)Host.Json(many));
 
                 var approved = Host.Json(host.PostForm("rest/Queries/Search", ("queryFormGuid", QueryForm), ("entityGuid", Entity), ("parameters", "[]")))["rows"];
-                Assert.All(approved.Where(r => (int)r["surrogateKey"] <= 2), r => Assert.Equal("Approved", (string)r["status"]));
+                Assert.All(approved.Where(r => (int)r["surrogateKey"] <= 2), r => Assert.Equal("Approved", (string)r["approval"]));
 
                 var unknown = host.PostForm("api/Rules/" + Guid.NewGuid() + "/Execute", ("entityId", Entity), ("surrogateKey", "1"));
                 Assert.False(unknown.IsSuccessStatusCode);

@@ -12,9 +12,9 @@ namespace PrivaTo.Tests
     /// <summary>What the list and portal pages' tests read (beside WebPage): field tables, case columns, the seed users.</summary>
     internal static class PageHtml
     {
-        /// <summary>A two-column (field, value) table as a dictionary.</summary>
+        /// <summary>A two-column (field, value) table as a dictionary (the first of a repeated field).</summary>
         public static Dictionary<string, string> Fields(string html, string tableId) =>
-            WebPage.Rows(html, tableId).ToDictionary(r => r[0], r => r[1]);
+            WebPage.Rows(html, tableId).GroupBy(r => r[0]).ToDictionary(g => g.Key, g => g.First()[1]);
 
         /// <summary>A column of the table (the case numbers of a case list).</summary>
         public static string[] Column(string html, string tableId, int index = 0) =>

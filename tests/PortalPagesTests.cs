@@ -117,11 +117,11 @@ namespace PrivaTo.Tests
         {
             using (var host = PageHtml.Admin())
             {
-                var id = NewFolder(host, WebPage.Unique("Business"), "Status = Open");
+                var id = NewFolder(host, WebPage.Unique("Business"), "IDWFCLASS = 1");
                 var path = "App/WorkPortal/ConfigureFolderBusinessFilter.aspx?iQueryFormId=" + id;
                 Assert.Contains("<option value=\"Customer\">Customer</option>", WebPage.Open(host, path));
                 var html = Host.Text(host.PostBack(path, new[] { ("Attributes", "Customer"), ("value0", "Acme"), ("save", "Save") }));
-                Assert.Equal("Status = Open AND Customer = Acme", PageHtml.Fields(html, "folder")["Filter"]);
+                Assert.Equal("IDWFCLASS = 1 AND Customer = Acme", PageHtml.Fields(html, "folder")["Filter"]);
                 PageHtml.Lists(PageHtml.Column(WebPage.Open(host, "App/ListaDetalle/WPFolderDetail.aspx?h_WPFolder=" + id), "folderCases"), "101", "102");
             }
         }

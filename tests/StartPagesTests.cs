@@ -189,7 +189,11 @@ namespace PrivaTo.Tests
                 var load = page.GetMethod("Page_Load", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
                 try
                 {
-                    load.Invoke(Activator.CreateInstance(page), new object[] { null, EventArgs.Empty });
+                    // Outside a web host a page can't be constructed: an uninitialized one gets the context.
+                    var instance = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(page);
+                    typeof(System.Web.UI.Page).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                        .Single(f => f.FieldType == typeof(System.Web.HttpContext)).SetValue(instance, context);
+                    load.Invoke(instance, new object[] { null, EventArgs.Empty });
                 }
                 catch (System.Reflection.TargetInvocationException e) when (e.InnerException is System.Threading.ThreadAbortException)
                 {
