@@ -37,31 +37,31 @@ namespace PrireNor.BL.EntityTemplates
 
     public partial class Templates
     {
-        public ProcessEntityTemplateXPath GetProcessEntityOdataTemplateXPaths(Guid entityGuid) => Build(entityGuid, true);
+        /// <summary>The entity's attributes and facts; relations (related attributes and facts) as links.</summary>
+        public ProcessEntityTemplateXPath GetProcessEntityOdataTemplateXPaths(Guid entityGuid) => Build(entityGuid, true, true);
 
-        public ProcessEntityTemplateXPath GetProcessEntityOnlyOdataTemplateXPaths(Guid entityGuid) => Build(entityGuid, true);
+        /// <summary>The entity's own attributes (no facts); related attributes as links.</summary>
+        public ProcessEntityTemplateXPath GetProcessEntityOnlyOdataTemplateXPaths(Guid entityGuid) => Build(entityGuid, false, true);
 
-        public ProcessEntityTemplateXPath GetProcessEntityOnlyOdataTemplateXPaths(Guid entityGuid, bool includeRelations) => Build(entityGuid, includeRelations);
+        public ProcessEntityTemplateXPath GetProcessEntityOnlyOdataTemplateXPaths(Guid entityGuid, bool relationsAsLinks) => Build(entityGuid, false, relationsAsLinks);
 
-        public ProcessEntityTemplateXPath GetProcessEntityOdataTemplateXPaths(Guid entityGuid, bool includeRelations) => Build(entityGuid, includeRelations);
+        /// <summary>The entity's attributes and facts; with relationsAsLinks false, relations are fact relations (the form the
+        /// navigation resolver reads).</summary>
+        public ProcessEntityTemplateXPath GetProcessEntityOdataTemplateXPaths(Guid entityGuid, bool relationsAsLinks) => Build(entityGuid, true, relationsAsLinks);
 
-        private static ProcessEntityTemplateXPath Build(Guid entityGuid, bool includeRelations)
+        private static ProcessEntityTemplateXPath Build(Guid entityGuid, bool includeFacts, bool relationsAsLinks)
         {
             var entity = CEntityManager.GetEntity(entityGuid);
+            var relation = relationsAsLinks ? EElementType.Relation : EElementType.FactRelation;
             var template = new ProcessEntityTemplateXPath { EntityGuid = entityGuid, IsDefaultTemplate = true };
             foreach (var attribute in entity.Attributes)
             {
-                if (attribute.RelatedEntity != null && !includeRelations)
-                {
-                    continue;
-                }
-
                 template.TemplateXPaths.Add(new TemplateXPath
                 {
                     XPath = attribute.Name,
                     Name = attribute.DisplayName,
                     AttribType = attribute.Type,
-                    ElementType = attribute.RelatedEntity != null ? EElementType.Relation
+                    ElementType = attribute.RelatedEntity != null ? relation
                         : attribute.Type == EDataType.Image ? EElementType.Image
                         : attribute.Type == EDataType.File || attribute.Type == EDataType.Files ? EElementType.File
                         : attribute.AttributeType.IsDateTime ? EElementType.Text
@@ -69,12 +69,12 @@ namespace PrireNor.BL.EntityTemplates
                 });
             }
 
-            if (includeRelations)
+            if (includeFacts)
             {
-                // The facts (collections) of the entity are relations too: they lead to the rows of their right entity.
+                // The facts (collections) of the entity lead to the rows of their right entity.
                 foreach (var fact in entity.Facts)
                 {
-                    template.TemplateXPaths.Add(new TemplateXPath { XPath = fact.Name, Name = fact.DisplayName, ElementType = EElementType.Relation, AttribType = EDataType.Unknown });
+                    template.TemplateXPaths.Add(new TemplateXPath { XPath = fact.Name, Name = fact.DisplayName, ElementType = relation, AttribType = EDataType.Unknown });
                 }
             }
 

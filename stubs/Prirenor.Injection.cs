@@ -284,40 +284,43 @@ namespace Prirenor.Injection
 
 namespace Prirenor.Injection.Factories
 {
-    public class TypeBinding
-    {
-        public TypeBinding(Type type)
-        {
-            Type = type;
-        }
-
-        public Type Type { get; }
-    }
-
-    public class TypeBinding<TBase>
-    {
-        public TypeBinding(Type type)
-        {
-            Type = type;
-        }
-
-        public Type Type { get; }
-
-        public static implicit operator TypeBinding<TBase>(TypeBinding binding)
-        {
-            if (!typeof(TBase).IsAssignableFrom(binding.Type))
-            {
-                throw new InvalidCastException(binding.Type.FullName + " is no " + typeof(TBase).FullName);
-            }
-            return new TypeBinding<TBase>(binding.Type);
-        }
-    }
-
+    /// <summary>
+    /// Type bindings of a factory: Bind.To&lt;T&gt;() names the type that a key builds.
+    /// </summary>
     public static class Bind
     {
         public static TypeBinding To<T>()
         {
             return new TypeBinding(typeof(T));
+        }
+
+        public class TypeBinding
+        {
+            public TypeBinding(Type type)
+            {
+                Type = type;
+            }
+
+            public Type Type { get; }
+        }
+
+        public class TypeBinding<TBase>
+        {
+            public TypeBinding(Type type)
+            {
+                Type = type;
+            }
+
+            public Type Type { get; }
+
+            public static implicit operator TypeBinding<TBase>(TypeBinding binding)
+            {
+                if (!typeof(TBase).IsAssignableFrom(binding.Type))
+                {
+                    throw new InvalidCastException(binding.Type.FullName + " is no " + typeof(TBase).FullName);
+                }
+                return new TypeBinding<TBase>(binding.Type);
+            }
         }
     }
 
@@ -344,7 +347,7 @@ namespace Prirenor.Injection.Factories
             _injector = injector;
         }
 
-        protected abstract Dictionary<TKey, TypeBinding<TBase>> Types { get; }
+        protected abstract Dictionary<TKey, Bind.TypeBinding<TBase>> Types { get; }
 
         public TBase GetInstance(TKey key)
         {
@@ -358,7 +361,7 @@ namespace Prirenor.Injection.Factories
 
         public bool TryGetInstance(TKey key, out TBase instance)
         {
-            TypeBinding<TBase> binding;
+            Bind.TypeBinding<TBase> binding;
             if (key == null || !Types.TryGetValue(key, out binding))
             {
                 instance = default(TBase);
