@@ -79,7 +79,39 @@ namespace PrireNor.Defs.QueryEngine
     /// <summary>The xpaths of the query engine's internal parameters.</summary>
     public static partial class QueryEngineInternalXPathManager
     {
-        /// <summary>The xpath of the parameter: its name with "_" read as the path separator.</summary>
-        public static string AsXPath(EQueryEngineInternalParam parameter) => parameter.ToString();
+        /// <summary>The xpath a parameter filters on: the case id, workitem id, process id, case state, the case's current
+        /// user and its current task's state have one xpath whatever the parameter's name; the others are their own name.</summary>
+        public static string AsXPath(EQueryEngineInternalParam parameter)
+        {
+            switch (parameter)
+            {
+                case EQueryEngineInternalParam.CASEID:
+                case EQueryEngineInternalParam.CaseID:
+                case EQueryEngineInternalParam.CaseId:
+                case EQueryEngineInternalParam.idCase:
+                case EQueryEngineInternalParam.Case_IdCase:
+                case EQueryEngineInternalParam.Task_IdCase:
+                case EQueryEngineInternalParam.taskIdCase:
+                    return "Case_Id";
+                case EQueryEngineInternalParam.IDWORKITEM:
+                    return "Workitem_Id";
+                case EQueryEngineInternalParam.IDWFCLASS:
+                case EQueryEngineInternalParam.IdWfClass:
+                case EQueryEngineInternalParam.WFCLASSID:
+                case EQueryEngineInternalParam.WorkflowId:
+                case EQueryEngineInternalParam.Task_IdWFClass:
+                    return "WFClass_Id";
+                case EQueryEngineInternalParam.CASE_STATE:
+                case EQueryEngineInternalParam.Case_State:
+                case EQueryEngineInternalParam.CaseState:
+                    return "Case_State";
+                case EQueryEngineInternalParam.Case_WorkedBy_Id:
+                    return "Case_CurrentUser_Id";
+                case EQueryEngineInternalParam.Case_CurrentTask_State:
+                    return "Case_CurrentTask_State";
+                default:
+                    return parameter.ToString();
+            }
+        }
     }
 }

@@ -187,7 +187,9 @@ namespace PrireNor.Web.Interfaces.Entities
             var value = string.IsNullOrEmpty(xpath) ? null : (string)row?[xpath.Split('.').Last()];
             if (string.IsNullOrEmpty(value))
             {
-                return null;
+                // A file attribute keeps its uploads apart from the row (seed key "entityFiles").
+                var data = row == null ? null : PrireNor.PAL.EntityFiles.Resolve(entity, surrogateKey, xpath)?.getData();
+                return data == null ? null : (byte[])(Array)data;
             }
             try
             {

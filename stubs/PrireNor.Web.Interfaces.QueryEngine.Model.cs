@@ -45,19 +45,19 @@ namespace PrireNor.Web.Interfaces.QueryEngine.Model
         public List<SearchParameter> Parameters { get; } = new List<SearchParameter>();
         public List<string> OutputXPaths { get; } = new List<string>();
 
-        public void AddExactSearchParameter(EQueryEngineInternalParam parameter, object value) => AddExactSearchParameter(parameter.ToString(), value);
+        public void AddExactSearchParameter(EQueryEngineInternalParam parameter, object value) => AddExactSearchParameter(QueryEngineInternalXPathManager.AsXPath(parameter), value);
 
         public void AddExactSearchParameter(string parameter, object value) =>
             Parameters.Add(new SearchParameter { Name = parameter, Kind = SearchParameterKind.Exact, Value = value });
 
         public void AddExactOrNullSearchParameter(EQueryEngineInternalParam parameter, object value) =>
-            Parameters.Add(new SearchParameter { Name = parameter.ToString(), Kind = SearchParameterKind.ExactOrNull, Value = value });
+            Parameters.Add(new SearchParameter { Name = QueryEngineInternalXPathManager.AsXPath(parameter), Kind = SearchParameterKind.ExactOrNull, Value = value });
 
         public void AddApproxSearchParameter(EQueryEngineInternalParam parameter, object value, bool contains) =>
-            Parameters.Add(new SearchParameter { Name = parameter.ToString(), Kind = SearchParameterKind.Approx, Value = value, Contains = contains });
+            Parameters.Add(new SearchParameter { Name = QueryEngineInternalXPathManager.AsXPath(parameter), Kind = SearchParameterKind.Approx, Value = value, Contains = contains });
 
         public void AddBetweenParameter(EQueryEngineInternalParam parameter, object from, object to) =>
-            Parameters.Add(new SearchParameter { Name = parameter.ToString(), Kind = SearchParameterKind.Between, Value = from, To = to });
+            Parameters.Add(new SearchParameter { Name = QueryEngineInternalXPathManager.AsXPath(parameter), Kind = SearchParameterKind.Between, Value = from, To = to });
 
         public void AddOutputXPaths(EQueryEngineInternalParam xpath) => OutputXPaths.Add(xpath.ToString());
 
@@ -65,7 +65,8 @@ namespace PrireNor.Web.Interfaces.QueryEngine.Model
 
         /// <summary>The value of the last parameter of that name (null when absent).</summary>
         public SearchParameter Find(EQueryEngineInternalParam parameter) =>
-            Parameters.LastOrDefault(p => string.Equals(p.Name, parameter.ToString(), StringComparison.OrdinalIgnoreCase));
+            Parameters.LastOrDefault(p => string.Equals(p.Name, parameter.ToString(), StringComparison.OrdinalIgnoreCase)
+                                          || string.Equals(p.Name, QueryEngineInternalXPathManager.AsXPath(parameter), StringComparison.OrdinalIgnoreCase));
     }
 
     /// <summary>A query over the cases of the process engine.</summary>
@@ -117,12 +118,12 @@ namespace PrireNor.Web.Interfaces.QueryEngine.Model
             Parameters.Add(new SearchParameter { Name = parameter, Kind = SearchParameterKind.Approx, Value = value, Contains = contains });
 
         /// <summary>The lower end of a range on the parameter (the upper end stays open until AddBetweenParameterTo).</summary>
-        public void AddBetweenParameterFrom(EQueryEngineInternalParam parameter, object from) => AddBetweenParameterFrom(parameter.ToString(), from);
+        public void AddBetweenParameterFrom(EQueryEngineInternalParam parameter, object from) => AddBetweenParameterFrom(QueryEngineInternalXPathManager.AsXPath(parameter), from);
 
         public void AddBetweenParameterFrom(string parameter, object from) => Range(parameter).Value = from;
 
         /// <summary>The upper end of a range on the parameter.</summary>
-        public void AddBetweenParameterTo(EQueryEngineInternalParam parameter, object to) => AddBetweenParameterTo(parameter.ToString(), to);
+        public void AddBetweenParameterTo(EQueryEngineInternalParam parameter, object to) => AddBetweenParameterTo(QueryEngineInternalXPathManager.AsXPath(parameter), to);
 
         public void AddBetweenParameterTo(string parameter, object to) => Range(parameter).To = to;
 

@@ -119,7 +119,10 @@ namespace PrireNor.Web.Interfaces.QueryEngine
                             return record.IsOpen ? "Running" : record.IsAborted ? "Aborted" : "Completed";
                         case "casecreationdate": case "creationdate": return record.Created;
                         case "casesolutiondate": case "solutiondate": return record.Closed;
-                        case "caseworkedbyid": case "user": return record.WorkItems.Select(w => w.AssigneeId).Contains(credential?.UserId ?? -1) ? (object)(credential?.UserId ?? -1) : record.CreatorId;
+                        case "caseworkedbyid": case "casecurrentuserid": case "user":
+                            // The case's users: its creator and the assignees of its workitems.
+                            return new[] { record.CreatorId }.Concat(record.WorkItems.Select(w => w.AssigneeId)).Select(u => u.ToString()).ToList();
+                        case "casecurrenttaskstate": case "taskstate": return current == null ? null : "Pending";
                         case "casecreatoruserusername": return Stubs.Users.FindById(record.CreatorId)?.Login;
                         default: return Unmatched;
                     }
@@ -200,7 +203,13 @@ namespace PrireNor.Web.Interfaces.QueryEngine
                         }
 
                         var wanted = p.Value.ToString().Split(',').Select(v => v.Trim()).ToList();
-                        if (actual == null ? p.Kind != SearchParameterKind.ExactOrNull : !wanted.Any(v => string.Equals(v, Text(actual), StringComparison.OrdinalIgnoreCase)))
+                        if (wanted.Any(v => string.Equals(v, "ALL", StringComparison.OrdinalIgnoreCase)))
+                        {
+                            break;
+                        }
+
+                        var actualValues = actual is IEnumerable<string> many ? many.ToList() : new List<string> { actual == null ? null : Text(actual) };
+                        if (actual == null ? p.Kind != SearchParameterKind.ExactOrNull : !wanted.Any(v => actualValues.Any(a => string.Equals(v, a, StringComparison.OrdinalIgnoreCase))))
                         {
                             return false;
                         }

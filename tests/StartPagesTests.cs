@@ -181,6 +181,12 @@ namespace PrivaTo.Tests
         [InlineData(typeof(PrivaTo.mobility))]
         public void StartPagesSendAnUnsupportedDatabaseToErrorMessage1002(Type page)
         {
+            if (AppDomain.CurrentDomain.GetData(".appVPath") == null)
+            {
+                // Where System.Web finds the application (its configuration) outside a web host.
+                AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
+                AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            }
             var context = new System.Web.HttpContext(new System.Web.HttpRequest("", "http://localhost/" + page.Name + ".aspx", ""), new System.Web.HttpResponse(new System.IO.StringWriter()));
             var previous = System.Web.HttpContext.Current;
             System.Web.HttpContext.Current = context;
@@ -191,8 +197,16 @@ namespace PrivaTo.Tests
                 {
                     // Outside a web host a page can't be constructed: an uninitialized one gets the context.
                     var instance = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(page);
-                    typeof(System.Web.UI.Page).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                        .Single(f => f.FieldType == typeof(System.Web.HttpContext)).SetValue(instance, context);
+                    foreach (var field in typeof(System.Web.UI.Page).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
+                    {
+                        var value = field.FieldType == typeof(System.Web.HttpContext) ? context : field.FieldType == typeof(System.Web.HttpRequest) ? context.Request
+                            : field.FieldType == typeof(System.Web.HttpResponse) ? (object)context.Response
+                            : field.FieldType == typeof(System.Web.HttpApplicationState) ? Activator.CreateInstance(field.FieldType, true) : null;
+                        if (value != null)
+                        {
+                            field.SetValue(instance, value);
+                        }
+                    }
                     load.Invoke(instance, new object[] { null, EventArgs.Empty });
                 }
                 catch (System.Reflection.TargetInvocationException e) when (e.InnerException is System.Threading.ThreadAbortException)
