@@ -106,6 +106,7 @@ namespace PrireNor.Defs.QueryEngine
                 case EQueryEngineInternalParam.CaseState:
                     return "Case_State";
                 case EQueryEngineInternalParam.Case_WorkedBy_Id:
+                case EQueryEngineInternalParam.USER:
                     return "Case_CurrentUser_Id";
                 case EQueryEngineInternalParam.Case_CurrentTask_State:
                     return "Case_CurrentTask_State";

@@ -276,8 +276,17 @@ namespace PrireNor.UI.WFBase
         /// <summary>Puts a location bar (where the user is) at the top of the page's form, else of the page.</summary>
         public void RenderLocation(string location)
         {
+            var bar = "<div class=\"location\">" + HttpUtility.HtmlEncode(location ?? "") + "</div>";
+            var body = _page.Form == null ? _page.Controls.OfType<LiteralControl>().FirstOrDefault(l => l.Text.IndexOf("<body", StringComparison.OrdinalIgnoreCase) >= 0) : null;
+            if (body != null)
+            {
+                // Markup with a body but no form: the bar goes right after <body>.
+                var at = body.Text.IndexOf('>', body.Text.IndexOf("<body", StringComparison.OrdinalIgnoreCase)) + 1;
+                body.Text = body.Text.Substring(0, at) + bar + body.Text.Substring(at);
+                return;
+            }
             var target = (Control)_page.Form ?? _page;
-            target.Controls.AddAt(0, new LiteralControl("<div class=\"location\">" + HttpUtility.HtmlEncode(location ?? "") + "</div>"));
+            target.Controls.AddAt(0, new LiteralControl(bar));
         }
     }
 

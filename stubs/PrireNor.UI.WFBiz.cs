@@ -97,6 +97,16 @@ namespace PrireNor.UI.WFBiz
                 page.Form.Controls.Add(new LiteralControl(html));
                 return;
             }
+            var end = page.Controls.OfType<LiteralControl>().LastOrDefault(l => l.Text.IndexOf("</body>", StringComparison.OrdinalIgnoreCase) >= 0);
+            if (end != null)
+            {
+                // Markup with a body but no form: the HTML goes before its </body>.
+                var at = end.Text.LastIndexOf("</body>", StringComparison.OrdinalIgnoreCase);
+                var index = page.Controls.IndexOf(end);
+                page.Controls.AddAt(index + 1, new LiteralControl(html + end.Text.Substring(at)));
+                end.Text = end.Text.Substring(0, at);
+                return;
+            }
             if (page.Items["PageOutput.Document"] == null)
             {
                 page.Items["PageOutput.Document"] = true;

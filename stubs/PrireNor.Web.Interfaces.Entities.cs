@@ -189,7 +189,7 @@ namespace PrireNor.Web.Interfaces.Entities
             {
                 // A file attribute keeps its uploads apart from the row (seed key "entityFiles").
                 var data = row == null ? null : PrireNor.PAL.EntityFiles.Resolve(entity, surrogateKey, xpath)?.getData();
-                return data == null ? null : (byte[])(Array)data;
+                return data == null ? null : Array.ConvertAll(data, b => unchecked((byte)b));
             }
             try
             {

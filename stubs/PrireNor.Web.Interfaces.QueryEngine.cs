@@ -74,14 +74,26 @@ namespace PrireNor.Web.Interfaces.QueryEngine
 
         private static readonly string[] CaseColumns =
         {
-            "idcase", "radnumber", "idworkflow", "guidwfclass", "processdisplayname", "idcasestate", "casecreationdate", "cassolutiondate",
+            "idcase", "radnumber", "idworkflow", "guidwfclass", "wfclsdisplayname", "idcasestate", "cascreationdate", "cassolutiondate",
             "guidadhocprocess", "idplan", "idworkitem", "idtask", "taskdisplayname", "wiestimatedsolutiondate", "wiexpirydate", "fullname",
             "username", "idtasktype", "locationname", "idworkitemstate", "planname", "currenttask"
         };
 
+        /// <summary>The captions of the case columns (the names of the inbox's internal columns).</summary>
+        private static readonly Dictionary<string, string> CaseColumnCaptions = new Dictionary<string, string>
+        {
+            ["radnumber"] = "CaseNumber",
+            ["idcasestate"] = "State",
+            ["wfclsdisplayname"] = "ProcessName",
+            ["cascreationdate"] = "StartDate",
+            ["wiestimatedsolutiondate"] = "DueDate",
+            ["currenttask"] = "Activity",
+            ["cassolutiondate"] = "SolutionDate"
+        };
+
         private static QueryResultsHandler CaseRows(EQueryClass queryClass, QueryDefinition definition, ICredential credential)
         {
-            var columns = CaseColumns.Select(c => new ResultColumnMetadata { FieldName = c, Xpath = c, DisplayName = c }).ToList();
+            var columns = CaseColumns.Select(c => new ResultColumnMetadata { FieldName = c, Xpath = c, DisplayName = CaseColumnCaptions.TryGetValue(c, out var caption) ? caption : c }).ToList();
             var rows = new List<List<object>>();
             var data = new DataSet();
             var caseTable = data.Tables.Add("CASETABLE");

@@ -345,6 +345,27 @@ namespace PrivaTo.Tests
             }
         }
 
+        // R48: the Excel of one culture's interface texts, uploaded for another culture (it), gives that
+        // culture the same client strings; an upload without a file is refused.
+        [Fact]
+        public void LanguageExcelUploadedForAnotherCultureGivesItsTexts()
+        {
+            using (var host = new Host())
+            {
+                host.SignIn();
+                var excel = host.Get("rest/Multilanguage/LanguageExcel?cultureName=es").Content.ReadAsByteArrayAsync().Result;
+                var upload = new MultipartFormDataContent { { new ByteArrayContent(excel), "file", "interfaceLabels_es.xlsx" } };
+                var result = Host.Json(host.Post("rest/Multilanguage/Resource?cultureName=it", upload));
+                Assert.True((bool)result["success"]);
+                Assert.Equal("it", (string)result["culture"]);
+                Assert.True((int)result["updated"] > 0);
+                var strings = host.GetJson("rest/Multilanguage/Client?cultureName=it");
+                Assert.Equal("Bienvenido", (string)strings["welcome"]);
+                Assert.Equal("Cerrar sesión", (string)strings["logout"]);
+                Assert.Equal(HttpStatusCode.InternalServerError, host.Post("rest/Multilanguage/Resource?cultureName=it", new StringContent("")).StatusCode);
+            }
+        }
+
         // R83: a string encrypted through either route decrypts back to itself; the same string
         // encrypts differently each time; random passwords differ.
         [Fact]

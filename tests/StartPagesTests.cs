@@ -181,45 +181,38 @@ namespace PrivaTo.Tests
         [InlineData(typeof(PrivaTo.mobility))]
         public void StartPagesSendAnUnsupportedDatabaseToErrorMessage1002(Type page)
         {
+            var response = LoadOutsideHost(page);
+            Assert.Equal(302, response.StatusCode);
+            Assert.EndsWith("ErrorMessage.aspx?idError=1002", response.RedirectLocation);
+        }
+
+        /// <summary>
+        /// Runs the page's Page_Load in this process on a request of its own (outside a web host a page
+        /// can't be constructed: an uninitialized one gets the request, response and application state).
+        /// </summary>
+        private static System.Web.HttpResponse LoadOutsideHost(Type page)
+        {
             if (AppDomain.CurrentDomain.GetData(".appVPath") == null)
             {
-                // Where System.Web finds the application (its configuration) outside a web host.
+                // Where System.Web finds the application (its configuration).
                 AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
                 AppDomain.CurrentDomain.SetData(".appVPath", "/");
             }
             var context = new System.Web.HttpContext(new System.Web.HttpRequest("", "http://localhost/" + page.Name + ".aspx", ""), new System.Web.HttpResponse(new System.IO.StringWriter()));
-            var previous = System.Web.HttpContext.Current;
-            System.Web.HttpContext.Current = context;
-            try
+            var instance = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(page);
+            const System.Reflection.BindingFlags members = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+            foreach (var field in typeof(System.Web.UI.Page).GetFields(members))
             {
-                var load = page.GetMethod("Page_Load", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-                try
+                var value = field.FieldType == typeof(System.Web.HttpContext) ? context : field.FieldType == typeof(System.Web.HttpRequest) ? context.Request
+                    : field.FieldType == typeof(System.Web.HttpResponse) ? (object)context.Response
+                    : field.FieldType == typeof(System.Web.HttpApplicationState) ? Activator.CreateInstance(field.FieldType, true) : null;
+                if (value != null)
                 {
-                    // Outside a web host a page can't be constructed: an uninitialized one gets the context.
-                    var instance = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(page);
-                    foreach (var field in typeof(System.Web.UI.Page).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
-                    {
-                        var value = field.FieldType == typeof(System.Web.HttpContext) ? context : field.FieldType == typeof(System.Web.HttpRequest) ? context.Request
-                            : field.FieldType == typeof(System.Web.HttpResponse) ? (object)context.Response
-                            : field.FieldType == typeof(System.Web.HttpApplicationState) ? Activator.CreateInstance(field.FieldType, true) : null;
-                        if (value != null)
-                        {
-                            field.SetValue(instance, value);
-                        }
-                    }
-                    load.Invoke(instance, new object[] { null, EventArgs.Empty });
+                    field.SetValue(instance, value);
                 }
-                catch (System.Reflection.TargetInvocationException e) when (e.InnerException is System.Threading.ThreadAbortException)
-                {
-                    System.Threading.Thread.ResetAbort();
-                }
-                Assert.Equal(302, context.Response.StatusCode);
-                Assert.EndsWith("ErrorMessage.aspx?idError=1002", context.Response.RedirectLocation);
             }
-            finally
-            {
-                System.Web.HttpContext.Current = previous;
-            }
+            page.GetMethod("Page_Load", members).Invoke(instance, new object[] { null, EventArgs.Empty });
+            return context.Response;
         }
 
         // P72: LogOff ends the session it is given (the start page asks for a sign-in again) and says so.

@@ -85,7 +85,8 @@ namespace PrivaTo.Tests
             }
         }
 
-        // P101: the label comes from the resource, the text box is hidden, and a posted file is kept.
+        // P101: the label comes from the resource, the text box is hidden, and a posted file is kept
+        // (App/Render/RenderFileHandler.ashx serves it back by its id).
         [Fact]
         public void FormaUploadKeepsTheFile()
         {
@@ -99,8 +100,9 @@ namespace PrivaTo.Tests
                 var html = Host.Text(host.PostBack("App/Upload/FormaUpload.aspx", new (string, string)[0], ("file", "invoice.pdf", content)));
                 var row = WebPage.Rows(html, "uploaded").Single();
                 Assert.Equal("invoice.pdf", row[0]);
-                Assert.True(Guid.TryParse(row[1], out _));
                 Assert.Equal(content.Length.ToString(), row[2]);
+                var kept = host.Get("App/Render/RenderFileHandler.ashx?id=" + row[1]);
+                Assert.Equal(content, kept.Content.ReadAsByteArrayAsync().Result);
             }
         }
 

@@ -342,7 +342,7 @@ namespace PrivaTo.Rest.Controllers.User
         private UserVO BuildUserVO(UserVO user, FormDataCollection formData)
         {
             string fullName = WebApiUtil.GetFormValue<string>(formData, "fullName", false);
-            string email = WebApiUtil.GetFormValue(formData, "email", false, string.Empty);
+            string email = WebApiUtil.GetFormValue<string>(formData, "email", false);
             int delegateUser = WebApiUtil.GetFormValue(formData, "delegateUser", false, 0);
             string language = WebApiUtil.GetFormValue<string>(formData, "language", false);
             string startPage = WebApiUtil.GetFormValue<string>(formData, "startPage", false);
