@@ -167,13 +167,20 @@ namespace PrireNor.UI.WFBase
         /// <summary>Whether the page is for signed-in users only (error and sign-in pages say false).</summary>
         protected virtual bool RequiresSession => true;
 
-        /// <summary>Sends a request without a signed-in user to the login page, with its URL to come back to.</summary>
+        /// <summary>
+        /// Sends a request without a signed-in user to the login page, with its URL to come back to; a
+        /// signed-in user's page speaks the user's language (as the REST side's user-culture filter does).
+        /// </summary>
         protected override void OnPreInit(EventArgs e)
         {
             if (RequiresSession && oUser == null)
             {
                 Response.Redirect(LoginUrl + "?ReturnUrl=" + HttpUtility.UrlEncode(Request.RawUrl), true);
                 return;
+            }
+            if (oUser != null)
+            {
+                Thread.CurrentThread.CurrentUICulture = CurrencyCulture;
             }
             base.OnPreInit(e);
         }

@@ -384,8 +384,8 @@ namespace PrivaTo.Tests
             }
         }
 
-        // P31, P33: a text personalized in a category and language is listed there; the languages are
-        // listed with their state.
+        // P31, P33: a text personalized in a category and language is listed there (only); the languages
+        // are listed with their state; the reset drops the personalized texts.
         [Fact]
         public void LocalizationPagesPersonalizeATextAndListTheLanguages()
         {
@@ -399,6 +399,9 @@ namespace PrivaTo.Tests
                 Assert.DoesNotContain(WebPage.Rows(WebPage.Open(host, page.Replace("culture=es", "culture=en")), "texts"), r => r[0] == key);
                 var languages = WebPage.Rows(WebPage.Open(host, "App/Admin/LocalizationResources/OperationsLoc.aspx"), "languages");
                 Assert.Equal(new[] { "en|True|True", "es|True|False", "fr|False|False" }, languages.Select(l => l[0] + "|" + l[2] + "|" + l[3]));
+                var reset = Host.Text(host.PostBack("App/Admin/LocalizationResources/OperationsLoc.aspx", new[] { ("action", "reset") }));
+                Assert.Contains("The personalized texts were dropped.", reset);
+                Assert.DoesNotContain(WebPage.Rows(WebPage.Open(host, page), "texts"), r => r[0] == key);
             }
         }
 
@@ -496,6 +499,22 @@ namespace PrivaTo.Tests
             using (var user = new Host())
             {
                 Assert.Equal("The user is disabled.", WebPage.Label(Host.Text(WebPage.SignIn(user, "App/Inicio/Login.aspx", login, "Edit1234")), "Label1"));
+            }
+        }
+
+        // P39, P44: the pages' Page_Load binds the user of ?idUser on the first load only: a postback
+        // (without an action) shows no user.
+        [Theory]
+        [InlineData("App/Admin/User.aspx?idUser=2")]
+        [InlineData("App/Admin/WUser.aspx?idUser=2")]
+        public void UserPagesBindTheUserOnTheFirstLoadOnly(string page)
+        {
+            using (var host = Admin())
+            {
+                Assert.Contains("<p>domain\\jdoe (id 2)</p>", WebPage.Open(host, page));
+                var postBack = Host.Text(host.PostBack(page, new (string, string)[0]));
+                Assert.Contains("__VIEWSTATE", postBack);
+                Assert.DoesNotContain("<p>domain\\jdoe (id 2)</p>", postBack);
             }
         }
 

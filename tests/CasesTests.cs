@@ -73,6 +73,7 @@ namespace PrivaTo.Tests
                 // An instance the entity doesn't hold is refused.
                 var missing = host.PostForm("rest/Action/Rule", ("surrogateKey", "999"), ("guidEntity", EntityGuid), ("guidAction", ApproveAction));
                 Assert.False(missing.IsSuccessStatusCode);
+                Assert.Contains("no instance 999", missing.Content.ReadAsStringAsync().Result);
             }
         }
 

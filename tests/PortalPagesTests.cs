@@ -74,6 +74,8 @@ namespace PrivaTo.Tests
                 var html = WebPage.Open(host, "App/ListaDetalle/WPQueryDetail.aspx?h_WPFolder=2");
                 Assert.Contains("<h1 id=\"folderName\">Orders to approve</h1>", html);
                 Assert.Contains("href=\"../WorkPortal/ConfigureFilteredFolder.aspx?iQueryFormId=2\"", html);
+                var configuration = WebPage.Open(host, "App/WorkPortal/ConfigureFilteredFolder.aspx?iQueryFormId=2");
+                Assert.Equal("Task = Approve", PageHtml.Fields(configuration, "folder")["Filter"]);
                 PageHtml.Lists(PageHtml.Column(html, "cases"), "101", "102");
             }
         }

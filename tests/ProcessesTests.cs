@@ -93,6 +93,33 @@ namespace PrivaTo.Tests
             }
         }
 
+        /// <summary>ProcessSerializer.Serialize(CustomizedColumnsData): an inbox row's fields follow
+        /// the columns (case number, process, creation date, then its work items), and the tasks of
+        /// its work items get their quick actions.</summary>
+        [Fact]
+        public void InboxRowsFollowTheColumnsAndTheirTasksGetQuickActions()
+        {
+            using (var admin = new Host())
+            using (var jdoe = new Host())
+            {
+                admin.SignIn();
+                var caseId = CasesTests.StartCase(admin);
+                jdoe.SignIn("jdoe", "secret");
+                var data = jdoe.GetJson("rest/Processes/CustomizedColumnsData?idWFClass=1&idCase=" + caseId)["cases"];
+                Assert.Equal(new[] { "radNumber", "process", "creationDate", "workitems" }, data["columnTitle"].Select(c => (string)c["fieldName"]));
+                var fields = data["rows"].Single()["fields"];
+                Assert.Equal(caseId.ToString(), (string)fields[0]);
+                Assert.Equal("Purchase order", (string)fields[1]);
+                var workItem = fields[3]["workitems"].Single();
+                Assert.Equal("Register order", (string)workItem["TaskName"]);
+                Assert.Equal(1, (int)workItem["idTask"]);
+                Assert.Contains(data["quickActions"], q => (int)q["idTask"] == 1);
+
+                // The case isn't in the inbox of admin, who holds none of its work items.
+                Assert.Empty(admin.GetJson("rest/Processes/CustomizedColumnsData?idWFClass=1&idCase=" + caseId)["cases"]["rows"]);
+            }
+        }
+
         // R59
         [Fact]
         public void StartProcessCreatesACaseWithTheStartersWorkItem()
@@ -167,7 +194,7 @@ namespace PrivaTo.Tests
                 host.SignIn();
                 var before = (int)host.GetJson("rest/Processes/TasksByWorkflow?idWorkflow=1")["Tasks"].Single(t => (int)t["id"] == 3)["duration"];
                 var response = host.PostForm("rest/Processes/Task/3/Duration", ("other", "1"));
-                Assert.False(response.IsSuccessStatusCode);
+                Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
                 Assert.Equal(before, (int)host.GetJson("rest/Processes/TasksByWorkflow?idWorkflow=1")["Tasks"].Single(t => (int)t["id"] == 3)["duration"]);
             }
         }

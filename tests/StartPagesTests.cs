@@ -115,11 +115,12 @@ namespace PrivaTo.Tests
         }
 
         // P01, P112: /_default.aspx names the user, frames ?FrameURL (else the start page) and holds the
-        // main menu, whose blocks (and MainMenuWidth) follow the user's page permissions.
+        // main menu, whose blocks (and MainMenuWidth) follow the user's page permissions, in the user's
+        // language (jdoe: es-CO).
         [Theory]
-        [InlineData("admin", "admin123", "Ada Admin", 434, true)]
-        [InlineData("jdoe", "secret", "John Doe", 334, false)]
-        public void DefaultPageShowsTheMenuTheUserMayUse(string user, string password, string fullName, int width, bool admin)
+        [InlineData("admin", "admin123", "Ada Admin", 434, true, "Recent cases")]
+        [InlineData("jdoe", "secret", "John Doe", 334, false, "Casos recientes")]
+        public void DefaultPageShowsTheMenuTheUserMayUse(string user, string password, string fullName, int width, bool admin, string recentCases)
         {
             using (var host = new Host())
             {
@@ -129,7 +130,7 @@ namespace PrivaTo.Tests
                 Assert.Contains("style=\"width:" + width + "px\"", html);
                 Assert.Contains("data-user=\"" + user + "\"", html);
                 Assert.Contains("id=\"menuMyCases\"", html);
-                Assert.Contains("<span class=\"MenuDisplayName\">Recent cases</span>", html);
+                Assert.Contains("<span class=\"MenuDisplayName\">" + recentCases + "</span>", html);
                 Assert.Equal(admin, html.Contains("id=\"menuAdmin\""));
                 Assert.Equal(admin, html.Contains("href=\"/App/Admin/ListUsers.aspx\""));
                 Assert.Equal(admin, html.Contains("<span class=\"MenuDisplayName\">Licences (development only)</span>"));
@@ -256,11 +257,12 @@ namespace PrivaTo.Tests
             }
         }
 
-        // P109: the frame header's title is the resource text of the frame asked for (none for others).
+        // P109: the frame header's title is the resource text of the frame asked for (none for others),
+        // in the user's language (jdoe: es-CO; English where there is no Spanish text).
         [Theory]
-        [InlineData("BATree", "Cases")]
+        [InlineData("BATree", "Casos")]
         [InlineData("BASearch", "Search cases")]
-        [InlineData("BACaseSummary", "Case summary")]
+        [InlineData("BACaseSummary", "Resumen del caso")]
         [InlineData("Other", "")]
         public void FrameHeaderTitlesTheFrame(string frame, string title)
         {

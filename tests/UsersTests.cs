@@ -65,6 +65,8 @@ namespace PrivaTo.Tests
                 var rows = Unique("");
                 Assert.Equal(HttpStatusCode.OK, Send(host, HttpMethod.Put, "api/Users/data/WindowPreferences", Json(new { workportal = new { numberRows = rows } })).StatusCode);
                 Assert.Equal(rows, (string)host.GetJson("api/Users/data/WindowPreferences")["workportal"]["numberRows"]);
+
+                Assert.Contains(host.GetJson("api/Users/2/Stakeholders"), s => (string)s["guidEntity"] == Entity);
             }
         }
 
@@ -136,6 +138,7 @@ namespace PrivaTo.Tests
                 Assert.Equal(JdoeGuid, (string)current["id"]);
                 Assert.Equal("jdoe", (string)current["userName"]);
                 Assert.Equal((string)signIn["xsrfToken"], (string)current["XSRFToken"]);
+                Assert.Contains("domain", host.GetJson("rest/Users/Domains").Select(d => (string)d));
 
                 using (var anonymous = new Host())
                 {
