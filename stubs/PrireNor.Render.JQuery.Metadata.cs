@@ -55,8 +55,8 @@ namespace PrireNor.Render.JQuery.Metadata
     /// <summary>
     /// The forms of the seed data, generated from the entities: a task's form (its process entity's attributes), an
     /// entity's add and edit forms (its attributes) and a query form (seed "queryForms": the entity's "parameters").
-    /// Each attribute is a control with the properties xpath, dataxpath, type, displayname, editable, visible (and
-    /// required for business keys).
+    /// Each attribute is a control with the properties xpath, dataxpath, type, displayname, editable and visible (the seed
+    /// data marks no field required).
     /// </summary>
     public partial class MetadataService
     {
@@ -147,11 +147,6 @@ namespace PrireNor.Render.JQuery.Metadata
                 control.Properties.Add(new ControlProperty(control, "displayname", MetadataPropertyType.String, attribute.DisplayName));
                 control.Properties.Add(new ControlProperty(control, "editable", MetadataPropertyType.String, readOnly ? "false" : "true"));
                 control.Properties.Add(new ControlProperty(control, "visible", MetadataPropertyType.String, "true"));
-                if (attribute.BusinessKey && !queryForm)
-                {
-                    control.Properties.Add(new ControlProperty(control, "required", MetadataPropertyType.String, "true"));
-                }
-
                 if (attribute.RelatedEntity != null)
                 {
                     var display = attribute.RelatedEntity.DisplayAttrib?.Name ?? attribute.RelatedEntity.SurrogateKey;

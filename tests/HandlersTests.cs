@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
+using System.Web;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -370,6 +373,109 @@ namespace PrivaTo.Tests
                     Assert.Equal(expected, (string)Host.Json(response)["code"]);
                 }
             }
+        }
+        /// <summary>A handler on BaseHandlerController whose request fails with the given exception.</summary>
+        private sealed class FailingHandler : PrivaTo.Rest.BaseHandlerController
+        {
+            private readonly Exception _failure;
+
+            public FailingHandler(Exception failure)
+            {
+                _failure = failure;
+            }
+
+            public override void DoRequest(HttpContext context, Prirenor.Web.RestServices.Framework.GenericRestHandler.Interfaces.IBaseHandlerController baseHandlerController)
+            {
+                throw _failure;
+            }
+        }
+
+        /// <summary>The one service BaseHandlerController resolves, when no application is built in this process.</summary>
+        private sealed class EnvironmentOnly : Prirenor.Injection.IApplicationBuilder<PrireNor.Defs.BAEnvironment.IBusinessEnvironmentService>, Prirenor.Injection.IModule
+        {
+            public List<Prirenor.Injection.IModule> GetApplicationModules() => new List<Prirenor.Injection.IModule> { this };
+
+            public void Configure(Prirenor.Injection.IBinder binder) =>
+                ((Prirenor.Injection.Container)binder).RegisterType<PrireNor.Defs.BAEnvironment.IBusinessEnvironmentService, PrireNor.Defs.BAEnvironment.BusinessEnvironmentService>(Prirenor.Injection.Attributes.LifetimeScopeType.Singleton);
+        }
+
+        /// <summary>Runs render on a request of its own (in process) and answers the content type and the body written.</summary>
+        private static (string ContentType, string Body) InProcess(Action<HttpContext> render)
+        {
+            var writer = new StringWriter();
+            var context = new HttpContext(new HttpRequest("", "http://localhost/Rest/Test", ""), new HttpResponse(writer));
+            var previous = HttpContext.Current;
+            HttpContext.Current = context;
+            try
+            {
+                render(context);
+                context.Response.Flush();
+            }
+            finally
+            {
+                HttpContext.Current = previous;
+            }
+            return (context.Response.ContentType, writer.ToString());
+        }
+
+        /// <summary>The exception that a case of the error theories names.</summary>
+        private static Exception Failure(string kind)
+        {
+            switch (kind)
+            {
+                case "licence": return new PrireNor.Defs.Licensing.ExceptionManagement.CLicenseException("LIC_EXPIRED", "No valid licence");
+                case "resource": return new PrireNor.Resources.CResourceException("RES_MISSING", "No such resource");
+                case "forbidden": return new System.Web.Http.HttpResponseException(HttpStatusCode.Forbidden);
+                case "session": return new Exception("Wrapped", new PrireNor.Authentication.ExceptionManagement.UIAuthenticationException("the user is not authenticated"));
+                default: return new InvalidOperationException("Failed", new TimeoutException("timed out"));
+            }
+        }
+
+        // BaseHandlerController (in process: no request of the host raises these): a licence error
+        // renders as licenseError with its code as type, a resource error as result false (text/html),
+        // a 403 as an authorization error, a session error anywhere in the chain as an authentication
+        // error, any other failure as E1UNKNOWN with the inner message appended.
+        [Theory]
+        [InlineData("licence", "application/json", "licenseError", "LIC_EXPIRED", "No valid licence")]
+        [InlineData("resource", "text/html", "RES_MISSING", null, "No such resource")]
+        [InlineData("forbidden", "application/json", "AUTHORIZATION_ERROR", "AuthorizationException", "the user is not authorized")]
+        [InlineData("session", "application/json", "AUTHENTICATION_ERROR", "AuthenticationException", "Wrapped: the user is not authenticated")]
+        [InlineData("other", "application/json", "E1UNKNOWN", "UnknownException", "Failed: timed out")]
+        public void BaseHandlerRendersEachKindOfFailure(string kind, string contentType, string code, string type, string message)
+        {
+            if (Prirenor.DependencyInjector.ApplicationFactory.Instance.Container == null)
+            {
+                Prirenor.DependencyInjector.ApplicationFactory.Instance.BuildApplication(new EnvironmentOnly(), false);
+            }
+            var reply = InProcess(context => new FailingHandler(Failure(kind)).ProcessRequest(context));
+            Assert.Equal(contentType, reply.ContentType);
+            var error = JObject.Parse(reply.Body);
+            Assert.Equal(code, (string)error["code"]);
+            Assert.Equal(type, (string)error["type"]);
+            Assert.Equal(message, (string)error["message"]);
+            if (kind == "resource")
+            {
+                Assert.False((bool)error["result"]);
+            }
+            else
+            {
+                Assert.Equal("error", (string)error["status"]);
+            }
+        }
+
+        // HandleExceptions (in process): a licence error renders as licenseError with its code as
+        // type; a resource error as result false with its code.
+        [Theory]
+        [InlineData("licence", "licenseError", "LIC_EXPIRED", "No valid licence")]
+        [InlineData("resource", "RES_MISSING", null, "No such resource")]
+        public void HandleExceptionsRendersLicenceAndResourceErrors(string kind, string code, string type, string message)
+        {
+            var reply = InProcess(context => PrivaTo.Rest.Handlers.HandleExceptions.RenderException(context, Failure(kind)));
+            Assert.Equal("application/json", reply.ContentType);
+            var error = JObject.Parse(reply.Body);
+            Assert.Equal(code, (string)error["code"]);
+            Assert.Equal(type, (string)error["type"]);
+            Assert.Equal(message, (string)error["message"]);
         }
     }
 }
