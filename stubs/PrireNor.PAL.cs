@@ -89,10 +89,16 @@ namespace PrireNor.PAL
     [DefaultInterfaceImplementation(LifetimeScope = LifetimeScopeType.Singleton)]
     public partial class ScopeManager : IScopeManager
     {
-        /// <summary>The scope of a row of an entity; KeyNotFoundException when the row does not exist.</summary>
+        /// <summary>The scope of a row of an entity (a new, unsaved row for no key or key 0); KeyNotFoundException when the
+        /// row does not exist.</summary>
         public IScope createAdminScope(Guid entityId, object surrogateKey)
         {
-            var key = Convert.ToInt64(surrogateKey);
+            var key = Convert.ToInt64(surrogateKey ?? 0L);
+            if (key == 0 && Stubs.EntityData.Exists(entityId.ToString()))
+            {
+                return new Scope(entityId, 0, 0);
+            }
+
             if (Stubs.EntityData.Row(entityId.ToString(), key) == null)
             {
                 throw new System.Collections.Generic.KeyNotFoundException($"Entity {entityId} has no row {key}.");

@@ -93,8 +93,10 @@ namespace PrireNor.Render.JQuery.Metadata
                 {
                     if (Stubs.ProcessEngineGuid.For("task-form", task.Id.ToString()) == guid)
                     {
+                        // A task's form edits the case's row of the process entity: its xpaths start at the process's
+                        // application entity, whose attribute named after the process entity leads to that row.
                         var entity = CEntityManager.GetEntity(process.EntityGuid);
-                        return Build(entity, entity.Attributes.Select(a => a.Name), false, false);
+                        return Build(entity, entity.Attributes.Select(a => a.Name), false, false, entity.Name + ".");
                     }
                 }
             }
@@ -120,7 +122,7 @@ namespace PrireNor.Render.JQuery.Metadata
             throw new KeyNotFoundException("The form " + formGuid + " does not exist");
         }
 
-        private static ContainerControl Build(CEntity entity, IEnumerable<string> xpaths, bool queryForm, bool readOnly)
+        private static ContainerControl Build(CEntity entity, IEnumerable<string> xpaths, bool queryForm, bool readOnly, string prefix = "")
         {
             var form = new ContainerControl(null, RenderType.Form, new ControlXmlDefinition { Entity = entity.GuidEnt.ToString(), MetaValue = new JObject { ["entity"] = entity.Name }.ToString() });
             if (queryForm)
@@ -141,8 +143,8 @@ namespace PrireNor.Render.JQuery.Metadata
                     RenderType = attribute.RelatedEntity != null ? RenderType.Combo : attribute.DisplayType,
                     XmlDefinition = new ControlXmlDefinition { Entity = entity.GuidEnt.ToString(), MetaValue = new JObject { ["xpath"] = attribute.Name }.ToString() }
                 };
-                control.Properties.Add(new ControlProperty(control, "xpath", MetadataPropertyType.Xpath, attribute.Name));
-                control.Properties.Add(new ControlProperty(control, "dataxpath", MetadataPropertyType.DataXPath, attribute.Name));
+                control.Properties.Add(new ControlProperty(control, "xpath", MetadataPropertyType.Xpath, prefix + attribute.Name));
+                control.Properties.Add(new ControlProperty(control, "dataxpath", MetadataPropertyType.DataXPath, prefix + attribute.Name));
                 control.Properties.Add(new ControlProperty(control, "type", MetadataPropertyType.String, attribute.RelatedEntity != null ? "combo" : attribute.AttributeType.IsFileUpload ? "upload" : "text"));
                 control.Properties.Add(new ControlProperty(control, "displayname", MetadataPropertyType.String, attribute.DisplayName));
                 control.Properties.Add(new ControlProperty(control, "editable", MetadataPropertyType.String, readOnly ? "false" : "true"));

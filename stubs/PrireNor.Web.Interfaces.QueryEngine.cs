@@ -51,8 +51,21 @@ namespace PrireNor.Web.Interfaces.QueryEngine
 
             var columns = xpaths.Select(x => new ResultColumnMetadata { FieldName = x, Xpath = x, DisplayName = x }).ToList();
             var rows = new List<List<object>>();
+            // The additional where clause ("attribute = value" terms) selects the rows first.
+            HashSet<long> selected = null;
+            if (!string.IsNullOrWhiteSpace(definition.AdditionalWhereClause))
+            {
+                selected = new HashSet<long>(PrireNor.EntityManager.Persistence.PersistenceManagerFactory.getDefaultPersistenceManager()
+                    .getEntities(entity.Name, definition.AdditionalWhereClause, 0, true).Cast<PrireNor.PAL.BaseEntity>().Select(b => b.SurrogateKey));
+            }
+
             foreach (var row in Stubs.EntityData.Rows(entity.GuidEnt.ToString()) ?? new List<JObject>())
             {
+                if (selected != null && !selected.Contains((long?)row["surrogateKey"] ?? 0))
+                {
+                    continue;
+                }
+
                 Func<string, object> value = name =>
                 {
                     var token = row[(name ?? string.Empty).Split('.').Last()]

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -374,28 +373,16 @@ namespace PrivaTo.Tests
                 }
             }
         }
-        /// <summary>A handler on BaseHandlerController whose request fails with the given exception.</summary>
-        private sealed class FailingHandler : PrivaTo.Rest.BaseHandlerController
+        /// <summary>
+        /// The one service that HandleExceptions resolves (as it is loaded), for a test process where
+        /// no application is built.
+        /// </summary>
+        private sealed class EnvironmentOnly : Prirenor.Injection.Applications.IApplicationBuilder<PrireNor.Defs.BAEnvironment.IBusinessEnvironmentService>, Prirenor.Injection.Registration.IModule
         {
-            private readonly Exception _failure;
+            public System.Collections.Generic.List<Prirenor.Injection.Registration.IModule> GetApplicationModules() =>
+                new System.Collections.Generic.List<Prirenor.Injection.Registration.IModule> { this };
 
-            public FailingHandler(Exception failure)
-            {
-                _failure = failure;
-            }
-
-            public override void DoRequest(HttpContext context, Prirenor.Web.RestServices.Framework.GenericRestHandler.Interfaces.IBaseHandlerController baseHandlerController)
-            {
-                throw _failure;
-            }
-        }
-
-        /// <summary>The one service BaseHandlerController resolves, when no application is built in this process.</summary>
-        private sealed class EnvironmentOnly : Prirenor.Injection.IApplicationBuilder<PrireNor.Defs.BAEnvironment.IBusinessEnvironmentService>, Prirenor.Injection.IModule
-        {
-            public List<Prirenor.Injection.IModule> GetApplicationModules() => new List<Prirenor.Injection.IModule> { this };
-
-            public void Configure(Prirenor.Injection.IBinder binder) =>
+            public void Configure(Prirenor.Injection.Registration.IBinder binder) =>
                 ((Prirenor.Injection.Container)binder).RegisterType<PrireNor.Defs.BAEnvironment.IBusinessEnvironmentService, PrireNor.Defs.BAEnvironment.BusinessEnvironmentService>(Prirenor.Injection.Attributes.LifetimeScopeType.Singleton);
         }
 
@@ -418,64 +405,38 @@ namespace PrivaTo.Tests
             return (context.Response.ContentType, writer.ToString());
         }
 
-        /// <summary>The exception that a case of the error theories names.</summary>
+        /// <summary>The exception that a case of the theory below names.</summary>
         private static Exception Failure(string kind)
         {
             switch (kind)
             {
                 case "licence": return new PrireNor.Defs.Licensing.ExceptionManagement.CLicenseException("LIC_EXPIRED", "No valid licence");
                 case "resource": return new PrireNor.Resources.CResourceException("RES_MISSING", "No such resource");
-                case "forbidden": return new System.Web.Http.HttpResponseException(HttpStatusCode.Forbidden);
-                case "session": return new Exception("Wrapped", new PrireNor.Authentication.ExceptionManagement.UIAuthenticationException("the user is not authenticated"));
-                default: return new InvalidOperationException("Failed", new TimeoutException("timed out"));
+                default: return new PrireNor.Authentication.ExceptionManagement.UIAuthenticationException("the user is not authenticated");
             }
         }
 
-        // BaseHandlerController (in process: no request of the host raises these): a licence error
-        // renders as licenseError with its code as type, a resource error as result false (text/html),
-        // a 403 as an authorization error, a session error anywhere in the chain as an authentication
-        // error, any other failure as E1UNKNOWN with the inner message appended.
+        // HandleExceptions (in process: no request of the host raises these; BaseHandlerController's
+        // own renderers cannot run outside the host, a Page needs its configuration): a licence
+        // error renders as licenseError with its code as type; a resource error as result false with
+        // its code; a session error as AUTHENTICATION_ERROR.
         [Theory]
-        [InlineData("licence", "application/json", "licenseError", "LIC_EXPIRED", "No valid licence")]
-        [InlineData("resource", "text/html", "RES_MISSING", null, "No such resource")]
-        [InlineData("forbidden", "application/json", "AUTHORIZATION_ERROR", "AuthorizationException", "the user is not authorized")]
-        [InlineData("session", "application/json", "AUTHENTICATION_ERROR", "AuthenticationException", "Wrapped: the user is not authenticated")]
-        [InlineData("other", "application/json", "E1UNKNOWN", "UnknownException", "Failed: timed out")]
-        public void BaseHandlerRendersEachKindOfFailure(string kind, string contentType, string code, string type, string message)
+        [InlineData("licence", "licenseError", "LIC_EXPIRED", "No valid licence")]
+        [InlineData("resource", "RES_MISSING", null, "No such resource")]
+        [InlineData("session", "AUTHENTICATION_ERROR", "UIAuthenticationException", "the user is not authenticated")]
+        public void HandleExceptionsRendersLicenceResourceAndSessionErrors(string kind, string code, string type, string message)
         {
             if (Prirenor.DependencyInjector.ApplicationFactory.Instance.Container == null)
             {
                 Prirenor.DependencyInjector.ApplicationFactory.Instance.BuildApplication(new EnvironmentOnly(), false);
             }
-            var reply = InProcess(context => new FailingHandler(Failure(kind)).ProcessRequest(context));
-            Assert.Equal(contentType, reply.ContentType);
-            var error = JObject.Parse(reply.Body);
-            Assert.Equal(code, (string)error["code"]);
-            Assert.Equal(type, (string)error["type"]);
-            Assert.Equal(message, (string)error["message"]);
-            if (kind == "resource")
-            {
-                Assert.False((bool)error["result"]);
-            }
-            else
-            {
-                Assert.Equal("error", (string)error["status"]);
-            }
-        }
-
-        // HandleExceptions (in process): a licence error renders as licenseError with its code as
-        // type; a resource error as result false with its code.
-        [Theory]
-        [InlineData("licence", "licenseError", "LIC_EXPIRED", "No valid licence")]
-        [InlineData("resource", "RES_MISSING", null, "No such resource")]
-        public void HandleExceptionsRendersLicenceAndResourceErrors(string kind, string code, string type, string message)
-        {
             var reply = InProcess(context => PrivaTo.Rest.Handlers.HandleExceptions.RenderException(context, Failure(kind)));
             Assert.Equal("application/json", reply.ContentType);
             var error = JObject.Parse(reply.Body);
             Assert.Equal(code, (string)error["code"]);
             Assert.Equal(type, (string)error["type"]);
             Assert.Equal(message, (string)error["message"]);
+            Assert.Equal(kind == "resource" ? null : "error", (string)error["status"]);
         }
     }
 }

@@ -214,6 +214,10 @@ namespace PrivaTo.Tests
                 Assert.Contains(host.GetJson("rest/Users/Profile/Role/" + SellerRole)["users"], u => (string)u["userName"] == "locked");
                 Assert.True((bool)Host.Json(Send(host, HttpMethod.Delete, "rest/Profile/Role/" + SellerRole + "/User/" + LockedGuid))["removed"]);
                 Assert.DoesNotContain(host.GetJson("rest/Users/Profile/Role/" + SellerRole)["users"], u => (string)u["userName"] == "locked");
+                // Both changes are in the user's administration log, with the administrator who made them.
+                var log = host.GetJson("rest/Users/UserAdminLog?idUser=3&pagSize=100")["logs"];
+                Assert.Contains(log, l => (string)l["action"] == "AddToProfile" && (string)l["detail"] == "Role Seller" && (string)l["admin"] == "Ada Admin");
+                Assert.Contains(log, l => (string)l["action"] == "RemoveFromProfile" && (string)l["detail"] == "Role Seller");
             }
         }
 

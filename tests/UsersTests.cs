@@ -101,7 +101,11 @@ namespace PrivaTo.Tests
                     Content = Json(new { Data = new object[] { new { UserName = userName, Domain = "domain", FullName = "Synced " + userName, Email = userName + "@example.test" }, new { UserName = "" } } })
                 };
                 request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
-                var result = Host.Json(new HttpClient { BaseAddress = Host.BaseAddress }.SendAsync(request).Result);
+                JToken result;
+                using (var client = new HttpClient { BaseAddress = Host.BaseAddress })
+                {
+                    result = Host.Json(client.SendAsync(request).Result);
+                }
                 Assert.Equal(1, (int)result["numberOfUsersCreated"]);
                 Assert.Equal(1, (int)result["numberOfUsersWithError"]);
                 Assert.Equal(2, (int)result["totalUsersProcessed"]);
