@@ -35,7 +35,7 @@ namespace PrireNor.Defs.EntityManager.MD
                 {
                     case EDataType.Int: case EDataType.Integer: case EDataType.SmallInt: case EDataType.SmallInteger:
                     case EDataType.BigInt: case EDataType.BigInteger: case EDataType.Numeric: case EDataType.Decimal:
-                    case EDataType.Real: case EDataType.Float: case EDataType.Currency: case EDataType.Money: case EDataType.OracleNumber:
+                    case EDataType.Real: case EDataType.Float: case EDataType.Currency: case EDataType.OracleNumber:
                         return true;
                     default:
                         return false;

@@ -342,10 +342,16 @@ namespace Prirenor.DA.Defs
     /// <summary>The data types of entity attributes.</summary>
     public enum EDataType
     {
-        Unknown, String, Text, ShortText, MediumText, LiteText, Alfanumeric, Char, Memo, Multilingual, vbText,
-        Int, Integer, SmallInt, SmallInteger, BigInt, BigInteger, Numeric, Decimal, Real, Float, Currency, Money, OracleNumber,
+        Unknown, Text, ShortText, MediumText, LiteText, Alfanumeric, Char, Memo, Multilingual,
+        Int, Integer, SmallInt, SmallInteger, BigInt, BigInteger, Numeric, Decimal, Real, Float, Currency, OracleNumber,
         Bool, Boolean, TypeBool, Date, ADate, DateTime, Datetime, SmallDateTime, Guid,
-        Blob, Image, File, Files, Multioption, OptionMultiple,
-        Int8, Int16, Int32, Int64
+        Blob, Image, File, Multioption, OptionMultiple,
+        Int8, Int16, Int32, Int64,
+
+        // Other names of the same types: plain text and money, as entity attributes name them.
+        String = Text,
+        vbText = Text,
+        Money = Currency,
+        Files = File
     }
 }

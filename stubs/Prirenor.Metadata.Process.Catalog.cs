@@ -38,3 +38,28 @@ namespace Prirenor.Metadata.Process.Catalog
         public string Content { get; set; }
     }
 }
+
+namespace Prirenor.Metadata.Process.Catalog
+{
+    using System.Linq;
+    using Newtonsoft.Json.Linq;
+
+    public partial class ProcessEntityRelation
+    {
+        /// <summary>Puts each seed process in the catalog, with its relation to its process entity
+        /// (Content: {"entity": {"baref": {"ref": "&lt;entity guid&gt;"}}}).</summary>
+        internal static void SeedMetadataStore()
+        {
+            foreach (var process in Stubs.ProcessEngine.Processes())
+            {
+                Stubs.MetadataStore.Put(new ProcessClassCatalog { Id = process.Guid, Name = process.Name, DisplayName = process.DisplayName });
+                Stubs.MetadataStore.Put(new ProcessEntityRelation
+                {
+                    Id = Stubs.ProcessEngine.StableGuid("processEntityRelation", process.Id),
+                    ParentId = process.Guid,
+                    Content = new JObject { ["entity"] = new JObject { ["baref"] = new JObject { ["ref"] = process.EntityGuid.ToString() } } }.ToString(Newtonsoft.Json.Formatting.None)
+                });
+            }
+        }
+    }
+}

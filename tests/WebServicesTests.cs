@@ -119,16 +119,16 @@ namespace PrivaTo.Tests
         [Fact]
         public void EntityManagerServiceSavesAndReadsRows()
         {
-            var code = "T" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            var number = "PO-" + Guid.NewGuid().ToString("N").Substring(0, 6);
             using (var host = new Host())
             {
                 const string path = "WebServices/EntityManagerSOA.asmx";
-                var row = new JObject { ["Code"] = code, ["Name"] = "Land " + code }.ToString();
-                var key = int.Parse(Result(Call(host, path, null, "SaveEntityInstance", ("entityName", "Country"), ("instanceJson", row)), "SaveEntityInstance").Value);
+                var row = new JObject { ["OrderNumber"] = number, ["Amount"] = 10.5, ["Customer"] = "Acme" }.ToString();
+                var key = int.Parse(Result(Call(host, path, null, "SaveEntityInstance", ("entityName", "PurchaseOrder"), ("instanceJson", row)), "SaveEntityInstance").Value);
 
-                var rows = JArray.Parse(Result(Call(host, path, null, "GetEntityInstances", ("entityName", "Country")), "GetEntityInstances").Value);
-                Assert.Equal(code, (string)rows.Single(r => (int)r["surrogateKey"] == key)["Code"]);
-                Assert.Contains(rows, r => (string)r["Code"] == "CO" && (string)r["Name"] == "Colombia");
+                var rows = JArray.Parse(Result(Call(host, path, null, "GetEntityInstances", ("entityName", "PurchaseOrder")), "GetEntityInstances").Value);
+                Assert.Equal(number, (string)rows.Single(r => (int)r["surrogateKey"] == key)["OrderNumber"]);
+                Assert.Contains(rows, r => (string)r["OrderNumber"] == "PO-1" && (string)r["Customer"] == "Acme");
             }
         }
 
@@ -138,8 +138,8 @@ namespace PrivaTo.Tests
         {
             using (var host = Wcf())
             {
-                var rows = JArray.Parse(Result(Call(host, "WebServices/SecureEntityManagerSOA.svc", "ISecureEntityManagerSOA", "GetEntityInstances", ("entityName", "PurchaseOrder")), "GetEntityInstances").Value);
-                Assert.Contains(rows, r => (string)r["OrderNumber"] == "PO-1");
+                var rows = JArray.Parse(Result(Call(host, "WebServices/SecureEntityManagerSOA.svc", "ISecureEntityManagerSOA", "GetEntityInstances", ("entityName", "Country")), "GetEntityInstances").Value);
+                Assert.Contains(rows, r => (string)r["Code"] == "CO" && (string)r["Name"] == "Colombia");
             }
         }
 

@@ -545,7 +545,8 @@ namespace PrivaTo.Rest.oData.Utils
             {
                 // Any other exception message is HTML encoded before it is embedded in the HTTP
                 // error, so that markup in the message is not passed through.
-                return AntiXssEncoder.HtmlEncode(e.Message, false);
+                // HttpUtility: Mono, the host here, has no AntiXssEncoder.
+                return HttpUtility.HtmlEncode(e.Message);
             }
         }
 

@@ -799,7 +799,8 @@ namespace PrivaTo.Rest.oData.Utils
         private static string EncodeExceptionMessage(string message)
         {
             // A null message becomes an empty string before encoding.
-            return AntiXssEncoder.HtmlEncode(message ?? "", false);
+            // HttpUtility: Mono, the host here, has no AntiXssEncoder.
+            return HttpUtility.HtmlEncode(message ?? "");
         }
 
         private void validatePermissionCredential(ICredential credential)
