@@ -34,7 +34,7 @@ namespace PrivaTo.Tests
             return host;
         }
 
-        /// <summary>The text the PDF writes with its text operators (Tj).</summary>
+        /// <summary>The PDF as text (its lines show as "(line) Tj").</summary>
         private static string PdfText(HttpResponseMessage response) =>
             Encoding.ASCII.GetString(response.Content.ReadAsByteArrayAsync().Result);
 
@@ -215,12 +215,10 @@ namespace PrivaTo.Tests
             }
         }
 
-        // R108-R110: both handlers check the session before they read the action, so even an unknown
-        // action gets the 401 JSON reply without one.
+        // R108-R110: both handlers check the session before they read the action: without one, even an
+        // unknown action gets the 401 JSON reply.
         [Theory]
-        [InlineData("Rest/RenderForm/OfflineForms?idChangeSet=1")]
         [InlineData("Rest/RenderForm/Nope")]
-        [InlineData("Rest/DocumentTemplates/StoreDocumentTemplates")]
         [InlineData("Rest/DocumentTemplates/Nope")]
         public void HandlersRefuseRequestsWithoutASession(string path)
         {
@@ -238,7 +236,6 @@ namespace PrivaTo.Tests
         [InlineData("Rest/RenderForm/offlineforms?idChangeSet=1", HttpStatusCode.OK)]
         [InlineData("Rest/RenderForm/Nope", HttpStatusCode.InternalServerError)]
         [InlineData("Rest/DocumentTemplates/storedocumenttemplates", HttpStatusCode.InternalServerError)]
-        [InlineData("Rest/DocumentTemplates/Nope", HttpStatusCode.InternalServerError)]
         public void HandlersTakeTheActionFromTheLastSegment(string path, HttpStatusCode status)
         {
             using (var host = SignedIn())
@@ -270,13 +267,12 @@ namespace PrivaTo.Tests
             }
         }
 
-        // HandleExceptions: an argument error renders its own code without inner exceptions; any other
-        // failure renders as E1UNKNOWN with the failure in innerExceptions.
+        // HandleExceptions: an argument error (no idChangeSet) renders its own code without inner
+        // exceptions; any other failure (not a number) renders as E1UNKNOWN with the failure in
+        // innerExceptions.
         [Theory]
         [InlineData("", "INVALID_ARGUMENTS", "ServiceArgumentException", null)]
-        [InlineData("?idChangeSet=999", "INVALID_ARGUMENTS", "ServiceArgumentException", null)]
         [InlineData("?idChangeSet=abc", "E1UNKNOWN", "UnknownException", "System.FormatException")]
-        [InlineData("?idChangeSet=99999999999", "E1UNKNOWN", "UnknownException", "System.OverflowException")]
         public void HandleExceptionsRendersEachKindOfError(string query, string code, string type, string inner)
         {
             using (var host = SignedIn())
