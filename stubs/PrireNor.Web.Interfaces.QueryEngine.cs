@@ -142,8 +142,8 @@ namespace PrireNor.Web.Interfaces.QueryEngine
                         case "guidwfclass": return process.Guid.ToString();
                         case "status": case "casestate": case "state": case "idcasestate": case "processstatus":
                             return record.IsOpen ? "Running" : record.IsAborted ? "Aborted" : "Completed";
-                        case "casecreationdate": case "creationdate": return record.Created;
-                        case "casesolutiondate": case "solutiondate": return record.Closed;
+                        case "casecreationdate": case "creationdate": case "casecreationdateindex": return record.Created;
+                        case "casesolutiondate": case "solutiondate": case "casesolutiondateindex": return record.Closed;
                         case "caseworkedbyid": case "casecurrentuserid": case "user":
                             // The case's users: its creator and the assignees of its workitems.
                             return new[] { record.CreatorId }.Concat(record.WorkItems.Select(w => w.AssigneeId)).Select(u => u.ToString()).ToList();

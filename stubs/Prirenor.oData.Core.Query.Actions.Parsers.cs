@@ -297,6 +297,14 @@ namespace Prirenor.oData.Core.Query.Actions.Parsers
 
         private static bool IsIdentifier(string t) => t.Length > 0 && (char.IsLetter(t[0]) || t[0] == '_' || t[0] == '@' || t[0] == '$');
 
+        /// <summary>A date literal's value is its ISO 8601 text (checked to be a date), as the callers read it
+        /// (Value.ToString() looks for the "T" of a time and parses the text with the culture they choose).</summary>
+        private static string IsoDate(string text)
+        {
+            DateTime.Parse(text, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
+            return text;
+        }
+
         private static Element<Filter> Constant(string t)
         {
             if (t.StartsWith("'", StringComparison.Ordinal))
@@ -310,7 +318,7 @@ namespace Prirenor.oData.Core.Query.Actions.Parsers
                 var text = typed.Groups[2].Value;
                 return typed.Groups[1].Value.ToLowerInvariant() == "guid"
                     ? new ConstantElement<Filter>("Guid", t, Guid.Parse(text))
-                    : new ConstantElement<Filter>("DateTime", t, DateTime.Parse(text, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind));
+                    : new ConstantElement<Filter>("DateTime", t, IsoDate(text));
             }
 
             if (string.Equals(t, "true", StringComparison.OrdinalIgnoreCase) || string.Equals(t, "false", StringComparison.OrdinalIgnoreCase))
@@ -325,7 +333,7 @@ namespace Prirenor.oData.Core.Query.Actions.Parsers
 
             if (Regex.IsMatch(t, @"^\d{4}-\d{2}-\d{2}(T[\d:.]+(Z|[+-]\d{2}:\d{2})?)?$"))
             {
-                return new ConstantElement<Filter>("DateTime", t, DateTime.Parse(t, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind));
+                return new ConstantElement<Filter>("DateTime", t, IsoDate(t));
             }
 
             if (Regex.IsMatch(t, @"^-?\d+(\.\d+)?([eE][+-]?\d+)?[mMdDfFlL]?$"))

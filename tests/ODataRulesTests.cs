@@ -51,14 +51,70 @@ namespace PrivaTo.Tests
         }
 
         // FilterTransformerToJson (Filters): an "any" lambda with "and" of "eq" comparisons gives the
-        // query-engine parameters; a bare comparison is not such an expression and gives "[]".
+        // query-engine parameters; anything else (a bare comparison, "or") gives "[]".
         [Theory]
         [InlineData("", "[]")]
         [InlineData("Amount eq 5", "[]")]
+        [InlineData("parameters/any(p: p/xpath eq 'Customer' or p/value eq 'Acme')", "[]")]
+        [InlineData("parameters/any(p: p/xpath eq 'Customer' and p/value eq 'Acme')", "[{\"logicalOperator\":null,\"value\":\"Acme\",\"xpath\":\"Customer\",\"searchType\":\"Eq\"}]")]
         public void JsonTransformerNeedsALambda(string filter, string expected)
         {
             var transformer = Own<IFilterTransformerToJson>("PrivaTo.Rest.oData.Utils.Filters.FilterTransformerToJson", new FilterToParamVoList());
             Assert.Equal(expected, transformer.Transform(filter));
+        }
+
+        // FilterToParamVoList: an "any" lambda of "xpath eq X and value <op> V" gives one parameter; for the
+        // query engine the quotes go, dates take the padded short form and only "and"/"eq"/contains pass;
+        // otherwise values keep their quotes and the operator is kept.
+        [Theory]
+        [InlineData("parameters/any(p: p/xpath eq 'Customer' and p/value eq 'Acme')", true, "Customer", "Acme", "Eq")]
+        [InlineData("parameters/any(p: p/xpath eq 'Customer' and p/value eq 'Acme')", false, "Customer", "'Acme'", "Eq")]
+        [InlineData("parameters/any(p: p/xpath eq 'Customer' and contains(p/value, 'Ac'))", true, "Customer", "Ac", "Approx")]
+        [InlineData("parameters/any(p: p/xpath eq 'Created' and p/value eq '2026-11-02')", true, "Created", "11/02/2026", "Eq")]
+        [InlineData("parameters/any(p: p/xpath eq 'Customer' and p/value ne 'Acme')", false, "Customer", "'Acme'", "ne")]
+        [InlineData("parameters/any(p: p/xpath eq 'Customer' or p/value eq 'Acme')", false, "Customer", "'Acme'", "Eq")]
+        public void LambdaFiltersBecomeParameters(string filter, bool queryEngine, string xpath, string value, string searchType)
+        {
+            var ui = Thread.CurrentThread.CurrentUICulture;
+            var culture = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-US");
+                var parameter = new FilterToParamVoList().GetParameters(filter, queryEngine).Single();
+                Assert.Equal(xpath, parameter.xpath);
+                Assert.Equal(value, parameter.value);
+                Assert.Equal(searchType, parameter.searchType);
+                Assert.Null(parameter.logicalOperator);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+                Thread.CurrentThread.CurrentUICulture = ui;
+            }
+        }
+
+        [Theory]
+        [InlineData("parameters/any(p: p/xpath eq 'Customer' and p/value ne 'Acme')")]
+        [InlineData("parameters/any(p: p/xpath eq 'Customer' or p/value eq 'Acme')")]
+        [InlineData("parameters/all(p: p/xpath eq 'Customer' and p/value eq 'Acme')")]
+        [InlineData("Customer eq 'Acme' and Amount eq 5")]
+        public void QueryEngineLambdasAreStrict(string filter)
+        {
+            var error = Assert.Throws<ApplicationException>(() => new FilterToParamVoList().GetParameters(filter, true));
+            Assert.Equal("Is not a valid expression to build json for query engine", error.Message);
+        }
+
+        // FilterToQueryDefinition with a lambda: contains gives a case-insensitive approximate parameter,
+        // eq an exact one, under the related attribute's name.
+        [Theory]
+        [InlineData("parameters/any(p: p/xpath eq 'Customer' and contains(p/value, 'Ac'))", "Approx", "Ac")]
+        [InlineData("parameters/any(p: p/xpath eq 'Customer' and p/value eq 'Acme')", "Exact", "Acme")]
+        public void LambdaFiltersSearchTheRelatedAttribute(string filter, string kind, string value)
+        {
+            var parameter = Query(filter, "PurchaseOrder").Parameters.Single();
+            Assert.Equal("PurchaseOrder.Customer", parameter.Name);
+            Assert.Equal(kind, parameter.Kind.ToString());
+            Assert.Equal(value, parameter.Value);
         }
 
         private static QueryDefinition Query(string filter, string related = null, bool asItComes = false) =>

@@ -116,7 +116,8 @@ namespace PrivaTo.Tests
                 var created = host.GetJson($"odata/data/cases({caseId})");
                 Assert.Equal(customer, (string)Parameters(created)["Customer"]);
                 Assert.Equal(450.25m, (decimal)Parameters(created)["Amount"]);
-                Assert.Contains((JArray)host.GetJson($"odata/data/processes({Process})/cases")["value"], c => (int)c["ID"] == caseId);
+                var listed = host.GetJson($"odata/data/processes({Process})/cases?$filter=" + Uri.EscapeDataString($"id eq {caseId}"))["value"].Single();
+                Assert.Equal(customer, (string)Parameters(listed)["Customer"]);
 
                 var register = ((JArray)host.GetJson($"odata/data/cases({caseId})/workitems")["value"]).Single();
                 Assert.Equal("Register", (string)register["LABEL"]);
@@ -152,6 +153,44 @@ namespace PrivaTo.Tests
             }
         }
 
+        // R100: the routes by task name find the case's pending workitem of that task: save by task name,
+        // next through events(name) (as a pending activity, or as a task with $getEventAsTask); a name
+        // with no pending workitem is refused.
+        [Fact]
+        public void TaskNameRoutesFindThePendingWorkitem()
+        {
+            using (var host = new Host().Bearer())
+            {
+                var customer = Unique("Task");
+                var caseId = StartOrder(host, customer, 7);
+                Call(host, $"odata/data/cases({caseId})/taskName(Register)/save(parameters=)", new[] { Field("PurchaseOrder.OrderNumber", customer + "-T") });
+                Assert.Equal(customer + "-T", (string)Parameters(host.GetJson($"odata/data/cases({caseId})"))["OrderNumber"]);
+
+                Call(host, $"odata/data/cases({caseId})/events(Register)/next(parameters=)", new object[0]);
+                Assert.Equal("Approve", (string)host.GetJson($"odata/data/cases({caseId})/workitems")["value"].Single()["LABEL"]);
+                Call(host, $"odata/data/cases({caseId})/events(Approve)/next(parameters=)?$getEventAsTask=true", new object[0]);
+                Assert.Equal("Ship", (string)host.GetJson($"odata/data/cases({caseId})/workitems")["value"].Single()["LABEL"]);
+
+                var refused = host.PostJson($"odata/data/cases({caseId})/events(Register)/next(parameters=)", new { parameters = new object[0] });
+                Assert.Equal("The event 'Register' doesn't exist in current activities", (string)Host.Json(refused)["error"]["message"]);
+            }
+        }
+
+        // R100 (FilterToQueryDefinition): the cases' $filter on the creation date keeps the cases from that
+        // day on (the seed's case 101 was created on 2026-11-02, 102 on 2026-11-20), and before it.
+        [Theory]
+        [InlineData("creationDate ge 2026-11-10", 102, 101)]
+        [InlineData("@CreationDate le 2026-11-10", 101, 102)]
+        public void CasesFilterOnTheCreationDate(string filter, int kept, int dropped)
+        {
+            using (var host = new Host().Bearer())
+            {
+                var ids = host.GetJson("odata/data/cases?$top=1000&$filter=" + Uri.EscapeDataString(filter))["value"].Select(c => (int)c["ID"]).ToList();
+                Assert.Contains(kept, ids);
+                Assert.DoesNotContain(dropped, ids);
+            }
+        }
+
         // R100 (WorkflowServices): a value its attribute's validator refuses, or an xpath the process
         // entity lacks, stops the start with the reason.
         [Theory]
@@ -176,7 +215,7 @@ namespace PrivaTo.Tests
             {
                 Assert.Equal(new[] { "Code", "Name" },
                     host.GetJson($"odata/data/entities({CountryEntity})/creationParameters")["value"].Select(p => (string)p["xpath"]).ToArray());
-                var code = Unique("C");
+                var code = Unique("Z");
                 var id = (string)Call(host, $"odata/data/entities({CountryEntity})/create(parameters=)", new[] { Field("Code", code), Field("Name", "Land " + code) })["value"];
                 var row = ((JArray)host.GetJson($"odata/data/entities({CountryEntity})/values")["value"]).Single(v => (string)v["id"] == id);
                 Assert.Equal(code, (string)Parameters(row, "Properties")["Code"]);
@@ -201,16 +240,21 @@ namespace PrivaTo.Tests
             }
         }
 
-        // R103: metadata lists the caller's stakeholders with their contexts, the processes, a
-        // process's navigations (its collections) and the project name.
+        // R103: metadata lists the caller's stakeholders with their contexts, searches and relevants, the
+        // processes (only with the Processes page permission: jdoe has none), a process's navigations
+        // (its collections) and the project name.
         [Fact]
         public void MetadataDescribesStakeholdersAndProcesses()
         {
-            using (var host = As("jdoe", "secret"))
+            using (var jdoe = As("jdoe", "secret"))
+            using (var host = new Host().Bearer())
             {
-                var stakeholder = host.GetJson("odata/metadata/stakeholders")["value"].Single();
+                var stakeholder = jdoe.GetJson("odata/metadata/stakeholders")["value"].Single();
                 Assert.Equal("Customer", (string)stakeholder["name"]);
                 Assert.Equal("CustomerOrders", (string)stakeholder["contexts"].Single()["name"]);
+                Assert.Contains(jdoe.GetJson($"odata/metadata/stakeholders({OrderEntity})/searches")["value"], q => (string)q["id"] == Search);
+                Assert.Contains(jdoe.GetJson($"odata/metadata/stakeholders({OrderEntity})/relevants")["value"], r => (string)r["name"] == "PurchaseOrder");
+                Assert.Equal(HttpStatusCode.Forbidden, jdoe.Get("odata/metadata/processes").StatusCode);
                 Assert.Contains(host.GetJson("odata/metadata/processes")["value"], p => (string)p["id"] == Process);
                 var navigations = host.GetJson($"odata/metadata/processes({Process})/navigations")["value"].Select(n => (string)n["name"]).ToArray();
                 Assert.Equal(new[] { "CustomerOrders", "BigOrders", "Countries" }, navigations);
@@ -313,8 +357,8 @@ namespace PrivaTo.Tests
             }
         }
 
-        // R107: the inbox has the case columns, and a new case's pending workitem shows in inboxData and
-        // in the process's cases.
+        // R107: the inbox has the case columns; a new case shows in the cases, and in the caller's inbox
+        // once its workitem reaches the caller's task (Approve, for admin).
         [Fact]
         public void WorkPortalShowsANewCase()
         {
@@ -322,8 +366,13 @@ namespace PrivaTo.Tests
             {
                 Assert.Contains(host.GetJson("odata/workportal/inboxHeaders")["value"], h => (string)h["field"] == "@CaseNumber");
                 var caseId = StartOrder(host, Unique("Inbox"), 1);
-                var item = ((JArray)host.GetJson("odata/workportal/inboxData")["value"]).Single(r => (int)r["@IdCase"] == caseId);
-                Assert.Equal("Register order", (string)item["@TaskDisplayName"]);
+                var inbox = "odata/workportal/inboxData?$filter=" + Uri.EscapeDataString($"@IdCase eq {caseId}");
+                Assert.Empty(host.GetJson(inbox)["value"]);
+                var register = (long)host.GetJson($"odata/data/cases({caseId})/workitems")["value"].Single()["ID"];
+                Call(host, $"odata/data/cases({caseId})/workitems({register})/next(parameters=)", new object[0]);
+                var item = host.GetJson(inbox)["value"].Single();
+                Assert.Equal(caseId, (int)item["@IdCase"]);
+                Assert.Equal("Approve order", (string)item["@TaskDisplayName"]);
                 Assert.Equal(caseId.ToString(), (string)item["@CaseNumber"]);
                 Assert.Contains(host.GetJson("odata/workportal/cases")["value"], c => (int)c["id"] == caseId);
             }

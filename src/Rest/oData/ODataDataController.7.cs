@@ -475,9 +475,9 @@ namespace PrivaTo.Rest.oData
 
             foreach (var event1 in activities.ToList())
             {
-                if (event1["taskName"].ToString() == eventName)
+                if (event1["LABEL"].ToString() == eventName)
                 {
-                    return (long)event1["id"];
+                    return (long)event1["ID"];
                 }
             }
             throw new Exception("The event '" + eventName + "' doesn't exist in current activities");
