@@ -24,10 +24,11 @@ namespace PrivaTo.Tests
         public Host()
         {
             Cookies = new CookieContainer();
-            Client = new HttpClient(new HttpClientHandler { CookieContainer = Cookies, AllowAutoRedirect = false })
+            var handler = new HttpClientHandler { CookieContainer = Cookies, AllowAutoRedirect = false };
+            Client = new HttpClient(new ResendUnanswered { InnerHandler = handler })
             {
                 BaseAddress = BaseAddress,
-                Timeout = TimeSpan.FromMinutes(3)
+                Timeout = System.Threading.Timeout.InfiniteTimeSpan
             };
         }
 
@@ -108,5 +109,49 @@ namespace PrivaTo.Tests
         }
 
         public void Dispose() => Client.Dispose();
+
+        /// <summary>
+        /// Mono's FastCGI server now and then drops a request without answering (nginx logs 499 and the
+        /// program never sees it): a request left unanswered for a minute is sent once more.
+        /// </summary>
+        private sealed class ResendUnanswered : DelegatingHandler
+        {
+            protected override async System.Threading.Tasks.Task<HttpResponseMessage> SendAsync(
+                HttpRequestMessage request, System.Threading.CancellationToken cancellationToken)
+            {
+                var body = request.Content == null ? null : await request.Content.ReadAsByteArrayAsync();
+                for (var attempt = 1; ; attempt++)
+                {
+                    using (var timeout = new System.Threading.CancellationTokenSource(TimeSpan.FromMinutes(1)))
+                    {
+                        try
+                        {
+                            return await base.SendAsync(attempt == 1 ? request : Copy(request, body), timeout.Token);
+                        }
+                        catch (OperationCanceledException) when (attempt == 1 && timeout.IsCancellationRequested)
+                        {
+                        }
+                    }
+                }
+            }
+
+            private static HttpRequestMessage Copy(HttpRequestMessage request, byte[] body)
+            {
+                var copy = new HttpRequestMessage(request.Method, request.RequestUri);
+                foreach (var header in request.Headers)
+                {
+                    copy.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                }
+                if (body != null)
+                {
+                    copy.Content = new ByteArrayContent(body);
+                    foreach (var header in request.Content.Headers)
+                    {
+                        copy.Content.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                    }
+                }
+                return copy;
+            }
+        }
     }
 }
