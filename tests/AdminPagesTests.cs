@@ -326,7 +326,7 @@ namespace PrivaTo.Tests
         [Theory]
         [InlineData("App/Admin/ListUsers.aspx?search=", new[] { "admin", "jdoe", "locked" })]
         [InlineData("App/Admin/GetUser.aspx?search=DOE", new[] { "jdoe" })]
-        [InlineData("App/Admin/SearchInTree.aspx?search=ada", new[] { "admin" })]
+        [InlineData("App/Admin/SearchInTree.aspx?search=ada%20admin", new[] { "admin" })]
         [InlineData("App/Admin/SearchInTree.aspx?text=example.test", new[] { "admin", "jdoe", "locked" })]
         public void UserPagesFindTheUsers(string page, string[] logins)
         {

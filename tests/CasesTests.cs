@@ -181,7 +181,7 @@ namespace PrivaTo.Tests
             {
                 host.SignIn();
                 var caseId = StartCase(host, ("entityMapping", entityMapping));
-                var found = host.GetJson("rest/Queries/SearchCases?i_radNumber=" + caseId)["cases"].Single();
+                var found = host.GetJson("rest/Queries/SearchCases?i_radNumber=" + caseId)["cases"].Single(c => (int)c["idCase"] == caseId);
                 Assert.Equal(surrogateKey, (int)found["surrogateKey"]);
             }
         }

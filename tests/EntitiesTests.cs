@@ -241,14 +241,18 @@ namespace PrivaTo.Tests
             {
                 host.SignIn();
                 var caseId = CasesTests.StartCase(host);
-                var found = host.GetJson("rest/Queries/SearchCases?i_radNumber=" + caseId)["cases"].Single();
-                Assert.Equal(caseId, (int)found["idCase"]);
+                // The number search holds the text: the case of its own among the cases whose number holds it.
+                var found = host.GetJson("rest/Queries/SearchCases?i_radNumber=" + caseId)["cases"].Single(c => (int)c["idCase"] == caseId);
                 Assert.Equal("Register order", (string)found["currentTasks"].Single());
 
-                var parameters = "[{\"xpath\":\"OrderNumber\",\"value\":\"PO-2\"}]";
+                // A row of its own, with an order number no other row holds.
+                var number = "PO-" + Guid.NewGuid().ToString("N");
+                var key = int.Parse(WebServicesTests.Result(WebServicesTests.Call(host, "WebServices/EntityManagerSOA.asmx", null, "SaveEntityInstance", ("entityName", "PurchaseOrder"),
+                    ("instanceJson", new JObject { ["OrderNumber"] = number, ["Amount"] = 5, ["Customer"] = "Acme" }.ToString())), "SaveEntityInstance").Value);
+                var parameters = "[{\"xpath\":\"OrderNumber\",\"value\":\"" + number + "\"}]";
                 var search = Host.Json(host.PostForm("rest/Queries/Search", ("queryFormGuid", QueryForm), ("entityGuid", Entity), ("parameters", parameters)));
                 var row = search["rows"].Single();
-                Assert.Equal(2, (int)row["surrogateKey"]);
+                Assert.Equal(key, (int)row["surrogateKey"]);
 
                 var excel = host.PostForm("rest/Queries/ExportToExcel", ("queryFormGuid", QueryForm), ("entityGuid", Entity), ("parameters", parameters));
                 Assert.Equal(HttpStatusCode.OK, excel.StatusCode);
@@ -357,8 +361,8 @@ namespace PrivaTo.Tests
                 Assert.True((int)load["OpenCases"] >= 1);
                 Assert.True((int)load["PendingByTask"]["Register order"] >= 1);
 
-                var dimension = Host.Json(host.PostForm("rest/Reports/Components/DimensionsList", ("filters", "{\"idWfClass\":1}")))["dimensions"].Single();
-                Assert.Equal("PurchaseOrder.Customer", (string)dimension["entityPath"]);
+                // Other tests add dimensions to the process (DimensionIsCreatedEditedAndDeleted): the seed's is among them.
+                Assert.Contains(Host.Json(host.PostForm("rest/Reports/Components/DimensionsList", ("filters", "{\"idWfClass\":1}")))["dimensions"], d => (string)d["entityPath"] == "PurchaseOrder.Customer");
 
                 var sensors = host.GetJson("rest/Reports/Sensors")["sensors"];
                 Assert.Contains(sensors, s => (string)s["name"] == "Orders approved" && (string)s["type"] == "Counter");

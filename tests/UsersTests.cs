@@ -357,7 +357,9 @@ namespace PrivaTo.Tests
                 Assert.Equal(Entity, (string)search["entity"]);
 
                 var filtered = host.GetJson("api/CurrentUser/Searches/" + OrdersByCustomer + "/Data?filters=" + Filters(("OrderNumber", "PO-1")));
-                Assert.Equal("PO-1", (string)filtered["rows"].Single()["orderNumber"]);
+                // The filter holds the text: other tests add rows (PO-1...) that it keeps too.
+                Assert.All(filtered["rows"], r => Assert.Contains("PO-1", (string)r["orderNumber"]));
+                Assert.Contains(filtered["rows"], r => (string)r["orderNumber"] == "PO-1");
 
                 var page = host.GetJson("api/CurrentUser/Searches/" + OrdersByCustomer + "/Data?filters=%5B%5D&pag=2&pagSize=1");
                 Assert.Equal(2, (int)page["page"]);

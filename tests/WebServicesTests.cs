@@ -23,7 +23,7 @@ namespace PrivaTo.Tests
         /// A SOAP 1.1 call of method with its arguments (in order); the SOAPAction is
         /// http://tempuri.org/ + contract + "/" + method for a WCF contract, else http://tempuri.org/ + method.
         /// </summary>
-        private static HttpResponseMessage Call(Host host, string path, string contract, string method, params (string Name, object Value)[] args)
+        internal static HttpResponseMessage Call(Host host, string path, string contract, string method, params (string Name, object Value)[] args)
         {
             var body = string.Concat(args.Select(a => "<" + a.Name + ">" + SecurityElement.Escape(Convert.ToString(a.Value)) + "</" + a.Name + ">"));
             var envelope = "<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>"
@@ -34,7 +34,7 @@ namespace PrivaTo.Tests
         }
 
         /// <summary>The result element of the call's answer (methodResult), which must be a success.</summary>
-        private static XElement Result(HttpResponseMessage response, string method)
+        internal static XElement Result(HttpResponseMessage response, string method)
         {
             var text = response.Content.ReadAsStringAsync().Result;
             Assert.True(response.IsSuccessStatusCode, (int)response.StatusCode + ": " + text);
