@@ -15,7 +15,7 @@ failed=$(python3 - <<'PY'
 import glob, re, xml.etree.ElementTree as ET
 names = set()
 for path in glob.glob('.run/test-results/first/*.trx'):
-    for result in ET.parse(path).getroot().iter('{*}UnitTestResult'):
+    for result in ET.parse(path).getroot().findall('.//{*}UnitTestResult'):
         if result.get('outcome') == 'Failed':
             names.add(re.sub(r'\(.*$', '', result.get('testName')))
 print('|'.join('FullyQualifiedName~' + n for n in sorted(names)))
@@ -29,19 +29,13 @@ fi
 python3 - <<'PY'
 import glob, re, xml.etree.ElementTree as ET
 def results(folder):
-    out = {}
-    for path in glob.glob('.run/test-results/%s/*.trx' % folder):
-        for r in ET.parse(path).getroot().iter('{*}UnitTestResult'):
-            out[r.get('testName')] = r.get('outcome')
-    return out
+    return [(r.get('testName'), r.get('outcome'))
+            for path in glob.glob('.run/test-results/%s/*.trx' % folder)
+            for r in ET.parse(path).getroot().findall('.//{*}UnitTestResult')]
+method = lambda name: re.sub(r'\(.*$', '', name)
 first, rerun = results('first'), results('rerun')
-final = dict(first)
-methods = {re.sub(r'\(.*$', '', n) for n, o in first.items() if o == 'Failed'}
-for n in list(final):
-    if re.sub(r'\(.*$', '', n) in methods and rerun:
-        final[n] = rerun.get(n, final[n])
-passed = sum(1 for o in final.values() if o == 'Passed')
-failed = sum(1 for o in final.values() if o == 'Failed')
-print(f"{passed} passed, {failed} failed")
+again = {method(n) for n, o in rerun}
+final = [o for n, o in first if method(n) not in again] + [o for n, o in rerun]
+print(f"{final.count('Passed')} passed, {final.count('Failed')} failed")
 PY
 exit $status

@@ -138,7 +138,9 @@ namespace Prirenor.DA
             {
                 if (_connection == null)
                 {
-                    _connection = new MySqlConnection(_configuration.ConnectionString);
+                    // The provider keeps its own transactions (BeginTransaction/Commit/Rollback): it does not
+                    // enlist in an ambient System.Transactions transaction that a thread of the host may carry.
+                    _connection = new MySqlConnection(new MySqlConnectionStringBuilder(_configuration.ConnectionString) { AutoEnlist = false }.ConnectionString);
                     _connection.Open();
                 }
                 return _connection;
