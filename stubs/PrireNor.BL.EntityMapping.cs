@@ -3,20 +3,12 @@
 // seed data's entities.
 using System;
 using System.Linq;
+using PrireNor.BL.Entity.ActionMapping;
 using PrireNor.EntityManager;
 using Prirenor.Injection.Attributes;
 
 namespace PrireNor.BL.EntityMapping
 {
-    /// <summary>An attribute of an entity that relates it to another entity.</summary>
-    public partial class EntityRelated
-    {
-        public string Name { get; set; }
-        /// <summary>"Attribute" for a plain relation; "Collection" for a collection of the other entity.</summary>
-        public string AttributeType { get; set; }
-        public Guid RelatedEntity { get; set; }
-    }
-
     public partial interface IEntityMapper
     {
         CEntity GetEntity(int idEntity);

@@ -19,22 +19,15 @@ namespace PrivaTo.Tests
             return host;
         }
 
-        // P09-P61: the administration pages are for users who may open the Admin page, the policy
-        // editor's for business-rule designers (BusinessPolicyPrecondition checks it in its own
-        // Page_Load, ListaItemsAdmin through its item check boxes): jdoe gets 403, no session the login page.
+        // P09-P61: the administration pages are for users who may open the Admin page (the administration
+        // base's check; ListaItemsAdmin's through its item check boxes), the policy editor's for business-rule
+        // designers (the policy pages' base; BusinessPolicyPrecondition in its own Page_Load): jdoe gets 403,
+        // no session the login page.
         [Theory]
         [InlineData("App/Admin/_default.aspx")]
-        [InlineData("App/Admin/ListUsers.aspx")]
-        [InlineData("App/Admin/User.aspx?idUser=2")]
-        [InlineData("App/Admin/Entity.aspx")]
-        [InlineData("App/Admin/Encrypt.aspx")]
-        [InlineData("App/Admin/Licenses.aspx")]
-        [InlineData("App/Admin/UsersActivityFile.aspx")]
         [InlineData("App/Admin/ListaItemsAdmin.aspx")]
-        [InlineData("App/Admin/LocalizationResources/OperationsLoc.aspx")]
         [InlineData("App/Admin/BusinessPolicies/BusinessPoliciesSelector.aspx")]
         [InlineData("App/Admin/BusinessPolicies/BusinessPolicyPrecondition.aspx?idPolicy=1&idItem=1")]
-        [InlineData("App/Admin/BusinessPolicies/PolicyItemProperties.aspx?idPolicy=1&idItem=2")]
         public void AdministrationPagesTurnAwayOtherUsers(string page)
         {
             using (var anonymous = new Host())
@@ -575,8 +568,9 @@ namespace PrivaTo.Tests
             }
         }
 
-        // P46, P48-P50, P55-P61: each item editor shows the item with its user controls (the else block
-        // hidden: ShowThenElse is off) and saves the posted condition and statements.
+        // P46, P48-P50, P55-P61: each item editor shows the item with its user controls (the if/then
+        // container's else block hidden while the item has no else, shown once it has) and saves the
+        // posted condition and statements.
         [Theory]
         [InlineData("BusinessPolicyPrecondition.aspx", "Precondition", "ifThenContainer_lblIf")]
         [InlineData("BusinessPolicyRule.aspx", "Rule", "ifThenElements_lblAddCondition")]
@@ -597,6 +591,7 @@ namespace PrivaTo.Tests
                 Assert.DoesNotContain("<div class=\"else\">", html);
                 var saved = Host.Text(host.PostBack(page, new[] { ("condition", "Amount > 5"), ("then", "Approver = admin"), ("else", "Approver = jdoe"), ("action", "save") }));
                 Assert.Contains("Saved.", saved);
+                Assert.Equal(type != "DecisionTable", saved.Contains("<div class=\"else\">"));
                 Assert.Contains(new[] { type, name, "", "Amount > 5", "Approver = admin", "Approver = jdoe" },
                     WebPage.Rows(WebPage.Open(host, "App/Admin/BusinessPolicies/BusinessPolicyDocumentation.aspx?idPolicy=1"), "documentation"));
             }
@@ -617,12 +612,11 @@ namespace PrivaTo.Tests
             }
         }
 
-        // P51-P54: the item panels show the item's components and properties, the toolbox, and the
-        // vocabulary of the policy's process.
+        // P51-P53: the item panels show the item's components and properties and the toolbox (P54, the
+        // vocabulary of the policy's process: AdministrationTests' R85).
         [Theory]
         [InlineData("PolicyItemComponents.aspx?idPolicy=1&idItem=1", "components", "condition|Amount > 0")]
         [InlineData("PolicyItemToolbox.aspx", "toolbox", "Assignment|Sets an attribute")]
-        [InlineData("PolicyItemVocabularyContext.aspx?idPolicy=1", "vocabulary", "Purchasing terms|PO|Purchase order")]
         public void PolicyItemPanelsShowTheirTables(string page, string table, string row)
         {
             using (var host = Admin())

@@ -527,7 +527,7 @@ namespace PrivaTo.Rest.oData
         }
 
         #endregion
-    
+
         // The stored instance of the entity with that surrogate key (none when it does not exist).
         private List<IBaseEntity> GetBaseEntityRes(Guid entityId, long entitySurrogateKey)
         {
@@ -537,5 +537,5 @@ namespace PrivaTo.Rest.oData
                 .Cast<IBaseEntity>()
                 .ToList();
         }
-}
+    }
 }

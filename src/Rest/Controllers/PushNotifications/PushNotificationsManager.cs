@@ -4,10 +4,13 @@ using PrireNor.Core.OAuth2.Models;
 using Newtonsoft.Json.Linq;
 using PrireNor.Defs;
 using PrireNor.Organization;
+using PrireNor.Web.Interfaces.Interop.Interfaces.PushNotification;
+using Prirenor.Injection.Attributes;
 
 namespace PrivaTo.Rest.Controllers.PushNotifications
 {
-    public class PushNotificationsManager
+    [DefaultInterfaceImplementation]
+    public class PushNotificationsManager : IPushNotificationsManager
     {
         private readonly IPushNotificationFacade _pushNotificationFacade;
         private readonly IUserManager _userManager;

@@ -578,7 +578,7 @@ namespace PrivaTo.Rest.oData.Utils
 
             throw new HttpException("Form not found");
         }
-    
+
         // The add and edit forms of an entity, by the entity's metadata (administrable parameter entities, then
         // stakeholders); null when the entity is neither.
         private Guid? GetEntityFormGuid(Guid entityGuid, FormPurpose formPurpose, ICredential credential)
@@ -592,5 +592,5 @@ namespace PrivaTo.Rest.oData.Utils
         {
             return GetParameters(guidEntity, GetEntityFormGuid(guidEntity, formPurpose, credential));
         }
-}
+    }
 }

@@ -1454,7 +1454,7 @@ namespace PrivaTo.Rest.oData.Utils
         }
 
         #endregion
-    
+
         // The value the start xpath selects from the left instance: the records of a collection (a
         // PrirenorArrayList) or the related record of a relation attribute. Empty when the instance does not
         // exist or the xpath selects nothing.
@@ -1481,5 +1481,5 @@ namespace PrivaTo.Rest.oData.Utils
 
             return result;
         }
-}
+    }
 }

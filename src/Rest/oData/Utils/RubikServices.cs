@@ -566,7 +566,7 @@ namespace PrivaTo.Rest.oData.Utils
             foreach (StakeholderAssociatedUser stakeHolder in _stakeholderFacade.GetStakeHolderAssociatedUser(credential.UserId))
             {
                 CEntity stakeHolderEntity = _entityMapper.GetEntity(stakeHolder.IdEntity);
-                PrireNor.BL.EntityMapping.EntityRelated attribute = _entityMapper.GetAttributeToMap(processEntity, stakeHolderEntity, null);
+                PrireNor.BL.Entity.ActionMapping.EntityRelated attribute = _entityMapper.GetAttributeToMap(processEntity, stakeHolderEntity, null);
                 if (attribute != null)
                 {
                     // The key is the xpath in the process entity and the value is the user's
@@ -582,7 +582,7 @@ namespace PrivaTo.Rest.oData.Utils
         {
             int processEntityId = _workflowServices.GetProcessEntityId(idWfClass, credential);      
             CEntity processEntity = _entityMapper.GetEntity(processEntityId);
-            PrireNor.BL.EntityMapping.EntityRelated attribute = _entityMapper.GetAttributeToMap(processEntity, targetEntity, null);
+            PrireNor.BL.Entity.ActionMapping.EntityRelated attribute = _entityMapper.GetAttributeToMap(processEntity, targetEntity, null);
             if (attribute != null)
             {
                 return GetXpaths(attribute, processEntity.Name);
@@ -590,7 +590,7 @@ namespace PrivaTo.Rest.oData.Utils
             return string.Empty;
         }
 
-        private string GetXpaths(PrireNor.BL.EntityMapping.EntityRelated attribute, string entityName)
+        private string GetXpaths(PrireNor.BL.Entity.ActionMapping.EntityRelated attribute, string entityName)
         {
             // A plain attribute maps to "Entity.Attr". Any other attribute type is treated as a
             // collection and maps to "Entity.Attr[]", for example "Order.Lines[]".
