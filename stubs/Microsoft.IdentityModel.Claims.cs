@@ -1,6 +1,7 @@
 // Stand-in for the missing library Microsoft.IdentityModel.Claims (Windows Identity Foundation): the
 // claims identity of a federated sign-in and its claims.
 using System.Collections.Generic;
+using System.Linq;
 using System.Security.Principal;
 
 namespace Microsoft.IdentityModel.Claims
@@ -26,5 +27,23 @@ namespace Microsoft.IdentityModel.Claims
     public partial interface IClaimsIdentity : IIdentity
     {
         IList<Claim> Claims { get; }
+    }
+
+    /// <summary>The identity of a federated sign-in: its claims; its name is the value of the name claim.</summary>
+    public partial class ClaimsIdentity : IClaimsIdentity
+    {
+        public ClaimsIdentity(IEnumerable<Claim> claims, string authenticationType)
+        {
+            Claims = new List<Claim>(claims);
+            AuthenticationType = authenticationType;
+        }
+
+        public IList<Claim> Claims { get; }
+
+        public string AuthenticationType { get; }
+
+        public bool IsAuthenticated => !string.IsNullOrEmpty(AuthenticationType);
+
+        public string Name => Claims.FirstOrDefault(c => c.ClaimType == System.Security.Claims.ClaimTypes.Name)?.Value;
     }
 }

@@ -220,7 +220,7 @@ namespace PrireNor.Authentication.Service
                 {
                     var xsrf = context.Request.Headers[XsrfHeaderName];
                     context.Items["hasXSRF"] = string.IsNullOrEmpty(xsrf) || xsrf == session.XsrfToken;
-                    return SetPrincipal(context, user, ValidationMethod.Session, session.Id);
+                    return SetPrincipal(context, user, ValidationMethod.Session, session.Id, session.Federated);
                 }
             }
             return null;
@@ -246,10 +246,22 @@ namespace PrireNor.Authentication.Service
             return session;
         }
 
-        private static CCredential SetPrincipal(HttpContext context, UserRecord user, string validationMethod, string sessionId)
+        /// <summary>Makes the user the request's principal: a claims identity (name, e-mail, roles) for a federated session, else a plain one.</summary>
+        private static CCredential SetPrincipal(HttpContext context, UserRecord user, string validationMethod, string sessionId, bool federated = false)
         {
             var credential = new CCredential(user) { ValidationMethod = validationMethod, SessionId = sessionId };
-            var principal = new GenericPrincipal(new GenericIdentity(user.Login, "PrireNor"), user.Roles.ToArray());
+            IIdentity identity = new GenericIdentity(user.Login, "PrireNor");
+            if (federated)
+            {
+                var claims = new List<Microsoft.IdentityModel.Claims.Claim>
+                {
+                    new Microsoft.IdentityModel.Claims.Claim(System.Security.Claims.ClaimTypes.Name, user.DomainAndLogin),
+                    new Microsoft.IdentityModel.Claims.Claim(System.Security.Claims.ClaimTypes.Email, user.Email ?? "")
+                };
+                claims.AddRange(user.Roles.Select(r => new Microsoft.IdentityModel.Claims.Claim(System.Security.Claims.ClaimTypes.Role, r)));
+                identity = new Microsoft.IdentityModel.Claims.ClaimsIdentity(claims, "Federation");
+            }
+            var principal = new GenericPrincipal(identity, user.Roles.ToArray());
             context.User = principal;
             Thread.CurrentPrincipal = principal;
             context.Items[ValidationMethod.Name] = validationMethod;
@@ -267,10 +279,11 @@ namespace PrireNor.Authentication.Service
         }
 
         /// <summary>Starts a session for a user: cookie, ASP.NET session, principal, authentication log.</summary>
-        public static Stubs.SessionRecord StartSession(HttpContext context, UserRecord user, bool pendingMfa = false)
+        public static Stubs.SessionRecord StartSession(HttpContext context, UserRecord user, bool pendingMfa = false, bool federated = false)
         {
             var session = Stubs.Sessions.Create(user.Id, ValidationMethod.Session);
             session.PendingMfa = pendingMfa;
+            session.Federated = federated;
             if (context != null)
             {
                 context.Response.Cookies.Add(new HttpCookie(Stubs.Sessions.CookieName, session.Id) { HttpOnly = true, Path = "/" });
@@ -282,7 +295,7 @@ namespace PrireNor.Authentication.Service
                 ClearPrincipal(context);
                 if (!pendingMfa)
                 {
-                    SetPrincipal(context, user, ValidationMethod.Session, session.Id);
+                    SetPrincipal(context, user, ValidationMethod.Session, session.Id, federated);
                 }
             }
             if (!pendingMfa)
@@ -594,7 +607,7 @@ namespace PrireNor.Authentication.Service
             return result;
         }
 
-        /// <summary>The user named by a federated assertion (SAMLResponse or WS-Fed wresult) of the request, when federation is configured.</summary>
+        /// <summary>The user named by a federated assertion (SAMLResponse or WS-Fed wresult) of the request, when federation is configured (under Multiple, a user of a domain whose authenticator is Federate).</summary>
         private AuthenticationResponse AuthenticateFederated(HttpContext context, out UserRecord user)
         {
             user = null;
@@ -616,7 +629,8 @@ namespace PrireNor.Authentication.Service
                 return refused;
             }
             user = UserDirectory.Find(null, name);
-            if (user == null || !user.Enabled || user.Locked)
+            if (user == null || !user.Enabled || user.Locked
+                || (type == EAuthenticationType.Multiple && GetAuthenticationOptions<MultipleOptions>().GetAuthenticatorByDomain(user.Domain)?.Type != EAuthenticationType.Federate))
             {
                 refused.Error = "invalid_user";
                 refused.Message = "The asserted user '" + name + "' may not sign in.";
@@ -652,7 +666,7 @@ namespace PrireNor.Authentication.Service
                 response.Message = "A verification code is required (User/SendCode, then User/ValidateCode).";
                 return response;
             }
-            var session = StartSession(context, user);
+            var session = StartSession(context, user, federated: federated);
             response.XsrfToken = session.XsrfToken;
             response.RedirectUrl = GetApplicationUrl(context);
             return response;
@@ -988,7 +1002,9 @@ namespace PrireNor.Authentication.Service
             var environment = CSettingsFactory.Settings["Environment"] ?? "Development";
             return !string.Equals(environment, "Production", StringComparison.OrdinalIgnoreCase)
                 && !string.Equals(CSettingsFactory.Settings["QuickLogin"], "false", StringComparison.OrdinalIgnoreCase)
-                && GetCurrentAuthenticationType() == EAuthenticationType.Prirenor;
+                && (GetCurrentAuthenticationType() == EAuthenticationType.Prirenor
+                    || (GetCurrentAuthenticationType() == EAuthenticationType.Multiple
+                        && GetAuthenticationOptions<MultipleOptions>().Authenticators.Any(a => a.Type == EAuthenticationType.Prirenor && a.IsQuickLogin)));
         }
 
         public List<EnabledUser> GetEnabledUsers(string domain)
@@ -1377,7 +1393,7 @@ namespace PrireNor.Authentication.Service
 
     public partial interface IAuthenticationService
     {
-        /// <summary>True when users sign in with the product's own user names and passwords (not federated, Windows or LDAP).</summary>
+        /// <summary>True when users sign in with the product's own user names and passwords (not federated, Windows or LDAP); under Multiple, the signed-in user's domain does.</summary>
         bool IsPrirenorAuthentication();
 
         /// <summary>For a request without a valid session: redirects it to the login page (ending it) and answers true.</summary>
@@ -1388,7 +1404,13 @@ namespace PrireNor.Authentication.Service
     {
         public bool IsPrirenorAuthentication()
         {
-            return GetCurrentAuthenticationType() == EAuthenticationType.Prirenor;
+            var type = GetCurrentAuthenticationType();
+            var credential = type == EAuthenticationType.Multiple ? ValidateRequest(HttpContext.Current) : null;
+            if (credential != null)
+            {
+                type = GetAuthenticationOptions<PrireNor.Defs.Authentication.Multiple.MultipleOptions>().GetAuthenticatorByDomain(credential.Domain)?.Type ?? type;
+            }
+            return type == EAuthenticationType.Prirenor;
         }
 
         public bool WriteRedirectIfUserSessionIsInvalid(HttpContext context)

@@ -151,7 +151,7 @@ namespace PrireNor.BL
         {
             var folder = SmartFoldersHandlerFacade.AllSmartFolders().FirstOrDefault(f => f.Id == idQuery)
                          ?? throw new KeyNotFoundException("The work-portal query " + idQuery + " does not exist.");
-            return new WPQueryTO(folder.Id, folder.Name, folder.IdWfClass, folder.Filter);
+            return new WPQueryTO(folder.Id, folder.Name, folder.IdWfClass, folder.Filter) { Months = folder.Months, Days = folder.Days };
         }
 
         /// <summary>The signed-in user's query folders.</summary>
@@ -161,8 +161,8 @@ namespace PrireNor.BL
                 .Select(f => new WPQueryTO(f.Id, f.Name, f.IdWfClass, f.Filter)).ToList();
         }
 
-        /// <summary>Saves a query folder of the signed-in user (id below 1: a new one); returns its id.</summary>
-        public int SaveWPQuery(int idQuery, string name, int idWfClass, string filter)
+        /// <summary>Saves a query folder of the signed-in user (id below 1: a new one) with the last period of its cases; returns its id.</summary>
+        public int SaveWPQuery(int idQuery, string name, int idWfClass, string filter, int months, int days)
         {
             if (idQuery > 0)
             {
@@ -173,7 +173,7 @@ namespace PrireNor.BL
                     throw new UnauthorizedAccessException("Only its owner may change the work-portal query " + idQuery + ".");
                 }
             }
-            return SmartFoldersHandlerFacade.SaveSmartFolder(new SmartFolderVO { Id = idQuery, IdUser = UserId, Name = name, IdWfClass = idWfClass, Filter = filter ?? "" });
+            return SmartFoldersHandlerFacade.SaveSmartFolder(new SmartFolderVO { Id = idQuery, IdUser = UserId, Name = name, IdWfClass = idWfClass, Filter = filter ?? "", Months = months, Days = days });
         }
 
         /// <summary>The cases the user takes part in (creator or assignee), open ones unless all is asked.</summary>
@@ -183,10 +183,14 @@ namespace PrireNor.BL
                 .OrderBy(c => c.Id).ToList();
         }
 
-        /// <summary>The cases of the query folder: the user's cases of its process that meet its filter.</summary>
+        /// <summary>
+        /// The cases of the query folder: the user's cases of its process that meet its filter and, when it
+        /// has a period, were created in its last Months and Days.
+        /// </summary>
         public List<Stubs.CaseRecord> GetFolderCases(WPQueryTO query)
         {
-            return GetUserCases(true).Where(c => (query.IdWfClass <= 0 || c.ProcessId == query.IdWfClass) && Matches(c, query.Filter)).ToList();
+            var since = query.Months > 0 || query.Days > 0 ? DateTime.Now.AddMonths(-query.Months).AddDays(-query.Days) : DateTime.MinValue;
+            return GetUserCases(true).Where(c => (query.IdWfClass <= 0 || c.ProcessId == query.IdWfClass) && Matches(c, query.Filter) && c.Created >= since).ToList();
         }
 
         /// <summary>Every case (of any user) that meets the filter.</summary>

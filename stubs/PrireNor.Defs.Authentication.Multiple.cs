@@ -1,5 +1,7 @@
 // Stand-in for the missing product library PrireNor.Defs.Authentication.Multiple: the "multiple
-// authenticators" configuration (one authenticator per domain), read from appSettings.
+// authenticators" configuration (one authenticator per domain), read from appSettings (the JSON list
+// MultipleOptions.Authenticators; a SAML2 or WS-Federation authenticator's Options are read as its
+// SamlFederateOptions or WSFederateOptions).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,6 +22,20 @@ namespace PrireNor.Defs.Authentication.Multiple
         public string HomeRealmDiscoveryURL { get; set; }
         public string FederationLoginBindingProtocol { get; set; }
         public string FormsAuthenticationRedirectLoginPage { get; set; }
+
+        [System.Runtime.Serialization.OnDeserialized]
+        internal void ReadOptionsOfSubtype(System.Runtime.Serialization.StreamingContext context)
+        {
+            var json = Options as Newtonsoft.Json.Linq.JObject;
+            if (json != null && Subtype == EAuthenticationSubType.Saml2)
+            {
+                Options = json.ToObject<SamlFederateOptions>();
+            }
+            else if (json != null && Subtype == EAuthenticationSubType.WSFederation)
+            {
+                Options = json.ToObject<WSFederateOptions>();
+            }
+        }
     }
 
     /// <summary>The authenticators of each domain.</summary>

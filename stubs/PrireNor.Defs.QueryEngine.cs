@@ -80,7 +80,8 @@ namespace PrireNor.Defs.QueryEngine
     public static partial class QueryEngineInternalXPathManager
     {
         /// <summary>The xpath a parameter filters on: the case id, workitem id, process id, case state, the case's current
-        /// user and its current task's state have one xpath whatever the parameter's name; the others are their own name.</summary>
+        /// user and its current task's state have one xpath whatever the parameter's name; the others are their own name.
+        /// Case_IdCase (an inbox row's id) is the workitem id: the case lists rename it to the case id.</summary>
         public static string AsXPath(EQueryEngineInternalParam parameter)
         {
             switch (parameter)
@@ -89,11 +90,11 @@ namespace PrireNor.Defs.QueryEngine
                 case EQueryEngineInternalParam.CaseID:
                 case EQueryEngineInternalParam.CaseId:
                 case EQueryEngineInternalParam.idCase:
-                case EQueryEngineInternalParam.Case_IdCase:
                 case EQueryEngineInternalParam.Task_IdCase:
                 case EQueryEngineInternalParam.taskIdCase:
                     return "Case_Id";
                 case EQueryEngineInternalParam.IDWORKITEM:
+                case EQueryEngineInternalParam.Case_IdCase:
                     return "Workitem_Id";
                 case EQueryEngineInternalParam.IDWFCLASS:
                 case EQueryEngineInternalParam.IdWfClass:

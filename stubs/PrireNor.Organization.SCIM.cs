@@ -1,7 +1,8 @@
 // Stand-in for the missing product library PrireNor.Organization.SCIM: the SCIM 2.0 service provider
 // over the user directory (PrireNor.Organization.Users.UserDirectory): users (create, replace,
 // patch, soft delete, list with filter/sort/paging, read) and roles, kept in memory; schemas,
-// resource types and the service provider configuration.
+// resource types and the service provider configuration. Creating a user asks the licence first and
+// throws the licence error (CLicenseException) when it refuses, as it always does.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -216,6 +217,7 @@ namespace PrireNor.Organization.SCIM
             {
                 return Task.FromResult(Fail(HttpStatusCode.Conflict, "uniqueness", "The user " + domain + "\\" + login + " exists already."));
             }
+            Stubs.Users.EnsureLicenceForNewUser();
             UserRecord user;
             if (existing != null)
             {

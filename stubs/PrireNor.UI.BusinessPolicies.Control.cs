@@ -1,11 +1,13 @@
 // Stand-in for the missing product library PrireNor.UI.BusinessPolicies.Control: the side panels of the
 // business-policy editor (an item's components and properties, the toolbox, the vocabulary context),
-// over the policies of PrireNor.UI.BusinessPolicies.BusinessPolicyStore.
+// over the policies of PrireNor.UI.BusinessPolicies.BusinessPolicyStore; the vocabulary context reads the
+// vocabulary service (IVocabularyFacade), so a definition changed through api/vocabularies shows there.
 using System;
 using System.Linq;
-using Newtonsoft.Json.Linq;
 using PrireNor.UI.BusinessPolicies;
 using PrireNor.UI.WFBiz;
+using PrireNor.Web.Interfaces.Vocabulary;
+using Prirenor.Injection;
 
 namespace PrireNor.UI.BusinessPolicies.Control
 {
@@ -59,15 +61,22 @@ namespace PrireNor.UI.BusinessPolicies.Control
         }
     }
 
-    /// <summary>The vocabulary that a policy's expressions may use: the definitions of the vocabularies of the policy's process (seed "vocabularies").</summary>
+    /// <summary>
+    /// The vocabulary that a policy's expressions may use: the definitions of the vocabularies of the policy's process, as the
+    /// vocabulary service (IVocabularyFacade, the one behind api/vocabularies) holds them for the signed-in user.
+    /// </summary>
     public partial class CPolicyItemVocabularyContext : CBusinessPolicyPage
     {
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
             var process = (int?)BusinessPolicyStore.Find(IdPolicy)?["process"];
-            var definitions = Stubs.SeedData.Array("vocabularies").OfType<JObject>().Where(v => process == null || (int?)v["process"] == process)
-                .SelectMany(v => (v["definitions"] as JArray ?? new JArray()).OfType<JObject>().Select(d => new object[] { (string)v["name"], (string)d["name"], (string)d["value"] }));
+            var processGuid = process == null ? (Guid?)null : Stubs.ProcessEngine.FindProcess(process.Value)?.Guid;
+            var vocabularies = ServiceLocator.GlobalLazyComponentForLegacyCode<IVocabularyFacade>.Service;
+            var credential = oUser?.Credential;
+            var definitions = vocabularies.GetAllApplicationsNode(credential).Applications.SelectMany(a => a.Processes)
+                .Where(p => process == null || p.Id == processGuid).SelectMany(p => p.Vocabularies)
+                .SelectMany(v => vocabularies.GetDefinitionsByVocabulary(v.Id, credential).Definitions.Select(d => new object[] { v.Name, d.Name, d.Value }));
             PageOutput.Write(this, PageOutput.Table("vocabulary", new[] { "Vocabulary", "Term", "Value" }, definitions));
         }
     }

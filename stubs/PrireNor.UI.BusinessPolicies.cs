@@ -2,7 +2,7 @@
 // pages (selector, documentation, precondition, rule, rule table, decision table) and its tree loader,
 // over an in-memory store of policies seeded from stubs/seed.json ("businessPolicies": each policy
 // holds items of type Precondition, Rule, RuleTable or DecisionTable with a condition, a then and an
-// else statement).
+// else statement; an item's editor shows its if/then container's else block when the item has an else).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -264,7 +264,8 @@ namespace PrireNor.UI.BusinessPolicies
 
     /// <summary>
     /// The editor of one policy item (?idPolicy, ?idItem): shows its condition, then and else
-    /// statements in a form; a POST action=save stores the posted condition, then and else.
+    /// statements in a form; a POST action=save stores the posted condition, then and else. The page's
+    /// if/then container (ifThenContainer) shows its else block (ShowThenElse) when the item has an else.
     /// </summary>
     public abstract partial class CBusinessPolicyItemEditor : CBusinessPolicyPage
     {
@@ -293,6 +294,8 @@ namespace PrireNor.UI.BusinessPolicies
                 PageOutput.Write(this, "<p class=\"error\">" + PageOutput.E(PageOutput.Text("BPItemNotFound", "There is no such item.")) + "</p>");
                 return;
             }
+            var ifThenContainer = FindControl("ifThenContainer");
+            ifThenContainer?.GetType().GetProperty("ShowThenElse")?.SetValue(ifThenContainer, BusinessPolicyStore.Text(item, "else") != "");
             PageOutput.Write(this, "<h3>" + PageOutput.E(ItemType + ": " + BusinessPolicyStore.Text(item, "displayName")) + "</h3>"
                 + "<p><label>If <input name=\"condition\" value=\"" + PageOutput.E(BusinessPolicyStore.Text(item, "condition")) + "\"></label></p>"
                 + "<p><label>Then <input name=\"then\" value=\"" + PageOutput.E(BusinessPolicyStore.Text(item, "then")) + "\"></label></p>"

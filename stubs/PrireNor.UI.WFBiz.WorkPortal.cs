@@ -233,7 +233,10 @@ namespace PrireNor.UI.WFBiz.WorkPortal
             }
         }
 
-        /// <summary>Saves the folder from the posted name, idWfClass and the filter (the folder's own name when none is posted).</summary>
+        /// <summary>
+        /// Saves the folder from the posted name, idWfClass and the filter (the folder's own name when none is posted),
+        /// with the last period of its cases from the posted txtMonths and txtDays (the folder's own when not posted).
+        /// </summary>
         protected void SaveFolder(string filter)
         {
             var name = Request.Form["name"];
@@ -242,10 +245,13 @@ namespace PrireNor.UI.WFBiz.WorkPortal
                 name = Folder?.Name ?? throw EndWithStatus(400, "A folder needs a name.");
             }
             var idWfClass = ReadQFInt("idWfClass", Folder?.IdWfClass ?? 0);
-            var id = oBLWorkPortal.SaveWPQuery(Folder?.Id ?? 0, name.Trim(), idWfClass, filter);
+            var id = oBLWorkPortal.SaveWPQuery(Folder?.Id ?? 0, name.Trim(), idWfClass, filter, Posted("txtMonths", Folder?.Months ?? 0), Posted("txtDays", Folder?.Days ?? 0));
             Folder = (WPQueryTO)oBLWorkPortal.GetWPQuery(id);
             PageOutput.Write(this, HtmlRender.Paragraph("saved", PageOutput.Text("FolderSaved", "The folder was saved") + ": " + Folder.Name + " (" + Folder.Id + ")"));
         }
+
+        private int Posted(string field, int saved) =>
+            Request.Form[field] == null ? saved : int.TryParse(Request.Form[field], out var value) ? value : 0;
 
         protected void ShowFolder()
         {
@@ -256,7 +262,9 @@ namespace PrireNor.UI.WFBiz.WorkPortal
                     new KeyValuePair<string, object>("Id", Folder.Id),
                     new KeyValuePair<string, object>("Name", Folder.Name),
                     new KeyValuePair<string, object>("Process", Stubs.ProcessEngine.FindProcess(Folder.IdWfClass)?.DisplayName),
-                    new KeyValuePair<string, object>("Filter", Folder.Filter)
+                    new KeyValuePair<string, object>("Filter", Folder.Filter),
+                    new KeyValuePair<string, object>("Months", Folder.Months),
+                    new KeyValuePair<string, object>("Days", Folder.Days)
                 }));
             }
         }
@@ -282,8 +290,9 @@ namespace PrireNor.UI.WFBiz.WorkPortal
 
     /// <summary>
     /// A filtered (smart) folder's configuration: the folder of ?iQueryFormId; a POST with a name saves
-    /// it with the posted filter. The page's valMonths and valDays check the month and day inputs
-    /// (txtMonths, txtDays) that this page adds before them; a value out of their range is refused.
+    /// it with the posted filter, months and days (its cases are then those created in that last period).
+    /// The page's valMonths and valDays check the month and day inputs (txtMonths, txtDays) that this page
+    /// adds before them; a value out of their range is refused.
     /// </summary>
     public partial class CWPConfigureFilteredFolter : CWPConfigureFolderBase
     {

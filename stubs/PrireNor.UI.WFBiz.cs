@@ -353,7 +353,7 @@ namespace PrireNor.UI.WFBiz
             var record = PrireNor.Organization.Users.UserDirectory.Find(credential.UserId);
             var pending = Stubs.ProcessEngine.Cases().SelectMany(c => c.WorkItems).Count(w => w.IsPending && w.AssigneeId == credential.UserId);
             var created = Stubs.ProcessEngine.Cases().Count(c => c.CreatorId == credential.UserId && c.IsOpen);
-            var lastLogin = new Prirenor.Interfaces.AuthLog.AuthLogService().GetLastLoginDate(credential.UserId);
+            var lastLogin = Prirenor.Interfaces.AuthLog.AuthLogService.LatestLogin(credential.UserId);
             PageOutput.SetText(this, "CLabel1", PageOutput.Text("Welcome", "Welcome") + ", " + credential.FullName);
             PageOutput.SetText(this, "CLabel2", credential.Domain + "\\" + credential.UserName);
             PageOutput.SetText(this, "CLabel3", record?.Email ?? "");
@@ -450,8 +450,9 @@ namespace PrireNor.UI.WFBiz
 
     /// <summary>
     /// The user wizard: Page_Load (wired at construction; pages override it) creates a user from a
-    /// POST with login, domain, fullName, email and password, and shows the user that BindUserData
-    /// read (?idUser) or the empty wizard form.
+    /// POST with login, domain, fullName, email and password once the licence allows a new user (it
+    /// never does: the licence error, CLicenseException, goes to the page's error path and nothing is
+    /// added), and shows the user that BindUserData read (?idUser) or the empty wizard form.
     /// </summary>
     public partial class CAdminUserControls : CAdminPage
     {
@@ -484,6 +485,7 @@ namespace PrireNor.UI.WFBiz
                 }
                 else
                 {
+                    Stubs.Users.EnsureLicenceForNewUser();
                     m_oUserData = UserDirectory.Add(new UserRecord
                     {
                         Login = login,
@@ -1960,7 +1962,7 @@ namespace PrireNor.UI.WFBiz
             var all = log.Search(new AuthLogParameters());
             return UserDirectory.Users.Select(u =>
             {
-                var last = log.GetLastLoginDate(u.Id);
+                var last = AuthLogService.LatestLogin(u.Id);
                 return new object[]
                 {
                     u.DomainAndLogin, u.FullName, u.Enabled, last == null ? "-" : last.Date.ToString("yyyy-MM-dd HH:mm"),

@@ -2,7 +2,8 @@
 // services (processes, diagram, data schema, tasks, assignations, user groups, collaboration, access,
 // case reports). They keep their state in memory, seeded from seed.json ("liveProcesses", "users",
 // "groups"); the metadata objects (diagrams, forms, assignations) also go to the metadata repository
-// so that IMetadataManager reads them back.
+// so that IMetadataManager reads them back. A case started from a live process runs in the process
+// engine (Stubs.ProcessEngine): it gets the workitem of the process's first task.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -292,6 +293,21 @@ namespace PrireNor.Web.Interfaces.AdhocProcesses
                 // isColumn marks a column of a grid property ("grid.column"); plain properties are not.
                 IsColumn = (bool?)property["isColumn"] ?? false
             };
+        }
+
+        /// <summary>The tasks a case of the live process goes through, in the diagram's order (its end
+        /// events and gateways left out).</summary>
+        internal static List<AdhocTask> CaseTasks(Guid processId)
+        {
+            EnsureSeeded();
+            if (!Diagrams.TryGetValue(processId, out var diagram))
+            {
+                return new List<AdhocTask>();
+            }
+            return diagram.Elements.Select(TaskIdOf).Distinct()
+                .Select(id => Tasks.TryGetValue(id, out var task) ? task : null)
+                .Where(t => t != null && t.TaskType != AdhocTaskType.End && t.TaskType != AdhocTaskType.UserEnd && t.TaskType != AdhocTaskType.Gateway)
+                .ToList();
         }
 
         /// <summary>Stores a diagram and turns its task elements into the process's tasks.</summary>
@@ -1268,7 +1284,8 @@ namespace PrireNor.Web.Interfaces.AdhocProcesses
         public AdhocProcessInfo Start(Guid processId, CCredential credential)
         {
             if (credential == null) throw new ArgumentNullException(nameof(credential));
-            var process = Stubs.ProcessEngine.FindProcess(processId);
+            var live = LiveProcessState.PublishedProcesses().FirstOrDefault(p => p.Id == processId);
+            var process = live == null ? Stubs.ProcessEngine.FindProcess(processId) : null;
             if (process != null)
             {
                 var rec = Stubs.ProcessEngine.StartCase(process.Id, credential.UserId, 0, null, 10, null, credential.idOrganizationForNewCase);
@@ -1283,24 +1300,29 @@ namespace PrireNor.Web.Interfaces.AdhocProcesses
                     CurrentTask = wi != null ? Stubs.ProcessEngine.FindTask(wi.TaskId)?.DisplayName : null
                 };
             }
-            var live = LiveProcessState.PublishedProcesses().FirstOrDefault(p => p.Id == processId)
-                       ?? throw new System.Collections.Generic.KeyNotFoundException("The process " + processId + " does not exist or is not published.");
+            if (live == null) throw new System.Collections.Generic.KeyNotFoundException("The process " + processId + " does not exist or is not published.");
+            // The engine runs the live process's cases: the case gets the workitem of its first task.
+            var tasks = LiveProcessState.CaseTasks(processId).Select(t => Tuple.Create(t.Id.Value, t.DisplayName)).ToList();
+            var engineProcess = Stubs.ProcessEngine.PutLiveProcess(processId, live.DisplayName, tasks);
+            var started = Stubs.ProcessEngine.StartCase(engineProcess.Id, credential.UserId, 0, null, 10, null, credential.idOrganizationForNewCase);
+            var workItem = started.Pending.FirstOrDefault();
             var liveCase = new LiveProcessCase
             {
-                IdCase = Stubs.ProcessEngine.NextCaseId(),
+                IdCase = started.Id,
                 ProcessId = processId,
                 Creator = credential.UserId,
-                Created = DateTime.Now,
+                Created = started.Created,
                 Status = "Open",
-                CurrentTask = "Start"
+                CurrentTask = workItem != null ? Stubs.ProcessEngine.FindTask(workItem.TaskId)?.DisplayName : null
             };
             LiveProcessState.AddCase(liveCase);
             return new AdhocProcessInfo
             {
                 IdCase = liveCase.IdCase,
-                RadNumber = liveCase.IdCase.ToString(),
+                RadNumber = started.RadNumber,
                 ProcessId = processId,
                 ProcessName = live.DisplayName,
+                IdWorkItem = workItem?.Id ?? 0,
                 CurrentTask = liveCase.CurrentTask,
                 IsLiveProcess = true
             };

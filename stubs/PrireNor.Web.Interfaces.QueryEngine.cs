@@ -1,5 +1,6 @@
 // Stand-in for the missing product library PrireNor.Web.Interfaces.QueryEngine: the query facade that
-// runs a query definition over the cases, workitems and entity data held in memory.
+// runs a query definition over the cases, workitems and entity data held in memory. A case query's tables
+// (CASETABLE, TASKTABLE) hold the cases of the current page.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -122,6 +123,9 @@ namespace PrireNor.Web.Interfaces.QueryEngine
             }
 
             var inbox = queryClass == EQueryClass.Inbox || queryClass == EQueryClass.ByTask || queryClass == EQueryClass.ByActivity;
+            // A workitem id ("Workitem_Id", the inbox's id) keeps the rows of those workitems.
+            var workItemIds = definition.Parameters.Where(p => Normalize(p.Name) == "workitemid" && p.Value != null)
+                .SelectMany(p => p.Value.ToString().Split(',')).Select(v => v.Trim()).ToList();
             foreach (var record in Stubs.ProcessEngine.Cases())
             {
                 var process = Stubs.ProcessEngine.FindProcess(record.ProcessId);
@@ -149,6 +153,7 @@ namespace PrireNor.Web.Interfaces.QueryEngine
                             return new[] { record.CreatorId }.Concat(record.WorkItems.Select(w => w.AssigneeId)).Select(u => u.ToString()).ToList();
                         case "casecurrenttaskstate": case "taskstate": return current == null ? null : "Pending";
                         case "casecreatoruserusername": return Stubs.Users.FindById(record.CreatorId)?.Login;
+                        case "workitemid": return pending.Select(w => w.Id.ToString()).ToList();
                         default: return Unmatched;
                     }
                 };
@@ -166,7 +171,8 @@ namespace PrireNor.Web.Interfaces.QueryEngine
                 }
 
                 var items = inbox
-                    ? pending.Where(w => queryClass != EQueryClass.Inbox || credential == null || w.AssigneeId == credential.UserId || w.AssigneeId < 0).ToList()
+                    ? pending.Where(w => queryClass != EQueryClass.Inbox || credential == null || w.AssigneeId == credential.UserId || w.AssigneeId < 0)
+                        .Where(w => workItemIds.Count == 0 || workItemIds.Contains(w.Id.ToString())).ToList()
                     : new List<Stubs.WorkItemRecord> { pending.FirstOrDefault() };
                 foreach (var w in items)
                 {
@@ -190,7 +196,18 @@ namespace PrireNor.Web.Interfaces.QueryEngine
                 row.RemoveAt(0);
             }
 
-            return new QueryResultsHandler(columns, rows, definition.Configuration.PageSize, definition.Configuration.Page, data);
+            // The tables hold the cases of the current page, as the rows do.
+            var result = new QueryResultsHandler(columns, rows, definition.Configuration.PageSize, definition.Configuration.Page, data);
+            var onPage = new HashSet<object>(result.GetCurrentPageData().Select(r => r[0]));
+            foreach (DataTable table in data.Tables)
+            {
+                foreach (var r in table.Rows.Cast<DataRow>().Where(r => !onPage.Contains(r[0])).ToList())
+                {
+                    table.Rows.Remove(r);
+                }
+            }
+
+            return result;
         }
 
         private static readonly object Unmatched = new object();

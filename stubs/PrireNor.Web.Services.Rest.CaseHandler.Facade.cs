@@ -321,9 +321,12 @@ namespace PrireNor.Web.Services.Rest.CaseHandler.Facade
         public CaseSummary GetCaseSummary(ICredential credential, int idCase, bool onlyUserWorkItems, bool eventAsTasks, bool mobileDevice, bool isAutoTesting)
         {
             PrireNor.Web.Interfaces.AdhocProcesses.LiveProcessCase liveCase;
-            if (Stubs.ProcessEngine.FindCase(idCase) == null && PrireNor.Web.Interfaces.AdhocProcesses.LiveProcessState.Cases.TryGetValue(idCase, out liveCase))
+            if (PrireNor.Web.Interfaces.AdhocProcesses.LiveProcessState.Cases.TryGetValue(idCase, out liveCase))
             {
-                return LiveSummaryOf(liveCase, credential);
+                var summary = LiveSummaryOf(liveCase, credential);
+                var rec = Stubs.ProcessEngine.FindCase(idCase);
+                if (rec != null) summary.CurrentState = SummaryOf(rec, credential, onlyUserWorkItems).CurrentState;
+                return summary;
             }
             return SummaryOf(Stubs.ProcessEngine.GetCase(idCase), credential, onlyUserWorkItems);
         }

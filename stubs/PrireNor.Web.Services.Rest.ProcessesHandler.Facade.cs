@@ -83,7 +83,7 @@ namespace PrireNor.Web.Services.Rest.ProcessesHandler.Facade
         /// <summary>The open cases with a pending workitem of the user (his inbox).</summary>
         public static IEnumerable<Tuple<Stubs.CaseRecord, Stubs.WorkItemRecord>> Inbox(int userId)
         {
-            return Stubs.ProcessEngine.Cases().Where(c => c.IsOpen)
+            return Stubs.ProcessEngine.Cases(true).Where(c => c.IsOpen)
                 .SelectMany(c => c.Pending.Where(w => w.AssigneeId == userId).Select(w => Tuple.Create(c, w)));
         }
 
@@ -110,7 +110,7 @@ namespace PrireNor.Web.Services.Rest.ProcessesHandler.Facade
         public static void Fill(int userId, int idWFClass, string taskState, int page, int pageSize, int idWorkflow, int idCase, string radNumber,
             Dictionary<KeyStateVO, Dictionary<string, object>> data, List<int> allCases)
         {
-            var rows = Stubs.ProcessEngine.Cases()
+            var rows = Stubs.ProcessEngine.Cases(true)
                 .Where(c => c.IsOpen && c.Pending.Any(w => w.AssigneeId == userId && StateMatches(taskState, w)))
                 .Where(c => idWFClass <= 0 || c.ProcessId == idWFClass)
                 .Where(c => idWorkflow <= 0 || c.WorkflowId == idWorkflow)
@@ -124,9 +124,12 @@ namespace PrireNor.Web.Services.Rest.ProcessesHandler.Facade
             foreach (var c in rows.Skip((page - 1) * pageSize).Take(pageSize))
             {
                 var mine = c.Pending.Where(w => w.AssigneeId == userId).ToList();
+                var process = Stubs.ProcessEngine.FindProcess(c.ProcessId);
                 var key = new KeyStateVO
                 {
                     IdCase = c.Id,
+                    IsAdhocProcess = process?.IsLive == true,
+                    IdAdhocProcess = process?.IsLive == true ? process.Guid : (Guid?)null,
                     IdWfClass = c.ProcessId,
                     IdWorkFlow = c.WorkflowId,
                     TaskState = mine.Select(Color).FirstOrDefault() ?? "Green",
@@ -139,7 +142,7 @@ namespace PrireNor.Web.Services.Rest.ProcessesHandler.Facade
                 data[key] = new Dictionary<string, object>
                 {
                     ["radNumber"] = c.RadNumber,
-                    ["process"] = Stubs.ProcessEngine.FindProcess(c.ProcessId)?.DisplayName,
+                    ["process"] = process?.DisplayName,
                     ["creationDate"] = c.Created,
                     ["workitems"] = mine.Select(w => new TasksInfoVO
                     {

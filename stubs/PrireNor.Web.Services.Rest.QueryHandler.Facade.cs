@@ -1,7 +1,7 @@
 // Stand-in for the missing product library PrireNor.Web.Services.Rest.QueryHandler.Facade: the query
 // handler. Case searches run over the process engine's cases (Stubs.ProcessEngine); query-form
 // searches run over the rows of the seed entity the query form names (Stubs.EntityData); query
-// forms come from seed.json "queryForms".
+// forms come from seed.json "queryForms", analysis cubes (deleted in memory) from "cubes".
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -3,6 +3,7 @@
 // process load, team workload, dimensions (the analysis dimensions of IDimensionsHandlerFacade and the
 // engine's own: process, task, status, creator), sensors (seed.json "sensors": counters of finished
 // workitems of a task and stopwatches between two tasks), process definitions and Excel exports.
+// Saved analysis queries come from seed.json "analysisQueries" (a user's own, or shared).
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -88,7 +88,7 @@ namespace PrireNor.Web.Services.Rest.SmartFoldersHandler.Facade
         {
             lock (_lock)
             {
-                return Folders.Select(f => new SmartFolderVO { Id = f.Id, IdUser = f.IdUser, Name = f.Name, IdWfClass = f.IdWfClass, ProcessName = f.ProcessName, Filter = f.Filter }).ToList();
+                return Folders.Select(f => new SmartFolderVO { Id = f.Id, IdUser = f.IdUser, Name = f.Name, IdWfClass = f.IdWfClass, ProcessName = f.ProcessName, Filter = f.Filter, Months = f.Months, Days = f.Days }).ToList();
             }
         }
 

@@ -1,6 +1,8 @@
 // Stand-in for the missing product library PrireNor.Web.Services.Rest.UserHandler.Facade: the user
 // handler (current user, settings, pictures, searches and pickers, authentication data, default
-// assignees, mass deletion) over the user directory of the seed data (PrireNor.Organization.Users).
+// assignees, mass deletion, user synchronization) over the user directory of the seed data
+// (PrireNor.Organization.Users). The synchronization asks the licence before it adds a user that is
+// not there yet and throws the licence error (CLicenseException) when it refuses, as it always does.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -352,7 +354,7 @@ namespace PrireNor.Web.Services.Rest.UserHandler.Facade
                 Enabled = user.Enabled,
                 Expired = user.Expired,
                 Locked = user.Locked,
-                LastLogin = new AuthLogService().GetLastLoginDate(user.Id)?.Date
+                LastLogin = AuthLogService.LatestLogin(user.Id)?.Date
             };
         }
 
@@ -489,6 +491,7 @@ namespace PrireNor.Web.Services.Rest.UserHandler.Facade
                 var existing = UserDirectory.Find(domain, data.UserName);
                 if (existing == null)
                 {
+                    Stubs.Users.EnsureLicenceForNewUser();
                     UserDirectory.Add(new UserRecord
                     {
                         Login = data.UserName,

@@ -1,6 +1,6 @@
 // Stand-in for the missing product library Prirenor.Interfaces.AuthLog: the authentication log
 // (sign-in, sign-out and refusal events per user), kept in memory; searched by domain, user name,
-// dates and event (sub)type.
+// dates and event (sub)type; a user's sign-in before the current one.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -99,12 +99,31 @@ namespace Prirenor.Interfaces.AuthLog
         }
 
         /// <summary>The user's latest successful sign-in, or null when there is none.</summary>
+        public static AuthLogInfo LatestLogin(int idUser)
+        {
+            return Logins(idUser).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The user's sign-in before the current one (the latest); NoPreviousLoginFoundException when the
+        /// user has signed in at most once.
+        /// </summary>
         public AuthLogInfo GetLastLoginDate(int idUser)
+        {
+            var previous = Logins(idUser).Skip(1).FirstOrDefault();
+            if (previous == null)
+            {
+                throw new PrireNor.Log.ExceptionManagement.NoPreviousLoginFoundException("The user " + idUser + " has no sign-in before the current one.");
+            }
+            return previous;
+        }
+
+        private static List<AuthLogInfo> Logins(int idUser)
         {
             lock (_entries)
             {
                 return _entries.Where(e => e.IdUser == idUser && e.EventType == AuthenticationLogEventType.Login)
-                    .OrderByDescending(e => e.Id).FirstOrDefault();
+                    .OrderByDescending(e => e.Id).ToList();
             }
         }
     }

@@ -228,7 +228,8 @@ namespace Prirenor.Metadata.Interfaces
         /// <summary>The contexts of a stakeholder.</summary>
         IEnumerable<Context> GetContexByStakeholder(Guid stakeholderId, ICacheManager cacheManager);
 
-        /// <summary>The searches of a stakeholder's users (the query forms they see).</summary>
+        /// <summary>The searches of a stakeholder's users (the query forms they see); KeyNotFoundException when
+        /// there is no such stakeholder.</summary>
         List<MySearch> GetSearchesByEntityId(Guid stakeholderId, ICacheManager cacheManager);
 
         /// <summary>The shortcuts (relevants) of a stakeholder: the processes its users may start.</summary>
@@ -244,9 +245,10 @@ namespace Prirenor.Metadata.Interfaces
 
         public List<MySearch> GetSearchesByEntityId(Guid stakeholderId, ICacheManager cacheManager)
         {
+            if (Stubs.Stakeholders.Find(stakeholderId) == null) throw new KeyNotFoundException("The stakeholder " + stakeholderId + " does not exist");
             var users = Stubs.Stakeholders.Users(stakeholderId);
             var all = Stubs.SeedData.Array("queryForms").OfType<Newtonsoft.Json.Linq.JObject>().ToList();
-            var visible = new HashSet<Guid>(all.Where(q => q["users"] == null || q["users"].Any(u => users.Contains((int)u))).Select(q => Guid.Parse((string)q["guid"])));
+            var visible = new HashSet<Guid>(all.Where(q => users.Count > 0 && (q["users"] == null || q["users"].Any(u => users.Contains((int)u)))).Select(q => Guid.Parse((string)q["guid"])));
             return new Searches().GetMySearches(null).Where(s => s.Id.HasValue && visible.Contains(s.Id.Value)).ToList();
         }
 

@@ -1,7 +1,9 @@
 // Stand-in helper: the process engine's state (seed.json "processes" with their tasks and "cases"
 // with their workitems), kept in memory for the life of the process. Starting a case creates it
 // with its first workitem; taking, releasing, reassigning, advancing and aborting change it; the
-// process-engine stand-ins (case facades, case state manager, process facades) read it back.
+// process-engine stand-ins (case facades, case state manager, process facades) read it back. It also
+// runs the cases of the live processes started from it; these processes and cases are found by id, and
+// listed only where asked for (the inbox), having no entity row.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -36,6 +38,8 @@ namespace Stubs
         public int Duration { get; set; } = 1440;
         public List<TaskRecord> Tasks { get; set; } = new List<TaskRecord>();
         public TaskRecord FirstTask => Tasks.FirstOrDefault();
+        /// <summary>A live process that the engine runs the cases of (found by id, not listed by Processes()).</summary>
+        public bool IsLive { get; set; }
     }
 
     public partial class WorkItemRecord
@@ -186,7 +190,42 @@ namespace Stubs
 
         public static List<ProcessRecord> Processes()
         {
-            lock (_lock) { EnsureLoaded(); return _processes.ToList(); }
+            lock (_lock) { EnsureLoaded(); return _processes.Where(p => !p.IsLive).ToList(); }
+        }
+
+        private static int _lastTaskId;
+
+        /// <summary>Puts a live process into the engine so that its cases run here: its tasks (guid and
+        /// display name) in their order, each leading to the next. Put again, it keeps its ids and takes
+        /// the tasks it is given.</summary>
+        public static ProcessRecord PutLiveProcess(Guid guid, string displayName, IList<Tuple<Guid, string>> tasks)
+        {
+            lock (_lock)
+            {
+                EnsureLoaded();
+                var process = _processes.FirstOrDefault(p => p.Guid == guid && p.IsLive);
+                if (process == null)
+                {
+                    process = new ProcessRecord { Id = _processes.Select(p => p.Id).DefaultIfEmpty(0).Max() + 1, Guid = guid, Name = guid.ToString("N"), Version = 1, IsLive = true };
+                    _processes.Add(process);
+                }
+                process.DisplayName = displayName;
+                _lastTaskId = Math.Max(_lastTaskId, _processes.SelectMany(p => p.Tasks).Select(t => t.Id).DefaultIfEmpty(0).Max());
+                var known = process.Tasks;
+                process.Tasks = new List<TaskRecord>();
+                foreach (var task in tasks)
+                {
+                    var record = known.FirstOrDefault(t => t.Guid == task.Item1)
+                                 ?? new TaskRecord { Id = ++_lastTaskId, Guid = task.Item1, ProcessId = process.Id };
+                    record.Name = record.DisplayName = task.Item2;
+                    process.Tasks.Add(record);
+                }
+                for (var i = 0; i < process.Tasks.Count; i++)
+                {
+                    process.Tasks[i].Next = i + 1 < process.Tasks.Count ? process.Tasks[i + 1].Id : (int?)null;
+                }
+                return process;
+            }
         }
 
         public static ProcessRecord FindProcess(int id)
@@ -209,9 +248,11 @@ namespace Stubs
             lock (_lock) { EnsureLoaded(); return _processes.SelectMany(p => p.Tasks).FirstOrDefault(t => t.Guid == guid); }
         }
 
-        public static List<CaseRecord> Cases()
+        /// <summary>The cases; those of live processes (which keep their data in the live-process state,
+        /// not in an entity) only when asked for.</summary>
+        public static List<CaseRecord> Cases(bool withLiveProcesses = false)
         {
-            lock (_lock) { EnsureLoaded(); return _cases.ToList(); }
+            lock (_lock) { EnsureLoaded(); return _cases.Where(c => withLiveProcesses || !_processes.Any(p => p.Id == c.ProcessId && p.IsLive)).ToList(); }
         }
 
         public static CaseRecord FindCase(int id)

@@ -20,6 +20,8 @@ namespace Stubs
         /// <summary>A user that passed the password but still owes a second-factor code.</summary>
         public bool PendingMfa { get; set; }
         public string MfaCode { get; set; }
+        /// <summary>A session opened by a federated assertion (SAML2, WS-Federation): its requests carry a claims identity.</summary>
+        public bool Federated { get; set; }
     }
 
     /// <summary>Sign-in sessions, keyed by the value of the session cookie.</summary>

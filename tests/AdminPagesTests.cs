@@ -125,24 +125,25 @@ namespace PrivaTo.Tests
             }
         }
 
-        // P15: the authentication log, filtered by user and event type.
+        // P15: the authentication log, filtered by user and event type (the seed user member's new
+        // entries).
         [Theory]
         [InlineData("Login", 1)]
         [InlineData("LoginFailed", 2)]
         [InlineData("", 3)]
         public void AuthLogQueryFiltersTheLog(string eventType, int count)
         {
-            var login = WebPage.Unique("auth");
-            WebPage.NewUser(login, "Auth1234");
             using (var user = new Host())
             using (var host = Admin())
             {
-                WebPage.SignIn(user, "App/Inicio/Login.aspx", login, "bad1");
-                WebPage.SignIn(user, "App/Inicio/Login.aspx", login, "bad2");
-                WebPage.SignIn(user, "App/Inicio/Login.aspx", login, "Auth1234");
-                var rows = WebPage.Rows(WebPage.Open(host, "App/Admin/AuthLogQuery.aspx?username=" + login + "&eventType=" + eventType), "authLog");
-                Assert.Equal(count, rows.Count);
-                Assert.All(rows, r => Assert.Equal(login, r[2]));
+                var page = "App/Admin/AuthLogQuery.aspx?username=member&eventType=" + eventType;
+                var before = WebPage.Rows(WebPage.Open(host, page), "authLog").Count;
+                WebPage.SignIn(user, "App/Inicio/Login.aspx", "member", "bad1");
+                WebPage.SignIn(user, "App/Inicio/Login.aspx", "member", "bad2");
+                WebPage.SignIn(user, "App/Inicio/Login.aspx", "member", "Member123");
+                var rows = WebPage.Rows(WebPage.Open(host, page), "authLog");
+                Assert.Equal(before + count, rows.Count);
+                Assert.All(rows, r => Assert.Equal("member", r[2]));
                 Assert.All(rows, r => Assert.True(eventType == "" || r[3] == eventType));
             }
         }
@@ -197,35 +198,32 @@ namespace PrivaTo.Tests
             }
         }
 
-        // P19, P20: the user saves their own data, which the read-only form shows.
+        // P19, P20: the user (the seed user profile) saves their own data, which the read-only form shows.
         [Fact]
         public void CurrentUserSavesTheUsersOwnData()
         {
-            var login = WebPage.Unique("me");
-            WebPage.NewUser(login, "Mine1234");
+            var name = WebPage.Unique("Pat ");
             using (var host = new Host())
             {
-                host.SignIn(login, "Mine1234");
-                Assert.Contains("name=\"fullName\" value=\"Full " + login + "\"", WebPage.Open(host, "App/Admin/CurrentUser.aspx"));
+                host.SignIn("profile", "Profile123");
+                Assert.Contains("name=\"fullName\" value=\"Pat ", WebPage.Open(host, "App/Admin/CurrentUser.aspx"));
                 var saved = Host.Text(host.PostBack("App/Admin/CurrentUser.aspx", new[]
                 {
-                    ("isPostBack", "true"), ("fullName", "Renamed " + login), ("email", login + "@new.test"), ("culture", "es-CO")
+                    ("isPostBack", "true"), ("fullName", name), ("email", "profile@new.test"), ("culture", "es-CO")
                 }));
                 Assert.Contains("The user was saved.", saved);
                 var form = WebPage.Open(host, "App/Admin/CurrentUserByForm.aspx");
-                Assert.Contains("<dt>Login</dt><dd>domain\\" + login + "</dd><dt>Full name</dt><dd>Renamed " + login + "</dd><dt>E-mail</dt><dd>" + login + "@new.test</dd><dt>Language</dt><dd>es-CO</dd>", form);
+                Assert.Contains("<dt>Login</dt><dd>domain\\profile</dd><dt>Full name</dt><dd>" + name + "</dd><dt>E-mail</dt><dd>profile@new.test</dd><dt>Language</dt><dd>es-CO</dd>", form);
             }
         }
 
-        // P21: the user's picture: none at first (404), then the one posted.
+        // P21: the user's picture (the seed user member's): none at first (404), then the one posted.
         [Fact]
         public void CurrentUserImageKeepsThePostedPicture()
         {
-            var login = WebPage.Unique("pic");
-            WebPage.NewUser(login, "Pic12345");
             using (var host = new Host())
             {
-                host.SignIn(login, "Pic12345");
+                host.SignIn("member", "Member123");
                 Assert.Equal(HttpStatusCode.NotFound, host.Get("App/Admin/CurrentUserImage.aspx").StatusCode);
                 var png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==");
                 Assert.Contains("The picture was saved.", Host.Text(host.PostBack("App/Admin/CurrentUserImage.aspx", new (string, string)[0], ("image", "me.png", png))));
@@ -235,18 +233,17 @@ namespace PrivaTo.Tests
             }
         }
 
-        // P22: the default assignation user set on the page is the process's (as the REST side reads it).
+        // P22: the default assignation user set on the page (jdoe) is the process's (as the REST side
+        // reads it).
         [Fact]
         public void DefaultAssignationUserIsSetForTheProcess()
         {
-            var login = WebPage.Unique("dflt");
-            var id = WebPage.NewUser(login, "Dflt1234");
             using (var host = Admin())
             {
-                var html = Host.Text(host.PostForm("App/Admin/DefaultAssignationUser.aspx", ("idUser", id.ToString()), ("idProcess", "1")));
+                var html = Host.Text(host.PostForm("App/Admin/DefaultAssignationUser.aspx", ("idUser", "2"), ("idProcess", "1")));
                 Assert.Contains("Saved.", html);
-                Assert.Equal(new[] { "Purchase order", "domain\\" + login }, WebPage.Rows(html, "defaults").Single().Take(2));
-                Assert.Equal(id, (int)host.GetJson("rest/Users/Process/1/AssignationUser")["idUser"]);
+                Assert.Equal(new[] { "Purchase order", "domain\\jdoe" }, WebPage.Rows(html, "defaults").Single().Take(2));
+                Assert.Equal(2, (int)host.GetJson("rest/Users/Process/1/AssignationUser")["idUser"]);
                 Assert.Equal("Default organization", WebPage.Label(html, "ClabelOrganization"));
             }
         }
@@ -398,13 +395,13 @@ namespace PrivaTo.Tests
             }
         }
 
-        // P34, P40: a locked user's request is listed; processing it unlocks the user with a new
-        // password, and the request is gone.
+        // P34, P40: a locked user's request (the seed user requester's) is listed; processing it unlocks
+        // the user with a new password, and the request is gone.
         [Fact]
         public void PendingUserRequestIsProcessed()
         {
-            var login = WebPage.Unique("req");
-            var id = WebPage.NewUser(login, "Req12345", login + "@mail.test");
+            const string login = "requester";
+            const int id = 7;
             using (var user = new Host())
             using (var host = Admin())
             {
@@ -412,7 +409,7 @@ namespace PrivaTo.Tests
                 {
                     WebPage.SignIn(user, "App/Inicio/Login.aspx", login, "wrong");
                 }
-                Assert.Contains(new[] { "domain\\" + login, "Full " + login, "Unlock" }, WebPage.Rows(WebPage.Open(host, "App/Admin/UserPendingRequests.aspx"), "requests"));
+                Assert.Contains(new[] { "domain\\" + login, "Rita Requester", "Unlock" }, WebPage.Rows(WebPage.Open(host, "App/Admin/UserPendingRequests.aspx"), "requests"));
                 var page = "App/Admin/ProcessUserPendingRequest.aspx?idUser=" + id;
                 var request = WebPage.Open(host, page);
                 Assert.Equal("User name: " + login, WebPage.Label(request, "lblUsername"));
@@ -451,19 +448,19 @@ namespace PrivaTo.Tests
             }
         }
 
-        // P38, P41: the password mail shows its recipient and hides the password; sending it (from
-        // SendPasswordToUser or from the user's page) names the recipient.
+        // P38, P41: the password mail shows its recipient (the seed user member) and hides the password;
+        // sending it (from SendPasswordToUser or from the user's page) names the recipient.
         [Theory]
         [InlineData("App/Admin/SendPasswordToUser.aspx", "send")]
         [InlineData("App/Admin/UserSendPwd.aspx", "sendPassword")]
         public void PasswordMailIsSentToTheUser(string page, string action)
         {
-            var login = WebPage.Unique("mail");
-            var id = WebPage.NewUser(login, "Mail1234", login + "@mail.test");
+            const string login = "member";
+            const int id = 4;
             using (var host = Admin())
             {
                 var shown = WebPage.Open(host, page + "?idUser=" + id);
-                Assert.DoesNotContain("Mail1234", shown);
+                Assert.DoesNotContain("Member123", shown);
                 if (page.Contains("SendPasswordToUser"))
                 {
                     Assert.Equal("To: " + login + "@mail.test", WebPage.Label(shown, "lblTo"));
@@ -474,24 +471,23 @@ namespace PrivaTo.Tests
             }
         }
 
-        // P39: the user page shows ?idUser and saves its name, e-mail and state.
+        // P39: the user page shows ?idUser (the seed user edited) and saves its name, e-mail and state.
         [Fact]
         public void UserPageSavesTheUser()
         {
-            var login = WebPage.Unique("edit");
-            var id = WebPage.NewUser(login, "Edit1234");
+            var name = WebPage.Unique("Ed ");
             using (var host = Admin())
             {
-                var page = "App/Admin/User.aspx?idUser=" + id;
-                Assert.Contains("domain\\" + login + " (id " + id + ")", WebPage.Open(host, page));
-                var saved = Host.Text(host.PostBack(page, new[] { ("idUser", id.ToString()), ("fullName", "Edited " + login), ("email", "e@x.test"), ("action", "save") }));
+                const string page = "App/Admin/User.aspx?idUser=6";
+                Assert.Contains("domain\\edited (id 6)", WebPage.Open(host, page));
+                var saved = Host.Text(host.PostBack(page, new[] { ("idUser", "6"), ("fullName", name), ("email", "e@x.test"), ("action", "save") }));
                 Assert.Contains("The user was saved.", saved);
-                Assert.Contains("name=\"fullName\" value=\"Edited " + login + "\"", WebPage.Open(host, page));
-                Assert.Contains(WebPage.Rows(WebPage.Open(host, "App/Admin/ListUsers.aspx?search=" + login), "users"), r => r[3] == "Edited " + login && r[5] == "False");
+                Assert.Contains("name=\"fullName\" value=\"" + name + "\"", WebPage.Open(host, page));
+                Assert.Contains(WebPage.Rows(WebPage.Open(host, "App/Admin/ListUsers.aspx?search=edited"), "users"), r => r[3] == name && r[5] == "False");
             }
             using (var user = new Host())
             {
-                Assert.Equal("The user is disabled.", WebPage.Label(Host.Text(WebPage.SignIn(user, "App/Inicio/Login.aspx", login, "Edit1234")), "Label1"));
+                Assert.Equal("The user is disabled.", WebPage.Label(Host.Text(WebPage.SignIn(user, "App/Inicio/Login.aspx", "edited", "Edited123")), "Label1"));
             }
         }
 
@@ -511,38 +507,38 @@ namespace PrivaTo.Tests
             }
         }
 
-        // P42, P43: the users' activity (page and file) counts each user's sign-ins and failures.
+        // P42, P43: the users' activity (page and file) counts each user's sign-ins and failures (one
+        // more of each for the seed user member).
         [Fact]
         public void UsersActivityCountsSignInsAndFailures()
         {
-            var login = WebPage.Unique("act");
-            WebPage.NewUser(login, "Act12345");
             using (var user = new Host())
             using (var host = Admin())
             {
-                WebPage.SignIn(user, "App/Inicio/Login.aspx", login, "nope");
-                WebPage.SignIn(user, "App/Inicio/Login.aspx", login, "Act12345");
-                var row = WebPage.Rows(WebPage.Open(host, "App/Admin/UsersActivity.aspx"), "activity").Single(r => r[0] == "domain\\" + login);
-                Assert.Equal(new[] { "1", "1" }, row.Skip(4));
+                string[] Counts() => WebPage.Rows(WebPage.Open(host, "App/Admin/UsersActivity.aspx"), "activity").Single(r => r[0] == "domain\\member").Skip(4).ToArray();
+                var counts = Counts().Select(c => (int.Parse(c) + 1).ToString()).ToArray();
+                WebPage.SignIn(user, "App/Inicio/Login.aspx", "member", "nope");
+                WebPage.SignIn(user, "App/Inicio/Login.aspx", "member", "Member123");
+                Assert.Equal(counts, Counts());
                 var file = host.Get("App/Admin/UsersActivityFile.aspx");
                 Assert.Equal("text/csv", file.Content.Headers.ContentType.MediaType);
-                Assert.Contains("\"domain\\" + login + "\";\"Full " + login + "\";\"True\";\"" + DateTime.Now.ToString("yyyy-MM-dd"), Host.Text(file));
-                Assert.Contains("\";\"1\";\"1\"", Host.Text(file).Split('\n').Single(l => l.Contains(login)));
+                Assert.Contains("\"domain\\member\";\"Mia Member\";\"True\";\"" + DateTime.Now.ToString("yyyy-MM-dd"), Host.Text(file));
+                Assert.Contains("\";\"" + counts[0] + "\";\"" + counts[1] + "\"", Host.Text(file).Split('\n').Single(l => l.Contains("domain\\member")));
             }
         }
 
-        // P44: the wizard creates a user who can sign in; a login that is taken is refused.
+        // P44: without a licence the wizard adds no user: the licence error goes to the page's error
+        // path and the user directory stays as it was; a login that is taken is refused.
         [Fact]
-        public void UserWizardCreatesAUserWhoSignsIn()
+        public void UserWizardAddsNoUserWithoutALicence()
         {
             var login = WebPage.Unique("wiz");
-            WebPage.NewUser(login, "Wiz12345");
-            using (var user = new Host())
-            {
-                Assert.Equal("/_default.aspx", WebPage.Location(WebPage.SignIn(user, "App/Inicio/Login.aspx", login, "Wiz12345")));
-            }
             using (var host = Admin())
             {
+                var refused = host.PostBack("App/Admin/WUser.aspx", new[] { ("login", login), ("domain", "domain"), ("fullName", "Full " + login), ("password", "Wiz12345") });
+                Assert.Equal(HttpStatusCode.InternalServerError, refused.StatusCode);
+                Assert.Contains("No valid licence is installed.", Host.Text(refused));
+                Assert.Empty(WebPage.Rows(WebPage.Open(host, "App/Admin/ListUsers.aspx?search=" + login), "users"));
                 var taken = Host.Text(host.PostBack("App/Admin/WUser.aspx", new[] { ("login", "JDOE"), ("domain", "domain"), ("password", "x") }));
                 Assert.Contains("The login is empty or taken.", taken);
             }

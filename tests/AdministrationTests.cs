@@ -484,7 +484,8 @@ namespace PrivaTo.Tests
         }
 
         // R85: vocabularies browse by application and process; a definition updated through its
-        // route reads back (the seeded value is restored); jdoe is refused the update (401).
+        // route reads back, also in the policy editor's vocabulary context (P54) (the seeded value is
+        // restored); jdoe is refused the update (401).
         [Fact]
         public void VocabularyDefinitionIsUpdated()
         {
@@ -504,6 +505,8 @@ namespace PrivaTo.Tests
                 {
                     Assert.Equal(HttpStatusCode.OK, Send(host, HttpMethod.Put, path + "/" + Definition, Json(new { value })).StatusCode);
                     Assert.Equal(value, (string)host.GetJson(path)["definitions"].Single(d => (string)d["id"] == Definition)["value"]);
+                    Assert.Contains(new[] { "Purchasing terms", "PO", value },
+                        WebPage.Rows(WebPage.Open(host, "App/Admin/BusinessPolicies/PolicyItemVocabularyContext.aspx?idPolicy=1"), "vocabulary"));
 
                     seller.SignIn("jdoe", "secret");
                     Assert.Equal(HttpStatusCode.Unauthorized, Send(seller, HttpMethod.Put, path + "/" + Definition, Json(new { value = "Hijacked" })).StatusCode);

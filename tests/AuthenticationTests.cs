@@ -38,7 +38,7 @@ namespace PrivaTo.Tests
         }
 
         // R08: the login page's configuration follows the session; a password sign-in opens it and
-        // names the user (identity, QR code with the user, last login).
+        // names the user (identity, QR code with the user).
         [Fact]
         public void PasswordSignInOpensSessionSeenByConfigAndIdentity()
         {
@@ -46,7 +46,7 @@ namespace PrivaTo.Tests
             {
                 var before = host.GetJson("api/Authentication/PrirenorConfig");
                 Assert.False((bool)before["isAuthenticated"]);
-                Assert.Equal("Prirenor", (string)before["authenticationType"]);
+                Assert.Equal("Multiple", (string)before["authenticationType"]);
 
                 var signIn = host.SignIn("jdoe", "secret");
                 Assert.Equal(2, (int)signIn["idUser"]);
@@ -56,7 +56,23 @@ namespace PrivaTo.Tests
                 Assert.True((bool)after["isAuthenticated"]);
                 Assert.Equal("domain\\jdoe", (string)after["userName"]);
                 Assert.Equal(JdoeGuid, (string)host.GetJson("api/Authentication/UserIdentity")["userIdentity"]);
-                Assert.True(host.GetJson("api/Authentication/User/PreviousLoginDate").Type == JTokenType.Date);
+            }
+        }
+
+        // R08: the previous login date is the sign-in before the current one; after a first sign-in
+        // there is none (on the seed user returner).
+        [Fact]
+        public void PreviousLoginDateIsTheSignInBeforeTheCurrentOne()
+        {
+            using (var first = new Host())
+            using (var second = new Host())
+            {
+                first.SignIn("returner", "Return123");
+                var none = first.Get("api/Authentication/User/PreviousLoginDate");
+                Assert.Equal("NoPreviousLoginFoundException", (string)Host.Json(none)["type"]);
+                var between = DateTime.Now;
+                second.SignIn("returner", "Return123");
+                Assert.True((DateTime)second.GetJson("api/Authentication/User/PreviousLoginDate") <= between);
             }
         }
 
@@ -245,44 +261,42 @@ namespace PrivaTo.Tests
         }
 
         // R10: a password change takes the current password, and only the new one signs in afterwards
-        // (on a user of its own, made through SCIM).
+        // (on the seed user renewer, whose password is changed back).
         [Fact]
         public void ChangePasswordReplacesPassword()
         {
             using (var host = new Host())
             {
-                var login = "pw" + Guid.NewGuid().ToString("N").Substring(0, 8);
-                AuthorizationTests.CreateScimUser(host, login, "first-pass");
+                const string login = "renewer";
+                bool Change(string current, string newPassword) => (bool)Host.Json(host.PostForm("rest/Authentication/ChangePassword", ("domain", "domain"),
+                    ("user", login), ("password", current), ("newPassword", newPassword), ("passwordConfirmation", newPassword)))["success"];
+                Assert.False(Change("not-it", "second-pass"));
+                Assert.True(Change("Renew1234", "second-pass"));
 
-                (string, string)[] Change(string current) => new[] { ("domain", "domain"), ("user", login), ("password", current),
-                    ("newPassword", "second-pass"), ("passwordConfirmation", "second-pass") };
-                Assert.False((bool)Host.Json(host.PostForm("rest/Authentication/ChangePassword", Change("not-it")))["success"]);
-                Assert.True((bool)Host.Json(host.PostForm("rest/Authentication/ChangePassword", Change("first-pass")))["success"]);
-
-                Assert.Throws<InvalidOperationException>(() => host.SignIn(login, "first-pass"));
+                Assert.Throws<InvalidOperationException>(() => host.SignIn(login, "Renew1234"));
                 Assert.Equal("domain\\" + login, (string)host.SignIn(login, "second-pass")["domainAndUsername"]);
+                Assert.True(Change("second-pass", "Renew1234"));
             }
         }
 
         // R10: five wrong passwords lock a user (then even the right one is refused); unlock with the
-        // password opens sign-in again (on a user of its own, made through SCIM).
+        // password opens sign-in again (on the seed user locker).
         [Fact]
         public void WrongPasswordsLockUserAndUnlockReopensSignIn()
         {
             using (var host = new Host())
             {
-                var login = "lk" + Guid.NewGuid().ToString("N").Substring(0, 8);
-                AuthorizationTests.CreateScimUser(host, login, "lock-pass");
+                const string login = "locker";
                 JToken SignIn(string password) => Host.Json(host.PostForm("api/Authentication/User", ("domain", "domain"), ("user", login), ("password", password)));
                 for (var i = 0; i < 5; i++)
                 {
                     Assert.Equal("invalid_credentials", (string)SignIn("wrong")["error"]);
                 }
-                Assert.Equal("user_locked", (string)SignIn("lock-pass")["error"]);
+                Assert.Equal("user_locked", (string)SignIn("Unlock123")["error"]);
 
-                var unlock = Host.Json(host.PostForm("rest/Authentication/Unlock", ("domain", "domain"), ("user", login), ("password", "lock-pass"), ("observation", "test")));
+                var unlock = Host.Json(host.PostForm("rest/Authentication/Unlock", ("domain", "domain"), ("user", login), ("password", "Unlock123"), ("observation", "test")));
                 Assert.True((bool)unlock["success"]);
-                Assert.True((bool)SignIn("lock-pass")["isAuthenticate"]);
+                Assert.True((bool)SignIn("Unlock123")["isAuthenticate"]);
             }
         }
 
@@ -299,42 +313,48 @@ namespace PrivaTo.Tests
             }
         }
 
-        // R52: SAML2 single logout from the identity provider ends the local session and returns to the
-        // application; with no SAML2 configuration, an assertion and the metadata end on the error page.
+        // R52: a SAML2 assertion signs in an enabled user of the federated domain "partner" (refused:
+        // disabled, unknown, and users of the password domain); single logout from the identity
+        // provider ends the session; the SP metadata is the federated domain's.
         [Fact]
-        public void Saml2LogoutEndsSessionAndAssertionNeedsConfiguration()
+        public void Saml2SignsInPartnerUserAndLogoutEndsSession()
         {
             using (var host = new Host())
             {
-                host.SignIn("jdoe", "secret");
+                HttpResponseMessage Assertion(string user) => host.PostForm("saml2/assertionConsumer", ("SAMLResponse", Convert.ToBase64String(
+                    System.Text.Encoding.UTF8.GetBytes("<Response><Assertion ID=\"a1\"><NameID>" + user + "</NameID></Assertion></Response>"))));
+                foreach (var refused in new[] { "partner\\gone", "partner\\nobody", "domain\\jdoe" })
+                {
+                    Assert.Contains("error=invalid_user", Assertion(refused).Headers.Location.ToString());
+                }
+                Assert.Equal(HttpStatusCode.Found, Assertion("partner\\fed").StatusCode);
+                Assert.Equal("partner\\fed", (string)host.GetJson("api/Authentication/PrirenorConfig")["userName"]);
+
                 var logout = host.Get("saml2/logout");
                 Assert.Equal(HttpStatusCode.Found, logout.StatusCode);
                 Assert.Equal(Host.BaseAddress, logout.Headers.Location);
                 Assert.Equal(HttpStatusCode.Unauthorized, host.Get("rest/Authorization/MenuAuthorization").StatusCode);
 
-                var assertion = host.PostForm("saml2/assertionConsumer", ("SAMLResponse", Convert.ToBase64String(
-                    System.Text.Encoding.UTF8.GetBytes("<Response><Assertion ID=\"a1\"><NameID>domain\\jdoe</NameID></Assertion></Response>"))));
-                Assert.Contains("error=federation_not_configured", assertion.Headers.Location.ToString());
-                Assert.Contains("error=saml2_configuration_not_found", host.Get("saml2/metadata.xml").Headers.Location.ToString());
+                Assert.Contains("saml2/assertionConsumer", Host.Text(host.Get("saml2/metadata.xml/partner")));
+                Assert.Contains("error=saml2_configuration_not_found", host.Get("saml2/metadata.xml/domain").Headers.Location.ToString());
             }
         }
 
-        // R86: WS-Federation logout ends the session (and says there was none the second time); an
-        // assertion without WS-Federation configured ends on the error page.
+        // R86: a WS-Federation assertion signs in an enabled user of the federated domain "partner" (a
+        // disabled one is refused); logout ends the session, and says there was none the second time.
         [Fact]
-        public void WsFedLogoutEndsSessionAndAssertionNeedsConfiguration()
+        public void WsFedSignsInPartnerUserAndLogoutEndsSession()
         {
             using (var host = new Host())
             {
-                host.SignIn("jdoe", "secret");
+                HttpResponseMessage Assertion(string user) => host.PostForm("wsfed/assertionConsumer", ("wresult", "<t><NameIdentifier>" + user + "</NameIdentifier></t>"));
+                Assert.Contains("error=invalid_user", Assertion("partner\\gone").Headers.Location.ToString());
+                Assert.Equal(HttpStatusCode.Found, Assertion("partner\\fed").StatusCode);
+
                 var first = host.GetJson("wsfed/logout");
                 Assert.True((bool)first["logout"]);
-                Assert.Equal("domain\\jdoe", (string)first["userName"]);
+                Assert.Equal("partner\\fed", (string)first["userName"]);
                 Assert.False((bool)host.GetJson("wsfed/logout")["logout"]);
-
-                var assertion = host.PostForm("wsfed/assertionConsumer", ("wresult", "<t><NameIdentifier>domain\\jdoe</NameIdentifier></t>"));
-                Assert.Equal(HttpStatusCode.Found, assertion.StatusCode);
-                Assert.Contains("error=federation_not_configured", assertion.Headers.Location.ToString());
             }
         }
 

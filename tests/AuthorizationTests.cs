@@ -25,23 +25,6 @@ namespace PrivaTo.Tests
             return host.Client.SendAsync(request).Result;
         }
 
-        /// <summary>Creates a user of domain "domain" through SCIM (a token with ScopeManagement); returns its SCIM id.</summary>
-        internal static string CreateScimUser(Host host, string login, string password)
-        {
-            var token = AuthenticationTests.Token(host, "ScopeManagement");
-            var response = Send(host, "POST", "scim/v2/Users", token, new JObject
-            {
-                ["schemas"] = new JArray("urn:ietf:params:scim:schemas:core:2.0:User"),
-                ["userName"] = login,
-                ["password"] = password,
-                ["name"] = new JObject { ["givenName"] = "Test", ["familyName"] = login },
-                ["emails"] = new JArray(new JObject { ["value"] = login + "@example.test", ["primary"] = true }),
-                ["active"] = true
-            });
-            Assert.Equal(HttpStatusCode.Created, response.StatusCode);
-            return (string)Host.Json(response)["id"];
-        }
-
         // R11: the node tree lists the seeded process; an object's permissions of one kind are replaced
         // and read back, filtered by that kind.
         [Fact]
@@ -89,18 +72,26 @@ namespace PrivaTo.Tests
             }
         }
 
-        // R71: SCIM creates a user, a PATCH deactivates it (read back), and a deactivated user cannot
-        // sign in; the schemas list the User schema.
+        // R71: without a licence SCIM creates no user (the licence error through the controller's error
+        // path) and the directory stays as it was; a PATCH deactivates the seed user scimuser (read
+        // back), who then cannot sign in; the schemas list the User schema.
         [Fact]
-        public void ScimCreatesAndPatchesUser()
+        public void ScimCreatesNoUserAndPatchesUser()
         {
             using (var host = new Host())
             {
-                var login = "scim" + Guid.NewGuid().ToString("N").Substring(0, 8);
-                var id = CreateScimUser(host, login, "scim-pass");
-                Assert.Equal("domain\\" + login, (string)host.SignIn(login, "scim-pass")["domainAndUsername"]);
-
                 var token = AuthenticationTests.Token(host, "ScopeManagement");
+                var login = "scim" + Guid.NewGuid().ToString("N").Substring(0, 8);
+                var created = Send(host, "POST", "scim/v2/Users", token, new JObject
+                {
+                    ["schemas"] = new JArray("urn:ietf:params:scim:schemas:core:2.0:User"), ["userName"] = login, ["password"] = "scim-pass", ["active"] = true
+                });
+                Assert.Equal(HttpStatusCode.InternalServerError, created.StatusCode);
+                Assert.Equal("No valid licence is installed.", (string)Host.Json(created)["message"]);
+                var filter = Uri.EscapeDataString("userName eq \"" + login + "\"");
+                Assert.Equal(0, (int)Host.Json(Send(host, "GET", "scim/v2/Users?filter=" + filter, token))["totalResults"]);
+
+                const string id = "scimuser";
                 var patch = Send(host, "PATCH", "scim/v2/Users/" + id, token, new JObject
                 {
                     ["schemas"] = new JArray("urn:ietf:params:scim:api:messages:2.0:PatchOp"),
@@ -110,11 +101,23 @@ namespace PrivaTo.Tests
                 Assert.False((bool)Host.Json(Send(host, "GET", "scim/v2/Users/" + id, token))["active"]);
                 using (var other = new Host())
                 {
-                    Assert.Throws<InvalidOperationException>(() => other.SignIn(login, "scim-pass"));
+                    Assert.Throws<InvalidOperationException>(() => other.SignIn(id, "Scim12345"));
                 }
 
                 var schemas = Host.Json(Send(host, "GET", "scim/v2/Schemas", token));
                 Assert.Contains(schemas["Resources"], s => (string)s["id"] == "urn:ietf:params:scim:schemas:core:2.0:User");
+            }
+        }
+
+        // R71: a schema is read by its URN, whose ':' the request path allows.
+        [Fact]
+        public void ScimSchemaIsReadByItsUrn()
+        {
+            using (var host = new Host())
+            {
+                var token = AuthenticationTests.Token(host, "ScopeManagement");
+                var schema = Host.Json(Send(host, "GET", "scim/v2/Schemas/urn:ietf:params:scim:schemas:core:2.0:User", token));
+                Assert.Equal("User", (string)schema["name"]);
             }
         }
     }

@@ -257,6 +257,11 @@ namespace PrivaTo.Tests
                 var excel = host.PostForm("rest/Queries/ExportToExcel", ("queryFormGuid", QueryForm), ("entityGuid", Entity), ("parameters", parameters));
                 Assert.Equal(HttpStatusCode.OK, excel.StatusCode);
                 Assert.True(IsZip(excel));
+
+                // A seed cube is deleted once; then it, like an unknown one, is not there to delete.
+                Assert.True((bool)Host.Json(host.Client.DeleteAsync("rest/Queries/Cubes/2").Result)["deleted"]);
+                Assert.False((bool)Host.Json(host.Client.DeleteAsync("rest/Queries/Cubes/2").Result)["deleted"]);
+                Assert.False((bool)Host.Json(host.Client.DeleteAsync("rest/Queries/Cubes/99").Result)["deleted"]);
             }
         }
 
@@ -366,6 +371,13 @@ namespace PrivaTo.Tests
 
                 var sensors = host.GetJson("rest/Reports/Sensors")["sensors"];
                 Assert.Contains(sensors, s => (string)s["name"] == "Orders approved" && (string)s["type"] == "Counter");
+
+                // Analysis queries: the user's own are listed and deleted; another user's are neither.
+                var queries = host.GetJson("rest/Reports/AnalysisQueries")["queries"];
+                Assert.Equal(new[] { 1 }, queries.Select(q => (int)q["id"]));
+                Assert.False((bool)Host.Json(host.Client.DeleteAsync("rest/Reports/AnalysisQueries?id=2").Result)["deleted"]);
+                Assert.True((bool)Host.Json(host.Client.DeleteAsync("rest/Reports/AnalysisQueries?id=1").Result)["deleted"]);
+                Assert.Empty(host.GetJson("rest/Reports/AnalysisQueries")["queries"]);
             }
         }
 

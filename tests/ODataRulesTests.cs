@@ -56,7 +56,7 @@ namespace PrivaTo.Tests
         [InlineData("", "[]")]
         [InlineData("Amount eq 5", "[]")]
         [InlineData("parameters/any(p: p/xpath eq 'Customer' or p/value eq 'Acme')", "[]")]
-        [InlineData("parameters/any(p: p/xpath eq 'Customer' and p/value eq 'Acme')", "[{\"logicalOperator\":null,\"value\":\"Acme\",\"xpath\":\"Customer\",\"searchType\":\"Eq\"}]")]
+        [InlineData("parameters/any(p: p/xpath eq 'Customer' and p/value eq 'Acme')", "[{\"logicalOperator\":null,\"value\":\"Acme\",\"xpath\":\"Customer\",\"searchType\":\"Exact\"}]")]
         public void JsonTransformerNeedsALambda(string filter, string expected)
         {
             var transformer = Own<IFilterTransformerToJson>("PrivaTo.Rest.oData.Utils.Filters.FilterTransformerToJson", new FilterToParamVoList());
@@ -67,12 +67,12 @@ namespace PrivaTo.Tests
         // query engine the quotes go, dates take the padded short form and only "and"/"eq"/contains pass;
         // otherwise values keep their quotes and the operator is kept.
         [Theory]
-        [InlineData("parameters/any(p: p/xpath eq 'Customer' and p/value eq 'Acme')", true, "Customer", "Acme", "Eq")]
-        [InlineData("parameters/any(p: p/xpath eq 'Customer' and p/value eq 'Acme')", false, "Customer", "'Acme'", "Eq")]
+        [InlineData("parameters/any(p: p/xpath eq 'Customer' and p/value eq 'Acme')", true, "Customer", "Acme", "Exact")]
+        [InlineData("parameters/any(p: p/xpath eq 'Customer' and p/value eq 'Acme')", false, "Customer", "'Acme'", "Exact")]
         [InlineData("parameters/any(p: p/xpath eq 'Customer' and contains(p/value, 'Ac'))", true, "Customer", "Ac", "Approx")]
-        [InlineData("parameters/any(p: p/xpath eq 'Created' and p/value eq '2026-11-02')", true, "Created", "11/02/2026", "Eq")]
+        [InlineData("parameters/any(p: p/xpath eq 'Created' and p/value eq '2026-11-02')", true, "Created", "11/02/2026", "Exact")]
         [InlineData("parameters/any(p: p/xpath eq 'Customer' and p/value ne 'Acme')", false, "Customer", "'Acme'", "ne")]
-        [InlineData("parameters/any(p: p/xpath eq 'Customer' or p/value eq 'Acme')", false, "Customer", "'Acme'", "Eq")]
+        [InlineData("parameters/any(p: p/xpath eq 'Customer' or p/value eq 'Acme')", false, "Customer", "'Acme'", "Exact")]
         public void LambdaFiltersBecomeParameters(string filter, bool queryEngine, string xpath, string value, string searchType)
         {
             var ui = Thread.CurrentThread.CurrentUICulture;

@@ -206,8 +206,8 @@ namespace PrivaTo.Tests
             }
         }
 
-        // R101: create adds a Country row that lists back; update changes it; the creation parameters
-        // are the entity's attributes.
+        // R101: create adds a Country row that lists back (under a $filter on its code); update changes it;
+        // the creation parameters are the entity's attributes.
         [Fact]
         public void EntitiesCreateAndUpdateRows()
         {
@@ -217,15 +217,37 @@ namespace PrivaTo.Tests
                     host.GetJson($"odata/data/entities({CountryEntity})/creationParameters")["value"].Select(p => (string)p["xpath"]).ToArray());
                 var code = Unique("Z");
                 var id = (string)Call(host, $"odata/data/entities({CountryEntity})/create(parameters=)", new[] { Field("Code", code), Field("Name", "Land " + code) })["value"];
-                var row = ((JArray)host.GetJson($"odata/data/entities({CountryEntity})/values")["value"]).Single(v => (string)v["id"] == id);
-                Assert.Equal(code, (string)Parameters(row, "Properties")["Code"]);
+                var filter = Uri.EscapeDataString($"Code eq '{code}'");
+                Assert.Equal(id, (string)host.GetJson($"odata/data/entities({CountryEntity})/values?$filter=" + filter)["value"].Single()["id"]);
 
                 Call(host, $"odata/data/entities({CountryEntity})/values({id})/update(parameters=)", new[] { Field("Name", "Renamed " + code) });
                 Assert.Equal("Renamed " + code, (string)Parameters(host.GetJson($"odata/data/entities({CountryEntity})/values({id})"), "Properties")["Name"]);
             }
         }
 
-        // R102: a query form lists its parameters and, run with a customer, returns that customer's case.
+        // R101: a $filter keeps the matching rows only: of an entity's values (with functions, or in the "any"
+        // form that becomes the entity query) and of a stuff's, before $orderby, $skip and $top.
+        [Theory]
+        [InlineData("entities", "startswith(Code,'{0}') and contains(Name,'2')", "", "2")]
+        [InlineData("entities", "parameters/any(p: p/xpath eq 'Code' and p/value eq '{0}2')", "", "2")]
+        [InlineData("stuff", "startswith(Code,'{0}')", "&$orderby=Name%20desc&$skip=1&$top=1", "1")]
+        public void ValuesKeepTheRowsTheFilterMatches(string set, string filter, string options, string kept)
+        {
+            using (var host = new Host().Bearer())
+            {
+                var code = Unique("F");
+                foreach (var n in new[] { "1", "2" })
+                {
+                    Call(host, $"odata/data/entities({CountryEntity})/create(parameters=)", new[] { Field("Code", code + n), Field("Name", "Land " + n) });
+                }
+                var path = (set == "entities" ? $"odata/data/entities({CountryEntity})" : $"odata/data/stuff({Countries})")
+                    + "/values?$filter=" + Uri.EscapeDataString(string.Format(filter, code)) + options;
+                Assert.Equal(code + kept, (string)Parameters(host.GetJson(path)["value"].Single(), "Properties")["Code"]);
+            }
+        }
+
+        // R102: a query form lists its parameters and, run with a customer, returns that customer's cases;
+        // $top and $skip page them (the count stays the total).
         [Fact]
         public void QueryFormRunsWithItsParameters()
         {
@@ -234,9 +256,13 @@ namespace PrivaTo.Tests
                 Assert.Equal(new[] { "Customer", "Amount" },
                     host.GetJson($"odata/data/queries({Search})/parameters")["value"].Select(p => (string)p["xpath"]).ToArray());
                 var customer = Unique("Query");
-                var caseId = StartOrder(host, customer, 12);
-                var rows = (JArray)Call(host, $"odata/data/queries({Search})/executeQuery(parameters=)", new[] { Field("Customer", customer) })["value"];
-                Assert.Equal(caseId, (int)rows.Single()["ID"]);
+                var first = StartOrder(host, customer, 12);
+                var second = StartOrder(host, customer, 13);
+                var path = $"odata/data/queries({Search})/executeQuery(parameters=)";
+                Assert.Equal(new[] { first, second }, Call(host, path, new[] { Field("Customer", customer) })["value"].Select(r => (int)r["ID"]));
+                var page = Call(host, path + "?$top=1&$skip=1", new[] { Field("Customer", customer) });
+                Assert.Equal(second, (int)page["value"].Single()["ID"]);
+                Assert.Equal(2, (int)page["@odata.count"]);
             }
         }
 
@@ -372,6 +398,7 @@ namespace PrivaTo.Tests
                 Call(host, $"odata/data/cases({caseId})/workitems({register})/next(parameters=)", new object[0]);
                 var item = host.GetJson(inbox)["value"].Single();
                 Assert.Equal(caseId, (int)item["@IdCase"]);
+                Assert.True(JToken.DeepEquals(item, host.GetJson($"odata/workportal/inboxData({(int)item["id"]})")));
                 Assert.Equal("Approve order", (string)item["@TaskDisplayName"]);
                 Assert.Equal(caseId.ToString(), (string)item["@CaseNumber"]);
                 Assert.Contains(host.GetJson("odata/workportal/cases")["value"], c => (int)c["id"] == caseId);

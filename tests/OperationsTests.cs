@@ -222,7 +222,7 @@ namespace PrivaTo.Tests
         }
 
         // R73: a scheduler run (anonymous) sets the status's last run to now; the Basic-auth trigger
-        // answers 501 while no scheduler credentials are set.
+        // asks for credentials (401) and runs it with the scheduler credentials of Web.config.
         [Fact]
         public void SchedulerRunSetsLastRun()
         {
@@ -232,8 +232,9 @@ namespace PrivaTo.Tests
                 var lastRan = (string)host.GetJson("api/Scheduler")["lastRanAt"];
                 Assert.StartsWith(DateTime.Now.ToLongDateString(), lastRan);
 
-                host.Client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.ASCII.GetBytes("x:y")));
-                Assert.Equal(HttpStatusCode.NotImplemented, host.Post("api/Scheduler/Secure", new StringContent("")).StatusCode);
+                Assert.Equal(HttpStatusCode.Unauthorized, host.Post("api/Scheduler/Secure", new StringContent("")).StatusCode);
+                var secure = host.BasicAuth("scheduler", "Sched-2026").Post("api/Scheduler/Secure", new StringContent(""));
+                Assert.Contains("Started scheduler run at", Host.Text(secure));
             }
         }
 

@@ -80,19 +80,20 @@ namespace PrivaTo.Tests
             }
         }
 
-        // P105: a filtered folder is saved with its filter when its months and days are in range.
+        // P105: a filtered folder is saved with its filter, months and days when they are in range; its
+        // cases are those created in that last period (a new case, not the seed's older 102).
         [Fact]
         public void ConfigureFilteredFolderSavesTheFolder()
         {
             using (var host = PageHtml.Admin())
             {
-                var name = WebPage.Unique("Acme orders");
+                var caseId = CasesTests.StartCase(host);
+                var name = WebPage.Unique("Recent orders");
                 var html = Host.Text(host.PostBack("App/WorkPortal/ConfigureFilteredFolder.aspx",
-                    new[] { ("name", name), ("filter", "Customer = Acme"), ("txtMonths", "6"), ("txtDays", "30") }));
+                    new[] { ("name", name), ("filter", "Status = Open"), ("txtMonths", "0"), ("txtDays", "1") }));
                 var fields = PageHtml.Fields(html, "folder");
-                Assert.Equal(name, fields["Name"]);
-                Assert.Equal("Customer = Acme", fields["Filter"]);
-                PageHtml.Lists(PageHtml.Column(WebPage.Open(host, "App/ListaDetalle/WPQueryDetail.aspx?h_WPFolder=" + fields["Id"]), "cases"), "101", "102");
+                Assert.Equal(new[] { name, "Status = Open", "0", "1" }, new[] { fields["Name"], fields["Filter"], fields["Months"], fields["Days"] });
+                PageHtml.Lists(PageHtml.Column(WebPage.Open(host, "App/ListaDetalle/WPQueryDetail.aspx?h_WPFolder=" + fields["Id"]), "cases"), caseId.ToString(), "102");
             }
         }
 

@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
+using System.Text;
 using Xunit;
 
 namespace PrivaTo.Tests
@@ -11,8 +13,6 @@ namespace PrivaTo.Tests
     /// </summary>
     public class ProcessesTests
     {
-        private const string LiveProcess = "7a1e0000-0001-4c3d-9e8f-1a2b3c4d5e01";
-
         // R57
         [Fact]
         public void StartContextNamesTheProcessEntityAndMyActivitiesListTheCase()
@@ -141,27 +141,42 @@ namespace PrivaTo.Tests
             }
         }
 
-        // R59 (live process)
+        // R59 (live process): a case of a live process of its own starts at that process's first task, with
+        // a workitem that the starter's inbox lists.
         [Fact]
         public void StartProcessByGuidStartsALiveProcessCase()
         {
             using (var host = new Host())
             {
                 host.SignIn();
-                var started = Host.Json(host.PostForm("rest/Processes/StartProcess/" + LiveProcess, ("idOrganization", "0")));
-                Assert.True((bool)started["isLiveProcess"]);
-                Assert.Equal("Travel request", (string)started["processName"]);
-                var caseId = (int)started["idCase"];
-                var cases = host.GetJson("api/LiveProcesses/" + LiveProcess + "/Cases")["cases"];
-                var found = cases.Single(c => (int)c["idCase"] == caseId);
-                Assert.Equal("Ada Admin", (string)found["creator"]);
-                Assert.Equal("Open", (string)found["status"]);
+                var name = "Expense claim " + Guid.NewGuid().ToString("N");
+                var process = (string)Host.Json(host.PostJson("api/LiveProcesses", new { DisplayName = name }))["value"];
+                var diagram = new { Elements = new object[] { new { Id = "fill", type = "Start", displayName = "Fill claim" }, new { Id = "check", type = "Middle", displayName = "Check claim" }, new { Id = "end", type = "End" } } };
+                Assert.Equal(HttpStatusCode.OK, host.PostJson("api/LiveProcesses/" + process + "/Diagram", diagram).StatusCode);
+                var publish = new HttpRequestMessage(HttpMethod.Put, "api/LiveProcesses/" + process + "/State") { Content = new StringContent("{\"State\":\"Published\"}", Encoding.UTF8, "application/json") };
+                Assert.Equal(HttpStatusCode.OK, host.Client.SendAsync(publish).Result.StatusCode);
 
-                // CasesSerializer: a live-process case's summary names its live process.
+                var started = Host.Json(host.PostForm("rest/Processes/StartProcess/" + process, ("idOrganization", "0")));
+                Assert.True((bool)started["isLiveProcess"]);
+                Assert.Equal(name, (string)started["processName"]);
+                Assert.Equal("Fill claim", (string)started["currentTask"]);
+                var caseId = (int)started["idCase"];
+                var found = host.GetJson("api/LiveProcesses/" + process + "/Cases")["cases"].Single(c => (int)c["idCase"] == caseId);
+                Assert.Equal("Ada Admin", (string)found["creator"]);
+                Assert.Equal("Fill claim", (string)found["currentTask"]);
+
+                var row = host.GetJson("rest/Processes/CustomizedColumnsData?idCase=" + caseId)["cases"]["rows"].Single();
+                Assert.True((bool)row["isAdhocProcess"]);
+                var workItem = row["fields"][3]["workitems"].Single();
+                Assert.Equal((string)started["idWorkItem"], (string)workItem["idWorkItem"]);
+                Assert.Equal("Fill claim", (string)workItem["TaskName"]);
+
+                // CasesSerializer: a live-process case's summary names its live process and its workitem.
                 var summary = host.GetJson("rest/Cases/" + caseId + "/Summary");
                 Assert.True((bool)summary["isAdhocProcess"]);
-                Assert.Equal(LiveProcess, (string)summary["idAdhocProcess"]);
-                Assert.Equal("Travel request", (string)summary["process"]);
+                Assert.Equal(process, (string)summary["idAdhocProcess"]);
+                Assert.Equal(name, (string)summary["process"]);
+                Assert.Equal((string)workItem["idWorkItem"], (string)summary["currentState"].Single()["idWorkItem"]);
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Net;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -32,6 +33,14 @@ namespace PrivaTo.Tests
                 var filtered = host.GetJson("api/sites/searchresults/" + OrdersByCustomer + "/" + XPaths("Customer") + "?filter=glob")["data"];
                 Assert.Contains(filtered, r => (string)r["Customer"] == "Globex");
                 Assert.DoesNotContain(filtered, r => (string)r["Customer"] == "Acme");
+
+                // The searches of a stakeholder give each search's fields; an unknown stakeholder is refused.
+                var search = host.GetJson("api/sites/searches/" + CasesTests.EntityGuid)["data"].Single();
+                Assert.Equal(OrdersByCustomer, (string)search["id"]);
+                Assert.Equal("number", (string)search["fields"].Single(f => (string)f["name"] == "Amount")["type"]);
+                var unknown = host.Get("api/sites/searches/" + Guid.NewGuid());
+                Assert.Equal(HttpStatusCode.InternalServerError, unknown.StatusCode);
+                Assert.Contains("does not exist", Host.Text(unknown));
             }
         }
 

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace PrivaTo.Tests
 {
-    /// <summary>Reading the WebForms pages' HTML, and the users the page tests create.</summary>
+    /// <summary>Reading the WebForms pages' HTML.</summary>
     internal static class WebPage
     {
         /// <summary>GETs the page and checks its status; its HTML.</summary>
@@ -51,22 +51,6 @@ namespace PrivaTo.Tests
             host.PostBack(page, new[] { ("domain", "domain"), ("user", user), ("password", password) });
 
         public static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
-
-        /// <summary>A user of this test alone, made by the administrator with the user wizard (WUser.aspx); its id.</summary>
-        public static int NewUser(string login, string password, string email = null)
-        {
-            using (var admin = new Host())
-            {
-                admin.SignIn();
-                var html = Host.Text(admin.PostBack("App/Admin/WUser.aspx", new[]
-                {
-                    ("login", login), ("domain", "domain"), ("fullName", "Full " + login), ("email", email ?? login + "@example.test"), ("password", password)
-                }));
-                var id = Regex.Match(html, "domain\\\\" + Regex.Escape(login) + " \\(id (\\d+)\\)");
-                Assert.True(id.Success, "The wizard did not create " + login + ": " + html);
-                return int.Parse(id.Groups[1].Value);
-            }
-        }
     }
 
     /// <summary>
@@ -302,7 +286,8 @@ namespace PrivaTo.Tests
             }
         }
 
-        // P04: the claims page shows the request's user and whether it is authenticated.
+        // P04: the claims page shows the request's user and whether it is authenticated (no claims
+        // for a password sign-in).
         [Theory]
         [InlineData(true, "domain\\jdoe", "True")]
         [InlineData(false, "", "False")]
@@ -317,6 +302,21 @@ namespace PrivaTo.Tests
                 var html = WebPage.Open(host, "ClaimsTest.aspx");
                 Assert.Equal(user, WebPage.Label(html, "lblUserName"));
                 Assert.Equal(authenticated, WebPage.Label(html, "lblStatus"));
+                Assert.DoesNotContain("dgrClaims", html);
+            }
+        }
+
+        // P04: a federated sign-in's identity is a claims identity: the page lists its name, e-mail and roles.
+        [Fact]
+        public void ClaimsTestListsTheClaimsOfAFederatedSignIn()
+        {
+            using (var host = new Host())
+            {
+                host.PostForm("wsfed/assertionConsumer", ("wresult", "<t><NameIdentifier>partner\\fed</NameIdentifier></t>"));
+                var html = WebPage.Open(host, "ClaimsTest.aspx");
+                Assert.Equal("partner\\fed", WebPage.Label(html, "lblUserName"));
+                Assert.Contains("<td>fed@partner.test</td>", html);
+                Assert.Contains("<td>http://schemas.microsoft.com/ws/2008/06/identity/claims/role</td><td>Partner</td>", html);
             }
         }
 
@@ -400,76 +400,68 @@ namespace PrivaTo.Tests
             }
         }
 
-        // P70: the start page tells the user who they are and what waits for them.
+        // P70: the start page tells the user (the seed user member) who they are and what waits for them.
         [Fact]
         public void InicioShowsTheUsersSummary()
         {
-            var login = WebPage.Unique("inicio");
-            WebPage.NewUser(login, "Inicio123", login + "@mail.test");
             using (var host = new Host())
             {
-                WebPage.SignIn(host, Login, login, "Inicio123");
+                WebPage.SignIn(host, Login, "member", "Member123");
                 var html = WebPage.Open(host, "App/Inicio/Inicio.aspx");
-                Assert.Equal("Welcome, Full " + login, WebPage.Label(html, "CLabel1"));
-                Assert.Equal("domain\\" + login, WebPage.Label(html, "CLabel2"));
-                Assert.Equal(login + "@mail.test", WebPage.Label(html, "CLabel3"));
+                Assert.Equal("Welcome, Mia Member", WebPage.Label(html, "CLabel1"));
+                Assert.Equal("domain\\member", WebPage.Label(html, "CLabel2"));
+                Assert.Equal("member@mail.test", WebPage.Label(html, "CLabel3"));
                 Assert.Equal("Pending activities: 0", WebPage.Label(html, "CLabel4"));
                 Assert.Equal("Open cases you created: 0", WebPage.Label(html, "CLabel5"));
                 Assert.StartsWith("Last sign-in: " + DateTime.Now.ToString("yyyy-MM-dd"), WebPage.Label(html, "CLabel6"));
             }
         }
 
-        // P68: the user changes the password: the old one no longer signs in, the new one does.
+        // P68: the user (the seed user changer) changes the password: the old one no longer signs in,
+        // the new one does (and changes it back).
         [Fact]
         public void ChangeAccountPasswordReplacesThePassword()
         {
-            var login = WebPage.Unique("chg");
-            WebPage.NewUser(login, "Before123");
             using (var host = new Host())
             {
-                var html = Host.Text(host.PostBack("App/Inicio/ChangeAccountPassword.aspx", new[]
+                string Change(string password, string newPassword) => WebPage.Label(Host.Text(host.PostBack("App/Inicio/ChangeAccountPassword.aspx", new[]
                 {
-                    ("domain", "domain"), ("user", login), ("password", "Before123"), ("newPassword", "After1234"), ("confirmPassword", "After1234")
-                }));
-                Assert.Equal("The password was changed.", WebPage.Label(html, "Label1"));
-                Assert.Equal(HttpStatusCode.OK, WebPage.SignIn(host, Login, login, "Before123").StatusCode);
-                Assert.Equal("/_default.aspx", WebPage.Location(WebPage.SignIn(host, Login, login, "After1234")));
+                    ("domain", "domain"), ("user", "changer"), ("password", password), ("newPassword", newPassword), ("confirmPassword", newPassword)
+                })), "Label1");
+                Assert.Equal("The password was changed.", Change("Change123", "After1234"));
+                Assert.Equal(HttpStatusCode.OK, WebPage.SignIn(host, Login, "changer", "Change123").StatusCode);
+                Assert.Equal("/_default.aspx", WebPage.Location(WebPage.SignIn(host, Login, "changer", "After1234")));
+                Assert.Equal("The password was changed.", Change("After1234", "Change123"));
             }
         }
 
         // P68: the change is refused when the confirmation differs, the new password is short or the
-        // current one is wrong.
+        // current one is wrong (jdoe keeps the password).
         [Theory]
-        [InlineData("Secret123", "Other1234", "Other9999", "The new password and its confirmation differ.")]
-        [InlineData("Secret123", "abc", "abc", "The new password must have at least 6 characters.")]
+        [InlineData("secret", "Other1234", "Other9999", "The new password and its confirmation differ.")]
+        [InlineData("secret", "abc", "abc", "The new password must have at least 6 characters.")]
         [InlineData("Wrong123", "Other1234", "Other1234", "The user name or password is not valid.")]
         public void ChangeAccountPasswordRefusesBadInput(string current, string newPassword, string confirm, string message)
         {
-            var login = WebPage.Unique("chgno");
-            WebPage.NewUser(login, "Secret123");
             using (var host = new Host())
             {
                 var html = Host.Text(host.PostBack("App/Inicio/ChangeAccountPassword.aspx", new[]
                 {
-                    ("domain", "domain"), ("user", login), ("password", current), ("newPassword", newPassword), ("confirmPassword", confirm)
+                    ("domain", "domain"), ("user", "jdoe"), ("password", current), ("newPassword", newPassword), ("confirmPassword", confirm)
                 }));
                 Assert.Equal(message, WebPage.Label(html, "Label1"));
-                Assert.Equal("/_default.aspx", WebPage.Location(WebPage.SignIn(host, Login, login, "Secret123")));
+                Assert.Equal("/_default.aspx", WebPage.Location(WebPage.SignIn(host, Login, "jdoe", "secret")));
             }
         }
 
-        // P69: a forgotten password is replaced by a new one sent to the user's e-mail; the old one no
-        // longer signs in. An unknown user is told so.
+        // P69: a forgotten password (of the seed user forgetful) is replaced by a new one sent to the
+        // user's e-mail; the old one no longer signs in. An unknown user is told so.
         [Theory]
         [InlineData(true, "A new password was sent to the user's e-mail.")]
         [InlineData(false, "The user does not exist or is disabled.")]
         public void ForgotPasswordSendsANewPassword(bool known, string message)
         {
-            var login = WebPage.Unique("forgot");
-            if (known)
-            {
-                WebPage.NewUser(login, "Forgot123");
-            }
+            var login = known ? "forgetful" : WebPage.Unique("forgot");
             using (var host = new Host())
             {
                 var html = Host.Text(host.PostBack("App/Inicio/ForgotPassword.aspx", new[] { ("domain", "domain"), ("user", login), ("answer", "") }));
@@ -479,13 +471,12 @@ namespace PrivaTo.Tests
             }
         }
 
-        // P71, P73: five wrong passwords lock the account (the right one is refused then); the unlock
-        // page unlocks it with the password, and the user signs in again.
+        // P71, P73: five wrong passwords lock the account (of the seed user locker; the right one is
+        // refused then); the unlock page unlocks it with the password, and the user signs in again.
         [Fact]
         public void LockedAccountIsUnlockedWithThePassword()
         {
-            var login = WebPage.Unique("lock");
-            WebPage.NewUser(login, "Unlock123");
+            const string login = "locker";
             using (var host = new Host())
             {
                 for (var i = 0; i < 5; i++)
@@ -502,17 +493,16 @@ namespace PrivaTo.Tests
             }
         }
 
-        // P71: the unlock page refuses a wrong password and an account that is not locked.
+        // P71: the unlock page refuses a wrong password and an account (of the seed user locker) that is
+        // not locked.
         [Theory]
         [InlineData("Wrong123", "The user name or password is not valid.")]
         [InlineData("Unlock123", "The user is not locked.")]
         public void LockedAccountRefusesBadUnlocks(string password, string message)
         {
-            var login = WebPage.Unique("nolock");
-            WebPage.NewUser(login, "Unlock123");
             using (var host = new Host())
             {
-                var html = Host.Text(host.PostBack("App/Inicio/LockedAccount.aspx", new[] { ("domain", "domain"), ("user", login), ("password", password), ("observation", "") }));
+                var html = Host.Text(host.PostBack("App/Inicio/LockedAccount.aspx", new[] { ("domain", "domain"), ("user", "locker"), ("password", password), ("observation", "") }));
                 Assert.Equal(message, WebPage.Label(html, "Label1"));
             }
         }

@@ -71,7 +71,9 @@ namespace PrivaTo.Tests
         }
 
         // R90: a user's working-time data is saved under a schema and read back; the bulk sync (an OAuth2
-        // client with the Content scope) creates a user and counts the entry without a user name.
+        // client with the Content scope) updates a user that is there (the seed user locked) and counts the
+        // entry without a user name; a user that is not there yet is not added without a licence (the
+        // licence error through the controller's error path).
         [Fact]
         public void WorkingTimeDataAndUserSyncAreSaved()
         {
@@ -95,22 +97,28 @@ namespace PrivaTo.Tests
                 }))["data"];
                 var token = (string)Host.Json(host.PostForm("oauth2/server/token", ("grant_type", "client_credentials"),
                     ("client_id", (string)app["client_id"]), ("client_secret", (string)app["client_secret"]), ("scope", "Content")))["access_token"];
-                var userName = Unique("sync_");
-                var request = new HttpRequestMessage(HttpMethod.Post, "api/Users/sync")
+                JToken Sync(params object[] users)
                 {
-                    Content = Json(new { Data = new object[] { new { UserName = userName, Domain = "domain", FullName = "Synced " + userName, Email = userName + "@example.test" }, new { UserName = "" } } })
-                };
-                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
-                JToken result;
-                using (var client = new HttpClient { BaseAddress = Host.BaseAddress })
-                {
-                    result = Host.Json(client.SendAsync(request).Result);
+                    var request = new HttpRequestMessage(HttpMethod.Post, "api/Users/sync") { Content = Json(new { Data = users }) };
+                    request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+                    using (var client = new HttpClient { BaseAddress = Host.BaseAddress })
+                    {
+                        return Host.Json(client.SendAsync(request).Result);
+                    }
                 }
-                Assert.Equal(1, (int)result["numberOfUsersCreated"]);
+                var fullName = Unique("Synced ");
+                var result = Sync(new { UserName = "locked", Domain = "domain", FullName = fullName }, new { UserName = "" });
+                Assert.Equal(1, (int)result["numberOfUsersUpdated"]);
                 Assert.Equal(1, (int)result["numberOfUsersWithError"]);
                 Assert.Equal(2, (int)result["totalUsersProcessed"]);
-                var found = host.GetJson("rest/Users/SearchUsersForAdmin?userName=" + userName)["users"].Single();
-                Assert.Equal("Synced " + userName, (string)found["fullName"]);
+                Assert.Equal(fullName, (string)host.GetJson("rest/Users/SearchUsersForAdmin?userName=locked")["users"].Single()["fullName"]);
+
+                var userName = Unique("sync_");
+                var refused = Sync(new { UserName = userName, Domain = "domain", FullName = "Synced " + userName });
+                Assert.Equal(0, (int)refused["numberOfUsersCreated"]);
+                Assert.Equal(1, (int)refused["numberOfUsersWithError"]);
+                Assert.Equal("No valid licence is installed.", (string)refused["errors"].Single()["message"]);
+                Assert.Empty(host.GetJson("rest/Users/SearchUsersForAdmin?userName=" + userName)["users"]);
             }
         }
 

@@ -112,6 +112,10 @@ namespace PrivaTo.Rest.oData
             // the page to match the requested rows.
             var defaultPage = GetActualPage(top, skip);
 
+            // When the query engine can't take the filter, it is asked for the first 1000 rows, which the
+            // framework then filters and pages.
+            ResetDefaultValuesIfQueryEngineIsNotHandlingTheFilter(filters, transformedFilter, ref skip, ref top, ref defaultPage);
+
             // The transformed filter is passed by ref because the call may rewrite it, and the
             // later checks compare the rewritten filter with the raw $filter text. The out flag
             // reports whether the query engine left the work to the framework.
@@ -119,11 +123,6 @@ namespace PrivaTo.Rest.oData
             count = result.TotalRecords;
 
             var stuff = _rubik.GetStuffMetadata(stuffId);
-
-            // This runs after the data call, so skip, top and the page have already been used for
-            // the query by then. Moving it earlier would change which page the query engine
-            // fetches.
-            ResetDefaultValuesIfQueryEngineIsNotHandlingTheFilter(filters, transformedFilter, ref skip, ref top, ref defaultPage);
 
             // The framework receives the business object's entity id as an extra response
             // property.

@@ -125,6 +125,8 @@ namespace PrivaTo.Rest.oData.Utils
             {
                 filter = filter.Replace("'dsbl'", $"'dsbl{entity.Name}'");
                 odataFilterToSqlFilter = GetEntityFilter(entityId, filter);
+                // A filter that gives no entity query (one not in the "any" form) is applied by the framework.
+                letTheFrameworkDoTheJob = filter != string.Empty && odataFilterToSqlFilter == string.Empty;
             }
 
             var instanceVos = persistenceManager.getEntitiesShowDisabledInstances(entity.Id, odataFilterToSqlFilter);

@@ -30,16 +30,15 @@ namespace PrivaTo.Rest.oData.Utils.Filters
                 return string.Empty;
             }
 
-            const bool generateCqlQuery = true;
-            var paramList = _filterToParamVoList.GetParameters(filter, !generateCqlQuery);
-
-            return ConvertParamListToEntityQuery(paramList);
+            return ConvertParamListToEntityQuery(filter);
         }
 
-        private string ConvertParamListToEntityQuery(List<ParamVO> paramList)
+        private string ConvertParamListToEntityQuery(string filter)
         {
             try
             {
+                const bool generateCqlQuery = true;
+                var paramList = _filterToParamVoList.GetParameters(filter, !generateCqlQuery);
                 if (paramList.Count == 0)
                 {
                     // Fail soft

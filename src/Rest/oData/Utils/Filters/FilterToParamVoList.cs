@@ -223,7 +223,7 @@ namespace PrivaTo.Rest.oData.Utils.Filters
         /// </summary>
         private string GetComparisonType(Element<Filter> valueSide)
         {
-            // Only "contains" and "eq" are mapped, to "Approx" and "Eq". Any other token is passed
+            // Only "contains" and "eq" are mapped, to "Approx" and "Exact". Any other token is passed
             // through in lower case.
             var valueToken = valueSide.Token.ToLower();
             ComparisonType searchType = ComparisonType.Eq;
@@ -236,8 +236,8 @@ namespace PrivaTo.Rest.oData.Utils.Filters
                     break;
 
                 case "eq":
-                    // Eq
-                    searchType = ComparisonType.Eq;
+                    // Exact
+                    searchType = ComparisonType.Exact;
                     break;
 
                 default:
