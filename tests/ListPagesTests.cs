@@ -60,7 +60,7 @@ namespace PrivaTo.Tests
         }
 
         // P62: a query string hides the form entirely; repeated keys are joined with ","; a JSON action
-        // that throws writes nothing; a request without an action fails.
+        // that throws fails, as does a request without an action.
         [Fact]
         public void AjaxGatewayDispatchRules()
         {
@@ -69,13 +69,8 @@ namespace PrivaTo.Tests
                 var queryWins = host.PostForm("App/Ajax/AJAXGateway.aspx?action=5&key=welcome", ("action", "2"), ("idCase", "101"));
                 Assert.Equal("Welcome", Host.Text(queryWins));
 
-                var joined = host.Get("App/Ajax/AJAXGateway.aspx?action=2&idCase=101&idCase=102");
-                Assert.Equal(HttpStatusCode.OK, joined.StatusCode);
-                Assert.Equal("", Host.Text(joined).Trim());
-
-                var unknownCase = host.Get("App/Ajax/AJAXGateway.aspx?action=2&idCase=99999");
-                Assert.Equal(HttpStatusCode.OK, unknownCase.StatusCode);
-                Assert.Equal("", Host.Text(unknownCase).Trim());
+                Assert.Equal(HttpStatusCode.InternalServerError, host.Get("App/Ajax/AJAXGateway.aspx?action=2&idCase=101&idCase=102").StatusCode);
+                Assert.Equal(HttpStatusCode.InternalServerError, host.Get("App/Ajax/AJAXGateway.aspx?action=2&idCase=99999").StatusCode);
 
                 Assert.Equal(HttpStatusCode.InternalServerError, host.Get("App/Ajax/AJAXGateway.aspx?idCase=101").StatusCode);
             }

@@ -70,6 +70,10 @@ namespace PrivaTo.App.Ajax
                     {
                         Response.Write(" ");
                     }
+                    else
+                    {
+                        throw;
+                    }
                 }                
             }
             else
