@@ -15,6 +15,7 @@ namespace PrivaTo.HealthCheck
     public class HealthCheckCloudMonitor : IHealthCheckCloudMonitor
     {
         private IMaintenanceWindowOperations _maintenanceWindowOperations;
+        private bool _pingFailed;
         
         public HealthCheckCloudMonitor()
         {
@@ -37,15 +38,15 @@ namespace PrivaTo.HealthCheck
         
         private HealthCheckCloudMonitorCheckResult HealthPingService()
         {
-            // MonitorStatus is always UP here; the only signal that varies is ResponseTime,
-            // because any exception from the ping is swallowed.
+            // MonitorStatus is DOWN when the ping call threw, otherwise UP; ResponseTime is
+            // measured either way.
             return new HealthCheckCloudMonitorCheckResult()
             {
                 Critical = true,
                 Detail = "ping service",
                 Name = "ping",
                 ResponseTime = (int)HealthCheckUtilities.ExecutionTimeBlockCode(ExecutePingService),
-                MonitorStatus = HealthCheckCloudMonitorStatus.UP
+                MonitorStatus = _pingFailed ? HealthCheckCloudMonitorStatus.DOWN : HealthCheckCloudMonitorStatus.UP
             };
         }
         
@@ -56,15 +57,16 @@ namespace PrivaTo.HealthCheck
         /// </summary>
         private void ExecutePingService()
         {
-            // Exceptions are discarded so the timing still completes and the check still reports;
-            // a failing call shows only as a response time.
+            // Exceptions are caught so the timing still completes and the check still reports;
+            // a failing call is recorded so the check reports DOWN.
+            _pingFailed = false;
             try
             {
                 _maintenanceWindowOperations.GetMaintenanceWindowState();
             }
             catch (Exception)
             {
-                
+                _pingFailed = true;
             }
         }
     }
