@@ -47,8 +47,7 @@ namespace PrivaTo.Rest
 		#region Constructors
 
         /// <summary>
-        /// Only this constructor resolves the environment service; the context constructor leaves
-        /// it null, which IsProductionEnvironment needs.
+        /// Both constructors resolve the environment service, which IsProductionEnvironment needs.
         /// </summary>
         protected BaseHandlerController() 
 			: base()
@@ -63,6 +62,7 @@ namespace PrivaTo.Rest
         {
             _context = context;
             m_bIgnoreReferer = true;
+            _businessEnvironmentService = ServiceLocator.GlobalLazyComponentForLegacyCode<IBusinessEnvironmentService>.Service;
         }
 
 		#endregion
@@ -144,6 +144,9 @@ namespace PrivaTo.Rest
                     message += ": " + ex.InnerException.Message;
                 }
 
+                bool isAuthenticationError = IsAuthenticationError(ex);
+                bool isAuthorizationError = IsAuthorizationError(ex);
+
                 // In production the message and exception are replaced, so no internal details or
                 // inner exceptions reach the client.
                 if (IsProductionEnvironment())
@@ -153,13 +156,12 @@ namespace PrivaTo.Rest
                     ex = new Exception("Error");
                 }
 
-                // Classification runs after any production replacement, so in production neither
-                // check can match the generic Exception and every error is reported as unknown.
-                if (IsAuthenticationError(ex))
+                // Classification uses the original exception, taken before any production replacement.
+                if (isAuthenticationError)
                 {
                     RenderException(new AuthenticationException(message));
                 }
-                else if (IsAuthorizationError(ex))
+                else if (isAuthorizationError)
                 {
                     message = "the user is not authorized";
                     RenderException(new AuthorizationException(message));
@@ -199,7 +201,7 @@ namespace PrivaTo.Rest
         /// <returns></returns>
         public bool IsProductionEnvironment()
         {
-            // Throws if the environment service was not resolved, as with the context constructor.
+            // Throws if the environment service was not resolved.
             var currentEnvironment = _businessEnvironmentService.GetCurrentEnvironment().EnvType;
             return currentEnvironment == EnvironmentType.production;
         }
