@@ -782,7 +782,7 @@ namespace PrivaTo.Rest.Controllers.AdhocProcesses {
         /// <returns>An action result.</returns>
         [HttpPost]
         [Obsolete("In the answer the user ID is being returned, used GetAuthorizationGuid")]
-        [Route("UserGroups/{groupId:Guid}/Users/{userId:Guid}")]
+        [Route("UserGroups/{groupId:Guid}/Users/{userId:int}")]
         [AuthorizedPages(AuthorizationPages.LiveProcessUsers)]
         public IHttpActionResult AddUserToGroup(Guid groupId, int userId)
         {
@@ -818,7 +818,7 @@ namespace PrivaTo.Rest.Controllers.AdhocProcesses {
         /// <returns>An action result.</returns>
         [HttpDelete]
         [Obsolete("In the answer the user ID is being returned, used GetAuthorizationGuid")]
-        [Route("UserGroups/{groupId:Guid}/Users/{userId:Guid}")]
+        [Route("UserGroups/{groupId:Guid}/Users/{userId:int}")]
         [AuthorizedPages(AuthorizationPages.LiveProcessUsers)]
         public IHttpActionResult RemoveUserFromGroup(Guid groupId, int userId)
         {
