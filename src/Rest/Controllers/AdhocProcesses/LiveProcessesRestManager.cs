@@ -233,7 +233,7 @@ namespace PrivaTo.Rest.Controllers.AdhocProcesses
             if (schemaLP.Properties.Any(prop => prop.Name == attribute && prop.Type == AdhocPropertyType.Relation))
             {
                 // Delete attributes linked with another previous to delete, example: Request and Request.GuidRequest
-                foreach (var item in schemaLP.Properties.Where(prop => prop.Name.Contains(attribute + ".")).ToList())
+                foreach (var item in schemaLP.Properties.Where(prop => prop.Name.StartsWith(attribute + ".", StringComparison.Ordinal)).ToList())
                 {
                     schemaLP.Properties.Remove(item);
                 }
