@@ -135,6 +135,11 @@ namespace PrivaTo.Rest.Controllers.Application
                         jProcesses.put(jCategory);
                     }
                 };
+
+                if (categories.GroupByApplication)
+                {
+                    jProcesses.put(jProcess);
+                }
             }
 
             payload.put("type", "processes");
