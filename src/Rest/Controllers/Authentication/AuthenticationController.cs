@@ -480,8 +480,8 @@ namespace PrivaTo.Rest.Controllers.Authentication
             HttpResponseMessage result = Request.CreateResponse(HttpStatusCode.OK);
 
             string userIdentity = _authenticationService.GetUserIdentity(HttpContext.Current);
-            // The identity is HTML-encoded and then placed into a hand-built JSON string.
-            result.Content = new StringContent("{\"userIdentity\":\"" + HttpUtility.HtmlEncode(userIdentity) + "\"}", Encoding.UTF8, "application/json");
+            // The identity is HTML-encoded and then serialized as a JSON string.
+            result.Content = new StringContent(JsonConvert.SerializeObject(new Dictionary<string, string> { { "userIdentity", HttpUtility.HtmlEncode(userIdentity) ?? "" } }), Encoding.UTF8, "application/json");
 
             return result;
         }
