@@ -129,7 +129,7 @@ namespace PrivaTo.Rest.Controllers.CaseResources {
             if (commentGuid.User == null) {
                 commentGuid.User = credential.UserId;
 
-                json = JObject.Parse(JsonConvert.SerializeObject(commentGuid));
+                json["content"] = JObject.Parse(JsonConvert.SerializeObject(commentGuid));
             }
             var resource = CreateResource<Comment>(json);
             _caseResourceManager.SaveCaseResource(resource.Content, resource.AttachmentsToCreate, resource.AttachmentsToDelete);
@@ -146,7 +146,7 @@ namespace PrivaTo.Rest.Controllers.CaseResources {
                 return Request.CreateResponse(HttpStatusCode.NotAcceptable);
             if (commentGuid.User == null) {
                 commentGuid.User = credential.GuidUser;
-                json = JObject.Parse(JsonConvert.SerializeObject(commentGuid));
+                json["content"] = JObject.Parse(JsonConvert.SerializeObject(commentGuid));
             }
 
             if (commentGuid.Attachments.Count > 0) {
