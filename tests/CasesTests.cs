@@ -382,8 +382,8 @@ namespace PrivaTo.Tests
             }
         }
 
-        /// <summary>CasesRestController.WorkitemsFromCaseGuid: a user who takes no part in the case
-        /// is refused (403); the assignee reads its path with the users' Guids.</summary>
+        /// <summary>CasesRestController.WorkitemsFromCaseGuid and the task's AssigneesGuid: a user who
+        /// takes no part in the case is refused (403); the assignee reads its path with the users' Guids.</summary>
         [Fact]
         public void WorkitemsGuidNeedsAccessToTheCase()
         {
@@ -399,6 +399,7 @@ namespace PrivaTo.Tests
                 var workItem = (long)Assignee(admin, caseId)["idWorkitem"];
                 admin.PostForm("rest/Cases/Reassign", ("cases", Cases((caseId, workItem))), ("idNewUser", "1"));
                 Assert.Equal(HttpStatusCode.Forbidden, jdoe.Get("rest/Cases/WorkitemsGuid?idCase=" + caseId + "&idWorkFlow=1").StatusCode);
+                Assert.Equal(HttpStatusCode.Forbidden, jdoe.Get("rest/Cases/" + caseId + "/Tasks/1/AssigneesGuid").StatusCode);
             }
         }
 

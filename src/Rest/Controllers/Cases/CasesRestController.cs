@@ -192,6 +192,7 @@ namespace PrivaTo.Rest.Controllers.Cases
         public JsonContent GetTaskAssigneesGuid(int idCase, int idTask)
         {
             var credential = _authentication.GetCurrentCredential(HttpContext.Current) as PrireNor.Authentication.CCredential;
+            ValidateAccess(idCase, credential);
 
             var assigneesGuid = _businessFacade.GetTaskAssignees(credential, idCase, idTask, null, null, false);
             return _serializer.Serialize(assigneesGuid, true);
@@ -981,7 +982,7 @@ namespace PrivaTo.Rest.Controllers.Cases
                     wiEstimatedSolutionDate = !string.IsNullOrEmpty(item.wiEstimatedSolutionDate) && Convert.ToDateTime(item.wiEstimatedSolutionDate).Date != DateTime.MaxValue.Date ? item.wiEstimatedSolutionDate : null,
                     usersAssignees = item.usersAssignees.Select(user => new
                     {
-                        idUser = _userManager.getUser(user.idUser).UserGuid,
+                        idUser = user.idUser == -1 ? Guid.Empty : _userManager.getUser(user.idUser).UserGuid,
                         userName = user.userName,
                         userDomain = user.userDomain,
                         fullName = user.fullName,
