@@ -50,9 +50,16 @@ namespace PrivaTo.Rest.Controllers.ControllerUtil
                 // path adds the header instead.
                 if (actionExecutedContext.Response != null)
                 {
-                    // The header goes on the content headers, so a response without Content would
-                    // throw here.
-                    actionExecutedContext.Response.Content.Headers.Add(_key, _value);
+                    // The header goes on the content headers when the response has Content, and
+                    // on the response headers otherwise.
+                    if (actionExecutedContext.Response.Content != null)
+                    {
+                        actionExecutedContext.Response.Content.Headers.Add(_key, _value);
+                    }
+                    else
+                    {
+                        actionExecutedContext.Response.Headers.TryAddWithoutValidation(_key, _value);
+                    }
                 }
             }
         }
