@@ -181,7 +181,7 @@ namespace PrivaTo.Rest.Controllers.FormModeler.Logic.Actions
                         XpathNavigatorNode node = new XpathNavigatorNode();
                         // Keeps only the segment after the grid prefix. "Items.Amount" yields
                         // "Amount", and a deeper name like "Items.A.B" yields "A".
-                        string propertyName = property["name"].Value<string>().Split('.')[1];
+                        string propertyName = property["name"].Value<string>().Substring(gridPrefix.Length).Split('.')[0];
                         node.renderType = property["type"].Value<string>();
                         node.canHasChildren = "false";
                         // Falls back to the short property name when the schema has no display
@@ -203,11 +203,13 @@ namespace PrivaTo.Rest.Controllers.FormModeler.Logic.Actions
 
                                 if (node.entityContext == "adhoc") {
                                     AdhocEntity entity = _metadataManager.GetById<AdhocEntity>(node.guidRelatedEntity.Value, LoadType.FullLoad);
-                                    node.style = getStyleByEntityType(entity.EntityType);
+                                    if (entity != null)
+                                        node.style = getStyleByEntityType(entity.EntityType);
                                 }
                                 else if (node.entityContext == "prirenor") {
                                     Entity entity = _metadataManager.GetById<Entity>(node.guidRelatedEntity.Value, LoadType.FullLoad);
-                                    node.style = getStyleByEntityType(entity.EntityType);
+                                    if (entity != null)
+                                        node.style = getStyleByEntityType(entity.EntityType);
                                 }
                             }
 
