@@ -191,14 +191,16 @@ namespace PrivaTo.Rest.Controllers.FormModeler.Logic.Actions
                                 if (node.entityContext == "adhoc")
                                 {
                                     var relatedEntity = _metadataManager.GetById<AdhocEntity>(node.guidRelatedEntity.Value);
-                                    // Throws if the referenced ad hoc entity no longer exists,
-                                    // since its result is used without a null check.
-                                    node.style = getStyleByEntityType(relatedEntity.EntityType);
+                                    // If the referenced ad hoc entity no longer exists, the
+                                    // property keeps its default style.
+                                    if (relatedEntity != null)
+                                        node.style = getStyleByEntityType(relatedEntity.EntityType);
                                 }
                                 else if (node.entityContext == "prirenor")
                                 {
                                     var relatedEntity = _metadataManager.GetById<Prirenor.Metadata.Entities.Entity>(node.guidRelatedEntity.Value);
-                                    node.style = getStyleByEntityType(relatedEntity.EntityType);
+                                    if (relatedEntity != null)
+                                        node.style = getStyleByEntityType(relatedEntity.EntityType);
                                 }
                             }
 
