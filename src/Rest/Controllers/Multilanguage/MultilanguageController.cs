@@ -167,9 +167,12 @@ namespace PrivaTo.Rest.Controllers.Multilanguage
         /// </summary>
         /// <returns></returns>
         [HttpPost]
+        [AuthorizedPages(AuthorizationPages.InterfaceTranslation)]
         [Route("Resource")]
         public HttpResponseMessage UploadExcel()
         {
+            var credential = _authenticationService.GetCurrentCredential(HttpContext.Current);
+            _authorizationFacade.ValidatePageAuthorization(credential, MethodBase.GetCurrentMethod());
             string cultureName = GetCultureName(HttpContext.Current);
             var returnValue = _resourceFacade.UploadExcelLanguage(HttpContext.Current, cultureName);
 
@@ -229,9 +232,12 @@ namespace PrivaTo.Rest.Controllers.Multilanguage
         /// </summary>
         /// <returns></returns>
         [HttpPost]
+        [AuthorizedPages(AuthorizationPages.InterfaceTranslation, AuthorizationPages.ParameterTranslation)]
         [Route("Entities")]
         public JsonContent UploadEntitiesExcel()
         {
+            var credential = _authenticationService.GetCurrentCredential(HttpContext.Current);
+            _authorizationFacade.ValidatePageAuthorization(credential, MethodBase.GetCurrentMethod());
             string cultureName = GetCultureName(HttpContext.Current);
             var result = _resourceFacade.UploadExcelEntities(HttpContext.Current, cultureName);
             return BuildIEBrowserResponse(Serializer.SerializeObject(result, true));
