@@ -389,6 +389,7 @@ namespace PrivaTo.Tests
             {
                 seller.SignIn("jdoe", "secret");
                 Assert.Equal(HttpStatusCode.Forbidden, seller.Get("oauth2/server/application").StatusCode);
+                Assert.Equal(HttpStatusCode.Forbidden, seller.Get("oauth2/server/application/name/Test%20client").StatusCode);
             }
         }
     }

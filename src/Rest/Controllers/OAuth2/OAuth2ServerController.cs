@@ -279,9 +279,12 @@ namespace PrivaTo.Rest.Controllers.OAuth2
 		}
 
 		[HttpGet]
+		[AuthorizedPages(AuthorizationPages.ManageOAuth2)]
 		[Route("application/name/{name:maxlength(250)}")]
 		public HttpResponseMessage GetApplicationByName([FromUri] string name)
 		{
+			ICredential currentCredential = _authentication.GetCurrentCredential(HttpContext.Current);
+			_authorizationFacade.ValidatePageAuthorization(currentCredential, System.Reflection.MethodBase.GetCurrentMethod());
 			OAuth2ServerApp applicationByName = _authorizationServer.GetApplicationByName(name);
 			JSONObject jSONObject = new JSONObject();
 			if (applicationByName.Id.HasValue)
