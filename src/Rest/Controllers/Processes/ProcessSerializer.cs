@@ -690,6 +690,15 @@ namespace PrivaTo.Rest.Controllers.Processes
                     else // Add to principal category
                         workflowsList.put(aux);
                 }
+
+                if (categoriesData.GroupByApplication)
+                {
+                    var appInfo = new JSONObject();
+                    appInfo.put("id", nodeTreeCategory.Key.Id);
+                    appInfo.put("DisplayName", nodeTreeCategory.Key.AppName);
+                    appInfo.put("subCategories", categories);
+                    workflowsList.put(appInfo);
+                }
             }
             jsonResult.put("type", label);
             jsonResult.put("items", workflowsList);
