@@ -198,6 +198,24 @@ namespace PrivaTo.Tests
                 var listed = host.GetJson("rest/Processes/TasksByWorkflow?idWorkflow=1")["Tasks"].Single(t => (int)t["id"] == 3);
                 Assert.Equal(minutes + 1, (int)listed["duration"]);
             }
+            using (var seller = new Host())
+            {
+                seller.SignIn("jdoe", "secret");
+                Assert.Equal(HttpStatusCode.Forbidden, seller.PostForm("rest/Processes/1/Duration", ("duration", "5")).StatusCode);
+            }
+        }
+
+        // R58: the categories are grouped by application, each with its categories.
+        [Fact]
+        public void CategoriesAreGroupedByApplication()
+        {
+            using (var host = new Host())
+            {
+                host.SignIn();
+                var application = host.GetJson("rest/Processes/getCategories")["items"].Single();
+                Assert.Equal("Sales", (string)application["DisplayName"]);
+                Assert.NotEmpty(application["subCategories"]);
+            }
         }
 
         /// <summary>ProcessesRestController: a duration is required (the form value check).</summary>

@@ -408,8 +408,12 @@ namespace PrivaTo.Rest.Controllers.Processes
         /// <returns>JsonContent information</returns>
         [HttpPost]
         [Route("{idWorkflow:int}/Duration")]
+        [AuthorizedPages(AuthorizationPages.ProcessesManager)]
         public JsonContent ModifyProcessDuration(int idWorkflow, [FromBody] FormDataCollection formData)
         {
+            var serviceCredential = _authenticationService.GetCurrentCredential(HttpContext.Current);
+            _authorizationFacade.ValidatePageAuthorization(serviceCredential, MethodInfo.GetCurrentMethod());
+
             var duration = WebApiUtil.GetFormValue<int>(formData, "duration", true, 0);
             var workflow = _businessFacade.ModifyProcessDuration(idWorkflow, duration);
             return _processSerializer.Serialize(workflow);
@@ -423,8 +427,12 @@ namespace PrivaTo.Rest.Controllers.Processes
         /// <returns>JsonContent information</returns>
         [HttpPost]
         [Route("Task/{idTask:int}/Duration")]
+        [AuthorizedPages(AuthorizationPages.ProcessesManager)]
         public JsonContent ModifyTaskDuration(int idTask, [FromBody] FormDataCollection formData)
         {
+            var serviceCredential = _authenticationService.GetCurrentCredential(HttpContext.Current);
+            _authorizationFacade.ValidatePageAuthorization(serviceCredential, MethodInfo.GetCurrentMethod());
+
             var duration = WebApiUtil.GetFormValue<int>(formData, "duration", true, 0);
             var task = _businessFacade.ModifyTaskDuration(idTask, duration);
             return _processSerializer.Serialize(task);
