@@ -322,6 +322,7 @@ namespace PrivaTo.Rest.Controllers.Query
         /// <param name="formData">The form data.</param>
         /// <returns></returns>
         [HttpPost]
+        [AuthorizationObject(AuthorizationObjectType.Query, AuthorizationPermissionType.Execute)]
         [Route("ExportToExcel")]
         public ExcelContent ExportToExcel([FromBody]FormDataCollection formData)
         {
@@ -335,6 +336,7 @@ namespace PrivaTo.Rest.Controllers.Query
 
             var parameters = WebApiUtil.GetFormValue<string>(formData, "parameters", true); //Gets a collection of parameters in JSON format
             var credential = _authentication.GetCurrentCredential(HttpContext.Current);
+            _authorizationFacade.ValidateObjectAuthorization(credential, MethodInfo.GetCurrentMethod(), queryFormGuid);
 
             #endregion
 
