@@ -381,7 +381,7 @@ namespace PrivaTo.Tests
             }
         }
 
-        // R69
+        // R69; the case list export needs a session.
         [Fact]
         public void ReportsExportExcelAndTheCaseSummaryDocument()
         {
@@ -401,6 +401,7 @@ namespace PrivaTo.Tests
                 Assert.Contains("Case summary " + caseId, text);
                 Assert.Contains("Register order - Pending - John Doe", text);
             }
+            Assert.Equal(HttpStatusCode.Unauthorized, new Host().PostForm("rest/Reports/caseListToExcel", ("filters", "{}"), ("user", CasesTests.AdminGuid)).StatusCode);
         }
 
         // R70

@@ -298,9 +298,13 @@ namespace PrivaTo.Rest.Controllers.Reports
         /// Response of success or not
         /// </returns>
         [HttpDelete]
+        [AuthorizedPages(AuthorizationPages.Oem_BpmCaseDetails)]
         [Route("Sensors/Counter")]
         public JsonContent DeleteCounter(int id)
         {
+            ICredential credential = _authenticationService.GetCurrentCredential(HttpContext.Current);
+            _authorizationFacade.ValidatePageAuthorization(credential, MethodBase.GetCurrentMethod());
+
             return new JsonContent(_reportsFacade.DeleteCounter(id));
         }
 
@@ -312,9 +316,13 @@ namespace PrivaTo.Rest.Controllers.Reports
         /// Response of success or not
         /// </returns>
         [HttpDelete]
+        [AuthorizedPages(AuthorizationPages.Oem_BpmCaseDetails)]
         [Route("Sensors/Stopwatch")]
         public JsonContent DeleteDeleteStopWatch(int id)
         {
+            ICredential credential = _authenticationService.GetCurrentCredential(HttpContext.Current);
+            _authorizationFacade.ValidatePageAuthorization(credential, MethodBase.GetCurrentMethod());
+
             return new JsonContent(_reportsFacade.DeleteStopWatch(id));
         }
 
@@ -382,12 +390,14 @@ namespace PrivaTo.Rest.Controllers.Reports
         [AllowAnonymous]
         [HttpPost]
         [Route("caseListToExcel")]
+        [AuthorizedPages(AuthorizationPages.Oem_BpmMonitoring, AuthorizationPages.Oem_BpmMyCaseList, AuthorizationPages.Oem_BpmMyReports, AuthorizationPages.Oem_BpmAnalytics, AuthorizationPages.Oem_BpmAdminQueries)]
         public ExcelContent DetailsToExcel([FromBody] FormDataCollection formData)
         {
             string filter = formData.Get("filters");
             string userGuid = formData.Get("user");
 
             ICredential credential = _authenticationService.GetCurrentCredential(HttpContext.Current);
+            _authorizationFacade.ValidatePageAuthorizationAny(credential, MethodBase.GetCurrentMethod());
 
             int? idUser = PrirenorIdUtil.GetUser(Guid.Parse(userGuid));
 
