@@ -366,8 +366,8 @@ namespace PrivaTo.Rest.Controllers.SCIM
         {
             var response = Request.CreateResponse(HttpStatusCode.OK);
 
-            // Unlike GetUsers, count is passed through without the sentinel mapping, so an absent
-            // count reaches the service as -42569 rather than null.
+            // As in GetUsers, the sentinel default for an absent count is mapped back to null.
+            count = count == -42569 ? null : count;
             ListRoleResourceResponde listRolesResourceResponse = _SCIMv2Service.GetRoles(filter, startIndex, count, sortBy, sortOrder, HttpContext.Current);
 
             if (!listRolesResourceResponse.HasError)
