@@ -141,10 +141,12 @@ namespace PrivaTo.Rest.Controllers.SmartInbox
         }
 
         [HttpPost]
+        [AuthorizedPages(AuthorizationPages.smartInboxProfileManage)]
         [Route("Admin")]
         public IHttpActionResult CreateGlobalSmartInbox([FromBody] JObject data)
         {
             var credential = _authenticationService.GetCurrentCredential(HttpContext.Current);
+            _authorizationFacade.ValidatePageAuthorization(credential, System.Reflection.MethodBase.GetCurrentMethod());
 
             if (!_smartInboxService.CreateDefaultSmartInbox(data, out var error))
             {
