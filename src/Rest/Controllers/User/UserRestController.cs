@@ -147,7 +147,10 @@ namespace PrivaTo.Rest.Controllers.User
                     result = _businessFacade.GetCurrentUser(credentialsFromUserIdentity as CCredential, HttpContext.Current);
                 }
 
-                ValidateRequestUser(result);
+                if (result != null)
+                {
+                    ValidateRequestUser(result);
+                }
             }
 
             // Create anynymous user
