@@ -45,7 +45,7 @@ namespace PrivaTo.Rest.Controllers.UserFilter
             List<UserFiltersInfo> preferences = this._businessFacade.GetPreferencesUserFilters(idUser);
             List<UserFiltersInfo> preferencesAll = this._businessFacade.GetAllUserFilters(idUser);
             List<UserFiltersInfo> preferencesUser = this._businessFacade.GetUserFilters(idUser);
-            var result = _serializer.Serialize(preferencesUser, preferences, preferencesAll);
+            var result = _serializer.Serialize(preferences, preferencesUser, preferencesAll);
             return result;
         }
 
