@@ -182,8 +182,12 @@ namespace PrivaTo.Rest.Controllers.Util
         /// </summary>
         [HttpPost]
         [Route("GenerateDownloadingResourcesProxy")]
+        [AuthorizedPages(Prirenor.Metadata.AuthorizationPages.Administration)]
         public async Task<IHttpActionResult> GenerateDownloadingResources([FromBody] string modelJson)
         {
+            var currentCredential = _authenticationService.GetCurrentCredential(HttpContext.Current);
+            _authorizationFacade.ValidatePageAuthorization(currentCredential, typeof(UtilController).GetMethod(nameof(GenerateDownloadingResources)));
+
             try
             {
                 var model = JsonConvert.DeserializeObject<ProxyModel>(modelJson);
