@@ -123,6 +123,10 @@ namespace PrivaTo.Rest.Handlers.DocumentTemplates
             {
                 // Validates request http method.
                 var result = context.Request.HttpMethod.ToLower().Equals(httpMethod.ToLower());
+                if (!result)
+                {
+                    throw new Exception("Method not allowed");
+                }
 
                 // Invokes handler
                 handler(context);
