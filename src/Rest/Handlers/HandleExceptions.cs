@@ -77,12 +77,15 @@ namespace PrivaTo.Rest.Handlers
             JSONObject response = new JSONObject();
             response.put("status", "error");
             response.put("code", ex.JsonCode);
-            // Dereferences InnerException with no null check, so a CatalogQLException without an
-            // inner exception throws here instead of rendering.
-            response.put("exceptionType", ex.InnerException.GetType().AssemblyQualifiedName);
+            // The type key is written only when an inner exception exists.
+            if (ex.InnerException != null)
+            {
+                response.put("exceptionType", ex.InnerException.GetType().AssemblyQualifiedName);
+            }
             // The inner exception is serialized whole with Json.NET and embedded as a string
-            // value, so the client must parse it a second time.
-            response.put("exception", JsonConvert.SerializeObject(ex.InnerException));
+            // value, so the client must parse it a second time. In production a generic
+            // exception is serialized in its place.
+            response.put("exception", JsonConvert.SerializeObject(IsProductionEnvironment() ? new Exception("Error") : ex.InnerException));
 
             RenderJsonResponse(context, response.ToString());
         }
