@@ -78,8 +78,8 @@ namespace PrivaTo.Rest
             foreach(var split in splits)
             {
                 currentIndex++;
-                // Exact, case-sensitive match; the check below throws when no segment is "Rest".
-                if (split == "Rest")
+                // Case-insensitive match; the check below throws when no segment is "Rest".
+                if (string.Equals(split, "Rest", StringComparison.OrdinalIgnoreCase))
                     break;
             }
 
