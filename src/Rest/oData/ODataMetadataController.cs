@@ -130,9 +130,12 @@ namespace PrivaTo.Rest.oData
             return _jsons.StuffsToJson(stuffs, new List<Guid> { stakeholderId });
         }
 
+        [AuthorizedPages(AuthorizationPages.Stuff)]
         [oDataRoute("stakeholders({stakeholderId})/stuff({stuffId})")]
         internal JToken GetStuff(Guid stakeholderId, Guid stuffId)
         {
+            var credential = _authenticationService.GetCurrentCredential(HttpContext.Current);
+            _authorizationFacade.ValidatePageAuthorization(credential, MethodInfo.GetCurrentMethod());
             var stuff = _rubik.GetStuffMetadata(stuffId);
             return _jsons.StuffToJson(stuff, new List<Guid> { stakeholderId });
         }
@@ -489,11 +492,12 @@ namespace PrivaTo.Rest.oData
             _authorizationFacade.ValidatePageAuthorization(credential, MethodInfo.GetCurrentMethod());
             letTheFrameworkDoTheJob = false;
             var processes = _workflow.GetProcessDefinitionList();
-            IEnumerable<object> list = processes.ToArray().Skip(skip).Take(top);
+            IEnumerable<object> list = processes.ToArray();
 
             if (!QueryParamFilterIsIncluded())
             {
                 count = processes.Count;
+                list = list.Skip(skip).Take(top);
             }
             else
                 SetValuesForFrameworkToDoTheJob(out count, out letTheFrameworkDoTheJob);
