@@ -289,14 +289,16 @@ namespace PrivaTo.Tests
         }
 
         // R104: entity data by xpaths with a $filter, and with a process xpath (@CaseNumber) that goes
-        // through the case query.
+        // through the case query; an unknown instance is not found.
         [Fact]
         public void EntityQueryFiltersAndReadsProcessXPaths()
         {
             using (var host = new Host().Bearer())
             {
                 var entities = host.GetJson("odata/query/entity")["value"];
-                Assert.True((bool)entities.Single(e => (string)e["entityName"] == "PurchaseOrder")["isProcessEntity"]);
+                var order = entities.Single(e => (string)e["entityName"] == "PurchaseOrder");
+                Assert.True((bool)order["isProcessEntity"]);
+                Assert.Equal(HttpStatusCode.NotFound, host.Get($"odata/query/entity({order["entityId"]})/entityInstance({Guid.NewGuid()})").StatusCode);
                 var customer = Unique("Entity");
                 var caseId = StartOrder(host, customer, 3);
                 var filter = Uri.EscapeDataString($"Customer eq '{customer}'");

@@ -205,13 +205,16 @@ namespace PrivaTo.Rest.oData
             var count = 1;
             var Entitie = GetEntityMetadata(entityId);
             var entityInstanceId = _entityHelper.GetIdByGuid(entityId, entityInstanceGuid);
+            if (entityInstanceId == null || entityInstanceId == -1)
+            {
+                throw new HttpException((int)HttpStatusCode.NotFound, "Entity instance not found");
+            }
             var letTheFrameworkDoTheJob = false;
             // Filters on the entity's real surrogate key column directly, so the PrirenorId
             // rewrite in GetEntityData has nothing to replace.
             var filter = entityInstanceId != null ? $"{Entitie.SurrogateKey} eq {entityInstanceId}" : string.Empty;
-            // When the guid maps to no id, the filter stays empty, so the query runs unfiltered
-            // and the first record of the whole entity is returned. When the query returns no
-            // rows, indexing [0] throws.
+            // When the guid maps to no id, a not-found error is raised before querying. When the
+            // query returns no rows, indexing [0] throws.
             return GetEntityData(parameters: null, count: out count, letTheFrameworkDoTheJob: out letTheFrameworkDoTheJob, skip: 0, top: 10000, filter: filter, entityName: Entitie.CatalogName)[0];
             
         }
