@@ -33,6 +33,7 @@ namespace PrivaTo.Rest.oData.Utils.DataStorer
                     throw new System.Web.HttpException(400, string.Format("Value '{0}' format does not comply xpath '{1}' data type: {2}", value.Value, value.Xpath, dataType));
                 }
 
+                throw;
             }
         }
 
