@@ -15,7 +15,7 @@ namespace PrivaTo.Rest.oData.Utils
         {
             // Parsed with the UI culture and then written back out to second precision, so both
             // fraction and offset are dropped before the exact parses below.
-            var queryDate = Convert.ToDateTime(Iso8601Date, Thread.CurrentThread.CurrentUICulture);
+            var queryDate = DateTimeOffset.Parse(Iso8601Date, Thread.CurrentThread.CurrentUICulture).DateTime;
             var iso8601DateWithFractionAndOffsetNormalized = XmlConvert.ToString(queryDate, "yyyy-MM-ddTHH:mm:ss");
 
             // The normalized string always carries a time, so this date-only format is not
