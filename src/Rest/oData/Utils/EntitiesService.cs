@@ -197,7 +197,20 @@ namespace PrivaTo.Rest.oData.Utils
                 CalculateFilters = true
             };
 
-            var entitiesValues = GetEntityData(parameters, filter, entityId, page, pageSize, OrderDirection.asc, "");
+            var orderType = OrderDirection.asc;
+            var orderField = "";
+            if (!string.IsNullOrWhiteSpace(orderby))
+            {
+                var orderParts = orderby.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                orderField = orderParts[0];
+                OrderDirection parsedOrderType;
+                if (orderParts.Length > 1 && Enum.TryParse(orderParts[1], true, out parsedOrderType))
+                {
+                    orderType = parsedOrderType;
+                }
+            }
+
+            var entitiesValues = GetEntityData(parameters, filter, entityId, page, pageSize, orderType, orderField);
             count = entitiesValues.TotalRecords;
             return _jsonServices.CollectionDataToJson(entityId, entitiesValues.CollectionsData);
         }
