@@ -117,7 +117,7 @@ namespace PrivaTo.Rest.oData.Utils
 			// Only port 80 is left out, so an HTTPS request on 443 still gets ":443" in the link.
 			var port = request.Url.Port != 80 ? string.Format(":{0}", request.Url.Port) : string.Empty;
 			return request.Url.Scheme + "://" + request.Url.Host + port
-				   + request.ApplicationPath + "/odata/image?code=" + entityCode;
+				   + request.ApplicationPath + "/odata/image?code=" + HttpUtility.UrlEncode(entityCode);
 		}
 
 		/// <summary>
@@ -130,7 +130,7 @@ namespace PrivaTo.Rest.oData.Utils
 			var request = HttpContext.Current.Request;
 			var port = request.Url.Port != 80 ? string.Format(":{0}", request.Url.Port) : string.Empty;
 			return request.Url.Scheme + "://" + request.Url.Host + port
-				   + request.ApplicationPath + "/odata/file?code=" + entityCode;
+				   + request.ApplicationPath + "/odata/file?code=" + HttpUtility.UrlEncode(entityCode);
 		}
 
 		/// <summary>
