@@ -7,7 +7,7 @@ using PrireNor.Web.Interfaces.Forms.Model;
 
 namespace PrivaTo.Rest.oData.Utils.Filters
 {
-    [DefaultInterfaceImplementation(LifetimeScope = LifetimeScopeType.transient)]
+    [DefaultInterfaceImplementation(LifetimeScope = LifetimeScopeType.Transient)]
     public class FilterToParamVoList : IFilterToParamVoList
     {
         private FilterParser _parser;
