@@ -911,7 +911,7 @@ namespace PrivaTo.Rest.oData.Utils
             var result = new
             {
                 displayName = t["properties"]["displayName"].ToString(),
-                value = t["properties"]["xpathAdhoc"]["xpath"].ToString(),
+                xpath = t["properties"]["xpathAdhoc"]["xpath"].ToString(),
                 type = t["type"].ToString(),
                 displayAttrib = attribName
             };
