@@ -8,6 +8,7 @@ using PrivaTo.Rest.oData.Exceptions;
 using PrivaTo.Rest.oData.Utils.Filters;
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace PrivaTo.Rest.oData.Utils
 {
@@ -93,17 +94,17 @@ namespace PrivaTo.Rest.oData.Utils
             // worked" appended, so every case list is limited to cases the user took part in.
             if (filter == null || filter.Equals(""))
                 filter = "worked";
-            else if (!filter.Contains("worked"))
+            else if (!Regex.IsMatch(filter, @"\bworked\b"))
                 filter = filter + " and worked";
 
             // When both terms are present, "createdbyme and" is removed and only the "worked"
             // condition remains.
-            if (filter.Contains("createdbyme and worked"))
-                filter = filter.Replace("createdbyme and", "");
+            if (Regex.IsMatch(filter, @"\bcreatedbyme and worked\b"))
+                filter = Regex.Replace(filter, @"\bcreatedbyme and(?= worked\b)", "");
 
             // Every "worked" token gains the user id, e.g. "worked" becomes "worked eq '42'" for
             // user 42; this must run after the rewrites above so they still match the bare token.
-            filter = filter.Replace("worked", $"worked eq '{credential.UserId}'");
+            filter = Regex.Replace(filter, @"\bworked\b", m => $"worked eq '{credential.UserId}'");
 
             GetQueryDefinitionCommon(filter, order, skip, top, out letTheFrameworkDoTheJob, out queryDefinition, "IDCASE");
 
