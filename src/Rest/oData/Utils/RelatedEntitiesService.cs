@@ -30,6 +30,7 @@ namespace PrivaTo.Rest.oData.Utils
     {
         private const int WFUSERENTITY_ID = 1;
         private Func<object[], BasicControl, string, Guid?, bool> GetDataToJson;
+        private Guid? _entityGuid;
 
         private readonly IProcessEngineManager _processEngineManager;
         private readonly IBACEntityManagerUtilServices _entityManagerUtil;
@@ -87,6 +88,7 @@ namespace PrivaTo.Rest.oData.Utils
                 // same callback to nested grids. The class is registered as transient, so the
                 // field belongs to a single request.
                 this.GetDataToJson = this.GetEntityData;
+                this._entityGuid = entityGuid;
                 this._formServices.BrowseFormElements(
                     form.ChildControls,
                     string.Empty,
@@ -229,17 +231,17 @@ namespace PrivaTo.Rest.oData.Utils
         private void JoinGridAction(object[] parameters, ContainerControl container, BasicControl render)
         {
             // parameters[4] carries the xpath of the grids entered so far; it is overwritten here
-            // and is not reset afterwards, so sibling grids that are walked later start from this
-            // nested path.
+            // in the copy that BrowseFormElements made for this grid, so sibling grids that are
+            // walked later start from their own path.
             var contextXPath = parameters[4].ToString();
             var xpathProperty = render.Properties.FirstOrDefault(p => p.Name == MetadataPropertyType.Xpath.ToString().ToLower());
             var newContextXPath = string.IsNullOrEmpty(contextXPath) ? xpathProperty.Definition : (contextXPath + "." + xpathProperty.Definition);
 
             parameters[4] = newContextXPath;
             // The nested walk reuses the same callback held in GetDataToJson, so the field must
-            // already be set by the caller before the grid is entered. The entity guid is not
+            // already be set by the caller before the grid is entered. The entity guid is
             // forwarded here.
-            this._formServices.BrowseFormElements(container.ChildControls, newContextXPath, parameters, this.GetDataToJson, this.JoinGridAction);
+            this._formServices.BrowseFormElements(container.ChildControls, newContextXPath, parameters, this.GetDataToJson, this.JoinGridAction, this._entityGuid);
         }
 
         private bool TryToGetRenderXPath(BasicControl render, out string xpath)
