@@ -472,9 +472,9 @@ namespace PrivaTo.Rest.oData.Utils
                     // this entity, so no mapping is added.
                     if (xpath != string.Empty)
                     {
-                        // Hashtable.Add throws on a duplicate key. If the entity's xpath equals
-                        // one already produced for a stakeholder, case creation fails with a 500.
-                        xpathsMapping.Add(xpath, entitySurrogateKey);
+                        // If the entity's xpath equals one already produced for a stakeholder,
+                        // the acted-on instance replaces the stakeholder value.
+                        xpathsMapping[xpath] = entitySurrogateKey;
                     }
                 }
 
