@@ -267,7 +267,8 @@ namespace PrivaTo.Tests
         }
 
         // NavigationIdsResolver: an id that is the entity's own leads to it; the id of a collection's
-        // xpath leads to the collection's right entity; an unknown id stays on the entity.
+        // xpath leads to the collection's right entity; an unknown id stays on the entity, also when a
+        // fact relation names neither an attribute nor a fact.
         [Fact]
         public void NavigationIdsLeadToTheirTargetEntity()
         {
@@ -280,6 +281,8 @@ namespace PrivaTo.Tests
             };
             Assert.Equal(orders.GuidEnt, resolver.GetTargetEntityGuid(orders.GuidEnt, orders, template));
             Assert.Equal(new Guid("e1e2e3e4-0002-4a1b-8c2d-3e4f5a6b7c02"), resolver.GetTargetEntityGuid(resolver.GenerateGuidFromXPath("Countries"), orders, template));
+            Assert.Equal(orders.GuidEnt, resolver.GetTargetEntityGuid(Guid.NewGuid(), orders, template));
+            template.TemplateXPaths.Add(new Prirenor.Interfaces.Templates.Model.TemplateXPath { XPath = "Nothing", ElementType = Prirenor.Interfaces.Templates.Model.EElementType.FactRelation });
             Assert.Equal(orders.GuidEnt, resolver.GetTargetEntityGuid(Guid.NewGuid(), orders, template));
             Assert.Equal(resolver.GenerateGuidFromXPath("Countries"), resolver.GenerateGuidFromXPath("Countries"));
             Assert.NotEqual(resolver.GenerateGuidFromXPath("Countries"), resolver.GenerateGuidFromXPath("countries"));

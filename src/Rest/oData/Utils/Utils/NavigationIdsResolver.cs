@@ -106,7 +106,7 @@ namespace PrivaTo.Rest.oData.Utils.Utils
                         else
                         {
                             var factElement = leftEntity.GetEMFactXPath(firstXPathElement);
-                            if (factElement.GuidFact == encodedXPath)
+                            if (factElement != null && factElement.GuidFact == encodedXPath)
                                 xpathFind = templateXPath.XPath;
                         }
                     }
