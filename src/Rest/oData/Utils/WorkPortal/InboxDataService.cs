@@ -113,8 +113,7 @@ namespace PrivaTo.Rest.oData.Utils.WorkPortal
             {
                 // A single process GUID that resolves to no definition yields an empty result with
                 // count 0, rather than running an unfiltered query. With several GUIDs, unknown
-                // ones are skipped one by one, and if all are unknown no process filter is added
-                // at all.
+                // ones are skipped one by one, and if all are unknown the result is empty as well.
                 if (guidProcessesToFilter.Count == 1 &&
                     _workflowServices.GetProcessDefinitionByProcessIdWithoutException(Guid.Parse(guidProcessesToFilter.First())) == null)
                 {
@@ -122,6 +121,7 @@ namespace PrivaTo.Rest.oData.Utils.WorkPortal
                     return new JArray();
                 }
 
+                bool anyProcessFound = false;
                 foreach (string guidProcessToFilter in guidProcessesToFilter)
                 {
                     // Guid.Parse throws FormatException on a malformed entry, so a bad GUID string
@@ -130,9 +130,16 @@ namespace PrivaTo.Rest.oData.Utils.WorkPortal
                         _workflowServices.GetProcessDefinitionByProcessIdWithoutException(Guid.Parse(guidProcessToFilter));
                     if (processDefinition != null)
                     {
+                        anyProcessFound = true;
                         queryDefinition.AddExactSearchParameter(EQueryEngineInternalParam.WFCLASSID,
                             processDefinition.WorkflowClassId);
                     }
+                }
+
+                if (!anyProcessFound && guidProcessesToFilter.Count > 0)
+                {
+                    count = 0;
+                    return new JArray();
                 }
             }
             return GetCases(credential, queryDefinition, processId, bringValuesForDefaultColumns, ref count, ref letTheFrameworkDoTheJob,
@@ -335,7 +342,10 @@ namespace PrivaTo.Rest.oData.Utils.WorkPortal
                     if (itemField.Item1 == "wfclsdisplayname" && processType == ProcesType.Plan)
                     {
                         index = GetItemIndex(queryEngineColumns, "planname");
-                        value = row[index];
+                        if (index >= 0)
+                        {
+                            value = row[index];
+                        }
                     }
 
                     if (queryClass == EQueryClass.Inbox && itemField.Item1 == "currenttask")
@@ -389,9 +399,8 @@ namespace PrivaTo.Rest.oData.Utils.WorkPortal
 
                 if (queryEngineColumns.Exists(c => c.FieldName == "wiestimatedsolutiondate"))
                 {
-                    // The cast assumes the cell holds a DateTime or null; a DBNull cell would
-                    // throw InvalidCastException.
-                    item.Add("@TaskState", ((DateTime?)row[GetItemIndex(queryEngineColumns, "wiestimatedsolutiondate")]).GetTaskTypeColor());
+                    // A cell that does not hold a DateTime, such as DBNull, is read as null.
+                    item.Add("@TaskState", (row[GetItemIndex(queryEngineColumns, "wiestimatedsolutiondate")] as DateTime?).GetTaskTypeColor());
                 }
                 item.Add("@CaseState", (row[idCaseState]).ToString().GetCaseState());
             }
