@@ -136,9 +136,9 @@ namespace PrivaTo.Rest.oData.Utils.WorkPortal
             {
                 switch (column.InternalColumn)
                 {
-                    // IdCase is reported as DateTime here.
+                    // IdCase is reported as VarChar here, like the other identifier columns.
                     case EInternalColumns.IdCase:
-                        return "DateTime";
+                        return "VarChar";
                     case EInternalColumns.CreationDate:
                         return "DateTime";
                     case EInternalColumns.SolutionDate:
