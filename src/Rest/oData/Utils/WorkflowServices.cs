@@ -140,7 +140,7 @@ namespace PrivaTo.Rest.oData.Utils
             var processesByCategoryList = new List<TreeCategory>();
             validatePermissionCredential(requestedUserCredential);
             var categoryCollection = _processesHandlerFacade.GetProcessesTree(HttpContext.Current, -1 , -1, onlyModifiables: false, onlyStartables: false, credential: requestedUserCredential);
-            searchProcessByUser(processesByCategoryList, categoryCollection);
+            searchProcessByUser(processesByCategoryList, categoryCollection, requestedUserCredential);
             return processesByCategoryList;
         }
 
@@ -260,11 +260,11 @@ namespace PrivaTo.Rest.oData.Utils
             }
             catch
             {
-                // If the rebuild or case creation fails, the init context values are converted
-                // straight into accumulatedContext, on top of whatever the failed attempt left
-                // there, and creation is tried once more. A failure on this second try reaches the
-                // caller.
-                AddXPathsToAccumulatedContext(applicationEntity, initAccumulatedContext, parameters, true);
+                // If the rebuild or case creation fails, the parameters (with any init context
+                // entries already appended) are converted straight into accumulatedContext, on top
+                // of whatever the failed attempt left there, and creation is tried once more. A
+                // failure on this second try reaches the caller.
+                AddXPathsToAccumulatedContext(applicationEntity, accumulatedContext, parameters, true);
                 var documentXml = _xpathsToXml.GenerateXml(accumulatedContext);
                 return _processEngineManager.CreateCase(processId, credential, documentXml);
             }
@@ -284,7 +284,7 @@ namespace PrivaTo.Rest.oData.Utils
             }
             catch
             {
-                AddXPathsToAccumulatedContext(applicationEntity, initAccumulatedContext, parameters, true);
+                AddXPathsToAccumulatedContext(applicationEntity, accumulatedContext, parameters, true);
                 var documentXml = _xpathsToXml.GenerateXml(accumulatedContext);
                 return _processEngineManager.CreateCase(processId, credential, documentXml, organizationIdNewCase);
             }
@@ -354,7 +354,7 @@ namespace PrivaTo.Rest.oData.Utils
             return arrayParameters;
         }
 
-        private void searchProcessByUser(List<TreeCategory> processesByCategoryList, CategoriesData categories)
+        private void searchProcessByUser(List<TreeCategory> processesByCategoryList, CategoriesData categories, ICredential credential)
         {
             foreach (var category in categories.ProcessTree)
             {
@@ -366,8 +366,8 @@ namespace PrivaTo.Rest.oData.Utils
                     }
                     else
                     {
-                        var childrenCats = _processesHandlerFacade.GetProcessesTree(HttpContext.Current, -1, item.CategoryInfo.IdCategory, false, false, null);
-                        searchProcessByUser(processesByCategoryList, childrenCats);
+                        var childrenCats = _processesHandlerFacade.GetProcessesTree(HttpContext.Current, -1, item.CategoryInfo.IdCategory, false, false, credential);
+                        searchProcessByUser(processesByCategoryList, childrenCats, credential);
                     }
                 }
             }
