@@ -202,7 +202,7 @@ namespace PrivaTo.Rest.oData
                 out count);
         }
 
-        [oDataRoute("processes({processId})/cases({id})")]
+        [oDataRoute("processes({processId})/cases({idCase})")]
         public JToken GetProcessCasesData(Guid processId, long idCase)
         {
             bool letTheFrameworkDoTheJob;
