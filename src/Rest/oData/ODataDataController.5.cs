@@ -110,7 +110,7 @@ namespace PrivaTo.Rest.oData
             }
 
             SetValuesForFrameworkToDoTheJob(out count, out letTheFrameworkDoTheJob);
-            return pagedProcesses;
+            return processes;
         }
 
         [oDataRoute("processes({processId})")]
