@@ -101,7 +101,7 @@ namespace PrivaTo.Rest.oData.Utils
             var request = HttpContext.Current.Request;
             // Only port 80 is left out, so default HTTPS on 443 still shows ":443".
             var port = (request.Url.Port != 80) ? string.Format(":{0}", request.Url.Port) : string.Empty;
-            return string.Format("{0}://{1}{2}{3}/odata/image?code={4}", request.Url.Scheme, request.Url.Host, port, request.ApplicationPath, token);
+            return string.Format("{0}://{1}{2}{3}/odata/image?code={4}", request.Url.Scheme, request.Url.Host, port, request.ApplicationPath, HttpUtility.UrlEncode(token));
         }
     }
 }
