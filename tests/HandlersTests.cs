@@ -253,17 +253,18 @@ namespace PrivaTo.Tests
             }
         }
 
-        // R108, R109: the verb each action names is not enforced (a POST reads the offline forms, a
-        // GET generates a document).
+        // R108, R109: the verb each action names is enforced (a POST does not read the offline forms,
+        // a GET does not generate a document).
         [Theory]
-        [InlineData("POST", "Rest/RenderForm/OfflineForms?idChangeSet=2", "changeSetType", "2")]
-        [InlineData("GET", "Rest/DocumentTemplates/CaseTemplates?idCase=101&templateName=OrderSummary", "type", "Success")]
-        public void HandlersDoNotEnforceTheActionsVerb(string method, string path, string field, string expected)
+        [InlineData("POST", "Rest/RenderForm/OfflineForms?idChangeSet=2")]
+        [InlineData("GET", "Rest/DocumentTemplates/CaseTemplates?idCase=101&templateName=OrderSummary")]
+        public void HandlersEnforceTheActionsVerb(string method, string path)
         {
             using (var host = SignedIn())
             {
                 var response = Send(host, method, path, method == "POST" ? new StringContent("") : null);
-                Assert.Equal(expected, (string)Host.Json(response)[field]);
+                Assert.Equal("E1UNKNOWN", (string)Host.Json(response)["code"]);
+                Assert.Contains("Method not allowed", Text(response));
             }
         }
 
@@ -299,8 +300,8 @@ namespace PrivaTo.Tests
         [Theory]
         [InlineData("Rest/RenderForm/OfflineForms?idChangeSet=abc&isIE=true&action=uploadECMFile", "text/plain")]
         [InlineData("Rest/RenderForm/OfflineForms?idChangeSet=abc&isIE=true&action=other", "application/json")]
-        [InlineData("rest/Authentication/PrirenorConfig?isIE=true&action=uploadECMFile", "text/plain")]
-        [InlineData("rest/Authentication/PrirenorConfig?isIE=false&action=uploadECMFile", "application/json")]
+        [InlineData("One/Two/Config/Authentication/PrirenorConfig?isIE=true&action=uploadECMFile", "text/plain")]
+        [InlineData("One/Two/Config/Authentication/PrirenorConfig?isIE=false&action=uploadECMFile", "application/json")]
         public void UnknownErrorsOfAnIeUploadAreAnsweredAsPlainText(string path, string mediaType)
         {
             using (var host = SignedIn())
@@ -329,12 +330,11 @@ namespace PrivaTo.Tests
             }
         }
 
-        // RestServicesHttpHandler: the REST path is what follows the first segment that is exactly
-        // "Rest" (none: the check fails, an unknown error); HEAD runs as GET; an unknown verb or path
-        // is a 404 that names them.
+        // RestServicesHttpHandler: the REST path is what follows the first segment that is "Rest" in
+        // any letter case; HEAD runs as GET; an unknown verb or path is a 404 that names them.
         [Theory]
         [InlineData("GET", "Other/Rest/Multilanguage/client.workportal/es", HttpStatusCode.OK, "Bienvenido")]
-        [InlineData("GET", "rest/Authentication/PrirenorConfig", HttpStatusCode.OK, "E1UNKNOWN")]
+        [InlineData("GET", "rest/Authentication/PrirenorConfig", HttpStatusCode.OK, "applicationUrl")]
         [InlineData("GET", "Rest/Rest/Authentication/PrirenorConfig", HttpStatusCode.NotFound, "GET /Rest/Authentication/PrirenorConfig")]
         [InlineData("HEAD", "Rest/Authentication/PrirenorConfig", HttpStatusCode.OK, "")]
         [InlineData("POST", "Rest/Authentication/PrirenorConfig", HttpStatusCode.NotFound, "POST /Authentication/PrirenorConfig")]

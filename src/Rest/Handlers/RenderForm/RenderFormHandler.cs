@@ -86,6 +86,10 @@ namespace PrivaTo.Rest.Handlers.RenderForm
             {
                 // Validate request http method
                 var result = context.Request.HttpMethod.ToLower().Equals(httpMethod.ToLower());
+                if (!result)
+                {
+                    throw new Exception("Method not allowed");
+                }
 
                 // Invoke handler
                 handler(context);
