@@ -15,7 +15,6 @@ namespace Prirenor.Injection.Attributes
     public enum LifetimeScopeType
     {
         Transient,
-        transient,
         Singleton,
         Scoped,
         ControllerScope,

@@ -10,7 +10,7 @@ using PrivaTo.Rest.oData.Exceptions;
 
 namespace PrivaTo.Rest.oData.Utils.Filters
 {
-    [DefaultInterfaceImplementation(LifetimeScope = LifetimeScopeType.transient)]
+    [DefaultInterfaceImplementation(LifetimeScope = LifetimeScopeType.Transient)]
     public class FilterToQueryDefinition : IFilterToQueryDefinition
     {
         private FilterParser _parser;

@@ -4,7 +4,7 @@ using Prirenor.oData.Core.Query.Actions.Parsers;
 
 namespace PrivaTo.Rest.oData.Utils.Filters
 {
-    [DefaultInterfaceImplementation(LifetimeScope = LifetimeScopeType.transient)]
+    [DefaultInterfaceImplementation(LifetimeScope = LifetimeScopeType.Transient)]
     class FilterTransformerToJson : IFilterTransformerToJson
     {
         private FilterParser _parser;
