@@ -7,7 +7,7 @@ using Xunit;
 namespace PrivaTo.Tests
 {
     /// <summary>
-    /// Issue 13, the administration pages (App/Admin, its LocalizationResources and BusinessPolicies),
+    /// The administration pages (App/Admin, its LocalizationResources and BusinessPolicies),
     /// through the started program, signed in as the seed administrator.
     /// </summary>
     public class AdminPagesTests

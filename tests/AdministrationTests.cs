@@ -11,7 +11,7 @@ using Xunit;
 namespace PrivaTo.Tests
 {
     /// <summary>
-    /// Issue 8, administration: alarms (R06), applications (R07), business policies (R13), data mart
+    /// Administration: alarms (R06), applications (R07), business policies (R13), data mart
     /// (R26), dimensions (R32), languages (R48), crypto and other utilities (R83, R84), vocabularies
     /// (R85), holidays (R87) and working time (R88), with the controllers' own checks. The seed holds
     /// application 1 "Sales" (category 1 "Orders" with process 1 "Purchase order": tasks 1 Register,

@@ -9,7 +9,7 @@ using Xunit;
 namespace PrivaTo.Tests
 {
     /// <summary>
-    /// Sign-in and sign-out through the program's routes (issue 3): password sign-in, federated and
+    /// Sign-in and sign-out through the program's routes: password sign-in, federated and
     /// OAuth2 sign-in, account self-service, the OAuth2 server and its client, SAML2, WS-Federation, DRT.
     /// </summary>
     public class AuthenticationTests

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace PrivaTo.Tests
 {
-    /// <summary>Permissions (api/Authorization, rest/Authorization) and the SCIM 2.0 directory (issue 3).</summary>
+    /// <summary>Permissions (api/Authorization, rest/Authorization) and the SCIM 2.0 directory.</summary>
     public class AuthorizationTests
     {
         private const string PurchaseOrderProcess = "a1b2c3d4-0001-4e5f-8a9b-0c1d2e3f4a01";

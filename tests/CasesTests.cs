@@ -8,7 +8,7 @@ using Xunit;
 namespace PrivaTo.Tests
 {
     /// <summary>
-    /// Issue 4: actions (R01, R02), case collaboration (R15), case security (R16), cases through
+    /// Actions (R01, R02), case collaboration (R15), case security (R16), cases through
     /// api/Cases (R17, R18) and rest/Cases (R19, R20, R21), with CasesSerializer's and the
     /// controllers' own branches. The seed holds process 1 "Purchase order" (tasks Register, role
     /// Seller -> Approve -> Ship) over the entity PurchaseOrder; a case that admin starts gets its

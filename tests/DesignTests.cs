@@ -10,7 +10,7 @@ using Xunit;
 namespace PrivaTo.Tests
 {
     /// <summary>
-    /// Issue 8, design: the forms designer (R40, api/forms-designer with the actions that
+    /// Design: the forms designer (R40, api/forms-designer with the actions that
     /// FormsModelerActionsFactoryMapService binds, the XPath navigator), the render test definition
     /// (R41), themes (R77 rest/Theme, R78 api/Theme/Current) and the project name (R62). The seed holds
     /// the published live process "Travel request" (properties Destination, Cost, Approver -> WFUser;

@@ -11,7 +11,7 @@ using Xunit;
 namespace PrivaTo.Tests
 {
     /// <summary>
-    /// Issue 4: entity actions (R34), entities (R35, R36, R37), plans and templates (R54, R55),
+    /// Entity actions (R34), entities (R35, R36, R37), plans and templates (R54, R55),
     /// queries and stored query forms (R64, R65), the RPA callback (R66), reports (R68, R69) and
     /// rules (R70), over the seed entity PurchaseOrder (rows PO-1, PO-2) and its action Approve.
     /// R56 (SitesController) has its tests in SitesTests.

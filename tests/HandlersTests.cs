@@ -11,7 +11,7 @@ using Xunit;
 namespace PrivaTo.Tests
 {
     /// <summary>
-    /// Issue 10, the HTTP handlers and the REST framework dispatch (R108-R116): the offline-forms and
+    /// The HTTP handlers and the REST framework dispatch (R108-R116): the offline-forms and
     /// document-template handlers under Rest/, the legacy REST handler (Rest/{path}) and the config
     /// handler (.../Config/Authentication/PrirenorConfig) on BaseHandlerController, and the .ashx
     /// handlers (error, rule tracer, cache, file rendering).

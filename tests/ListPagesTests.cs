@@ -33,7 +33,7 @@ namespace PrivaTo.Tests
     }
 
     /// <summary>
-    /// Issue 14, the list, detail, analysis and log pages (App/Ajax, App/Cockpit, App/GraphicAnalysis,
+    /// The list, detail, analysis and log pages (App/Ajax, App/Cockpit, App/GraphicAnalysis,
     /// App/JoinSearch, App/ListaDetalle, App/Log, App/Render), signed in with HTTP Basic. The seed holds
     /// cases 101 (PO-1, Acme, pending "Approve order" for admin, created by jdoe) and 102 (PO-2,
     /// Globex, pending "Register order" for jdoe, created by admin).

@@ -10,7 +10,7 @@ using Xunit;
 namespace PrivaTo.Tests
 {
     /// <summary>
-    /// Issue 5: live processes through api/LiveProcesses (R03 design, R04 user groups, R05 cases),
+    /// Live processes through api/LiveProcesses (R03 design, R04 user groups, R05 cases),
     /// with LiveProcessesRestManager's own rules and the controller's checks. The seed holds the
     /// published live process "Travel request" (schema Destination, Cost, Approver).
     /// </summary>

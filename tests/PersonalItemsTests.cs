@@ -12,7 +12,7 @@ using Xunit;
 namespace PrivaTo.Tests
 {
     /// <summary>
-    /// Issue 6, the user's personal items: delegations (R80, UserDelegatesSerializer), user fields
+    /// The user's personal items: delegations (R80, UserDelegatesSerializer), user fields
     /// (R81), user filters (R82), profiles (R61), favorites (R39) and the home list of them (R43), the
     /// inbox summary (R44), smart folders (R75) and smart inboxes (R76).
     /// </summary>

@@ -9,7 +9,7 @@ using Xunit;
 namespace PrivaTo.Tests
 {
     /// <summary>
-    /// Issue 14, the work-portal pages (App/WorkPortal folder configuration and filters, the folder and
+    /// The work-portal pages (App/WorkPortal folder configuration and filters, the folder and
     /// query result pages), the saved and favorite searches, the letters (OpenLetter, PrireNor/App/Cartas
     /// EditarCarta) and the end of a delegation. Seed folders: 1 "Big orders" (jdoe's, Amount > 1000),
     /// 2 "Orders to approve" (admin's, Task = Approve).

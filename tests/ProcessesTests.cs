@@ -8,7 +8,7 @@ using Xunit;
 namespace PrivaTo.Tests
 {
     /// <summary>
-    /// Issue 4: processes through api/Processes (R57) and rest/Processes (R58, R59, R60), with
+    /// Processes through api/Processes (R57) and rest/Processes (R58, R59, R60), with
     /// ProcessSerializer's and the controllers' own branches.
     /// </summary>
     public class ProcessesTests

@@ -7,7 +7,7 @@ using Xunit;
 namespace PrivaTo.Tests
 {
     /// <summary>
-    /// Issue 4: the sites data (R56, SitesController): stakeholders, collections, processes and searches,
+    /// The sites data (R56, SitesController): stakeholders, collections, processes and searches,
     /// and the XPath-projected data of collections, cases and search results.
     /// </summary>
     public class SitesTests

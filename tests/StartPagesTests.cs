@@ -54,7 +54,7 @@ namespace PrivaTo.Tests
     }
 
     /// <summary>
-    /// Issue 12, the start, sign-in, error and work-portal pages, through the started program: a browser
+    /// The start, sign-in, error and work-portal pages, through the started program: a browser
     /// signs in on App/Inicio/Login.aspx, lands on /_default.aspx with its menu (WorkPortal/WPMainMenu.ascx)
     /// and signs out on App/Inicio/LogOff.aspx.
     /// </summary>

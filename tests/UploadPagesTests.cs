@@ -9,7 +9,7 @@ using Xunit;
 namespace PrivaTo.Tests
 {
     /// <summary>
-    /// Issue 14, the upload pages: App/MobileUpdates/Default (the mobile-app updates and their JSON
+    /// The upload pages: App/MobileUpdates/Default (the mobile-app updates and their JSON
     /// definition file) and App/Upload (FormaUpload, FormaUploadError, UploadImageFile), posted back as
     /// a browser does (multipart, with the page's __VIEWSTATE and __EVENTVALIDATION).
     /// </summary>

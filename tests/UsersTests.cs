@@ -12,7 +12,7 @@ using Xunit;
 namespace PrivaTo.Tests
 {
     /// <summary>
-    /// Issue 6, users (R89–R94: api/Users and rest/Users) and the current user's own items
+    /// Users (R89–R94: api/Users and rest/Users) and the current user's own items
     /// (R95–R98: api/CurrentUser collections, shortcuts, searches and entity navigation), over the seed
     /// users admin (1), jdoe (2) and locked (3, disabled), the process PurchaseOrder and its entity.
     /// </summary>

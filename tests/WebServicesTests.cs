@@ -11,7 +11,7 @@ using Xunit;
 namespace PrivaTo.Tests
 {
     /// <summary>
-    /// Issue 15, the web services (P114-P124): the seven ASMX services under WebServices/ (SOAP 1.1),
+    /// The web services (P114-P124): the seven ASMX services under WebServices/ (SOAP 1.1),
     /// WorkflowEngineSOA also at the route webservices/WorkflowEngineSOA, and the four WCF services
     /// (.svc, basic HTTP binding) secured with HTTP Basic user credentials.
     /// </summary>
