@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Text;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -97,6 +98,16 @@ namespace PrivaTo.Tests
                 Assert.Equal(text, (string)comment["description"]);
                 Assert.Equal(AdminGuid, (string)comment["user"]);
                 Assert.Contains(events, e => (string)e["type"] == "Create" && (string)e["task"] == "Register order");
+
+                // The mobile download of an attachment needs a signed-in caller.
+                var attachment = Guid.NewGuid().ToString();
+                var upload = new MultipartFormDataContent { { new StringContent(attachment), "guid" }, { new ByteArrayContent(Encoding.UTF8.GetBytes("note")), "file", "note.txt" } };
+                Assert.Equal(HttpStatusCode.Created, host.Post("api/CaseResource/Attachment", upload).StatusCode);
+                Assert.Equal("note", Host.Text(host.Get("api/CaseResource/Mobile/Attachment/" + attachment + "?sessionId=x")));
+                using (var anonymous = new Host())
+                {
+                    Assert.Equal(HttpStatusCode.Unauthorized, anonymous.Get("api/CaseResource/Mobile/Attachment/" + attachment + "?sessionId=x").StatusCode);
+                }
             }
         }
 

@@ -78,7 +78,7 @@ namespace PrivaTo.Tests
         }
 
         // R30: the database benchmark runs its read tests the requested number of times on MariaDB; the
-        // latency test runs the requested number of queries.
+        // latency test runs the requested number of queries. Both need the Diagnostics page.
         [Fact]
         public void DatabaseBenchmarkRunsTheRequestedIterations()
         {
@@ -94,6 +94,12 @@ namespace PrivaTo.Tests
                 });
                 var latency = host.GetJson("rest/Diagnostics/Database/Latency?numQueries=7");
                 Assert.Equal(7, (int)latency["tests"].Single()["iterations"]);
+            }
+            using (var seller = new Host())
+            {
+                seller.SignIn("jdoe", "secret");
+                Assert.Equal(HttpStatusCode.Forbidden, seller.Get("rest/Diagnostics/Database?maxIterationsByTest=1").StatusCode);
+                Assert.Equal(HttpStatusCode.Forbidden, seller.Get("rest/Diagnostics/Database/Latency?numQueries=1").StatusCode);
             }
         }
 

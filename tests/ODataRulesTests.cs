@@ -192,19 +192,41 @@ namespace PrivaTo.Tests
             }
         }
 
-        // DateForQueryEngineUtil: fractions and offsets are dropped and the parts zero-padded.
+        // DateForQueryEngineUtil: fractions and offsets are dropped and the parts zero-padded and
+        // joined with "/", whatever the culture's date separator.
         [Theory]
-        [InlineData("2026-03-07", "03/07/2026 00:00:00")]
-        [InlineData("2026-12-14T09:05:03", "12/14/2026 09:05:03")]
-        [InlineData("2026-01-02T23:59:58.750", "01/02/2026 23:59:58")]
-        public void QueryEngineDatesArePadded(string iso, string expected)
+        [InlineData("2026-03-07", "en-US", "03/07/2026 00:00:00")]
+        [InlineData("2026-12-14T09:05:03", "en-US", "12/14/2026 09:05:03")]
+        [InlineData("2026-01-02T23:59:58.750", "en-US", "01/02/2026 23:59:58")]
+        [InlineData("2026-03-07T09:05:03", "de-DE", "07/03/2026 09:05:03")]
+        public void QueryEngineDatesArePadded(string iso, string cultureName, string expected)
         {
             var culture = Thread.CurrentThread.CurrentCulture;
             var ui = Thread.CurrentThread.CurrentUICulture;
             try
             {
-                Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-US");
+                Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = new CultureInfo(cultureName);
                 Assert.Equal(expected, Dates().GetDateForQueryEngine(iso));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+                Thread.CurrentThread.CurrentUICulture = ui;
+            }
+        }
+
+        // Under a culture whose short date is dotted, the filter parameters keep their date too.
+        [Fact]
+        public void FilterDatesUnderADottedCulture()
+        {
+            const string filter = "parameters/any(p: p/xpath eq 'Created' and p/value eq '2026-11-02')";
+            var culture = Thread.CurrentThread.CurrentCulture;
+            var ui = Thread.CurrentThread.CurrentUICulture;
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = new CultureInfo("de-DE");
+                Assert.Equal("02/11/2026", new FilterToParamVoList().GetParameters(filter, true).Single().value);
+                Assert.Contains("\"value\":\"02/11/2026\"", Own<PrivaTo.Rest.oData.Utils.IFilterTransformerToJson>("PrivaTo.Rest.oData.Utils.FilterTransformerToJson").Transform(filter));
             }
             finally
             {

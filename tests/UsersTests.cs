@@ -89,6 +89,14 @@ namespace PrivaTo.Tests
                 Assert.Contains(read["workingTimeUserDataCollection"], d => (string)d["description"] == description);
                 // An unknown schema is refused.
                 Assert.Equal(HttpStatusCode.BadRequest, Send(host, HttpMethod.Put, "api/Users/3/WorkingTimeSchemaData/" + Guid.NewGuid(), Json(JsonConvert.SerializeObject(data))).StatusCode);
+                // Another user's working time needs the ResourcesUsers page; one's own doesn't.
+                using (var seller = new Host())
+                {
+                    seller.SignIn("jdoe", "secret");
+                    Assert.Equal(HttpStatusCode.Forbidden, seller.Get("api/Users/3/WorkingTimeSchemaData").StatusCode);
+                    Assert.Equal(HttpStatusCode.Forbidden, Send(seller, HttpMethod.Put, "api/Users/3/WorkingTimeSchemaData/" + StandardSchema, Json(JsonConvert.SerializeObject(data))).StatusCode);
+                    Assert.Equal(HttpStatusCode.OK, seller.Get("api/Users/2/WorkingTimeSchemaData").StatusCode);
+                }
 
                 var app = Host.Json(host.PostJson("oauth2/server/application", new
                 {
@@ -154,8 +162,9 @@ namespace PrivaTo.Tests
 
                 using (var anonymous = new Host())
                 {
-                    Assert.True((bool)anonymous.GetJson("rest/Users/UserAuthentication?userName=jdoe&password=secret&domain=domain")["authenticated"]);
-                    var refused = anonymous.GetJson("rest/Users/UserAuthentication?userName=jdoe&password=wrong&domain=domain");
+                    // The password travels in the posted form, not in the address.
+                    Assert.True((bool)Host.Json(anonymous.PostForm("rest/Users/UserAuthentication", ("userName", "jdoe"), ("password", "secret"), ("domain", "domain")))["authenticated"]);
+                    var refused = Host.Json(anonymous.PostForm("rest/Users/UserAuthentication", ("userName", "jdoe"), ("password", "wrong"), ("domain", "domain")));
                     Assert.False((bool)refused["authenticated"]);
                     Assert.False(string.IsNullOrEmpty((string)refused["message"]));
                 }
@@ -224,7 +233,7 @@ namespace PrivaTo.Tests
             {
                 host.SignIn();
                 var since = DateTime.UtcNow.AddMinutes(-1);
-                host.Get("rest/Users/UserAuthentication?userName=locked&password=" + Unique("bad") + "&domain=domain");
+                host.PostForm("rest/Users/UserAuthentication", ("userName", "locked"), ("password", Unique("bad")), ("domain", "domain"));
                 var logs = host.GetJson("rest/Users/AuthLog?userName=locked&pagSize=50")["logs"];
                 Assert.Contains(logs, l => (string)l["eventType"] == "LoginFailed" && (int)l["idUser"] == 3);
                 Assert.All(logs, l => Assert.Equal("locked", (string)l["userName"]));

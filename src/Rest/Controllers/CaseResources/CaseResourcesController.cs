@@ -270,7 +270,6 @@ namespace PrivaTo.Rest.Controllers.CaseResources {
             return response;
         }
 
-        [AllowAnonymous]
         [HttpGet]
         [Route("Mobile/Attachment/{idAttachment:length(0,50)}")]
         public HttpResponseMessage DownloadAttachmentFromMobile(string idAttachment, string sessionId) {

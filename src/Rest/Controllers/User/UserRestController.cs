@@ -171,10 +171,13 @@ namespace PrivaTo.Rest.Controllers.User
         /// Authenticates the user with the given credentials
         /// </summary>
         [AllowAnonymous] // This action is anonymous since user is about to login
-        [HttpGet]
+        [HttpPost]
         [Route("UserAuthentication")]
-        public JsonContent AuthenticateUser(string userName, string password, string domain)
+        public JsonContent AuthenticateUser([FromBody] FormDataCollection formData)
         {
+            string userName = formData?.Get("userName");
+            string password = formData?.Get("password");
+            string domain = formData?.Get("domain");
             UserVO result = _businessFacade.AuthenticateUser(
                 domain,
                 userName,

@@ -165,10 +165,14 @@ namespace PrivaTo.Rest.Controllers.User
         #region Working Time
 
         [HttpGet]
+        [AuthorizedPages(AuthorizationPages.ResourcesUsers)]
         [Route("{idUser}/WorkingTimeSchemaData")]
         public IHttpActionResult
             WorkingTimeSchemaData(int idUser)
         {
+            var credential = _authenticationService.GetCurrentCredential(HttpContext.Current);
+            if (credential.UserId != idUser)
+                _authorizationFacade.ValidatePageAuthorization(credential, MethodBase.GetCurrentMethod());
             CWorkingTimeSchema workingTimeSchema = _organizationManager.getWorkingTimeSchemaByUserId(idUser);
             CWorkingTimeUserDataCollection workingTimeUserDataCollection = _organizationManager.getWorkingTimeUserDataCollection(idUser);
             return this.Ok(new
@@ -180,9 +184,13 @@ namespace PrivaTo.Rest.Controllers.User
         }
 
         [HttpPut]
+        [AuthorizedPages(AuthorizationPages.ResourcesUsers)]
         [Route("{idUser:int}/WorkingTimeSchemaData/{id:guid}")]
         public HttpResponseMessage WorkingTimeSchema(int idUser, Guid id, [FromBody] string wtsData)
         {
+            var credential = _authenticationService.GetCurrentCredential(HttpContext.Current);
+            if (credential.UserId != idUser)
+                _authorizationFacade.ValidatePageAuthorization(credential, MethodBase.GetCurrentMethod());
             HttpResponseMessage response;
             var messageResult = new JObject();
             string messageResultJSON;

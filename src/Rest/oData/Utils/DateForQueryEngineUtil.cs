@@ -41,16 +41,17 @@ namespace PrivaTo.Rest.oData.Utils
         }
 
         /// <summary>
-        /// Pads each slash-separated part of the culture's short date to two digits, e.g.
-        /// "3/7/2024" becomes "03/07/2024". A short date without "/" yields null.
+        /// Pads each part of the culture's short date to two digits and joins the parts with "/",
+        /// e.g. "3/7/2024" or "3.7.2024" becomes "03/07/2024".
         /// </summary>
         private string GetStringDateAsQueryEngineLikes(DateTime date)
         {
             string qeDate = null;
             var qeShortDate = date.ToShortDateString();
-            if (!string.IsNullOrEmpty(qeShortDate) && qeShortDate.Contains("/"))
+            var separator = DateTimeFormatInfo.CurrentInfo.DateSeparator;
+            if (!string.IsNullOrEmpty(qeShortDate) && qeShortDate.Contains(separator))
             {
-                var split = qeShortDate.Split('/');
+                var split = qeShortDate.Split(new[] { separator }, StringSplitOptions.None);
                 for (int i = 0; i < split.Length; i++)
                 {
                     var element = split[i];

@@ -143,16 +143,17 @@ namespace PrivaTo.Rest.oData.Utils
         }
 
         /// <summary>
-        /// Pads single-digit parts of the culture's short date to two digits, for example 5/3/2021
-        /// becomes "05/03/2021". Cultures whose short date has no '/' give null.
+        /// Pads single-digit parts of the culture's short date to two digits and joins them with
+        /// '/', for example 5/3/2021 or 5.3.2021 becomes "05/03/2021".
         /// </summary>
         private string GetStringDateAsQueryEngineLikes(DateTime date)
         {
             string finalDate = null;
             string shortDate = date.ToShortDateString();
-            if (!String.IsNullOrEmpty(shortDate) && shortDate.Contains("/"))
+            string separator = DateTimeFormatInfo.CurrentInfo.DateSeparator;
+            if (!String.IsNullOrEmpty(shortDate) && shortDate.Contains(separator))
             {
-                var parts = shortDate.Split('/');
+                var parts = shortDate.Split(new[] { separator }, StringSplitOptions.None);
                 for (int i = 0; i < parts.Length; i++)
                 {
                     var actual = parts[i];

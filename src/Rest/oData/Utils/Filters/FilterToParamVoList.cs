@@ -190,17 +190,18 @@ namespace PrivaTo.Rest.oData.Utils.Filters
 
         /// <summary>
         /// Pads each part of the culture's short date to two digits and rejoins the parts with "/".
-        /// If the short date contains no "/", this returns null.
+        /// If the short date contains no date separator, this returns null.
         /// </summary>
         private string GetStringDateAsQueryEngineLikes(DateTime date)
         {
             string dateAsQueryEngineFormat = null;
             string shortDate = date.ToShortDateString();
+            string separator = System.Globalization.DateTimeFormatInfo.CurrentInfo.DateSeparator;
 
-            bool dateIsWellFormed = !string.IsNullOrEmpty(shortDate) && shortDate.Contains("/");
+            bool dateIsWellFormed = !string.IsNullOrEmpty(shortDate) && shortDate.Contains(separator);
             if (dateIsWellFormed)
             {
-                string[] monthDayYear = shortDate.Split('/');
+                string[] monthDayYear = shortDate.Split(new[] { separator }, StringSplitOptions.None);
                 for (int i = 0; i < monthDayYear.Length; i++)
                 {
                     var partOfDate = monthDayYear[i];
